@@ -1,0 +1,333 @@
+using Alvotor.Utilities.Win32;
+using EltaTo.AMS.Landarex.Control;
+using EltaTo.AMS.Landarex.Core;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Controls;
+
+namespace EltaTo.AMS.Landarex
+{
+    /// <summary>
+    /// Logique d'interaction pour FrmRemoteControl.xaml
+    /// </summary>
+    public partial class FrmRemoteControl : Window
+    {
+        #region Constructors
+
+        public FrmRemoteControl()
+        {
+            // InitializeComponent hooks up the Click and KeyDown handlers named in the XAML, so
+            // any handler renamed here must also be renamed there.
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region Functions - Private
+
+        /// <summary>
+        /// Sends one player action from the user interface to the core. Key defaults to Key.None,
+        /// so buttons that use this overload send no key with their action.
+        /// </summary>
+        private void DoIt(PlayerAction action, Key key = Key.None)
+        {
+            var actionRequestMessage = new ActionRequestMessage(action, PlayerActionSource.UserInterface)
+            {
+                Key = key
+            }; 
+
+            var core = PlayerCore.GetInstance();
+            core.PerformAction(actionRequestMessage);
+        }
+
+        /// <summary>
+        /// Sends a raw key under PlayerAction.Key. This is the same message the default branch of
+        /// Window_KeyDown builds, so the digit buttons and the main-row digit keys reach the core
+        /// the same way.
+        /// </summary>
+        private void DoIt(Key key)
+        {
+            var actionRequestMessage = new ActionRequestMessage(PlayerAction.Key, PlayerActionSource.UserInterface)
+            {
+                Key = key
+            }; 
+
+            var core = PlayerCore.GetInstance();
+            core.PerformAction(actionRequestMessage);
+        }
+
+        private void btnPower_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        private void btnEject_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        /// <summary>
+        /// Digit buttons send the main-row keys D0 to D9, never the NumPad keys.
+        /// </summary>
+        private void btn1_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D1);
+        }
+
+        private void btn2_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D2);
+        }
+
+        private void btn3_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D3);
+        }
+
+        private void btn4_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D4);
+        }
+
+        private void btn5_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D5);
+        }
+
+        private void btn6_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D6);
+        }
+
+        private void btn7_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D7);
+        }
+
+        private void btn8_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D8);
+        }
+
+        private void btn9_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D9);
+        }
+
+        private void btn0_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(Key.D0);
+        }
+
+        private void btnChannelPlus_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        private void btnChannelMinus_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        /// <summary>
+        /// The volume buttons send the same actions as PageUp and PageDown in Window_KeyDown.
+        /// </summary>
+        private void btnVolumePlus_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.IncreaseVolume);
+        }
+
+        private void btnVolumeMinus_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.DecreaseVolume);
+        }
+
+        private void btnUp_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.MoveUp);
+        }
+
+        private void btnDown_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.MoveDown);
+        }
+
+        private void btnLeft_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.MoveLeft);
+        }
+
+        private void btnRight_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.MoveRight);
+        }
+
+        /// <summary>
+        /// Sends SelectOK, as the Enter key does.
+        /// </summary>
+        private void btnEnter_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.SelectOK);
+        }
+
+        private void btnMenu_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.DisplayRootMenu);
+        }
+
+        private void btnExit_Click(object sender, RoutedEventArgs e)
+        {
+            // Sends the same action as the Escape key.
+            DoIt(PlayerAction.DisplayPreviousMenu);
+        }
+
+        private void btnPlay_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.PlayStart);
+        }
+
+        private void btnPause_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.PlayPause);
+        }
+
+        private void btnStop_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.PlayStop);
+        }
+
+        private void btnPrev_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.PlayPrevious);
+        }
+
+        private void btnNext_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.PlayNext);
+        }
+
+        private void btnRec_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.RecordStart);
+        }
+
+        private void btnRew_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.ReturnBackward);
+        }
+
+        private void btnFFwd_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.ReturnForward);
+        }
+
+        private void btnRed_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        private void btnGreen_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        private void btnYellow_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        private void btnBlue_Click(object sender, RoutedEventArgs e)
+        {
+            DoIt(PlayerAction.None);
+        }
+
+        /// <summary>
+        /// Keyboard mapping for the window. The listed keys become fixed actions and carry no Key.
+        /// Every other key is forwarded unchanged under PlayerAction.Key, so each key press sends
+        /// exactly one message.
+        /// </summary>
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            ActionRequestMessage actionRequestMessage = null;
+
+            switch (e.Key)
+            {
+                // Home and End have no matching button, so ActionSelect and ShowOnScreenDisplay
+                // can only be reached from the keyboard here.
+                case Key.Home:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.ActionSelect, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.End:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.ShowOnScreenDisplay, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.PageUp:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.IncreaseVolume, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.PageDown:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.DecreaseVolume, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.Up:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveUp, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.Down:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveDown, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.Left:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveLeft, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.Right:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveRight, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.Escape:
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.DisplayPreviousMenu, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                case Key.Enter:
+                     actionRequestMessage = new ActionRequestMessage(PlayerAction.SelectOK, PlayerActionSource.UserInterface);
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+
+                // Every key not listed above lands here as it is, including letters and NumPad
+                // digits. NumPad1 arrives as NumPad1, not D1, so the core sees it as a different
+                // key from the 1 button.
+                default:
+                     actionRequestMessage = new ActionRequestMessage(PlayerAction.Key, PlayerActionSource.UserInterface)
+                    {
+                        Key = e.Key
+                    };
+
+                    PlayerCore.GetInstance().PerformAction(actionRequestMessage);
+                    break;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,215 @@
+using System;
+using System.IO;
+using System.Timers;
+using Alvotor.AppCtrl.DVDFabPlayer;
+using Alvotor.VideoEngine.Engine.Bookmarking;
+using EltaTo.AMS.Landarex.Control;
+using EltaTo.AMS.Landarex.VideoPlayer;
+
+namespace EltaTo.AMS.Landarex.VideoPlayerSystem
+{
+    /// <summary>
+    /// Wraps the external DVD player process and maps front-end actions onto its commands; it also
+    /// schedules the first play command when the wrapper is built.
+    /// </summary>
+    public class DVDFabPlayerWrapper : DVDFabPlayerControl, IActionPerformer
+    {
+        #region Fields
+
+        private StartParameters _startParameters;
+
+        /// <summary>
+        /// Time of the last menu command sent on a left click; it starts at construction time, so a
+        /// click within the first second sends play instead of menu.
+        /// </summary>
+        private DateTime _menuPressed;
+
+        #endregion
+
+        #region Properties
+
+        public StartParameters StartParameters
+        {
+            get { return this._startParameters; }
+        }
+
+        #endregion
+
+        #region Constructors
+
+        public DVDFabPlayerWrapper( FileInfo file, int initialPlayCommandDelay, StartParameters startParameters )
+            : base(DVDFabPlayerVersion.v8, file)
+        {
+            this._menuPressed = DateTime.Now;
+
+            this._startParameters = startParameters;
+
+            Bookmark startBookmark = null;
+
+            if (this.StartParameters != null) startBookmark = this.StartParameters.StartBookmark;
+
+            // This overwrites whatever bookmark came from the start parameters, so the saved
+            // bookmark is never used below this line.
+            startBookmark = new Bookmark(7, 0, 0);
+
+            // startParameters is dereferenced here without a null check, although the line above
+            // allows it to be null.
+            if (!startParameters.TryToPlayMovie)
+            {
+                long delay = initialPlayCommandDelay;
+
+                // For a timeline bookmark the position replaces the configured delay, so play is
+                // sent after as many seconds as the position holds, e.g. position 90 gives a 90 s
+                // wait.
+                if (startBookmark != null && startBookmark.Type == BookmarkType.TIMELINE) delay = startBookmark.Position;
+
+                var timer = new System.Timers.Timer();
+
+                // The delay is in seconds; 5 becomes 5000 ms for the timer.
+                timer.Interval = TimeSpan.FromSeconds(delay).TotalMilliseconds;
+
+                timer.Elapsed +=
+                    (sender, e) =>
+                    {
+                        // Stopping first keeps the timer from firing again, so play is sent once.
+                        // The handler runs on a thread-pool thread, not the UI thread.
+                        timer.Stop();
+
+                        SendCommand(Command.DVDFabPlayer_DVD_PLAY);
+                    };
+
+                timer.Start();
+            }
+
+            if (startBookmark != null)
+            {
+                switch (startBookmark.Type)
+                {
+                    case BookmarkType.TIMELINE:
+                        break;
+                    case BookmarkType.CHAPTER:
+                        break;
+                    case BookmarkType.AUDIO:
+                        break;
+                    case BookmarkType.SUBTITLE:
+                        break;
+                    case BookmarkType.ANGLE:
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ignores actions while the player is not running, on null or on invalid messages.
+        /// Otherwise it marks the message handled before mapping it, and only messages heading back
+        /// to the front end are mapped.
+        /// </summary>
+        public void PerformAction(ActionRequestMessage actionReqMsg)
+        {
+            if (!this.Running) return;
+
+            if (actionReqMsg == null) return;
+
+            if (!actionReqMsg.IsValid()) return;
+
+            actionReqMsg.Handled = true;
+
+            if (actionReqMsg.Direction == PlayerActionDirection.BACKTOFRONTEND)
+            {
+                switch (actionReqMsg.Action)
+                {
+                    case PlayerAction.RWD:
+                        // Seek and play/pause keys are sent only when the action does not come
+                        // from a HID device, as ShouldWeSend decides.
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_REVERSE);
+                        break;
+                    case PlayerAction.FWD:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_FORWARD);
+                        break;
+                    case PlayerAction.CUTHOLE_RWD:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_REVERSE_INTERVAL);
+                        break;
+                    case PlayerAction.CUTHOLE_FWD:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_FORWARD_INTERVAL);
+                        break;
+                    case PlayerAction.PLAYCONTROL:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_PLAY_PAUSE);
+                        break;
+                    case PlayerAction.MOUSELEFT:
+                        // A second left click within one second of a menu command sends play
+                        // rather than opening the menu again. The timestamp moves only when a menu
+                        // command is sent.
+                        if ((DateTime.Now.Subtract(this._menuPressed)).TotalSeconds > 1)
+                        {
+                            SendCommand(Command.DVDFabPlayer_MENU);
+                            this._menuPressed = DateTime.Now;
+                        }
+                        else SendCommand(Command.DVDFabPlayer_DVD_PLAY);
+                            break;
+                    case PlayerAction.KEYDOWN_K:
+                        SendCommand(Command.DVDFabPlayer_DVD_PAUSE);
+                        break;
+                    case PlayerAction.KEYDOWN_P:
+                        SendCommand(Command.DVDFabPlayer_DVD_PAUSE);
+                            break;
+                    case PlayerAction.MENUANDQUIT:
+                        SendCommand(Command.DVDFabPlayer_DVD_STOP);
+                            break;
+                    case PlayerAction.KEYDOWN_N:
+                        SendCommand(Command.DVDFabPlayer_DVD_NEXT);
+                        break;
+                    case PlayerAction.KEYDOWN_B:
+                        SendCommand(Command.DVDFabPlayer_DVD_PREV);
+                        break;
+                    case PlayerAction.KEYDOWN_F:
+                        SendCommand(Command.DVDFabPlayer_DVD_EXITFULLSCREEN);
+                        break;
+                    case PlayerAction.KEYDOWN_R:
+                        SendCommand(Command.DVDFabPlayer_DVD_FULLSCREEN);
+                        break;
+                    case PlayerAction.KEYDOWN_I:
+                        SendCommand(Command.DVDFabPlayer_DISABLE_SUBTITLES);
+                        break;
+                    case PlayerAction.KEYDOWN_U:
+                        SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
+                        break;
+                    case PlayerAction.KEYDOWN_E:
+                        SendCommand(Command.DVDFabPlayer_DISABLE_SUBTITLES);
+                        break;
+                    case PlayerAction.KEYDOWN_D:
+                        SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
+                        break;
+                    case PlayerAction.KEYDOWN_L:
+                        SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
+                        break;
+                    case PlayerAction.KEYDOWN_V:
+                        SendCommand(Command.DVDFabPlayer_TV);
+                        break;
+
+                    default:
+                        break;
+                }
+
+                // Quit stops playback but is handed back as unhandled so the front end also acts
+                // on it.
+                if (actionReqMsg.Action == PlayerAction.MENUANDQUIT)
+                {
+                    actionReqMsg.Handled = false;
+                }
+            }
+        }
+
+        #endregion
+
+        #region Private Area
+
+        private bool ShouldWeSend(ActionRequestMessage actionReqMsg)
+        {
+            if (actionReqMsg.Source != PlayerActionSource.HID) return true;
+
+            return false;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,234 @@
+using System;
+using System.IO;
+using System.Timers;
+using System.Windows.Input;
+using Alvotor.AppCtrl.MediaPlayerClassic;
+using Alvotor.VideoEngine.Engine.Bookmarking;
+using EltaTo.AMS.Landarex.Control;
+using EltaTo.AMS.Landarex.VideoPlayer;
+
+namespace EltaTo.AMS.Landarex.VideoPlayerSystem
+{
+    /// <summary>
+    /// Wraps the external player process; it passes the play delay to the base class and, for a
+    /// timeline bookmark, seeks to the saved position after startup.
+    /// </summary>
+    public class MediaPlayerClassicWrapper : MPCControl, IActionPerformer
+    {
+        #region Fields
+
+        private StartParameters _startParameters;
+
+        private DateTime _menuPressed;
+
+        #endregion
+
+        #region Properties
+
+        public StartParameters StartParameters
+        {
+            get { return this._startParameters; }
+        }
+
+        #endregion
+
+        #region Constructors
+
+        public MediaPlayerClassicWrapper( FileInfo file, int initialPlayCommandDelay, StartParameters startParameters )
+            : base(MPCVersion.v1, file, initialPlayCommandDelay)
+        {
+            this._menuPressed = DateTime.Now;
+
+            this._startParameters = startParameters;
+
+            Bookmark startBookmark = null;
+
+            // StartParameters may be null, and then no seek is scheduled.
+            if (this.StartParameters != null) startBookmark = this.StartParameters.StartBookmark;
+
+            if (startBookmark != null)
+            {
+                // Only a timeline bookmark leads to a seek. Every other type, including unknown
+                // ones, returns from the constructor at once.
+                switch (startBookmark.Type)
+                {
+                    case BookmarkType.TIMELINE:
+                        break;
+                    case BookmarkType.CHAPTER:
+                        return;
+                    case BookmarkType.AUDIO:
+                        return;
+                    case BookmarkType.SUBTITLE:
+                        return;
+                    case BookmarkType.ANGLE:
+                        return;
+
+                    default:
+                        return;
+                }
+                
+
+                TimeSpan ts = TimeSpan.FromSeconds(startBookmark.Position);
+                // The time is formatted as hours, minutes and seconds, e.g. 3725 s gives
+                // "01:02:05". The hh field holds only hours of a day, so a position of 24 h or
+                // more loses its days.
+                string   pos = ts.ToString("hh\\:mm\\:ss");
+
+                var timer = new System.Timers.Timer();
+
+                // A fixed 4 s wait before the seek, independent of the play delay passed to the
+                // base class.
+                timer.Interval = 4000;
+
+                timer.Elapsed +=
+                    ( sender, e ) =>
+                    {
+                        // Stopping first keeps the seek one-shot; the handler runs on a
+                        // thread-pool thread.
+                        timer.Stop();
+
+                        GotoPosition(pos);
+                    };
+
+                timer.Start();
+            }
+        }
+
+        public void PerformAction(ActionRequestMessage actionReqMsg)
+        {
+            if (!this.Running) return;
+
+            if (actionReqMsg == null) return;
+
+            if (!actionReqMsg.IsValid()) return;
+
+            actionReqMsg.Handled = true;
+
+            if (actionReqMsg.Direction == PlayerActionDirection.BACKTOFRONTEND)
+            {
+                switch (actionReqMsg.Action)
+                {
+                    case PlayerAction.FWD:
+                        SendCommand(Command.MediaPlayerClassic_FORWARD_SHORT);    
+                        break;
+                    case PlayerAction.CUTHOLE_RWD:
+                        SendCommand(Command.MediaPlayerClassic_BACKWARD_MEDIUM);     
+                        break;
+                    case PlayerAction.CUTHOLE_FWD:
+                        SendCommand(Command.MediaPlayerClassic_FORWARD_MEDIUM);      
+                        break;
+                    case PlayerAction.KEYDOWN_K:
+                        // Sends play/pause and then play, so the player ends up playing whatever
+                        // state it was in.
+                        if (this.ShouldWeSend(actionReqMsg))
+                        {
+                            SendCommand(Command.MediaPlayerClassic_PLAYPAUSE);
+                            SendCommand(Command.MediaPlayerClassic_PLAY);
+                        }
+                        break;
+                    case PlayerAction.KEYDOWN_P:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_PAUSE);
+                        break;
+                    case PlayerAction.MENUANDQUIT:
+                        SendQuit();
+                        break;
+                    case PlayerAction.KEYDOWN_N:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_NEXT);
+                        break;
+                    case PlayerAction.KEYDOWN_B:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_PREVIOUS);
+                        break;
+                    case PlayerAction.KEYDOWN_F:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_DECREASE_RATE);
+                        break;
+                    case PlayerAction.KEYDOWN_R:
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_INCREASE_RATE);
+                        break;
+                    case PlayerAction.KEYDOWN_I:
+                        SendCommand(Command.MediaPlayerClassic_CYCLE_AUDIO);                    
+                        break;
+                    case PlayerAction.KEYDOWN_U:
+                        SendCommand(Command.MediaPlayerClassic_CYCLE_SUBTITLE);                    
+                        break;
+                    case PlayerAction.KEYDOWN_E:
+                        SendCommand(Command.MediaPlayerClassic_CYCLE_AUDIO);                    
+                        break;
+                    case PlayerAction.KEYDOWN_D:
+                        SendCommand(Command.MediaPlayerClassic_CYCLE_SUBTITLE);
+                        break;
+                    case PlayerAction.KEYDOWN_L:
+                        SendCommand(Command.MediaPlayerClassic_FORWARD_SHORT);
+                        break;
+                    // NumPad0 opens the player's go-to command. Keys 1 to 9 jump to 10 % to 90 %
+                    // of the file, and other keys do nothing.
+                    case PlayerAction.KEYDOWN_NUMPAD: //VK_NUMPAD0..9
+                        switch (actionReqMsg.Key)
+                        {
+                            case Key.NumPad0:
+								SendCommand(Command.MediaPlayerClassic_GOTO);
+                            	break;
+							case Key.NumPad1:
+								GotoPosition("10%");
+                            	break;
+							case Key.NumPad2:
+								GotoPosition("20%");
+								break;
+							case Key.NumPad3:
+								GotoPosition("30%");
+								break;
+							case Key.NumPad4:
+								GotoPosition("40%");
+								break;
+							case Key.NumPad5:
+								GotoPosition("50%");
+								break;
+							case Key.NumPad6:
+								GotoPosition("60%");
+								break;
+							case Key.NumPad7:
+								GotoPosition("70%");
+								break;
+							case Key.NumPad8:
+								GotoPosition("80%");
+								break;
+							case Key.NumPad9:
+								GotoPosition("90%");
+								break;
+                        }                    
+                        break;
+
+                    case PlayerAction.KEYDOWN_V:
+                        SendCommand(Command.MediaPlayerClassic_KEEP_ASPECT);
+                        break;
+
+                    case PlayerAction.MOUSELEFT:
+                        break;
+
+                    default:
+                        break;
+                }
+
+                // Quit is handed back unhandled, so the front end also processes it after the
+                // player is told to quit.
+                if (actionReqMsg.Action == PlayerAction.MENUANDQUIT)
+                {
+                    actionReqMsg.Handled = false;
+                }
+            }
+        }
+
+        #endregion
+
+        #region Private Area
+
+        /// <summary>
+        /// It always returns true here, so every source, HID included, gets its command sent.
+        /// </summary>
+        private bool ShouldWeSend(ActionRequestMessage actionReqMsg)
+        {
+            return true;
+        }
+
+        #endregion
+    }
+}
