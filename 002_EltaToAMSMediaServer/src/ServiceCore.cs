@@ -15,7 +15,8 @@ namespace EltaTo.AMS.MediaServer
             this.InitializeComponent();
             // Paths are rooted at the executable's folder, because a service's working directory
             // is not its install folder.
-            FileInfo fi = new FileInfo(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
+            // The executable is this assembly: a service host (e.g. Mono's) may be the process's main module.
+            FileInfo fi = new FileInfo(typeof(ServiceCore).Assembly.Location);
             // This first call supplies the paths; later calls pass null and rely on the instance
             // made here.
             ServerCore c = ServerCore.GetInstance(new DirectoryInfo(fi.DirectoryName), DataLocations.Common(DataLocations.AKEMI));

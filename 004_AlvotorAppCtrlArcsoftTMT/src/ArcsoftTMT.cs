@@ -1,5 +1,4 @@
 using Alvotor.Utilities.ConfigurationSerializer;
-using Alvotor.Utilities.Debug;
 using Alvotor.Utilities.Extensions;
 using Alvotor.AppCtrl.ArcsoftTMT.Settings;
 

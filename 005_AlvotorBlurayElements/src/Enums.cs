@@ -339,6 +339,10 @@ namespace Alvotor.Bluray.Elements
 	public enum OutputMode
 	{
 		/// <summary>
+		/// Not read yet
+		/// </summary>
+		None = -1,
+		/// <summary>
 		/// For 2D display
 		/// </summary>
 		_2D = 0,

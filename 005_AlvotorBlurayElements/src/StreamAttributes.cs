@@ -197,9 +197,8 @@ namespace Alvotor.Bluray.Elements {
                 case StreamCodingType.Audio_Secondary_Dolby_DigitalPlus:
                 case StreamCodingType.Audio_Secondary_DTS_HD:
                     Byte format_SampleRate = reader.ReadByte();
-                    // The audio format keeps the high nibble unshifted, so AudioFormat values are
-                    // multiples of 16, unlike VideoFormat which is shifted down.
-                    streamAttributes.AudioFormat = (AudioFormat)((Int32)format_SampleRate & 0xF0);
+                    // The audio format is the high nibble, shifted down like VideoFormat.
+                    streamAttributes.AudioFormat = (AudioFormat)(((Int32)format_SampleRate & 0xF0) >> 4);
                     // This is the raw low-nibble code, not a rate in hertz, although ToString
                     // prints it followed by "Hz".
                     streamAttributes.AudioSampleRate = (Int32)format_SampleRate & 0x0F;

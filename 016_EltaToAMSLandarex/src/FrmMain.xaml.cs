@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO;
-using WSC.Utilities;
 using Alvotor.IRControl.MCERemote;
 using Alvotor.WPF;
 using Alvotor.IRControl.StreamzapRemote;
@@ -95,6 +94,14 @@ namespace EltaTo.AMS.Landarex
             {
                 Alvotor.Win32.Mouse.MousePositionTool.SetPosition(0, 0);
             }
+        }
+
+        /// <summary>
+        /// Video cover art by its MD5, from the core's memory cache (used by the pause dialog).
+        /// </summary>
+        public System.Windows.Media.Imaging.BitmapImage GetCoverArt(string md5)
+        {
+            return PlayerCore.GetInstance().GetVideoCoverArt_FromMemory(md5, 0, 0);
         }
 
         private void Window_SourceInitialized(object sender, EventArgs e)

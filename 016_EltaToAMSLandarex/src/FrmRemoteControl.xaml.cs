@@ -1,4 +1,3 @@
-using Alvotor.Utilities.Win32;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.Core;
 using System.Windows;

@@ -1,4 +1,4 @@
-namespace EltaTo.DRADEREX.PelvaVia
+namespace EltaTo.AMS.PelvaVia
 {
 /// <summary>
 /// 皮肤类型.

@@ -1,6 +1,6 @@
-namespace EltaTo.DRADEREX.PelvaVia
+namespace EltaTo.AMS.PelvaVia
 {
-using EltaTo.DRADEREX.PelvaVia.Resources;
+using EltaTo.AMS.PelvaVia.Resources;
 using System;
 using System.Windows.Media.Imaging;
 

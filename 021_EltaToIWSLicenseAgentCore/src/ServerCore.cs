@@ -17,9 +17,10 @@ using Alvotor.Sockets.TCP.HTTP.Server;
 using Alvotor.Utilities;
 using Alvotor.Utilities.Extensions;
 using Alvotor.Utilities.Machine.Clock;
-using Alvotor.Utilities.Machine.Power;
+using Alvotor.Win32;
 using EltaTo.Config;
 using EltaTo.IWS.Licensing;
+using License = EltaTo.IWS.Licensing.License;
 
 namespace EltaTo.IWS.LicenseAgent.Core
 {
@@ -743,7 +744,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             binding.MaxReceivedMessageSize = 100000; //100k
             binding.ReaderQuotas.MaxArrayLength = 100000;
             binding.ReaderQuotas.MaxStringContentLength = 100000;
-            _host.AddServiceEndpoint(typeof(WCF.Contracts.ILicenseAgentContract), binding, "license");
+            _host.AddServiceEndpoint(typeof(WCF.Contracts.ILicenseAgentContract), binding, "license/");
             
             //start the WCF listener
             try
@@ -790,7 +791,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             }
             else if (request.Uri.Equals("/ams/licenseagent/license", StringComparison.OrdinalIgnoreCase))
             {
-                if ((request.Method == HttpMethod.Post) && request.Arguments.ContainsKey("btnRefresh"))
+                if ((request.Method == HttpMethod.POST) && request.Arguments.ContainsKey("btnRefresh"))
                 {
                     Config.RequestLicenseRefresh();
                     body.Append(Http.HttpTool.Page_License_Refresh(30));
@@ -822,7 +823,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             else if (request.Uri.Equals("/ams/licenseagent/config/basic", StringComparison.OrdinalIgnoreCase))
             {
                 string error = "";
-                if ((request.Method == HttpMethod.Post) && request.Arguments.ContainsKey("btnApply"))
+                if ((request.Method == HttpMethod.POST) && request.Arguments.ContainsKey("btnApply"))
                 {
                     try
                     {
@@ -846,7 +847,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             else if (request.Uri.Equals("/ams/licenseagent/config/datetime", StringComparison.OrdinalIgnoreCase))
             {
                 string error = "";
-                if ((request.Method == HttpMethod.Post))
+                if ((request.Method == HttpMethod.POST))
                 {
                     int year = 0;
                     int month = 0;
@@ -881,7 +882,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             else if (request.Uri.Equals("/ams/licenseagent/config/serial", StringComparison.OrdinalIgnoreCase))
             {
                 string error = "";
-                if ((request.Method == HttpMethod.Post) && request.Arguments.ContainsKey("btnApply"))
+                if ((request.Method == HttpMethod.POST) && request.Arguments.ContainsKey("btnApply"))
                 {
                     try
                     {
@@ -900,7 +901,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             else if (request.Uri.Equals("/ams/licenseagent/config/iws", StringComparison.OrdinalIgnoreCase))
             {
                 string error = "";
-                if ((request.Method == HttpMethod.Post))
+                if ((request.Method == HttpMethod.POST))
                 {
                     if (request.Arguments.ContainsKey("btnApply"))
                     {
@@ -935,7 +936,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             else if (request.Uri.Equals("/ams/licenseagent/config/ports", StringComparison.OrdinalIgnoreCase))
             {
                 string error = "";
-                if ((request.Method == HttpMethod.Post) && request.Arguments.ContainsKey("btnApply"))
+                if ((request.Method == HttpMethod.POST) && request.Arguments.ContainsKey("btnApply"))
                 {
                     try
                     {
@@ -954,7 +955,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             else if (request.Uri.Equals("/ams/licenseagent/power", StringComparison.OrdinalIgnoreCase))
             {
                 string error = "";
-                if ((request.Method == HttpMethod.Post))
+                if ((request.Method == HttpMethod.POST))
                 {
                     if (request.Arguments.ContainsKey("btnApply"))
                     {
@@ -1096,7 +1097,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
                 {
                     if(License == null) throw new Exception("License does not exist.");
                                 
-                     if(License.Condition == LicenseCondition.Good)
+                     if(License.Condition == LicenseCondition.Valid)
                          body.Append("OK");
                      else 
                         body.Append("Error: " + License.Condition.ToPrettyString());

@@ -42,7 +42,7 @@ namespace EltaTo.IWS.LicenseAgent
         private void InitializeComponent()
         {
             components = new Container();
-            this.ServiceName = "Service1";
+            this.ServiceName = "AMS_IWS_License_Agent";
         }
         #endregion
 

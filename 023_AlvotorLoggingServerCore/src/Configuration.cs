@@ -6,7 +6,6 @@ using System.Runtime.Serialization;
 
 using Alvotor.Utilities;
 using Alvotor.Utilities.Config;
-using Alvotor.Utilities.Sockets;
 
 namespace Alvotor.Logging.Server.Core
 {
@@ -101,7 +100,8 @@ namespace Alvotor.Logging.Server.Core
         public DirectoryInfo LogFolder
         {
             get { return _logFolder; }
-            set { _logFolder = value; }
+            // A fresh DirectoryInfo: one read back by the serializer reports Exists == false under Mono
+            set { _logFolder = (value == null) ? null : new DirectoryInfo(value.FullName); }
         }
 
         [DataMember]

@@ -599,7 +599,7 @@ namespace Alvotor.Logging.Server.Core
             if (networkStream == null) throw new ArgumentNullException("NetworkStream");
             if (!networkStream.CanWrite) throw new ArgumentException("Cannot write to NetworkStream");
 
-            HttpServerResponse response = new HttpServerResponse(Alvotor.Sockets.TCP.HTTP.HttpVersion.Version11, (int)HttpStatusCode.OK, "");
+            HttpServerResponse response = new HttpServerResponse(Alvotor.Sockets.TCP.HTTP.HttpVersion.HTTP1_1, (int)HttpStatusCode.OK, "");
             response.ReadBodyFromString(msg.AsXmlDocumentString());
 
             HttpServerResponse.WriteToNetworkStream(response, networkStream, 10000);

@@ -18,7 +18,6 @@ namespace EltaTo.AMS.MediaServer.Core
 	{
 		using System.Collections.Generic;
 		using IWS.ClientTools;
-		using BaseObjects;
 		using Media.Video;
 		using Media.Generic;
 		using Media.Video.Bookmarks;
@@ -104,7 +103,7 @@ namespace EltaTo.AMS.MediaServer.Core
 			/// </summary>
 			[OperationContract]
 			List<string> ListVCategories( int start, int count, out int total, string[] searchTerms,
-			                              AudienceRating userAudienceRatingFilter = AudienceRating.None,
+			                              AudienceRating userAudienceRatingFilter = AudienceRating.NotRated,
 			                              bool? visible = true, bool sortAscending = true );
 
 			[OperationContract]
@@ -112,7 +111,7 @@ namespace EltaTo.AMS.MediaServer.Core
 
 			[OperationContract]
 			List<string> ListVGenres( int start, int count, out int total, string[] searchTerms,
-			                          AudienceRating userAudienceRatingFilter = AudienceRating.None,
+			                          AudienceRating userAudienceRatingFilter = AudienceRating.NotRated,
 			                          bool? visible = true, bool sortAscending = true );
 
 			[OperationContract]
@@ -120,8 +119,8 @@ namespace EltaTo.AMS.MediaServer.Core
 
 			[OperationContract]
 			List<string> ListVParticipants( int start, int count, out int total, string[] searchTerms,
-			                                ParticipantKind kind = ParticipantKind.None,
-			                                AudienceRating userAudienceRatingFilter = AudienceRating.None,
+			                                ParticipantKind kind = ParticipantKind.Any,
+			                                AudienceRating userAudienceRatingFilter = AudienceRating.NotRated,
 			                                bool? visible = true, bool sortAscending = true );
 
 			[OperationContract]

@@ -15,7 +15,6 @@ using Alvotor.Sockets.TCP.HTTP;
 using Alvotor.Sockets.TCP.HTTP.Server;
 using EltaTo.AMS.MediaServer.Storage;
 using EltaTo.Media.Video.Bookmarks;
-using Alvotor.Utilities.Collections;
 using System.ServiceModel.Web;
 using System.ServiceModel.Description;
 using Alvotor.Utilities;
@@ -258,7 +257,7 @@ namespace EltaTo.AMS.MediaServer.Core
                 try
                 {
                     //attempt to find  the s3 drive
-                    var storageDir = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + DataLocations.MEDIA);
+                    var storageDir = DataLocations.Common(DataLocations.MEDIA);
                     foreach (DriveInfo dinfo in DriveInfo.GetDrives())
                     {
                         if ((dinfo.DriveType == DriveType.Fixed) && (dinfo.Name.StartsWith("D:", StringComparison.OrdinalIgnoreCase)))
@@ -553,7 +552,9 @@ namespace EltaTo.AMS.MediaServer.Core
             }
 
             response.OwnsStream = true;
-            response.ReadBodyFromString(body.ToString());
+            // A processor that answered with a file (Control4 driver) keeps that body.
+            if (response.BodyStream == null || body.Length > 0)
+                response.ReadBodyFromString(body.ToString());
 
         }
 
@@ -678,15 +679,15 @@ namespace EltaTo.AMS.MediaServer.Core
         void _vdatabase_OnMediumChange(Guid vmediumGuid, MediaAction mediaAction)
         {
             NotifySNEBS_VMediumChange(vmediumGuid, mediaAction);
+            if (mediaAction == MediaAction.Removed)
+            {
+                VResumePlay.Remove(vmediumGuid);
+            }
         }
 
         void _vdatabase_OnProgramChange(Guid vprogramGuid, MediaAction mediaAction)
         {
             NotifySNEBS_VProgramChange(vprogramGuid, mediaAction);
-            if (mediaAction == MediaAction.Remove)
-            {
-                VResumePlay.Remove(vprogramGuid);
-            }
         }
 
         void _vdatabase_OnSeriesChange(Guid vseriesGuid, MediaAction mediaAction)
@@ -783,19 +784,24 @@ namespace EltaTo.AMS.MediaServer.Core
             _host.Closed += (sender, e) => { Log("Service Host Closed.",LogLevel.INFO); };
             _host.Faulted += (sender,e) => { Log("Service Host Faulted! " + e.ToString(), LogLevel.INFO); };
 
-            BasicHttpBinding binding = new BasicHttpBinding();
-            binding.MessageEncoding = System.ServiceModel.WSMessageEncoding.Text;
-            binding.MaxReceivedMessageSize = 100000;
-            binding.ReaderQuotas.MaxArrayLength = 100000;
-            binding.ReaderQuotas.MaxStringContentLength = 100000;
+            // One binding object per endpoint: a binding shared by several endpoints is not answered on all of them by every WCF host.
+            Func<BasicHttpBinding> binding = () =>
+            {
+                BasicHttpBinding b = new BasicHttpBinding();
+                b.MessageEncoding = System.ServiceModel.WSMessageEncoding.Text;
+                b.MaxReceivedMessageSize = 100000;
+                b.ReaderQuotas.MaxArrayLength = 100000;
+                b.ReaderQuotas.MaxStringContentLength = 100000;
+                return b;
+            };
 
-            _host.AddServiceEndpoint(typeof(IManagementContract), binding,"management");
-            _host.AddServiceEndpoint(typeof(IMgrSignInContract), binding, "signin");
-            _host.AddServiceEndpoint(typeof(IMgrVBrowseContract), binding, "vbrowser");
-            _host.AddServiceEndpoint(typeof(IMgrVEditContract), binding, "veditor");
-            _host.AddServiceEndpoint(typeof(IMiscDataContract), binding, "data");
-            _host.AddServiceEndpoint(typeof(IMgrStorageContract), binding, "storage");
-            _host.AddServiceEndpoint(typeof(IIdentifyContract), binding, "identify");
+            _host.AddServiceEndpoint(typeof(IManagementContract), binding(),"management");
+            _host.AddServiceEndpoint(typeof(IMgrSignInContract), binding(), "signin");
+            _host.AddServiceEndpoint(typeof(IMgrVBrowseContract), binding(), "vbrowser");
+            _host.AddServiceEndpoint(typeof(IMgrVEditContract), binding(), "veditor");
+            _host.AddServiceEndpoint(typeof(IMiscDataContract), binding(), "data");
+            _host.AddServiceEndpoint(typeof(IMgrStorageContract), binding(), "storage");
+            _host.AddServiceEndpoint(typeof(IIdentifyContract), binding(), "identify");
 
             _host.Open();
         }
@@ -871,21 +877,21 @@ namespace EltaTo.AMS.MediaServer.Core
         {
             switch (mediaAction)
             {
-                case MediaAction.Add:
+                case MediaAction.Added:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_MEDIUM_ADDED,
                         vmediumGuid.ToString(),
                         ""
                     );
                     break;
-                case MediaAction.Edit:
+                case MediaAction.Edited:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_MEDIUM_EDITED,
                         vmediumGuid.ToString(),
                         ""
                     );
                     break;
-                case MediaAction.Remove:
+                case MediaAction.Removed:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_MEDIUM_REMOVED,
                         vmediumGuid.ToString(),
@@ -899,21 +905,21 @@ namespace EltaTo.AMS.MediaServer.Core
         {
             switch (mediaAction)
             {
-                case MediaAction.Add:
+                case MediaAction.Added:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_PROGRAM_ADDED,
                         vprogramGuid.ToString(),
                         ""
                     );
                     break;
-                case MediaAction.Edit:
+                case MediaAction.Edited:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_PROGRAM_EDITED,
                         vprogramGuid.ToString(),
                         ""
                     );
                     break;
-                case MediaAction.Remove:
+                case MediaAction.Removed:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_PROGRAM_REMOVED,
                         vprogramGuid.ToString(),
@@ -927,21 +933,21 @@ namespace EltaTo.AMS.MediaServer.Core
         {
             switch (mediaAction)
             {
-                case MediaAction.Add:
+                case MediaAction.Added:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_SERIES_ADDED,
                         vseriesGuid.ToString(),
                         ""
                     );
                     break;
-                case MediaAction.Edit:
+                case MediaAction.Edited:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_SERIES_EDITED,
                         vseriesGuid.ToString(),
                         ""
                     );
                     break;
-                case MediaAction.Remove:
+                case MediaAction.Removed:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.VIDEO_SERIES_REMOVED,
                         vseriesGuid.ToString(),
@@ -957,21 +963,21 @@ namespace EltaTo.AMS.MediaServer.Core
 
             switch (mediaAction)
             {
-                case MediaAction.Add:
+                case MediaAction.Added:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.CATEGORY_ADDED,
                         name,
                         ""
                     );
                     break;
-                case MediaAction.Edit:
+                case MediaAction.Edited:
                     SnebsClient.SendEventMsg(
                        SNEBS.SNEBSURI.CATEGORY_EDITED,
                         name,
                         ""
                     );
                     break;
-                case MediaAction.Remove:
+                case MediaAction.Removed:
                     SnebsClient.SendEventMsg(
                        SNEBS.SNEBSURI.CATEGORY_REMOVED,
                         name,
@@ -987,21 +993,21 @@ namespace EltaTo.AMS.MediaServer.Core
 
             switch (mediaAction)
             {
-                case MediaAction.Add:
+                case MediaAction.Added:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.GENRE_ADDED,
                         name,
                         ""
                     );
                     break;
-                case MediaAction.Edit:
+                case MediaAction.Edited:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.GENRE_EDITED,
                         name,
                         ""
                     );
                     break;
-                case MediaAction.Remove:
+                case MediaAction.Removed:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.GENRE_REMOVED,
                         name,
@@ -1017,21 +1023,21 @@ namespace EltaTo.AMS.MediaServer.Core
 
             switch (mediaAction)
             {
-                case MediaAction.Add:
+                case MediaAction.Added:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.PARTICIPANT_ADDED,
                         participantName,
                         ""
                     );
                     break;
-                case MediaAction.Edit:
+                case MediaAction.Edited:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.PARTICIPANT_EDITED,
                         participantName,
                         ""
                     );
                     break;
-                case MediaAction.Remove:
+                case MediaAction.Removed:
                     SnebsClient.SendEventMsg(
                         SNEBS.SNEBSURI.PARTICIPANT_REMOVED,
                         participantName,
@@ -1112,7 +1118,7 @@ namespace EltaTo.AMS.MediaServer.Core
             VBookmarkResume resume = new VBookmarkResume();
             resume.MediumGuid = testGuidA;
             resume.PlayerSwSerialNo = "Player1";
-            resume.Type = VBookmarkType.DvdCurrentLocation;
+            resume.Type = VBookmarkType.MsDvd;
             resume.Position = 100;      
             resume.Audio = 1;
             resume.Subpic = 0;
@@ -1123,7 +1129,7 @@ namespace EltaTo.AMS.MediaServer.Core
             resume = new VBookmarkResume();
             resume.MediumGuid = testGuidA;
             resume.PlayerSwSerialNo = "Player2";
-            resume.Type = VBookmarkType.Position;
+            resume.Type = VBookmarkType.File;
             resume.Position = 100;
             resume.Audio = 1;
             resume.Subpic = 0;
@@ -1134,7 +1140,7 @@ namespace EltaTo.AMS.MediaServer.Core
             resume = new VBookmarkResume();
             resume.MediumGuid = Guid.NewGuid();
             resume.PlayerSwSerialNo = "Player1";
-            resume.Type = VBookmarkType.TitleChapter;
+            resume.Type = VBookmarkType.DvdGeneric;
             resume.Position = 3000;
             resume.Audio = 2;
             resume.Subpic = 1;
@@ -1153,7 +1159,7 @@ namespace EltaTo.AMS.MediaServer.Core
 
         public void TestFetchVResume()
         {
-            VBookmarkResumeCollection resumes = VResumePlay.List("Player1");
+            var resumes = VResumePlay.List("Player1");
             foreach (var resume in resumes)
             {
                 Console.WriteLine(resume.MediumGuid.ToString() + " " + resume.PlayerSwSerialNo);
@@ -1171,27 +1177,27 @@ namespace EltaTo.AMS.MediaServer.Core
             b.Title = 1;
             b.Location = TimeSpan.FromMinutes(20);
             b.Description = "Test 1";
-            b.Type = VBookmarkType.TitleChapter;
+            b.Type = VBookmarkType.DvdGeneric;
             b.Position = 10000;
             b.Audio = 1;
             b.Subpic = 2;
-            VDatabase.AddBookmarkToProgram(new Guid("{7500cad7-8a26-49fb-92a4-dabf302e8776}"), b, true);
+            VDatabase.AddBookmarkToProgram(new Guid("{7500cad7-8a26-49fb-92a4-dabf302e8776}"), b, true, true);
 
             b = new VBookmark();
             b.Title = 2;
             b.Location = TimeSpan.FromMinutes(10);
             b.Description = "Test 3";
-            b.Type = VBookmarkType.DvdCurrentLocation;
+            b.Type = VBookmarkType.MsDvd;
             b.MSDvdBookmark = "This is a test";
-            VDatabase.AddBookmarkToProgram(new Guid("{7500cad7-8a26-49fb-92a4-dabf302e8776}"), b, false);
+            VDatabase.AddBookmarkToProgram(new Guid("{7500cad7-8a26-49fb-92a4-dabf302e8776}"), b, false, true);
 
             b = new VBookmark();
             b.Title = 1;
             b.Location = TimeSpan.FromMinutes(25);
             b.Description = "Test 2";
-            b.Type = VBookmarkType.Position;
+            b.Type = VBookmarkType.File;
             b.MSDvdBookmark = "This is NOT portable!";
-            VDatabase.AddBookmarkToProgram(new Guid("{7500cad7-8a26-49fb-92a4-dabf302e8776}"), b, false);
+            VDatabase.AddBookmarkToProgram(new Guid("{7500cad7-8a26-49fb-92a4-dabf302e8776}"), b, false, true);
         }
         
         #endregion

@@ -276,7 +276,7 @@ namespace EltaTo.AMS.MediaServer.Storage
 
             DirectoryInfo di = storageLocation.Directory();
 
-            if (storageLocation.Kind == LocationKind.Network)
+            if (storageLocation.Kind == LocationKind.SMB)
             {
                 try
                 {

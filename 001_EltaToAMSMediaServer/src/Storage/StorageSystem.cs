@@ -4,21 +4,12 @@ using System.IO;
 using System.Security.Principal;
 using System.Security.AccessControl;
 
-using AMS.Profile;
-using Alvotor.ServiceProcess;
 using Alvotor.Logging;
-using Alvotor.Db;
 using Alvotor.Win32;
-using ICSharpCode.SharpZipLib.Zip;
 using EltaTo.IWS.Licensing;
 using EltaTo.AMS.MediaServer.Core;
-using EltaTo.Database;
 using EltaTo.Storage;
-using EltaTo.MediaInfo;
-using Alvotor.Hashing;
-using EltaTo.WS;
 
-using SNEBS = EltaTo.Storage.MetadataBackup;
 
 namespace EltaTo.AMS.MediaServer.Storage
 {
@@ -299,7 +290,7 @@ namespace EltaTo.AMS.MediaServer.Storage
 
         private void _locationMonitor_OnStorageLocationOnline(StorageLocation storageLocation)
         {
-            if (storageLocation.Kind == LocationKind.LocalPath)
+            if (storageLocation.Kind == LocationKind.Drive)
             {
                 try
                 {
@@ -326,7 +317,7 @@ namespace EltaTo.AMS.MediaServer.Storage
             }
 
             _locationScanner.Add(storageLocation);
-            if (storageLocation.Kind == LocationKind.LocalPath)
+            if (storageLocation.Kind == LocationKind.Drive)
             {
                 _removableDriveScanner.AddIgnoredDrive(storageLocation.Address);
             }
@@ -334,7 +325,7 @@ namespace EltaTo.AMS.MediaServer.Storage
 
         private void _locationMonitor_OnStorageLocationOffline(StorageLocation storageLocation)
         {
-            if (storageLocation.Kind == LocationKind.LocalPath)
+            if (storageLocation.Kind == LocationKind.Drive)
             {
                 try
                 {
@@ -348,7 +339,7 @@ namespace EltaTo.AMS.MediaServer.Storage
 
             _locationScanner.Remove(storageLocation);
             NotifyOnStorageLocationOffline(storageLocation);
-            if (storageLocation.Kind == LocationKind.LocalPath)
+            if (storageLocation.Kind == LocationKind.Drive)
             {
                 _removableDriveScanner.RemoveIgnoredDrive(storageLocation.Address);
             }

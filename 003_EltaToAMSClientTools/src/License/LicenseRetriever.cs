@@ -10,6 +10,7 @@ namespace EltaTo.AMS.ClientTools.License {
     // IWS
     using EltaTo.IWS.Licensing;
     using EltaTo.AMS.ClientTools.LicenseAgentSvc;
+    using License = EltaTo.IWS.Licensing.License;
 
     // Logging
     using Loggez = Alvotor.Logging;
@@ -279,6 +280,11 @@ namespace EltaTo.AMS.ClientTools.License {
 
                 try {
                     license = svc.GetLicense ( );
+                    // The agent answers null while it holds no licence: wait as after a failure.
+                    if (license == null) {
+                        System.Threading.Thread.Sleep ((int)parameters.Delay.TotalMilliseconds);
+                        worker.ReportProgress (0);
+                    }
                 } catch(Exception e1) {
                     if (e1 is CommunicationObjectAbortedException)
                         e.Cancel    = true;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using System.Security.Cryptography;
 using Alvotor.Utilities.ConfigurationSerializer;
-using Alvotor.Utilities.Debug;
 using Alvotor.Utilities.Extensions;
 
 namespace Alvotor.AppCtrl.ArcsoftTMT.Settings

@@ -20,6 +20,7 @@ using Alvotor.AppCtrl.ArcsoftTMT;
 using Alvotor.AppCtrl.ArcsoftTMT.Settings;
 using Alvotor.AppCtrl.MediaPlayerClassic;
 using Alvotor.Win32.WindowsVersion;
+using Key = System.Windows.Input.Key;
 
 namespace EltaTo.AMS.Landarex.Core
 {

@@ -7,12 +7,9 @@ using System.Windows.Threading;
 
 using EltaTo.AMS.ClientTools;
 using EltaTo.AMS.ClientTools.Resources;
-using EltaTo.AMS.ClientTools.Resources.Graphics;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
-using EltaTo.AMS.ClientTools.Resources.UI;
 using EltaTo.Storage;
 
-using Alvotor.Util;
 
 namespace EltaTo.AMS.Landarex.Core
 {

@@ -960,7 +960,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 
 			_focusFrameShadow = new DropShadowEffect();
 
-			_focusFrame = new Image();
+			_focusFrame = new System.Windows.Controls.Image();
 			_focusFrame.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/Graphics/Backgrounds/VideoCoverArtSelectionBox.png"));
 			_focusFrame.RenderTransform = _focusFrameXform;
 			_focusFrame.Effect = _focusFrameShadow;
@@ -970,7 +970,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 		ScaleTransform _focusArtXform;
 		ScaleTransform _focusFrameXform;
 		DropShadowEffect _focusFrameShadow;
-		Image _focusFrame;
+		System.Windows.Controls.Image _focusFrame;
 		/// <summary>
 		/// The storyboards find their targets by these names in this element's name scope.
 		/// Begin(this) can resolve them only after Loaded has registered them.

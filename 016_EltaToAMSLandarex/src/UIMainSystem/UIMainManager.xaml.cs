@@ -1,12 +1,8 @@
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.Core;
-using EltaTo.AMS.Landarex.Core.Inputs;
-using EltaTo.AMS.Landarex.Core.Local;
 using EltaTo.AMS.Landarex.Core.OpticalDrive;
-using EltaTo.AMS.Landarex.Settings;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
-using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Audio;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video;
 using EltaTo.AMS.Landarex.UIMainSystem.Audio;
 using EltaTo.AMS.Landarex.UIMainSystem.Image;
@@ -16,9 +12,7 @@ using EltaTo.AMS.Landarex.UIMainSystem.Video;
 using EltaTo.AMS.ClientTools;
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
-using EltaTo.Media.Audio;
 using EltaTo.Media.Generic;
-using EltaTo.Media.Image;
 using EltaTo.Media.Video;
 using EltaTo.SNEBS;
 using System;
@@ -556,7 +550,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
 
                     // A disc offered for import in video mode opens the import dialog. The disc is
                     // ejected if no dialog opens or the dialog closes without success.
-                    UIDVDisc disc = this.Core.DialogManager.Open_Video_Disc(actionReqMsg.Data as OpticalDiscInfo) as UIDVDisc;
+                    IUIDialog disc = this.Core.DialogManager.Open_Video_Disc(actionReqMsg.Data as OpticalDiscInfo);
 
                     if (disc == null) {
                         this.Core.ODMonitor.Eject();

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using WSC.Utilities;
 using Alvotor.IRControl.StreamzapRemote;
 using Alvotor.AppCtrl.ArcsoftTMT;
 using Alvotor.Win32.WindowHandles;

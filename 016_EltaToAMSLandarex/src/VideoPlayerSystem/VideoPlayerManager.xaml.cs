@@ -16,7 +16,6 @@ using Alvotor.AppCtrl.DVDFabPlayer;
 using Alvotor.AppCtrl.MediaPlayerClassic;
 using Alvotor.AppCtrl.VirtualCloneDrive;
 using Alvotor.Bluray;
-using Alvotor.Headless.AnyDVD;
 using Alvotor.Utilities.Extensions;
 using Alvotor.Win32;
 using Alvotor.Win32.Mouse;
@@ -951,11 +950,11 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
             // location parts.
             switch (storageLocation.Kind)
             {
-                case LocationKind.AMSFolder:
+                case LocationKind.Drive:
                     path = @"\\" + (ipAddress == null ? null : ipAddress.ToString()) + @"\" + storageLocation.ShareName() + @"\";
                     break;
 
-                case LocationKind.ExternalFolder:
+                case LocationKind.SMB:
                     path = @"\\" + storageLocation.Address + storageLocation.Folder;
                     break;
             }

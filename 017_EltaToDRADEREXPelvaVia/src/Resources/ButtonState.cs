@@ -1,4 +1,4 @@
-namespace EltaTo.DRADEREX.PelvaVia.Resources
+namespace EltaTo.AMS.PelvaVia.Resources
 {
 /// <summary>
 /// 按钮状态.

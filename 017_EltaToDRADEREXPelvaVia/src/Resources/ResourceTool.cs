@@ -1,4 +1,4 @@
-namespace EltaTo.DRADEREX.PelvaVia.Resources
+namespace EltaTo.AMS.PelvaVia.Resources
 {
 using System;
 using System.Text.RegularExpressions;
@@ -21,7 +21,7 @@ public static class ResourceTool
     /// <returns>资源URI.</returns>
     public static Uri GetURI(string path)
     {
-        return new Uri("pack://application:,,,/PelvaVia;Component" + path);
+        return new Uri("pack://application:,,,/EltaTo.AMS.PelvaVia;Component" + path);
     }
 }
 }

@@ -64,9 +64,9 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
             Disengage();
 
             // Create a FilterEngine session
-            WFPNative.FWP_E error = (WFPNative.FWP_E)WFPNative.FwpmEngineOpen0(null, (int)WFPNative.RPC_C_AUTHN_WINNT, IntPtr.Zero, IntPtr.Zero, ref _handle);
+            WFPNative.FWP_E error = (WFPNative.FWP_E)WFPNative.FwpmEngineOpen0(null, (int)WFPNative.RPC_C_AUTHN.WINNT, IntPtr.Zero, IntPtr.Zero, ref _handle);
             // Nothing has been added yet at this point, so no rollback is needed.
-            if (error != WFPNative.FWP_E.OK)
+            if (error != WFPNative.FWP_E.Success)
                 throw new WFPException(error, "Failed to open WFP.");
 
             // Exceptions may occur in the body of the following try block. 
@@ -99,7 +99,7 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
                     error = (WFPNative.FWP_E)WFPNative.FwpmSubLayerAdd0(Handle, ref fwpmSubLayer, IntPtr.Zero);
                     // Recorded only after the engine accepts it, so rollback deletes exactly what
                     // exists.
-                    if (error == WFPNative.FWP_E.OK)
+                    if (error == WFPNative.FWP_E.Success)
                         _internalSublayers.Add(fwpmSubLayer);
                     else
                         throw new WFPException(error, "Failed to add sublayer (" + sublayer.Name + ").");
@@ -194,7 +194,7 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
 
                             IntPtr filterId = IntPtr.Zero;
                             error = (WFPNative.FWP_E)WFPNative.FwpmFilterAdd0(Handle, ref fwpmFilter, IntPtr.Zero, ref filterId);
-                            if (error == WFPNative.FWP_E.OK)
+                            if (error == WFPNative.FWP_E.Success)
                             {
                                 // Stored so Disengage can delete the filter with
                                 // FwpmFilterDeleteById0.
@@ -260,7 +260,7 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
                     // the loop; an entry leaves the list only when its deletion succeeds.
                     var fwpmFilter = filter;
                     WFPNative.FWP_E error = (WFPNative.FWP_E)WFPNative.FwpmFilterDeleteById0(Handle, fwpmFilter.filterId);
-                    if (error == WFPNative.FWP_E.OK)
+                    if (error == WFPNative.FWP_E.Success)
                         _internalFilters.Remove(filter);
                     else
                         throw new WFPException(error, "Failed to remove filtyer (" + filter.displayData.name + ").");
@@ -274,7 +274,7 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
                     Guid subLayerKey = fwpmSublayer.subLayerKey;
                     // The key is passed by reference, so it is copied into a local first.
                     WFPNative.FWP_E error = (WFPNative.FWP_E)WFPNative.FwpmSubLayerDeleteByKey0(Handle, ref subLayerKey);
-                    if (error == WFPNative.FWP_E.OK)
+                    if (error == WFPNative.FWP_E.Success)
                         _internalSublayers.Remove(fwpmSublayer);
                     else
                         throw new WFPException(error, "Failed to remove sublayer (" + fwpmSublayer.displayData.name + ").");
@@ -286,7 +286,7 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
                 WFPNative.FWP_E error = (WFPNative.FWP_E)WFPNative.FwpmEngineClose0(Handle);
                 // The engine is closed even if a deletion above threw. The handle is cleared only
                 // when the close succeeds, so a failed close leaves it set.
-                if (error == WFPNative.FWP_E.OK)
+                if (error == WFPNative.FWP_E.Success)
                     Handle = IntPtr.Zero;
                 else
                     throw new WFPException(error, "Failed to close WFP.");

@@ -12,11 +12,6 @@ using EltaTo.Media.Video;
 using EltaTo.IWS.VideoMetadata.Database.Data.Base;
 using EltaTo.IWS.ClientTools.IWSVideoMetadataServerSvc;
 
-using EltaTo.IWS.VideoMetadata.Database.Data.Media;
-using EltaTo.IWS.VideoMetadata.Database.Data.Program;
-using EltaTo.IWS.VideoMetadata.Database.Data.Series;
-using EltaTo.Media.Video.BundleCommitId.Program;
-using EltaTo.Media.Video.BundleCommitId.Series;
 using EltaTo.Media.Generic;
 using Alvotor.Utilities.MediaIDServices.DVD.Microsoft;
 

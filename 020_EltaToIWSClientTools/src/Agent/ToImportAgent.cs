@@ -194,9 +194,9 @@ namespace EltaTo.IWS.ClientTools.Agent {
                // If several IDs share a kind the last one wins; kinds other than ASIN, GTIN and
                // UPC are ignored, and absent ones are passed as empty strings.
                foreach (var id in p.IDs) {
-                  if (id.Kind == DiscIDKind.AmazonAsin) asin = id.Identifier;
-                  if (id.Kind == DiscIDKind.Gtin) gtin = id.Identifier;
-                  if (id.Kind == DiscIDKind.Upc) upc = id.Identifier;
+                  if (id.Kind == DiscIDKind.ASIN) asin = id.Identifier;
+                  if (id.Kind == DiscIDKind.EAN) gtin = id.Identifier;
+                  if (id.Kind == DiscIDKind.UPC) upc = id.Identifier;
                }
                var toImport = _proxy.ToImport_Find(p.Token, p.Kind, asin, gtin, upc);
 

@@ -1,6 +1,5 @@
 using Alvotor.Logging;
 using Alvotor.Utilities;
-using EltaTo.IWS.Common.Database.Data.Base;
 using EltaTo.IWS.Licensing;
 using EltaTo.SNEBS;
 using EltaTo.SNEBS.DNS;

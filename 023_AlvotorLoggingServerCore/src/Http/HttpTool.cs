@@ -97,7 +97,7 @@ namespace Alvotor.Logging.Server.Core.Http
             sb.Append(PageHeader());
             sb.Append(PageMenu(HttpPageIdentifier.About));
             sb.Append("<hr />");
-            sb.Append(About.Http.Type1());
+            sb.Append(Alvotor.Utilities.About.Http.Type1());
             sb.Append(PageFooter());
             return sb.ToString();
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 using System.Text;
-using Alvotor.Maybe;
 using Alvotor.Sockets.TCP.HTTP;
 using Alvotor.Sockets.TCP.HTTP.Server;
 namespace EltaTo.AMS.MediaServer.Core.Http

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Text;
 using Alvotor.AppCtrl.Control4;
 using Alvotor.Logging;
-using Alvotor.Maybe;
 using Alvotor.Sockets.TCP.HTTP;
 using Alvotor.Sockets.TCP.HTTP.Server;
 using Alvotor.Utilities.Extensions;
@@ -277,7 +276,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
                             break;
 
                         case 2:
-                            List<VMedium> lstMediums = this.VDatabase.ListMediums(page, itemsPerPage, out resultsCount, null, null, null, null, AudienceRating.NotApplicable, null, "Title", true);
+                            List<VMedium> lstMediums = this.VDatabase.ListMediums(page, itemsPerPage, out resultsCount, null, null, null, null, AudienceRating.NotRated, null, "Title", true);
                             if (lstMediums == null || lstMediums.Count <= 0)
                             {
                                 resultsCount = 0; // Terminate loop

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using EltaTo.AMS.ClientTools;
 using EltaTo.AMS.ClientTools.LicenseAgentSvc;
-using EltaTo.AMS.MediaServer.Core.Storage;
 using EltaTo.IWS.ClientTools;
 using EltaTo.IWS.Licensing;
 using EltaTo.IWS.Common.Database.Data;
@@ -17,12 +16,10 @@ using Alvotor.Sockets.TCP.HTTP.Server;
 using Alvotor.Utilities;
 using Alvotor.Utilities.About;
 using Alvotor.Utilities.Extensions;
-using Alvotor.Utilities.ProductInfo;
 using Alvotor.Win32;
 using System.IO;
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
-using Alvotor.Utilities.GenericObjects;
 using System.Linq;
 using System.ServiceModel;
 using System.Timers;
@@ -619,7 +616,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Apply"))
@@ -728,7 +725,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Apply"))
@@ -829,7 +826,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Apply"))
@@ -965,7 +962,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Apply"))
@@ -1055,7 +1052,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Add"))
@@ -1195,7 +1192,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Update"))
@@ -1334,7 +1331,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (request.Arguments.ContainsKey("Apply"))
@@ -1529,7 +1526,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Apply"))
@@ -1590,7 +1587,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (!request.Arguments.ContainsKey("Restart"))
@@ -1673,7 +1670,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (request == null)
                 throw new ArgumentNullException("request");
 
-            if (request.Method != HttpMethod.Post)
+            if (request.Method != HttpMethod.POST)
                 return null;
 
             if (request.Arguments.ContainsKey("btnUpgradePerform"))

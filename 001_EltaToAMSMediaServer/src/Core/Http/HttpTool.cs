@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Text;
-using EltaTo.BaseObjects;
 
 namespace EltaTo.AMS.MediaServer.Core.Http
 {

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Alvotor.Logging;
-using EltaTo.AMS.MediaServer.Video.Manager;
 using EltaTo.Media.Video;
 using EltaTo.SNEBS;
 
@@ -22,7 +21,7 @@ namespace EltaTo.AMS.MediaServer.Core.WCF
 		public List<string> ListVCategories(
 			  int start, int count, out int total
 			, string[] searchTerms
-			, AudienceRating userAudienceRatingFilter = AudienceRating.Unknown
+			, AudienceRating userAudienceRatingFilter = AudienceRating.NotRated
 			, bool? visible = true
 			, bool sortAscending = true
 			)
@@ -52,7 +51,7 @@ namespace EltaTo.AMS.MediaServer.Core.WCF
 		public List<string> ListVGenres(
 			  int start, int count, out int total
 			, string[] searchTerms
-			, AudienceRating userAudienceRatingFilter = AudienceRating.Unknown
+			, AudienceRating userAudienceRatingFilter = AudienceRating.NotRated
 			, bool? visible = true
 			, bool sortAscending = true
 			)
@@ -82,8 +81,8 @@ namespace EltaTo.AMS.MediaServer.Core.WCF
 		public List<string> ListVParticipants(
 			  int start, int count, out int total
 			, string[] searchTerms
-			, ParticipantKind kind = ParticipantKind.Unknown
-			, AudienceRating userAudienceRatingFilter = AudienceRating.Unknown
+			, ParticipantKind kind = ParticipantKind.Any
+			, AudienceRating userAudienceRatingFilter = AudienceRating.NotRated
 			, bool? visible = true
 			, bool sortAscending = true
 			)
@@ -102,7 +101,7 @@ namespace EltaTo.AMS.MediaServer.Core.WCF
 				.ListParticipants(start, count, out total, searchTerms, kind, userAudienceRatingFilter, visible, sortAscending);
 		}
 
-		public int TotalVParticipants(ParticipantKind kind = ParticipantKind.Unknown)
+		public int TotalVParticipants(ParticipantKind kind = ParticipantKind.Any)
 		{
 			return ServerCore
 				.GetInstance()

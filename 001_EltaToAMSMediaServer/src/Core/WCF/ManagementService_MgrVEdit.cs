@@ -9,8 +9,6 @@ using System.IO;
 using System.Threading;
 using Alvotor.Logging;
 using EltaTo.AMS.MediaServer.Storage;
-using EltaTo.AMS.MediaServer.Video.Manager;
-using EltaTo.AMS.MediaServer.Video.Metadata.Import;
 using EltaTo.Media.Video;
 using EltaTo.Media.Video.Bookmarks;
 using EltaTo.IWS.ClientTools;

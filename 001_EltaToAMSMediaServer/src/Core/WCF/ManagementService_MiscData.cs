@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Alvotor.Logging;
-using EltaTo.AMS.MediaServer.Video.Manager;
 using EltaTo.Media.Video;
 using EltaTo.Media.Video.Bookmarks;
 using EltaTo.Storage;

@@ -581,7 +581,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
         }
 
 
-        public List<string> ListCategories(int start, int count, out int total, string[] searchTerms, AudienceRating userAudienceRatingFilter = AudienceRating.None, bool? visible = true, bool sortAscending = true)
+        public List<string> ListCategories(int start, int count, out int total, string[] searchTerms, AudienceRating userAudienceRatingFilter = AudienceRating.NotRated, bool? visible = true, bool sortAscending = true)
         {
             List<string> result;
             lock (_locker)
@@ -603,7 +603,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
         }
 
 
-        public List<string> ListGenres(int start, int count, out int total, string[] searchTerms, AudienceRating userAudienceRatingFilter = AudienceRating.None, bool? visible = true, bool sortAscending = true)
+        public List<string> ListGenres(int start, int count, out int total, string[] searchTerms, AudienceRating userAudienceRatingFilter = AudienceRating.NotRated, bool? visible = true, bool sortAscending = true)
         {
             List<string> result;
             lock (_locker)
@@ -625,7 +625,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
         }
 
 
-        public List<string> ListParticipants(int start, int count, out int total, string[] searchTerms, ParticipantKind kind = ParticipantKind.None, AudienceRating userAudienceRatingFilter = AudienceRating.None, bool? visible = true, bool sortAscending = true)
+        public List<string> ListParticipants(int start, int count, out int total, string[] searchTerms, ParticipantKind kind = ParticipantKind.Any, AudienceRating userAudienceRatingFilter = AudienceRating.NotRated, bool? visible = true, bool sortAscending = true)
         {
             List<string> result;
             lock (_locker)
@@ -636,7 +636,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
         }
 
 
-        public int CountParticipants(ParticipantKind kind = ParticipantKind.None)
+        public int CountParticipants(ParticipantKind kind = ParticipantKind.Any)
         {
             int result;
             lock (_locker)
@@ -1050,22 +1050,22 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     this.UpdateMetadataFile(medium);
                 }
             }
-            this.NotifyOnCategoryChange(oldName, MediaAction.Deleted);
+            this.NotifyOnCategoryChange(oldName, MediaAction.Removed);
             if (!delete)
             {
                 this.NotifyOnCategoryChange(newName, MediaAction.Added);
             }
             foreach (var guid in seriesGuids)
             {
-                this.NotifyOnSeriesChange(guid, MediaAction.Changed);
+                this.NotifyOnSeriesChange(guid, MediaAction.Edited);
             }
             foreach (var guid in programGuids)
             {
-                this.NotifyOnProgramChange(guid, MediaAction.Changed);
+                this.NotifyOnProgramChange(guid, MediaAction.Edited);
             }
             foreach (var guid in mediumGuids)
             {
-                this.NotifyOnMediumChange(guid, MediaAction.Changed);
+                this.NotifyOnMediumChange(guid, MediaAction.Edited);
             }
         }
 
@@ -1145,22 +1145,22 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     this.UpdateMetadataFile(medium);
                 }
             }
-            this.NotifyOnGenreChange(oldName, MediaAction.Deleted);
+            this.NotifyOnGenreChange(oldName, MediaAction.Removed);
             if (!delete)
             {
                 this.NotifyOnGenreChange(newName, MediaAction.Added);
             }
             foreach (var guid in seriesGuids)
             {
-                this.NotifyOnSeriesChange(guid, MediaAction.Changed);
+                this.NotifyOnSeriesChange(guid, MediaAction.Edited);
             }
             foreach (var guid in programGuids)
             {
-                this.NotifyOnProgramChange(guid, MediaAction.Changed);
+                this.NotifyOnProgramChange(guid, MediaAction.Edited);
             }
             foreach (var guid in mediumGuids)
             {
-                this.NotifyOnMediumChange(guid, MediaAction.Changed);
+                this.NotifyOnMediumChange(guid, MediaAction.Edited);
             }
         }
 
@@ -1239,22 +1239,22 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     this.UpdateMetadataFile(medium);
                 }
             }
-            this.NotifyOnParticipantChange(oldName, MediaAction.Deleted);
+            this.NotifyOnParticipantChange(oldName, MediaAction.Removed);
             if (!delete)
             {
                 this.NotifyOnParticipantChange(newName, MediaAction.Added);
             }
             foreach (var guid in seriesGuids)
             {
-                this.NotifyOnSeriesChange(guid, MediaAction.Changed);
+                this.NotifyOnSeriesChange(guid, MediaAction.Edited);
             }
             foreach (var guid in programGuids)
             {
-                this.NotifyOnProgramChange(guid, MediaAction.Changed);
+                this.NotifyOnProgramChange(guid, MediaAction.Edited);
             }
             foreach (var guid in mediumGuids)
             {
-                this.NotifyOnMediumChange(guid, MediaAction.Changed);
+                this.NotifyOnMediumChange(guid, MediaAction.Edited);
             }
         }
 
@@ -1413,7 +1413,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyGuid != Guid.Empty)
             {
-                this.NotifyOnSeriesChange(notifyGuid, MediaAction.Changed);
+                this.NotifyOnSeriesChange(notifyGuid, MediaAction.Edited);
             }
         }
 
@@ -1463,7 +1463,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyGuid != Guid.Empty)
             {
-                this.NotifyOnSeriesChange(notifyGuid, MediaAction.Deleted);
+                this.NotifyOnSeriesChange(notifyGuid, MediaAction.Removed);
             }
         }
 
@@ -1612,7 +1612,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                 // point.
                 @new.Location = vmedium.Location;
                 @new.MimeType = vmedium.MimeType;
-                @new.Is4K = (vmedium.Kind == MediumKind.Blu_4K);
+                @new.Is4K = (vmedium.Kind == MediumKind.BD4K);
                 if (!_series.TryGetValue(seriesGuid, out vseries))
                 {
                     throw new System.ArgumentException("Series is required");
@@ -1643,11 +1643,11 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notify)
             {
-                this.NotifyOnSeriesChange(vseries.Guid, MediaAction.Changed);
+                this.NotifyOnSeriesChange(vseries.Guid, MediaAction.Edited);
             }
             if (notify)
             {
-                this.NotifyOnMediumChange(vmedium.Guid, MediaAction.Changed);
+                this.NotifyOnMediumChange(vmedium.Guid, MediaAction.Edited);
             }
 
             return notifyGuid;
@@ -1973,19 +1973,19 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyGuid != Guid.Empty)
             {
-                this.NotifyOnProgramChange(notifyGuid, MediaAction.Changed);
+                this.NotifyOnProgramChange(notifyGuid, MediaAction.Edited);
             }
             if (sourceSeriesGuid != Guid.Empty)
             {
-                this.NotifyOnSeriesChange(sourceSeriesGuid, MediaAction.Changed);
+                this.NotifyOnSeriesChange(sourceSeriesGuid, MediaAction.Edited);
             }
             if (destinationSeriesGuid != Guid.Empty)
             {
-                this.NotifyOnSeriesChange(destinationSeriesGuid, MediaAction.Changed);
+                this.NotifyOnSeriesChange(destinationSeriesGuid, MediaAction.Edited);
             }
             if (notifyMediumGuid != Guid.Empty)
             {
-                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Changed);
+                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Edited);
             }
             // Both snapshots are set only when the program was found. For an unknown GUID nothing
             // changed and no name events are raised.
@@ -1999,7 +1999,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             foreach (string current7 in originalCategories.Except(editCategories))
             {
-                this.NotifyOnCategoryChange(current7, MediaAction.Deleted);
+                this.NotifyOnCategoryChange(current7, MediaAction.Removed);
             }
             foreach (string current8 in editGenres.Except(originalGenres))
             {
@@ -2007,7 +2007,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             foreach (string current9 in originalGenres.Except(editGenres))
             {
-                this.NotifyOnGenreChange(current9, MediaAction.Deleted);
+                this.NotifyOnGenreChange(current9, MediaAction.Removed);
             }
             foreach (string current10 in editParticipants.Except(originalParticipants))
             {
@@ -2015,7 +2015,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             foreach (string current11 in originalParticipants.Except(editParticipants))
             {
-                this.NotifyOnParticipantChange(current11, MediaAction.Deleted);
+                this.NotifyOnParticipantChange(current11, MediaAction.Removed);
             }
         }
 
@@ -2125,23 +2125,23 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyProgramGuid != Guid.Empty)
             {
-                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Deleted);
+                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Removed);
             }
             foreach (Guid current in notifySeriesEditGuids)
             {
-                this.NotifyOnSeriesChange(current, MediaAction.Changed);
+                this.NotifyOnSeriesChange(current, MediaAction.Edited);
             }
             foreach (Guid current2 in notifySeriesDeleteGuids)
             {
-                this.NotifyOnSeriesChange(current2, MediaAction.Deleted);
+                this.NotifyOnSeriesChange(current2, MediaAction.Removed);
             }
             foreach (Guid current3 in notifyMediumEditGuids)
             {
-                this.NotifyOnMediumChange(current3, MediaAction.Changed);
+                this.NotifyOnMediumChange(current3, MediaAction.Edited);
             }
             foreach (Guid current4 in notifyMediumDeleteGuids)
             {
-                this.NotifyOnMediumChange(current4, MediaAction.Deleted);
+                this.NotifyOnMediumChange(current4, MediaAction.Removed);
             }
         }
 
@@ -2231,11 +2231,11 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyProgramGuid != Guid.Empty)
             {
-                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Changed);
+                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Edited);
             }
             if (notifyMediumGuid != Guid.Empty)
             {
-                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Changed);
+                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Edited);
             }
         }
 
@@ -2278,11 +2278,11 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyProgramGuid != Guid.Empty)
             {
-                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Changed);
+                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Edited);
             }
             if (notifyMediumGuid != Guid.Empty)
             {
-                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Changed);
+                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Edited);
             }
         }
 
@@ -2317,11 +2317,11 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyProgramGuid != Guid.Empty)
             {
-                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Changed);
+                this.NotifyOnProgramChange(notifyProgramGuid, MediaAction.Edited);
             }
             if (notifyMediumGuid != Guid.Empty)
             {
-                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Changed);
+                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Edited);
             }
         }
 
@@ -2345,7 +2345,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             // program is BluRay
             if (MIMETypes.IsBluray(program.MimeType))
             {
-                program.CategoryAdd(MagicCategoryHelper.ToString(MagicCategory.BLU), 0);
+                program.CategoryAdd(MagicCategoryHelper.ToString(MagicCategory.Bluray), 0);
             }
 
             // program is 3D
@@ -2355,17 +2355,17 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             else
             {
-                program.CategoryRemove(MagicCategoryHelper.ToString(MagicCategory.TD));
+                program.CategoryRemove(MagicCategoryHelper.ToString(MagicCategory.ThreeD));
             }
 
             // program is 4K
             if (program.Is4K)
             {
-                program.CategoryAdd(MagicCategoryHelper.ToString(MagicCategory._4K), 0);
+                program.CategoryAdd(MagicCategoryHelper.ToString(MagicCategory.Bluray4K), 0);
             }
             else
             {
-                program.CategoryRemove(MagicCategoryHelper.ToString(MagicCategory._4K));
+                program.CategoryRemove(MagicCategoryHelper.ToString(MagicCategory.Bluray4K));
             }
         }
 
@@ -2450,7 +2450,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                 }
                 foreach (string current2 in originalCategories.Except(editCategories))
                 {
-                    this.NotifyOnCategoryChange(current2, MediaAction.Deleted);
+                    this.NotifyOnCategoryChange(current2, MediaAction.Removed);
                 }
                 foreach (string current3 in editGenres.Except(originalGenres))
                 {
@@ -2458,7 +2458,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                 }
                 foreach (string current4 in originalGenres.Except(editGenres))
                 {
-                    this.NotifyOnGenreChange(current4, MediaAction.Deleted);
+                    this.NotifyOnGenreChange(current4, MediaAction.Removed);
                 }
                 foreach (string current5 in editParticipants.Except(originalParticipants))
                 {
@@ -2466,7 +2466,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                 }
                 foreach (string current6 in originalParticipants.Except(editParticipants))
                 {
-                    this.NotifyOnParticipantChange(current6, MediaAction.Deleted);
+                    this.NotifyOnParticipantChange(current6, MediaAction.Removed);
                 }
                 // A disc whose GUID was already present raises no Added event even though its file
                 // was reread.
@@ -2604,7 +2604,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyGuid != Guid.Empty)
             {
-                this.NotifyOnMediumChange(notifyGuid, MediaAction.Changed);
+                this.NotifyOnMediumChange(notifyGuid, MediaAction.Edited);
             }
         }
 
@@ -2695,15 +2695,15 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             }
             if (notifyMediumGuid != Guid.Empty)
             {
-                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Deleted);
+                this.NotifyOnMediumChange(notifyMediumGuid, MediaAction.Removed);
             }
             foreach (Guid current3 in notifyProgramGuids)
             {
-                this.NotifyOnProgramChange(current3, MediaAction.Deleted);
+                this.NotifyOnProgramChange(current3, MediaAction.Removed);
             }
             foreach (Guid current4 in notifySeriesGuids)
             {
-                this.NotifyOnSeriesChange(current4, MediaAction.Deleted);
+                this.NotifyOnSeriesChange(current4, MediaAction.Removed);
             }
         }
 
@@ -3343,7 +3343,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                 vprogram.MimeType = vmedium.MimeType;
                 // Is4K has to be set before ApplyMagicCategories runs, because that method adds or
                 // removes the 4K category based on it.
-                vprogram.Is4K = (vmedium.Kind == MediumKind.Blu_4K);
+                vprogram.Is4K = (vmedium.Kind == MediumKind.BD4K);
                 XmlElement childElement4 = xmlElement2.GetChildElement("bookmarks");
                 VSeries vseries;
                 if (childElement4 != null)

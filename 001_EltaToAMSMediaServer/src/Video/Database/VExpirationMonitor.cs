@@ -210,7 +210,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
 				{
 					///////////   Expiration   ///////////
 					Log("Checking for expired video programs...");
-					List<VProgram> expired = _database.ListExpiringPrograms();
+					List<VProgram> expired = _database.ListExpiringPrograms(null);
 					if (expired != null && expired.Count > 0)
 					{
 						foreach (VProgram p in expired)

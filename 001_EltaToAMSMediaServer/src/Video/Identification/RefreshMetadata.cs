@@ -12,14 +12,13 @@ using EltaTo.IWS.ClientTools.IWSVideoMetadataServerSvc;
 
 using EltaTo.IWS.Common.Database.Data;
 
-using EltaTo.AMS.MediaServer.Database;
 using EltaTo.AMS.MediaServer.Storage;
+using CoverArtCache = EltaTo.AMS.MediaServer.Storage.CoverArtCache;
 using EltaTo.AMS.MediaServer.Video.Database;
 
 using EltaTo.IWS.VideoMetadata.Database.Data;
 using EltaTo.IWS.VideoMetadata.Database.Data.Base;
 using EltaTo.Media.Video;
-using EltaTo.Media.Video.Metadata;
 using EltaTo.Media.Generic;
 
 namespace EltaTo.AMS.MediaServer.Video.Identification

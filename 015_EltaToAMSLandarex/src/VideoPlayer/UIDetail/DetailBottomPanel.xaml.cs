@@ -26,7 +26,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDetail
             Video_OnAudioChanged(null, 0, 0, null);
             Video_OnAngleChanged(null, 0, 0);
             Video_OnSubpicChanged(null, 0, 0, null, false);
-            Video_OnClosedCapChanged(null, Alvotor.VideoEngine.Engine.Support.ClosedCaption.Off);
+            Video_OnClosedCapChanged(null, Alvotor.VideoEngine.Engine.Support.ClosedCaption.NotSet);
 
             #endregion
         }
@@ -327,17 +327,17 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDetail
             // Values other than these three leave the previous text in place.
             switch (closedcap)
             {
-                case Alvotor.VideoEngine.Engine.Support.ClosedCaption.Off:
+                case Alvotor.VideoEngine.Engine.Support.ClosedCaption.NotSet:
                     {
                         txtbClosedCapValue.Text = "Off";
                         break;
                     }
-                case Alvotor.VideoEngine.Engine.Support.ClosedCaption.CC1:
+                case Alvotor.VideoEngine.Engine.Support.ClosedCaption.Caption1:
                     {
                         txtbClosedCapValue.Text = "CC1";
                         break;
                     }
-                case Alvotor.VideoEngine.Engine.Support.ClosedCaption.CC2:
+                case Alvotor.VideoEngine.Engine.Support.ClosedCaption.Caption2:
                     {
                         txtbClosedCapValue.Text = "CC2";
                         break;

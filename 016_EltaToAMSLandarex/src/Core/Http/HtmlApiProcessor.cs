@@ -5,7 +5,6 @@ namespace EltaTo.AMS.Landarex.Core.Http {
 
     using EltaTo.AMS.Landarex.Control;
 
-    using Alvotor.BooleanParser;
     using Alvotor.Sockets.TCP.HTTP.Server;
     using Alvotor.Utilities.Extensions;
     using Alvotor.WPF;
@@ -98,83 +97,83 @@ namespace EltaTo.AMS.Landarex.Core.Http {
 
                 ActionRequestMessage arm = null;
                 if (path.Equals(BASEPATH_CONTROL + "/mode/set/audio", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ModeSetAudio, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Mode_Audio, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/mode/set/image", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ModeSetImage, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Mode_Image, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/mode/set/video", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ModeSetVideo, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Mode_Video, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/mode/set/plexmc", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ModeSetPlexMC, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Mode_PlexMC, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/mode/set/next", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ModeSetNext, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Mode_Next, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/mode/set/setup", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ModeSetSetup, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Mode_Setup, PlayerActionSource.HTTP);
 
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/menu", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetMenu, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Menu, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/up", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetUp, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Up, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/down", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetDown, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Down, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/left", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetLeft, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Left, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/right", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetRight, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Right, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/enter", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetEnter, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Enter, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/cancel", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetCancel, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cancel, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/pageup", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetPageUp, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_Page_Up, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/pagedown", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetPageDown, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_Page_Down, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/home", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetHome, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_Home, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/cursor/set/end", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.CursorSetEnd, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Cursor_End, PlayerActionSource.HTTP);
 
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/play", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetPlay, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_Play, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/pause", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetPause, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_Pause, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/stop", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetStop, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_Stop, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/record", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetRecord, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_Record, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/previous", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetPrevious, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_Prev, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/next", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetNext, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_Next, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/rewind", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetRewind, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_Rewind, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/transport/set/fastforward", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.TransportSetFastForward, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Transport_FastForward, PlayerActionSource.HTTP);
 
                 if (path.Equals(BASEPATH_CONTROL + "/audio/set/next", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.AudioSetNext, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Stream_Audio_Next, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/subpicture/set/next", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.SubpictureSetNext, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Stream_Subpic_Next, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/subpicture/toggle_onoff", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.SubpictureToggleOnOff, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Stream_Subpic_ToggleOnOff, PlayerActionSource.HTTP);
 
                 if (path.Equals(BASEPATH_CONTROL + "/action/detail/toggle", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ActionDetailToggle, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Detail_Show, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/action/filter/toggle", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ActionFilterToggle, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Filter_Show, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/action/sort/toggle", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ActionSortToggle, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Sort_Show, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/action/letterjump/toggle", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ActionLetterJumpToggle, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.LetterJump_Show, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/action/disc/toggle", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ActionDiscToggle, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Disc_Show, PlayerActionSource.HTTP);
 
                 if (path.Equals(BASEPATH_CONTROL + "/action/shutdown", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ActionShutdown, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Power_Off, PlayerActionSource.HTTP);
                 if (path.Equals(BASEPATH_CONTROL + "/action/reboot", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ActionReboot, PlayerActionSource.HttpApi);
+                    arm = new ActionRequestMessage(PlayerAction.Power_Restart, PlayerActionSource.HTTP);
 
                 if (path.StartsWith(BASEPATH_CONTROL + "/config/set/audio/", StringComparison.OrdinalIgnoreCase))
-                    arm = new ActionRequestMessage(PlayerAction.ConfigSetAudio, PlayerActionSource.HttpApi) { Data = path.Substring((BASEPATH_CONTROL + "/config/set/audio/").Length) };
+                    arm = new ActionRequestMessage(PlayerAction.Reconfigure_Audio, PlayerActionSource.HTTP) { Data = path.Substring((BASEPATH_CONTROL + "/config/set/audio/").Length) };
 
                 if (path.StartsWith(BASEPATH_CONTROL + "/config/get/", StringComparison.OrdinalIgnoreCase)) {
                     Configuration config = null;
@@ -191,58 +190,58 @@ namespace EltaTo.AMS.Landarex.Core.Http {
 
                 if (path.StartsWith(BASEPATH_CONTROL + "/keypress/", StringComparison.OrdinalIgnoreCase)) {
                     bool modifierOnly = false;
-                    arm = new ActionRequestMessage(Alvotor.WPF.KeyUtilities.StringToKey(path.SafeSubstring((BASEPATH_CONTROL + "/keypress/").Length), out modifierOnly, Key.Escape), modifierOnly, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(Alvotor.WPF.KeyUtilities.StringToKey(path.SafeSubstring((BASEPATH_CONTROL + "/keypress/").Length), out modifierOnly, Key.Escape), modifierOnly, PlayerActionSource.HTTP);
                 }
 
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/select/series/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/select/series/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoSelect, guid, PlayerActionGuidAction.Select, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Series, guid, PlayerActionGuidAction.Select, PlayerActionSource.HTTP);
                 }
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/open/series/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/open/series/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoSelect, guid, PlayerActionGuidAction.Open, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Series, guid, PlayerActionGuidAction.Open, PlayerActionSource.HTTP);
                 }
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/select/program/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/select/program/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoProgramSelect, guid, PlayerActionGuidAction.Select, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Program, guid, PlayerActionGuidAction.Select, PlayerActionSource.HTTP);
                 }
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/open/program/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/open/program/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoProgramSelect, guid, PlayerActionGuidAction.Open, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Program, guid, PlayerActionGuidAction.Open, PlayerActionSource.HTTP);
                 }
 
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/play/disc/program/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/play/disc/program/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoProgramSelect, guid, PlayerActionGuidAction.DiscPlay, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Program, guid, PlayerActionGuidAction.Play1, PlayerActionSource.HTTP);
                 }
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/play/movie/program/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/play/movie/program/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoProgramSelect, guid, PlayerActionGuidAction.FilePlay, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Program, guid, PlayerActionGuidAction.Play2, PlayerActionSource.HTTP);
                 }
 
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/play/disc/medium/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/play/disc/medium/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoMediumSelect, guid, PlayerActionGuidAction.DiscPlay, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Medium, guid, PlayerActionGuidAction.Play1, PlayerActionSource.HTTP);
                 }
                 if (path.StartsWith(BASEPATH_CONTROL + "/video/play/movie/medium/", StringComparison.OrdinalIgnoreCase)) {
                     Guid guid = Guid.Empty;
                     try { guid = new Guid(path.SafeSubstring(BASEPATH_CONTROL.Length + "/video/play/movie/medium/".Length)); }
                     catch {}
-                    arm = new ActionRequestMessage(PlayerAction.VideoMediumSelect, guid, PlayerActionGuidAction.FilePlay, PlayerActionSource.Unknown);
+                    arm = new ActionRequestMessage(PlayerAction.Video_Medium, guid, PlayerActionGuidAction.Play2, PlayerActionSource.HTTP);
                 }
                 
                 resultData.Append(HttpTool.PageFooter());

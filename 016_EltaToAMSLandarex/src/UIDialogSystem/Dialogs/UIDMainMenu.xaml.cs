@@ -6,7 +6,6 @@ using Alvotor.Logging;
 using Alvotor.Win32.OpticalDrive;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.Core;
-using EltaTo.AMS.Landarex.MediaModes.Video.TestPattern;
 using EltaTo.AMS.PelvaVia;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
@@ -135,7 +134,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
             double zoomFactor = 1.20;
 
             _btnRating.Name = "btnRating";
-            _btnRating.Mode = UIDEButton.ButtonMode.ClickOnly;
+            _btnRating.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnRating,
                             1, 3,
                             "Rating",
@@ -196,10 +195,10 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                                       };
             // With no parental rating configured, there is nothing to lift, so the button cannot
             // take focus.
-            _btnRating.FocusHelper.Enabled = (Manager.Core.Config.ParentalRating != ParentalRating.None);
+            _btnRating.FocusHelper.Enabled = (Manager.Core.Config.ParentalRating != AudienceRating.NotRated);
 
             _btnVideo.Name = "btnVideo";
-            _btnVideo.Mode = UIDEButton.ButtonMode.ClickOnly;
+            _btnVideo.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnVideo,
                             3, 3,
                             "TV & Movies",
@@ -207,7 +206,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_VIDEO_DISABLED));
             ConfigurePeers(_btnVideo, null, _btnFilter, _btnAudio, _btnRating, _btnRating, _btnAudio);
             ConfigureFocus(_btnVideo, zoomFactor, "Display TV & Movies...");
-            _btnVideo.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.ModeVideo, PlayerActionSource.UI));
+            _btnVideo.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Video, PlayerActionSource.UI));
             _btnVideo.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasMode_Video;
             // The button for the mode already active is disabled, so the menu never offers to
             // switch into the current mode. This overrides the license check above.
@@ -215,7 +214,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                 _btnVideo.FocusHelper.Enabled = false;
 
             _btnAudio.Name = "btnAudio";
-            _btnAudio.Mode = UIDEButton.ButtonMode.ClickOnly;
+            _btnAudio.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnAudio,
                             5, 3,
                             "Music",
@@ -223,13 +222,13 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_AUDIO_DISABLED));
             ConfigurePeers(_btnAudio, null, _btnSort, _btnImage, _btnVideo, _btnVideo, _btnImage);
             ConfigureFocus(_btnAudio, zoomFactor, "Display Music...");
-            _btnAudio.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.ModeAudio, PlayerActionSource.UI));
+            _btnAudio.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Audio, PlayerActionSource.UI));
             _btnAudio.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasMode_Audio;
             if (Manager.Core.MainManager.Mode == PlayerModes.Audio)
                 _btnAudio.FocusHelper.Enabled = false;
 
             _btnImage.Name = "btnImage";
-            _btnImage.Mode = UIDEButton.ButtonMode.ClickOnly;
+            _btnImage.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnImage,
                             7, 3,
                             "Photos",
@@ -237,13 +236,13 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_IMAGE_DISABLED));
             ConfigurePeers(_btnImage, null, _btnDetail, _btnPlexMC, _btnAudio, _btnAudio, _btnPlexMC);
             ConfigureFocus(_btnImage, zoomFactor, "Display Photos...");
-            _btnImage.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.ModeImage, PlayerActionSource.UI));
+            _btnImage.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Image, PlayerActionSource.UI));
             _btnImage.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasMode_Image;
             if (Manager.Core.MainManager.Mode == PlayerModes.Image)
                 _btnImage.FocusHelper.Enabled = false;
 
             _btnPlexMC.Name = "btnPlexMC";
-            _btnPlexMC.Mode = UIDEButton.ButtonMode.ClickOnly;
+            _btnPlexMC.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnPlexMC,
                             9, 3,
                             "PlexMC",
@@ -251,11 +250,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_PLEXMC_DISABLED));
             ConfigurePeers(_btnPlexMC, null, _btnDisc, _btnSetup, _btnImage, _btnImage, _btnSetup);
             ConfigureFocus(_btnPlexMC, zoomFactor, "Switch into PlexMC...");
-            _btnPlexMC.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.ModePlex, PlayerActionSource.UI));
+            _btnPlexMC.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_PlexMC, PlayerActionSource.UI));
             _btnPlexMC.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasComponent_PlexMC;
 
             _btnSetup.Name = "btnSetup";
-            _btnSetup.Mode = UIDEButton.ButtonMode.ClickOnly;
+            _btnSetup.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnSetup,
                             11, 3,
                             "Setup",
@@ -263,13 +262,13 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_SETUP_DISABLED));
             ConfigurePeers(_btnSetup, null, _btnPower, _btnJump, _btnPlexMC, _btnPlexMC, _btnJump);
             ConfigureFocus(_btnSetup, zoomFactor, "Enter Setup...");
-            _btnSetup.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Setup, PlayerActionSource.UI));
+            _btnSetup.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Setup, PlayerActionSource.UI));
             // Setup is unavailable while an optical disc video import is in progress, that is,
             // while ODVideoImport is set.
             _btnSetup.FocusHelper.Enabled = !(Manager.Core.ODVideoImport != null);
 
             _btnJump.Name = "btnJump";
-            _btnJump.Mode = UIDEButton.ButtonMode.MouseOnly;
+            _btnJump.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnJump,
                             1, 5,
                             "Jump",
@@ -277,10 +276,10 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_256_SORT_DISABLED));
             ConfigurePeers(_btnJump, _btnRating, null, _btnFilter, _btnSetup, _btnSetup, _btnFilter);
             ConfigureFocus(_btnJump, zoomFactor, "Jump to TV & Movies by letter");
-            _btnJump.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Jump, PlayerActionSource.UI));
+            _btnJump.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.LetterJump_Show, PlayerActionSource.UI));
 
             _btnFilter.Name = "btnFilter";
-            _btnFilter.Mode = UIDEButton.ButtonMode.MouseOnly;
+            _btnFilter.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnFilter,
                             3, 5,
                             "Filter",
@@ -291,11 +290,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
             // description disables the matching button, so the current view decides which of these
             // actions it offers.
             ConfigureFocus(_btnFilter, zoomFactor, descriptionFilter);
-            _btnFilter.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Filter, PlayerActionSource.UI));
+            _btnFilter.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Filter_Show, PlayerActionSource.UI));
             _btnFilter.FocusHelper.Enabled = !String.IsNullOrEmpty(descriptionFilter);
 
             _btnSort.Name = "btnSort";
-            _btnSort.Mode = UIDEButton.ButtonMode.MouseOnly;
+            _btnSort.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnSort,
                             5, 5,
                             "Sort",
@@ -303,11 +302,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_256_SORT_DISABLED));
             ConfigurePeers(_btnSort, _btnAudio, null, _btnDetail, _btnFilter, _btnFilter, _btnDetail);
             ConfigureFocus(_btnSort, zoomFactor, descriptionSort);
-            _btnSort.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Sort, PlayerActionSource.UI));
+            _btnSort.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Sort_Show, PlayerActionSource.UI));
             _btnSort.FocusHelper.Enabled = !String.IsNullOrEmpty(descriptionSort);
 
             _btnDetail.Name = "btnDetail";
-            _btnDetail.Mode = UIDEButton.ButtonMode.MouseOnly;
+            _btnDetail.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnDetail,
                             7, 5,
                             "Detail",
@@ -315,11 +314,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_256_DEMO_DISABLED));
             ConfigurePeers(_btnDetail, _btnImage, null, _btnDisc, _btnSort, _btnSort, _btnDisc);
             ConfigureFocus(_btnDetail, zoomFactor, descriptionDetail);
-            _btnDetail.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Detail, PlayerActionSource.UI));
+            _btnDetail.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Detail_Show, PlayerActionSource.UI));
             _btnDetail.FocusHelper.Enabled = !String.IsNullOrEmpty(descriptionDetail);
 
             _btnDisc.Name = "btnDisc";
-            _btnDisc.Mode = UIDEButton.ButtonMode.MouseOnly;
+            _btnDisc.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnDisc,
                             9, 5,
                             "Disc",
@@ -327,13 +326,13 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_DISC_SILVER));
             ConfigurePeers(_btnDisc, _btnPlexMC, null, _btnPower, _btnDetail, _btnDetail, _btnPower);
             ConfigureFocus(_btnDisc, zoomFactor, "Look at the disc in the drive...");
-            _btnDisc.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Disc, PlayerActionSource.UI));
+            _btnDisc.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Disc_Show, PlayerActionSource.UI));
             // Disc is enabled only when at least one real optical drive is detected when the menu
             // is built; a drive attached later is not picked up.
             _btnDisc.FocusHelper.Enabled = OpticalDriveTool.GetRealOpticalDrives().Count > 0;
 
             _btnPower.Name = "btnPower";
-            _btnPower.Mode = UIDEButton.ButtonMode.MouseOnly;
+            _btnPower.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnPower,
                             11, 5,
                             "Power",
@@ -368,30 +367,30 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                 FocusMgr.Set(_btnJump);
             #endregion
 
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Normal);
-            Manager.Core.SkinManager.ApplyButton(_btnRating, "UnlockParentalRating", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnVideo, "Mode_Video", UISkinStyle.Main);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
+            Manager.Core.SkinManager.ApplyButton(_btnRating, "UnlockParentalRating", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnVideo, "Mode_Video", UISkinStyle.DialogButton);
             // Unlicensed modes get the "Blank" skin, so no button artwork is shown for features
             // the license does not include.
             if (PlayerCore.GetInstance().License.Feature_HasMode_Audio == true)
-                Manager.Core.SkinManager.ApplyButton(_btnAudio, "Mode_Audio", UISkinStyle.Main);
+                Manager.Core.SkinManager.ApplyButton(_btnAudio, "Mode_Audio", UISkinStyle.DialogButton);
             else
-                Manager.Core.SkinManager.ApplyButton(_btnAudio, "Blank", UISkinStyle.Main);
+                Manager.Core.SkinManager.ApplyButton(_btnAudio, "Blank", UISkinStyle.DialogButton);
             if (PlayerCore.GetInstance().License.Feature_HasMode_Image == true)
-                Manager.Core.SkinManager.ApplyButton(_btnImage, "Mode_Image", UISkinStyle.Main);
+                Manager.Core.SkinManager.ApplyButton(_btnImage, "Mode_Image", UISkinStyle.DialogButton);
             else
-                Manager.Core.SkinManager.ApplyButton(_btnImage, "Blank", UISkinStyle.Main);
+                Manager.Core.SkinManager.ApplyButton(_btnImage, "Blank", UISkinStyle.DialogButton);
             if (PlayerCore.GetInstance().License.Feature_HasComponent_PlexMC == true)
-                Manager.Core.SkinManager.ApplyButton(_btnPlexMC, "Mode_Plex", UISkinStyle.Main);
+                Manager.Core.SkinManager.ApplyButton(_btnPlexMC, "Mode_Plex", UISkinStyle.DialogButton);
             else
-                Manager.Core.SkinManager.ApplyButton(_btnPlexMC, "Blank", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnSetup, "Mode_Setup", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnJump, "Jump_Alpha", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnFilter, "Filter", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnSort, "Sort", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnDetail, "Detail", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnDisc, "Disc", UISkinStyle.Main);
-            Manager.Core.SkinManager.ApplyButton(_btnPower, "Power", UISkinStyle.Main);
+                Manager.Core.SkinManager.ApplyButton(_btnPlexMC, "Blank", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnSetup, "Mode_Setup", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnJump, "Jump_Alpha", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnFilter, "Filter", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnSort, "Sort", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnDetail, "Detail", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnDisc, "Disc", UISkinStyle.DialogButton);
+            Manager.Core.SkinManager.ApplyButton(_btnPower, "Power", UISkinStyle.DialogButton);
         }
 
         /// <summary>

@@ -159,7 +159,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
             _focusMgr.Set(_btnShutdown);
 
             // Needs Manager, so it stays after the null check.
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Default);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         /// <summary>
@@ -174,9 +174,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
         {
             if (button == null) { return; }
 
-            // Every button gets the same fixed mode with its label below the icon.
+            // Every button gets the same mode with its label below the icon.
             button.Configure(column, row, label, enabledUri, disabledUri, null);
-            button.Mode = UIDEButton.ButtonMode.Fixed | UIDEButton.ButtonMode.TextDownside;
+            button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 
             // Registering the name needs the name scope set in the constructor, and Name must be
             // set before this call.

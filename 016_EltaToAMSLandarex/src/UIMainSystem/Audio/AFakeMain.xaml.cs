@@ -9,7 +9,6 @@ using EltaTo.AMS.Landarex.Core;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.ClientTools.Resources;
 
-using ElderaWin32.System;
 
 using Alvotor.Utilities;
 

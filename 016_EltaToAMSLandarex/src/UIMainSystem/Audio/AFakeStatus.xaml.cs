@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using EltaTo.AMS.Landarex.UISystem;
-using EltaTo.AMS.ClientTools.Graphics.Drawing;
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 

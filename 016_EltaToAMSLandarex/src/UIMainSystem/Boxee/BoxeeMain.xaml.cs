@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.Landarex.Control;
-using EltaTo.AMS.Landarex.UIMainSystem.Navigator;
 
 namespace EltaTo.AMS.Landarex.UIMainSystem.Boxee {
     /// <summary>

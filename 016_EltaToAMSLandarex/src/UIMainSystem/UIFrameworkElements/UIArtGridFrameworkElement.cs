@@ -526,7 +526,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
 
         private Cell[,] _grid;
 
-        private Image _focusFrame;
+        private System.Windows.Controls.Image _focusFrame;
         private Cell _focusedCell;
         private int _focusedCellCol = -1;
         private int _focusedCellRow = -1;
@@ -618,7 +618,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
 
             _focusFrameShadow = new DropShadowEffect();
 
-            _focusFrame = new Image();
+            _focusFrame = new System.Windows.Controls.Image();
             _focusFrame.Source = new BitmapImage(new Uri("pack://application:,,,/Landarex_WPF;Component/Resources/Video-SelectionBox.png"));
             _focusFrame.RenderTransform = _focusFrameXform;
             _focusFrame.Effect = _focusFrameShadow;

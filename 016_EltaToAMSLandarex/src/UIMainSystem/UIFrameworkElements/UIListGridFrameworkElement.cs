@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using EltaTo.AMS.Landarex.Core;
-using EltaTo.AMS.Landarex.Core.CoverArtMemoryCache;
 using EltaTo.AMS.Landarex.Core.Video;
 using EltaTo.Media.Generic;
 using EltaTo.Media.Video;

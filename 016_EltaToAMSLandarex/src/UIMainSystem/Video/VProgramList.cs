@@ -11,25 +11,18 @@ using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UISystem;
-using EltaTo.AMS.Landarex.UIElements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Keyboard;
-using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ProgressDisplay;
 
-using EltaTo.Media.Music;
 using EltaTo.Media.Generic;
 using EltaTo.Media.Video;
-using EltaTo.Media.Photo;
 using EltaTo.Media.Video;
 using EltaTo.AMS.Landarex.VideoPlayer;
-using EltaTo.AMS.Landarex.PhotoPlayer;
 using EltaTo.AMS.Landarex.Core;
 using EltaTo.Storage;
 using EltaTo.AMS.Landarex.Control;
 using Microsoft.Win32;
 using EltaTo.Media.Video.Bookmarks;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
-using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Menus;
-using EltaTo.AMS.Landarex.MusicPlayer;
 using Alvotor.VideoEngine.Engine.Bookmarking;
 
 using System.Windows;
@@ -236,11 +229,11 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
             txtbGenres.Text = GenreInSomething.ToString(item.Genres.ToArray());
             // The label is singular only for exactly one director. Zero or several directors give
             // the plural label.
-            List<ParticipantInSomething> directorList = item.Participants.Where(a => a.Kind == ParticipantKind.DIRECTOR).ToList();
+            List<ParticipantInSomething> directorList = item.Participants.Where(a => a.Kind == ParticipantKind.Director).ToList();
             if (directorList.Count == 1) lblDirectors.Text = "Director : ";
             else lblDirectors.Text = "Directors: ";
             txtbDirectors.Text = ParticipantInSomething.ToString(directorList.ToArray());
-            List<ParticipantInSomething> actorList = item.Participants.Where(a => a.Kind == ParticipantKind.ACTOR).ToList();
+            List<ParticipantInSomething> actorList = item.Participants.Where(a => a.Kind == ParticipantKind.Actor).ToList();
             txtbActors.Text = ParticipantInSomething.ToString(actorList.ToArray());
             txtbPlotSummary.Text = item.PlotSummary;
         }

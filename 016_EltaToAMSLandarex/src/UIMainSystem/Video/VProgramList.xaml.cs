@@ -12,9 +12,7 @@ using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UISystem;
-using EltaTo.AMS.Landarex.UIElements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Keyboard;
-using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ProgressDisplay;
 using EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements;
 using EltaTo.Media.Generic;
 using EltaTo.Media.Video;
@@ -25,12 +23,8 @@ using EltaTo.Storage;
 using Microsoft.Win32;
 using EltaTo.Media.Video.Bookmarks;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
-using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Menus;
-using EltaTo.AMS.Landarex.MusicPlayer;
 using Alvotor.VideoEngine.Engine.Bookmarking;
 using EltaTo.AMS.Landarex.Core.Video;
-using EltaTo.AMS.Landarex.Core.AMSData;
-using EltaTo.AMS.ClientTools.TextToSpeech;
 
 using System.Windows;
 using System.Windows.Controls;
@@ -561,14 +555,14 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                             {
                                                 switch (oo.Bookmarks.Start.Type)
                                                 {
-                                                    case VBookmarkType.GENERIC:
+                                                    case VBookmarkType.File:
                                                         sp = new StartParameters(Core.SnebsClient.SwSerialNo, oo.Guid, new Bookmark(oo.Bookmarks.Start.Position, oo.Bookmarks.Start.Audio, oo.Bookmarks.Start.Subpic), true);
                                                         break;
-                                                    case VBookmarkType.DVD_1:
-                                                    case VBookmarkType.DVD_2:
+                                                    case VBookmarkType.MsDvd:
+                                                    case VBookmarkType.MsDvdPortable:
                                                         sp = new StartParameters(Core.SnebsClient.SwSerialNo, oo.Guid, new Bookmark(oo.Bookmarks.Start.MSDvdBookmark, false), true);
                                                         break;
-                                                    case VBookmarkType.DVD_3:
+                                                    case VBookmarkType.DvdGeneric:
                                                         sp = new StartParameters(Core.SnebsClient.SwSerialNo, oo.Guid, new Bookmark(oo.Bookmarks.Start.Title, oo.Bookmarks.Start.Position, oo.Bookmarks.Start.Audio, oo.Bookmarks.Start.Subpic), true);
                                                         break;
                                                 }

@@ -19,11 +19,7 @@ using Alvotor.Utilities;
 using Alvotor.Utilities.Extensions;
 
 using Alvotor.WPF;
-using Alvotor.WPF.KeyHook;
-using Alvotor.WPF.Skinning;
-using Alvotor.WPF.Logger;
 
-using EltaTo.ClientTools.Video;
 
 using EltaTo.Media;
 using EltaTo.Media.Video;
@@ -35,13 +31,10 @@ using EltaTo.AMS.Landarex.Core;
 using EltaTo.AMS.Landarex.Core.Video;
 using EltaTo.AMS.Landarex.VideoPlayer;
 using EltaTo.AMS.Landarex.UIMainSystem;
-using EltaTo.AMS.Landarex.UIMainSystem.Action;
 using EltaTo.AMS.Landarex.UIMainSystem.Video;
-using EltaTo.AMS.Landarex.UIMainSystem.VideoCovers;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video;
 using EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements;
 using EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch;
-using EltaTo.AMS.ClientTools.Agent.Video.Browser.FetchArt;
 
 namespace EltaTo.AMS.Landarex.UIMainSystem.Video
 {
@@ -902,7 +895,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                             {
                                                 switch (program.Bookmarks.Start.Type) 
                                                 {
-                                                    case VBookmarkType.DvdChapter:
+                                                    case VBookmarkType.File:
                                                         start = new StartParameters(Core.SnebsClient.SwSerialNo, program.Guid, 
                                                                 new Bookmark(program.Bookmarks.Start.Position, // Don't use "ff:ff:ff of 05:00" bullshit
                                                                              program.Bookmarks.Start.Audio, 
@@ -911,15 +904,15 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
             
                                                     // Both of these DVD types resume from the stored
                                                     // MSDvdBookmark data.
-                                                    case VBookmarkType.DvdFlags:
-                                                    case VBookmarkType.DvdPgc:
+                                                    case VBookmarkType.MsDvd:
+                                                    case VBookmarkType.MsDvdPortable:
                                                         start = new StartParameters(Core.SnebsClient.SwSerialNo, program.Guid, 
                                                                 new Bookmark(program.Bookmarks.Start.MSDvdBookmark, false), true);
                                                         break;
             
                                                     // Multi-title media need the title number as well as
                                                     // the position.
-                                                    case VBookmarkType.MultiTitle:
+                                                    case VBookmarkType.DvdGeneric:
                                                         start = new StartParameters(Core.SnebsClient.SwSerialNo, program.Guid, 
                                                                 new Bookmark(program.Bookmarks.Start.Title,
                                                                              program.Bookmarks.Start.Position, // Don't use "ff:ff:ff of 05:00" bullshit

@@ -242,7 +242,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video {
         //Filter Audience Rating
         public static readonly DependencyProperty FilterAudienceRatingProperty =
             DependencyProperty.Register("FilterAudienceRating", typeof(AudienceRating),
-            typeof(VSeriesStatus), new PropertyMetadata(AudienceRating.UNSUPPORTED, new PropertyChangedCallback(OnFilterAudienceRatingChanged)));
+            typeof(VSeriesStatus), new PropertyMetadata(AudienceRating.NotRated, new PropertyChangedCallback(OnFilterAudienceRatingChanged)));
         public AudienceRating FilterAudienceRating {
             get { return (AudienceRating)GetValue(FilterAudienceRatingProperty); }
             set { SetValue(FilterAudienceRatingProperty, value); }
@@ -357,14 +357,14 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video {
 
         //Display Filter Audience Rating
         void DisplayAudienceRating(AudienceRating filter) {
-            // Each rating that has an icon loads a new image and shows it; UNSUPPORTED, the
+            // Each rating that has an icon loads a new image and shows it; NotRated, the
             // default, and any rating not listed hide the icon.
             switch (filter) {
                 case AudienceRating.X:
                     imageRatingFilter.Source = new System.Windows.Media.Imaging.BitmapImage(ResourceTool.GetURI(IconIDs.ICON_RATING_X));
                     imageRatingFilter.Visibility = Visibility.Visible;
                     break;
-                case AudienceRating.UR:
+                case AudienceRating.Unrated:
                     imageRatingFilter.Source = new System.Windows.Media.Imaging.BitmapImage(ResourceTool.GetURI(IconIDs.ICON_RATING_UR));
                     imageRatingFilter.Visibility = Visibility.Visible;
                     break;
@@ -380,8 +380,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video {
                     imageRatingFilter.Source = new System.Windows.Media.Imaging.BitmapImage(ResourceTool.GetURI(IconIDs.ICON_RATING_R));
                     imageRatingFilter.Visibility = Visibility.Visible;
                     break;
-                // TVPG14 maps to the TV14 icon, since the two names differ.
-                case AudienceRating.TVPG14:
+                case AudienceRating.TV14:
                     imageRatingFilter.Source = new System.Windows.Media.Imaging.BitmapImage(ResourceTool.GetURI(IconIDs.ICON_RATING_TV14));
                     imageRatingFilter.Visibility = Visibility.Visible;
                     break;

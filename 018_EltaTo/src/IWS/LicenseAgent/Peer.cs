@@ -11,8 +11,8 @@ namespace EltaTo.IWS.LicenseAgent {
 	/// <summary>
 	/// Describes an AMS installation. Can be used to Power On, Power Off or Reboot an installation that support WOL.
 	/// </summary>
-	[DataContract(Name="Peer", Namespace="http://www.alvotor.example/ams/2012")]
-	[RobustConfigurationContract(Name = "Peer", Namespace="http://www.alvotor.example/ams/2012")]
+	[DataContract(Name="Peer", Namespace="http://www.alvotor.com/ams/2012")]
+	[RobustConfigurationContract(Name = "Peer", Namespace="http://www.alvotor.com/ams/2012")]
 	public class Peer {
 
 		/// <summary>

@@ -8,8 +8,8 @@ namespace EltaTo.IWS.LicenseAgent {
     /// The defaults give a daily reboot at 03:00. DayOfWeek defaults to Sunday and applies only
     /// when Daily is false.
     /// </summary>
-    [DataContract(Name = "RebootSchedule", Namespace = "http://www.alvotor.example/ams/2012")]
-    [RobustConfigurationContract(Name = "RebootSchedule", Namespace = "http://www.alvotor.example/ams/2012")]
+    [DataContract(Name = "RebootSchedule", Namespace = "http://www.alvotor.com/ams/2012")]
+    [RobustConfigurationContract(Name = "RebootSchedule", Namespace = "http://www.alvotor.com/ams/2012")]
     public class RebootSchedule {
         [DataMember]
         [RobustConfigurationMember]

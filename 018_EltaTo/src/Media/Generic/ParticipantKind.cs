@@ -5,6 +5,10 @@ namespace EltaTo.Media.Generic
     /// </summary>
     public enum ParticipantKind : int
     {
+        /// <summary>
+        /// Not a role: a filter value that takes participants of every kind.
+        /// </summary>
+        Any = -1,
         Unknown = 0,
         Actor = 1,
         Director = 2,

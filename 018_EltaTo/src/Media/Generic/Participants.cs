@@ -2,11 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
-using Alvotor.AMS;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 using Alvotor.Utilities;
-using Alvotor.Utilities.Helpers;
 using Alvotor.Utilities.Extensions;
 
 namespace EltaTo.Media.Generic

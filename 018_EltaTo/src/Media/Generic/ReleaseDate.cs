@@ -3,9 +3,7 @@ using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using System.Runtime.Serialization;
 
-using Alvotor.AMS;
 using Alvotor.Utilities;
-using Alvotor.Utilities.Helpers;
 
 namespace EltaTo.Media.Generic
 {

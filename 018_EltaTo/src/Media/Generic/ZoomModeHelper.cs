@@ -1,9 +1,7 @@
 using System;
 
-using Alvotor.AMS;
 
 using Alvotor.Utilities;
-using Alvotor.Utilities.Helpers;
 using Alvotor.Utilities.Extensions;
 
 namespace EltaTo.Media.Generic

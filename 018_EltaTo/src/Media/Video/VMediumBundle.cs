@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Alvotor.Utilities.Extensions;
 using System.Security.Cryptography;
-using Alvotor.Utilities.Encoders;
 using EltaTo.Media.Extensions;
 using System.Xml;
 using System.Runtime.Serialization;

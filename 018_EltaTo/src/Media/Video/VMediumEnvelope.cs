@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Runtime.Serialization;
 using Alvotor.Utilities.Extensions;
-using Alvotor.Utilities.Encoders;
 using EltaTo.Media.Extensions;
 
 namespace EltaTo.Media.Video

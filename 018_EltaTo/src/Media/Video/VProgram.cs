@@ -307,7 +307,7 @@ namespace EltaTo.Media.Video
 		public string Plot
 		{
 			get { return _plot; }
-			set { this._plot = ""; }
+			set { this._plot = value == null ? "" : value.Trim(); }
 		} private string _plot = "";
 
 		[DataMember]

@@ -11,7 +11,7 @@ namespace EltaTo.IWS.LicenseAgent.Core.WCF.Contracts
 	/// The namespace is part of the wire contract, so changing it breaks every client built against
 	/// it.
 	/// </summary>
-	[ServiceContract(Namespace="http://www.vendor.example/ams/2012/08")]
+	[ServiceContract(Namespace="http://www.alvotor.com/ams/2012/08")]
 	interface ILicenseAgentContract
 	{
 		[OperationContract]

@@ -222,6 +222,8 @@ namespace Alvotor.Sockets.TCP.HTTP.Server
           // Leftover bytes are drained only after the handlers run, so any bytes a pipelining
           // client sent early for the next request are discarded too.
           NotifyOnRequestAvailable(request, response, ref userData);
+          // A Range request is answered with the requested part of the body the handler set.
+          response.SelectRange(request);
           // Sometimes a NetworkStream will return extra unused bytes (presumably the "empty line")
           // so need to check before sending bytes via write.
           if (clientStream is NetworkStream)

@@ -9,8 +9,6 @@ using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit;
-using EltaTo.AMS.Landarex.UIDialogSystem.Inputs;
-using EltaTo.AMS.Landarex.UIDialogSystem.Inputs.Keyboard;
 using Alvotor.Logging;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Keyboard {

@@ -26,7 +26,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList
 			// Handled is already set, so an invalid or non-character message is still marked
 			// handled and leaves the text unchanged.
 			if (!actionReqMsg.IsValid()) return currentText;
-			if (actionReqMsg.Action != Control.PlayerAction.CharKeypress) return currentText;
+			if (actionReqMsg.Action != Control.PlayerAction.KeyPress) return currentText;
 
 			if (actionReqMsg.Key == System.Windows.Input.Key.Back)
 			{

@@ -5,6 +5,7 @@ using System.Threading;
 using Alvotor.Bluray.Elements;
 using Alvotor.Logging;
 using EltaTo.AMS.Landarex.Control;
+using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
@@ -166,15 +167,15 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
                                     string suffix = "";
                                     switch (eaa.Attributes.AudioFormat)
                                     {
-                                        case AudioFormat.mono:
+                                        case AudioFormat.Mono:
                                             suffix += "1.0";
                                             break;
 
-                                        case AudioFormat.stereo:
+                                        case AudioFormat.Stereo:
                                             suffix += "2.0";
                                             break;
 
-                                        case AudioFormat.multi:
+                                        case AudioFormat.MultiChannel:
                                             suffix += "6.0";
                                             break;
                                     }
@@ -185,27 +186,27 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
                                     }
                                     switch (eaa.Attributes.StreamCodingType)
                                     {
-                                        case StreamCodingType.AC3:
+                                        case StreamCodingType.Audio_Primary_Dolby_Digital:
                                             suffix += "DD";
                                             break;
 
-                                        case StreamCodingType.AC3_Plus:
+                                        case StreamCodingType.Audio_Primary_Dolby_DigitalPlus:
                                             suffix += "DD+";
                                             break;
 
-                                        case StreamCodingType.ac3_True_HD:
+                                        case StreamCodingType.Audio_Primary_Dolby_TrueHD:
                                             suffix += "TrueHD";
                                             break;
 
-                                        case StreamCodingType.dts:
+                                        case StreamCodingType.Audio_Primary_DTS:
                                             suffix += "DTS";
                                             break;
 
-                                        case StreamCodingType.dts_HD:
+                                        case StreamCodingType.Audio_Primary_DTS_HD:
                                             suffix += "DTS-HD";
                                             break;
 
-                                        case StreamCodingType.dts_HD_Master_Audio:
+                                        case StreamCodingType.Audio_Primary_DTS_HD_Master:
                                             suffix += "DTS HD-M";
                                             break;
                                     }
@@ -418,15 +419,15 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
             // handled on key release only, so a press does not close the dialog twice.
             UIDialog.PerformAction(Helper, FocusMgr, actionReqMsg);
 
-            if (actionReqMsg.Direction == PlayerActionDirection.Release)
+            if (actionReqMsg.Direction == PlayerActionDirection.Up)
             {
                 switch (actionReqMsg.Action)
                 {
-                    case PlayerAction.PlayerSelect:
+                    case PlayerAction.Enter:
                         Helper.Close(true, new Parameters(Action.Title, _list.SelectedIndex + 1));
                         return;
 
-                    case PlayerAction.PlayerReturn:
+                    case PlayerAction.Cancel:
                         Helper.Close(false, null);
                         return;
                 }

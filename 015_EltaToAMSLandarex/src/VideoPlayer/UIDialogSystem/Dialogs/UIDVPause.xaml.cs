@@ -15,6 +15,7 @@ using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
+using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.Scroller;
@@ -489,17 +490,19 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
             {
             switch (actionReqMsg.Action)
                 {
-                case Control.PlayerAction.Back:         // exit dialog
+                case Control.PlayerAction.Cancel:         // exit dialog
                     {
                     Helper.Close(true, null);
                     return;
                     }
 
-                case Control.PlayerAction.StandardKeyEscape: // exit dialog
+                case Control.PlayerAction.KeyPress: // exit dialog on Escape
+                    if (actionReqMsg.Key == System.Windows.Input.Key.Escape)
                     {
                     Helper.Close(true, null);
                     return;
                     }
+                    break;
                 }
             }
 
@@ -923,7 +926,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
             }
 
         button.Configure(column, row, label, enabledUri, disabledUri, null);
-        button.Mode = UIDEButton.ButtonMode.TextBlockUseDown;
+        button.Mode = UIDEButton.ButtonMode.LabelSouth;
 
         // Registering the name in this control's namescope lets it be found by name later; this
         // relies on Name being set before the call, as every caller above does.

@@ -2,6 +2,7 @@ using System;
 using Alvotor.Bluray.Elements;
 using Alvotor.Logging;
 using EltaTo.AMS.Landarex.Control;
+using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using System.Windows;
@@ -156,7 +157,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
                 return;
             }
             button.Configure(column, row, label, enabledUri, disabledUri, null);
-            button.Mode = UIDEButton.ButtonMode.Normal;
+            button.Mode = UIDEButton.ButtonMode.LabelSouth;
             button.RegisterName(button.Name, this);
             Host.Children.Add(button);
             FocusMgr.Add(button);

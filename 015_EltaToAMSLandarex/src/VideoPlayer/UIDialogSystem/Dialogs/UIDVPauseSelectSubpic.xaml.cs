@@ -8,9 +8,9 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Alvotor.Logging;
 using EltaTo.AMS.Landarex.Control;
+using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
-using EltaTo.AMS.Landarex.VideoPlayer.Message;
 using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 
 namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs

@@ -12,7 +12,6 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
     using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit;
     using EltaTo.AMS.ClientTools.Resources;
     using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
-    using Tools = EltaTo.AMS.ClientTools.Resources.Text.Tools;
     using EltaTo.AMS.ClientTools.Resources.Graphics;
 
     /// <summary>Interaction logic for UIDEnterParentalPassword.xaml</summary>
@@ -30,7 +29,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
         private UIDETextEdit _txtPassword = new UIDETextEdit();
         private UIDEButton _buttonApply = new UIDEButton();
         private LogMessageSource _logSource = new LogMessageSource("AMS/Landarex", "EnterParentalPassword");
-        public LogLevel _logFilter = Logger.Filter_Informational;
+        public LogLevel _logFilter = LogLevel.Informational;
 
         #endregion
         #region constructors/destructor/finalizer
@@ -70,7 +69,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             //setup apply button
             _buttonApply.Name = "btnApply";
             _buttonApply.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
-            _buttonApply.Mode = UIDEButton.ButtonMode.Normal;
+            _buttonApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             // Column 5 is the 0.20* column on the same row as the password box.
             this.ConfigureButton(_buttonApply, 5, 3, "Apply", ResourceTool.GetURI(IconIDs.ICON_256_APPLY), ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
             this.ConfigurePeers(_buttonApply, null, null, _txtPassword, _txtPassword, _txtPassword, _txtPassword);
@@ -118,7 +117,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             _focusMgr.Set(_txtPassword);
 
             //setup background
-            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.STYLE_DEFAULT);
+            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         #endregion
@@ -230,8 +229,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             // Opens the on-screen keyboard only for a programming-mode press-down that the shared
             // dialog handling left unhandled, and only while the password box has focus.
             if (!actionReqMsg.Handled &&
-                actionReqMsg.Action == PlayerAction.PA_PROGRAMMINGMODE &&
-                actionReqMsg.Direction == PlayerActionDirection.PAD_DOWN &&
+                actionReqMsg.Action == PlayerAction.Enter &&
+                actionReqMsg.Direction == PlayerActionDirection.Down &&
                 _focusMgr.Focused is UIDETextEdit)
             {
                 var edit = this._focusMgr.Focused as UIDETextEdit;
@@ -263,7 +262,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
         #endregion
         #region logging
 
-        protected void Log(string message, LogLevel level = Logger.Filter_Debug)
+        protected void Log(string message, LogLevel level = LogLevel.Debug)
         {
             //check filtration
             if (level < _logFilter)

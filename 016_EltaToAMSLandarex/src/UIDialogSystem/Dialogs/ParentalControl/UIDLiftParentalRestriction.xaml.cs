@@ -36,7 +36,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
 
             // Configure our controls 
             _btn5Min.Name = "btn5Min";
-            _btn5Min.Mode = UIDEButton.ButtonMode.Momentary;
+            _btn5Min.Mode = UIDEButton.ButtonMode.LabelSouth;
             // Column 3, rows 3 and 5, so both buttons sit below the explanation text, which spans
             // rows 1 to 2.
             ConfigureButton(_btn5Min, 3, 3, "5 Minutes");
@@ -49,7 +49,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             _btn5Min.OnClick += delegate() { Helper.Close(true, 5); };
 
             _btn15Min.Name = "btn15Min";
-            _btn15Min.Mode = UIDEButton.ButtonMode.Momentary;
+            _btn15Min.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btn15Min, 3, 5, "15 Minutes");
             ConfigurePeers(_btn15Min, _btn5Min, _btn5Min, null, null, _btn5Min, _btn5Min);
             ConfigureFocus(_btn15Min, "Remove restriction for 15 minutes");
@@ -60,7 +60,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             FocusMgr.Set(_btn5Min);
 
             // Configure skin
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.NormalList);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         public delegate void PerformWhenAccepted();
@@ -118,7 +118,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             // ENTER button on a text edit
             if (!actionReqMsg.Handled
                 && actionReqMsg.Action == PlayerAction.Enter
-                && actionReqMsg.Direction == PlayerActionDirection.Forward
+                && actionReqMsg.Direction == PlayerActionDirection.Down
                 && FocusMgr.Focused is UIDETextEdit
                 )
             {

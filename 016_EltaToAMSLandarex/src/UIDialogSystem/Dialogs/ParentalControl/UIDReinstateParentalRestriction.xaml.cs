@@ -37,7 +37,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             // Configure our controls 
             _btnReinstate.Name = "btnReinstate";
             // Toggle mode; the click handler below closes the dialog either way.
-            _btnReinstate.Mode = UIDEButton.ButtonMode.Toggle;
+            _btnReinstate.Mode = UIDEButton.ButtonMode.LabelSouth;
             // Placed at column 1, row 5 of the 5 x 7 Host grid, below the explanation text that
             // spans rows 1 to 3.
             ConfigureButton(_btnReinstate, 1, 5, "Reinstate Restriction");
@@ -49,7 +49,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             FocusMgr.Set(_btnReinstate);
 
             // Configure skin
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.NormalList);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 
         }
 
@@ -109,7 +109,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             // ENTER button on a text edit
             if (!actionReqMsg.Handled
                 && actionReqMsg.Action == PlayerAction.Enter
-                && actionReqMsg.Direction == PlayerActionDirection.Forward
+                && actionReqMsg.Direction == PlayerActionDirection.Down
                 && FocusMgr.Focused is UIDETextEdit
                 )
             {

@@ -161,40 +161,40 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup
 			// first one is set as focused.
 			FocusMgr.Set(_buttonInfo);
 
-			Manager.Core.SkinManager.ApplyBackground(_border, Skin.UISkinStyle.ICONICS_COLORIZE_GLASS);
+			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 
-			Manager.Core.SkinManager.ApplyButton(_buttonInfo, "Setup_Info", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
-			Manager.Core.SkinManager.ApplyButton(_buttonLicense, "Setup_License", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
-			Manager.Core.SkinManager.ApplyButton(_buttonNetwork, "Setup_Network", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
-			Manager.Core.SkinManager.ApplyButton(_buttonMachine, "Setup_Machine", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+			Manager.Core.SkinManager.ApplyButton(_buttonInfo, "Setup_Info", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_buttonLicense, "Setup_License", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_buttonNetwork, "Setup_Network", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_buttonMachine, "Setup_Machine", UISkinStyle.DialogButton);
 			// An unlicensed Plex tile gets the "Blank" skin and is also disabled for focus above,
 			// so it shows as an empty, unselectable slot in the grid.
 			if (PlayerCore.GetInstance(null).License.Feature_HasComponent_PlexMC)
 			{
-				Manager.Core.SkinManager.ApplyButton(_buttonPlexMC, "Setup_Plex", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+				Manager.Core.SkinManager.ApplyButton(_buttonPlexMC, "Setup_Plex", UISkinStyle.DialogButton);
 			}
 			else
 			{
-				Manager.Core.SkinManager.ApplyButton(_buttonPlexMC, "Blank", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+				Manager.Core.SkinManager.ApplyButton(_buttonPlexMC, "Blank", UISkinStyle.DialogButton);
 			}
-			Manager.Core.SkinManager.ApplyButton(_buttonRating, "Setup_ParentalRating", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
-			Manager.Core.SkinManager.ApplyButton(_buttonDisc, "Setup_Disc", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
-			Manager.Core.SkinManager.ApplyButton(_buttonVideo, "Setup_Video", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+			Manager.Core.SkinManager.ApplyButton(_buttonRating, "Setup_ParentalRating", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_buttonDisc, "Setup_Disc", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_buttonVideo, "Setup_Video", UISkinStyle.DialogButton);
 			if (PlayerCore.GetInstance(null).License.Feature_HasMode_Audio)
 			{
-				Manager.Core.SkinManager.ApplyButton(_buttonAudio, "Setup_Audio", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+				Manager.Core.SkinManager.ApplyButton(_buttonAudio, "Setup_Audio", UISkinStyle.DialogButton);
 			}
 			else
 			{
-				Manager.Core.SkinManager.ApplyButton(_buttonAudio, "Blank", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+				Manager.Core.SkinManager.ApplyButton(_buttonAudio, "Blank", UISkinStyle.DialogButton);
 			}
 			if (PlayerCore.GetInstance(null).License.Feature_HasMode_Image)
 			{
-				Manager.Core.SkinManager.ApplyButton(_buttonImage, "Setup_Image", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+				Manager.Core.SkinManager.ApplyButton(_buttonImage, "Setup_Image", UISkinStyle.DialogButton);
 			}
 			else
 			{
-				Manager.Core.SkinManager.ApplyButton(_buttonImage, "Blank", Skin.UISkinStyle.UIDSETUP_CATEGORY_TITLE);
+				Manager.Core.SkinManager.ApplyButton(_buttonImage, "Blank", UISkinStyle.DialogButton);
 			}
 		}
 		/// <summary>
@@ -207,7 +207,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup
 			if (button == null) return;
 
 			button.Configure(column, row, label, enabledUri, disabledUri);
-			button.Mode = UIDEButton.ButtonMode.Toggle;
+			button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			// Needs the name scope set in the constructor; a duplicate name would make
 			// registration fail.
 			button.RegisterName(button.Name, this);

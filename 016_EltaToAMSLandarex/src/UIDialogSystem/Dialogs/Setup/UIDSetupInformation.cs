@@ -48,7 +48,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup
 
 			// Compose the buttonDown.
 			this._buttonDown.Name = "btnDown";
-			this._buttonDown.Mode = UIDEButton.ButtonMode.NONE;
+			this._buttonDown.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			// The buttons sit in host columns 2 and 3 and span rows 1 and 2, to the right of the
 			// info panel in columns 0 and 1. Both use the disabled arrow icon for both states.
 			this.ConfigureButton(this._buttonDown
@@ -73,7 +73,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup
 				});
 
 			this._buttonUp.Name = "btnUp";
-			this._buttonUp.Mode = UIDEButton.ButtonMode.NONE;
+			this._buttonUp.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			this.ConfigureButton(this._buttonUp
 				, 3
 				, 1

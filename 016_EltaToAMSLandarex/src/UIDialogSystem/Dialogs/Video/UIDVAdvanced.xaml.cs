@@ -277,7 +277,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 
             Manager.Core.SkinManager.ApplyBackground(
                         this._border,
-                        UISkinStyle.Default);
+                        UISkinStyle.Dialog);
         }
 
         private void ConfigureButton(
@@ -295,7 +295,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
                 enabledUri,
                 disabledUri,
                 null);
-            button.Mode = UIDEButton.ButtonMode.InvertOnFocus;
+            button.Mode = UIDEButton.ButtonMode.LabelSouth;
 
             // The button is registered under its Name in this control's name scope, so Name has to
             // be set before this call.

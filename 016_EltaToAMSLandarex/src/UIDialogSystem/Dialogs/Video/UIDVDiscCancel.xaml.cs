@@ -6,7 +6,6 @@ using Alvotor.Logging;
 
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
-using EltaTo.AMS.PelvaVia.IWS;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 
@@ -72,7 +71,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 			// Setting focus also fires OnFocusGained, which fills in the description.
 			this.FocusMgr.Set(_btnContinueImport);
 
-			this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Video);
+			this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 		}
 
 		// Public Methods (2) 
@@ -108,7 +107,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 		{
 			if (button == null) return;
 			button.Configure(column, row, label, enabledUri, disabledUri);
-			button.Mode = UIDEButton.ButtonMode.MenuTextOnly;
+			button.Mode = UIDEButton.ButtonMode.LabelSouth;
 			// Name has to be set before this call, because RegisterName uses it. Both buttons set
 			// it just before ConfigureButton.
 			button.RegisterName(button.Name, this);

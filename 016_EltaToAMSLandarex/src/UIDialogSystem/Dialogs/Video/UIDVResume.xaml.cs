@@ -140,7 +140,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 
             Manager.Core.SkinManager.ApplyBackground(
                         this._border,
-                        UISkinStyle.Default);
+                        UISkinStyle.Dialog);
         }
 
         void agent_OnComplete(

@@ -12,8 +12,6 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Keyboard;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
-using EltaTo.AMS.Landarex.UIDialogSystem.FastControlButton;
-using EltaTo.AMS.Landarex.Background;
 using EltaTo.AMS.PelvaVia;
 using EltaTo.Media;
 using EltaTo.Media.Generic;
@@ -348,7 +346,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
       this.FocusMgr.Set(_listKind);
 
       // [Background]
-      this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Default);
+      this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
     }
     #endregion
 

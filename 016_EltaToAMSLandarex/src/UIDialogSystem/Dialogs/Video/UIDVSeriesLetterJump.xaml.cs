@@ -11,7 +11,6 @@ using Alvotor.Logging;
 
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
-using EltaTo.AMS.PelvaVia.IWS;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
@@ -251,7 +250,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 			this.FocusMgr.Set(_list);
 
 			// This comes last, once the border from InitializeComponent is ready.
-			this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Video);
+			this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 		}
 
 		/// <summary>
@@ -283,7 +282,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 			//
 			// Check for keyboard input first.
 			//
-			if (actionReqMsg.Direction == PlayerActionDirection.Change && actionReqMsg.Action == PlayerAction.Keyboard)
+			if (actionReqMsg.Direction == PlayerActionDirection.Down && actionReqMsg.Action == PlayerAction.KeyPress)
 			{
 				switch(actionReqMsg.Key)
 				{

@@ -265,7 +265,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 
 			FocusMgr.Set(_list);
 
-			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Default);
+			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 		}
 		SortKind SelectedSort()
 		{

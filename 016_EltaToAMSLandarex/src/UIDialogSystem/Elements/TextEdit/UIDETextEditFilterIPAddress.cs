@@ -9,7 +9,7 @@ using System;
 using System.Windows.Input;
 using Alvotor.WPF;
 using Alvotor.Utilities.Extensions;
-using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
+using Key = System.Windows.Input.Key;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit
 {
@@ -89,7 +89,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit
 
             if (!actionReqMsg.IsValid()) { return currentText; }
 
-            if (actionReqMsg.Action != PlayerAction.Text) { return currentText; }
+            if (actionReqMsg.Action != PlayerAction.KeyPress) { return currentText; }
 
             if (actionReqMsg.Key == Key.Back)
             {

@@ -12,7 +12,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList
             {
                 // Position 0 and -1 mark the two create entries; any other position on this type
                 // falls through to "".
-                if (item.Type == VBookmarkType.StartAddNew)
+                if (item.Type == VBookmarkType.Unknown)
                 {
                     if (item.Position == 0)
                     {

@@ -4,15 +4,13 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Alvotor.Logging;
 
-using EltaTo.AMS.Landarex.Core.Configuration;
+using static EltaTo.AMS.Landarex.Core.Configuration;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 
-using EltaTo.AMS.ClientTools.UITools;
 
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
-using EltaTo.AMS.ClientTools.Resources.UI;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 {
@@ -134,7 +132,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 			#endregion State
 
 			#region Elements
-			this.Manager.Core.SkinManager.ApplyBackground(_border);
+			this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 			#endregion Elements
 			#endregion Post-Configuration Init
 		}

@@ -70,7 +70,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             bool setup = true;
             
             _btnScanInterval_Decrease.Name = "btnScanInterval_Decrease";
-            _btnScanInterval_Decrease.Mode = UIDEButton.ButtonMode.BODY;
+            _btnScanInterval_Decrease.Mode = UIDEButton.ButtonMode.Image;
             ConfigureButton(_btnScanInterval_Decrease, 0, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED));
             // Peers are given in the order north, south, east, west, previous, next. Previous
             // wraps to the eject button, so focus cycles through the whole dialog.
@@ -84,7 +84,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             });
 
             _btnScanInterval_Increase.Name = "btnScanInterval_Increase";
-            _btnScanInterval_Increase.Mode = UIDEButton.ButtonMode.BODY;
+            _btnScanInterval_Increase.Mode = UIDEButton.ButtonMode.Image;
             ConfigureButton(_btnScanInterval_Increase, 2, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED));
             ConfigurePeers(_btnScanInterval_Increase, null, _cbxAutoDetect, null, _btnScanInterval_Decrease, _btnScanInterval_Decrease, _cbxAutoDetect);
             ConfigureFocus(_btnScanInterval_Increase, "Increase frequency (in seconds) to check for disc insertion");
@@ -108,7 +108,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             _cbxAutoDetect.SetChecked(Manager.Core.Config.DiscAutoDetect);
             
             _btnDefaultTimeout_Decrease.Name = "btnDefaultTimeout_Decrease";
-            _btnDefaultTimeout_Decrease.Mode = UIDEButton.ButtonMode.BODY;
+            _btnDefaultTimeout_Decrease.Mode = UIDEButton.ButtonMode.Image;
             ConfigureButton(_btnDefaultTimeout_Decrease, 0, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED));
             ConfigurePeers(_btnDefaultTimeout_Decrease, _cbxAutoDetect, _btnDefaultAction, _btnDefaultTimeout_Increase, null, _cbxAutoDetect, _btnDefaultTimeout_Increase);
             ConfigureFocus(_btnDefaultTimeout_Decrease, "Decrease time (in seconds) to wait for user action");
@@ -118,7 +118,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             });
 
             _btnDefaultTimeout_Increase.Name = "btnDefaultTimeout_Increase";
-            _btnDefaultTimeout_Increase.Mode = UIDEButton.ButtonMode.BODY;
+            _btnDefaultTimeout_Increase.Mode = UIDEButton.ButtonMode.Image;
             ConfigureButton(_btnDefaultTimeout_Increase, 2, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED));
             ConfigurePeers(_btnDefaultTimeout_Increase, _cbxAutoDetect, _btnDefaultAction, null, _btnDefaultTimeout_Decrease, _btnDefaultTimeout_Decrease, _btnDefaultAction);
             ConfigureFocus(_btnDefaultTimeout_Increase, "Increase time (in seconds) to wait for user action");
@@ -128,7 +128,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             });
 
             _btnDefaultAction.Name = "btnDefaultAction";
-            _btnDefaultAction.Mode = UIDEButton.ButtonMode.MAIN;
+            _btnDefaultAction.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnDefaultAction, 3, 9, "", null, null);
             ConfigurePeers(_btnDefaultAction, _btnDefaultTimeout_Increase, _btnTitleQueryTimeout_Decrease, null, null, _btnDefaultTimeout_Increase, _btnTitleQueryTimeout_Decrease);
             ConfigureFocus(_btnDefaultAction, "If no action is specified, do this");
@@ -141,7 +141,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             _btnDefaultAction.Label = Manager.Core.Config.DiscDefaultAction.ToString();
             
             _btnTitleQueryTimeout_Decrease.Name = "btnTitleQueryTimeout_Decrease";
-            _btnTitleQueryTimeout_Decrease.Mode = UIDEButton.ButtonMode.BODY;
+            _btnTitleQueryTimeout_Decrease.Mode = UIDEButton.ButtonMode.Image;
             ConfigureButton(_btnTitleQueryTimeout_Decrease, 0, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED));
             ConfigurePeers(_btnTitleQueryTimeout_Decrease, _btnDefaultAction, _btnManageAnyDVD, _btnTitleQueryTimeout_Increase, null, _btnDefaultAction, _btnTitleQueryTimeout_Increase);
             ConfigureFocus(_btnTitleQueryTimeout_Decrease, "Decrease time (in seconds) to wait for user title");
@@ -151,7 +151,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             });
 
             _btnTitleQueryTimeout_Increase.Name = "btnTitleQueryTimeout_Increase";
-            _btnTitleQueryTimeout_Increase.Mode = UIDEButton.ButtonMode.BODY;
+            _btnTitleQueryTimeout_Increase.Mode = UIDEButton.ButtonMode.Image;
             ConfigureButton(_btnTitleQueryTimeout_Increase, 2, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED));
             ConfigurePeers(_btnTitleQueryTimeout_Increase, _btnDefaultAction, _btnManageAnyDVD, null, _btnTitleQueryTimeout_Decrease, _btnTitleQueryTimeout_Decrease, _btnManageAnyDVD);
             ConfigureFocus(_btnTitleQueryTimeout_Increase, "Increase time (in seconds) to wait for user title");
@@ -161,7 +161,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             });
 
             _btnManageAnyDVD.Name = "btnManageAnyDVD";
-            _btnManageAnyDVD.Mode = UIDEButton.ButtonMode.MAIN;
+            _btnManageAnyDVD.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnManageAnyDVD, 3, 13, "Manage", null, null);
             ConfigurePeers(_btnManageAnyDVD, _btnTitleQueryTimeout_Increase, _btnManagePasskey, null, null, _btnTitleQueryTimeout_Increase, _btnManagePasskey);
             ConfigureFocus(_btnManageAnyDVD, "Manage AnyDVD decryption software");
@@ -171,7 +171,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             });
 
             _btnManagePasskey.Name = "btnManagePasskey";
-            _btnManagePasskey.Mode = UIDEButton.ButtonMode.MAIN;
+            _btnManagePasskey.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnManagePasskey, 3, 15, "Manage", null, null);
             ConfigurePeers(_btnManagePasskey, _btnManageAnyDVD, _cbxShowAvailableStorage, null, null, _btnTitleQueryTimeout_Increase, _cbxShowAvailableStorage);
             ConfigureFocus(_btnManagePasskey, "Manage Passkey decryption software");
@@ -194,7 +194,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             _cbxShowAvailableStorage.SetChecked(Manager.Core.Config.DiscShowAvailableStorage);
             
             _btnEmergencyEject.Name = "btnEmergencyEject";
-            _btnEmergencyEject.Mode = UIDEButton.ButtonMode.MAIN;
+            _btnEmergencyEject.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnEmergencyEject, 3, 19, "Eject All", null, null);
             // Next wraps back to the first control so forward navigation loops. There is no south
             // peer, so moving down from the last row goes nowhere.
@@ -225,7 +225,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             setup = false;
 
             // The skin background is applied last, after all children exist.
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.DEFAULT);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
         #endregion
 
@@ -303,31 +303,31 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 		public void PerformAction(ActionRequestMessage actionReqMsg)
 		{
             UIDialog.PerformAction(Helper, FocusMgr, actionReqMsg);
-			if (!actionReqMsg.Handled && PlayerActionDirection.PRESS == actionReqMsg.Direction) {
+			if (!actionReqMsg.Handled && PlayerActionDirection.Down == actionReqMsg.Direction) {
                 // Left on a focused decrease button, or right on a focused increase button, does
                 // the same as clicking it. Other directions still move focus through the shared
                 // handling.
-                if (this.FocusMgr.Focused == _btnScanInterval_Decrease && PlayerAction.MENU_LEFT == actionReqMsg.Action) {
+                if (this.FocusMgr.Focused == _btnScanInterval_Decrease && PlayerAction.Cursor_Scroll_Left == actionReqMsg.Action) {
                     DecreaseDiscScanInterval();
                     actionReqMsg.Handled = true;
                 }
-                if (this.FocusMgr.Focused == _btnScanInterval_Increase && PlayerAction.MENU_RIGHT == actionReqMsg.Action) {
+                if (this.FocusMgr.Focused == _btnScanInterval_Increase && PlayerAction.Cursor_Scroll_Right == actionReqMsg.Action) {
                     IncreaseDiscScanInterval();
                     actionReqMsg.Handled = true;
                 }
-                if (this.FocusMgr.Focused == _btnDefaultTimeout_Decrease && PlayerAction.MENU_LEFT == actionReqMsg.Action) {
+                if (this.FocusMgr.Focused == _btnDefaultTimeout_Decrease && PlayerAction.Cursor_Scroll_Left == actionReqMsg.Action) {
                     DecreaseDefaultTimeoutInterval();
                     actionReqMsg.Handled = true;
                 }
-                if (this.FocusMgr.Focused == _btnDefaultTimeout_Increase && PlayerAction.MENU_RIGHT == actionReqMsg.Action) {
+                if (this.FocusMgr.Focused == _btnDefaultTimeout_Increase && PlayerAction.Cursor_Scroll_Right == actionReqMsg.Action) {
                     IncreaseDefaultTimeoutInterval();
                     actionReqMsg.Handled = true;
                 }
-                if (this.FocusMgr.Focused == _btnTitleQueryTimeout_Decrease && PlayerAction.MENU_LEFT == actionReqMsg.Action) {
+                if (this.FocusMgr.Focused == _btnTitleQueryTimeout_Decrease && PlayerAction.Cursor_Scroll_Left == actionReqMsg.Action) {
                     DecreaseTitleQueryTimeoutInterval();
                     actionReqMsg.Handled = true;
                 }
-                if (this.FocusMgr.Focused == _btnTitleQueryTimeout_Increase && PlayerAction.MENU_RIGHT == actionReqMsg.Action) {
+                if (this.FocusMgr.Focused == _btnTitleQueryTimeout_Increase && PlayerAction.Cursor_Scroll_Right == actionReqMsg.Action) {
                     IncreaseTitleQueryTimeoutInterval();
                     actionReqMsg.Handled = true;
                 }

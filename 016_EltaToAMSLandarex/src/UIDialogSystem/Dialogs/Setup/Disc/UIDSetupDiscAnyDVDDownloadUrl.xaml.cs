@@ -9,7 +9,6 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Keyboard;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit;
-using EltaTo.AMS.Landarex.UIDialogSystem.Laysheets;
 
 using EltaTo.AMS.PelvaVia;
 using EltaTo.AMS.Landarex.Control;
@@ -73,7 +72,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 			// Only a select press going down that the default dialog handling left unhandled opens
 			// the keyboard, so the release of the same press or any navigation key never opens a
 			// second keyboard.
-			if ((!actionReqMsg.Handled) && (actionReqMsg.Action == PlayerAction.ACTION_SELECT) && (actionReqMsg.Direction == PlayerActionDirection.Down))
+			if ((!actionReqMsg.Handled) && (actionReqMsg.Action == PlayerAction.Enter) && (actionReqMsg.Direction == PlayerActionDirection.Down))
 			{
 				if (FocusMgr.Focused is UIDETextEdit)
 				{
@@ -163,7 +162,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 			// Default button
 			//
 			_btnDefault.Name = "btnDefault";
-			_btnDefault.Mode = UIDEButton.ButtonMode.Vertical_Lg;
+			_btnDefault.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			ConfigureButton(_btnDefault, 1, 5, "Default", ResourceTool.GetURI(IconIDs.ICON_256_AGT_RELOAD), ResourceTool.GetURI(IconIDs.ICON_256_AGT_RELOAD_DISABLED));
 			_btnDefault.HorizontalAlignment = HorizontalAlignment.Center;
 			ConfigurePeers(_btnDefault, _txtDownloadUrl, null, _btnApply, null, _txtDownloadUrl, _btnApply);
@@ -179,7 +178,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 			// Apply button
 			//
 			_btnApply.Name = "btnApply";
-			_btnApply.Mode = UIDEButton.ButtonMode.Vertical_Lg;
+			_btnApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			ConfigureButton(_btnApply, 3, 5, "Apply", ResourceTool.GetURI(IconIDs.ICON_256_APPLY), ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
 			_btnApply.HorizontalAlignment = HorizontalAlignment.Center;
 			// Apply sits to the east of Default, so west from Apply returns to Default, matching
@@ -199,7 +198,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 			FocusMgr.Set(_txtDownloadUrl);
 
 			// Assign our background
-			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Normal);
+			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 		}
 
 		#region Logging

@@ -77,7 +77,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 
             #endregion
             // Handle direction down for an textbox/edit box, unless already "handled"
-            if ((!actionReqMsg.Handled) && (actionReqMsg.Action == PlayerAction.PerformAction))
+            if ((!actionReqMsg.Handled) && (actionReqMsg.Action == PlayerAction.Enter))
             { // Only down is valid
                 if (actionReqMsg.Direction == PlayerActionDirection.Down)
                 {
@@ -237,7 +237,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             _btnDefault.Name = "btnDefault";
             // TEXTUAL_ICON shows the label together with the icon supplied below. The disabled
             // icon is used when the button is not enabled.
-            _btnDefault.Mode = UIDEButton.ButtonMode.TEXTUAL_ICON;
+            _btnDefault.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton( this._btnDefault, column: 1, row: 5, label: "Default",
                 enabledUri: ResourceTool.GetURI(IconIDs.ICON_256_AGT_RELOAD),
                 disabledUri: ResourceTool.GetURI(IconIDs.ICON_256_AGT_RELOAD_DISABLED));
@@ -258,7 +258,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 
             // Setup the "Apply" button
             _btnApply.Name = "btnApply";
-            _btnApply.Mode = UIDEButton.ButtonMode.TEXTUAL_ICON;
+            _btnApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(this._btnApply, column: 3, row: 5, label: "Apply",
                 enabledUri: ResourceTool.GetURI(IconIDs.ICON_256_APPLY),
                 disabledUri: ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
@@ -283,7 +283,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             FocusMgr.Set(this._txtVersionUrl);
 
             // Apply a skin-specific background
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.DEFAULT);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         #endregion

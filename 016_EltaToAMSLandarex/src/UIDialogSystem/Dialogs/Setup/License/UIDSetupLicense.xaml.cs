@@ -241,7 +241,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.License
             // Refresh gets focus first, so its description is shown on open.
             FocusMgr.Set(_buttonRefreshFromInet);
 
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Full_Dashboard);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         #region "Internals"
@@ -250,8 +250,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.License
             {
                 if (button == null) return;
 
-                // Both licence buttons use activation mode, set here instead of at each call site.
-                button.Mode = UIDEButton.ButtonMode.Activation;
+                // Both licence buttons use the label-only mode, set here instead of at each call site.
+                button.Mode = UIDEButton.ButtonMode.LabelSouth;
 
                 button.Configure(column, row, label, enabledUri, disabledUri, null);
                 button.RegisterName(button.Name, this);

@@ -73,7 +73,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.License
 
 
             _btnApply.Name = "btnApply";
-            _btnApply.Mode = UIDEButton.ButtonMode.POSITIVE;
+            _btnApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             this.ConfigureButton(_btnApply, 5, 3, "Apply",
                 ResourceTool.GetURI(IconIDs.ICON_256_APPLY),
                 ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
@@ -104,7 +104,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.License
 
             this.FocusMgr.Set(_txtHwSerialNo);
 
-            Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.BORDER_DIALOG);
+            Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Dialog);
         }
 
         /// <summary>
@@ -192,8 +192,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.License
 
             // Quick push OK to edit textfields
             if (!actionReqMsg.Handled &&
-    actionReqMsg.Action == PlayerAction.ACTION_OK &&
-    actionReqMsg.Direction == PlayerActionDirection.PRESS &&
+    actionReqMsg.Action == PlayerAction.Enter &&
+    actionReqMsg.Direction == PlayerActionDirection.Down &&
     this.FocusMgr.Focused is UIDETextEdit)
             {
                 UIDETextEdit edit = this.FocusMgr.Focused as UIDETextEdit;

@@ -5,7 +5,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Input;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.ClientTools.Licenses;
 using EltaTo.AMS.ClientTools.Resources;
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 {
@@ -195,17 +194,17 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 			//============================================================================================//
 			// Skin application system
 			//============================================================================================//
-			Manager.Core.SkinManager.ApplyBackground(_border, Skin.UISkinStyle.DlgBackGround);
-			Manager.Core.SkinManager.ApplyButton(_btnDateTime, "Setup_Machine_DateTime", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnVideo, "Setup_Machine_Video", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnAudio, "Setup_Machine_Audio", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnUI, "Setup_Machine_UI", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnConfig, "Setup_Machine_Config", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnWallpaper, "Setup_Machine_Wallpaper", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnCurtain, "Setup_Machine_Curtain", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnStartupImage, "Setup_Machine_StartupImage", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnPower, "Power", Skin.UISkinStyle.Enabled);
-			Manager.Core.SkinManager.ApplyButton(_btnUpgrade, "Setup_Machine_Upgrade", Skin.UISkinStyle.Enabled);
+			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
+			Manager.Core.SkinManager.ApplyButton(_btnDateTime, "Setup_Machine_DateTime", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnVideo, "Setup_Machine_Video", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnAudio, "Setup_Machine_Audio", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnUI, "Setup_Machine_UI", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnConfig, "Setup_Machine_Config", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnWallpaper, "Setup_Machine_Wallpaper", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnCurtain, "Setup_Machine_Curtain", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnStartupImage, "Setup_Machine_StartupImage", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnPower, "Power", UISkinStyle.DialogButton);
+			Manager.Core.SkinManager.ApplyButton(_btnUpgrade, "Setup_Machine_Upgrade", UISkinStyle.DialogButton);
 		}
 		
 		//================================================================================================//
@@ -216,7 +215,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 		{
 			if(button == null) { return; }
 			button.Configure(column, row, label, enabledUri, disabledUri, null);
-			button.Mode = UIDEButton.ButtonMode.Normal;
+			button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			// This registers under button.Name, so each Name must be assigned before
 			// ConfigureButton is called.
 			button.RegisterName(button.Name, this);
@@ -317,9 +316,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 			if(actionReqMsg.Handled == false)
 			{
 				// Only presses count, so a release does not clear the code or add a digit twice.
-				if(actionReqMsg.Direction == PlayerActionDirection.PRESS)
+				if(actionReqMsg.Direction == PlayerActionDirection.Down)
 				{
-					if(actionReqMsg.Action == PlayerAction.KEY)
+					if(actionReqMsg.Action == PlayerAction.KeyPress)
 					{
 						switch(actionReqMsg.Key)
 						{
@@ -463,9 +462,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard
 		private string _name = "";
 		private string _device = "";
 		/// <summary>
-		/// A new entry defaults to pass-through output.
+		/// A new entry defaults to pass-through output over HDMI.
 		/// </summary>
-		private ArcsoftTMTAudioMode _arcsoft = ArcsoftTMTAudioMode.PassThrough;
+		private ArcsoftTMTAudioMode _arcsoft = ArcsoftTMTAudioMode.HDMI_Original;
 		private AudioRenderingPath _bd = new AudioRenderingPath(AudioDecoderType.LPCM, 2, "");
 		private AudioRenderingPath _dvd = new AudioRenderingPath(AudioDecoderType.AC3, 2, "");
 		private AudioRenderingPath _avc = new AudioRenderingPath(AudioDecoderType.LPCM, 2, "");

@@ -6,17 +6,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
 
-using Computer = EltaTo.AMS.Akemi.Model;
-using Media = EltaTo.AMS.Akemi.Model.Media;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.Landarex.UIDialogSystem.Elements.List;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
-using EltaTo.AMS.ClientTools.Imaging;
-using EltaTo.AMS.Landarex.Imaging;
-using EltaTo.AMS.Landarex.Control.Messages.Responders;
-using EltaTo.AMS.Landarex.UIComponents.TitleFrame;
 using EltaTo.AMS.PelvaVia;
 
 using Alvotor.Win32.Sound.Management;
@@ -177,7 +170,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
          // The list is the only focusable control, so it takes focus straight away.
          FocusMgr.Set(_list);
 
-         this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Normal);
+         this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
       }
       /// <summary>
       /// Returns null when the index is outside the list, since any exception from the indexer is

@@ -68,7 +68,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // Load up EXPORT button.
             _btnExport.Name = "btnExport";
-            _btnExport.Mode = UIDEButton.ButtonMode.Step;
+            _btnExport.Mode = UIDEButton.ButtonMode.LabelSouth;
             // Buttons sit on row 5 at columns 1, 3 and 5 of the 7 by 7 grid. This leaves gaps
             // between them and room above for the text.
             ConfigureButton(_btnExport, 1 , 5, "Backup", null, null);
@@ -131,7 +131,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // Load up IMPORT button.
             _btnImport.Name = "btnImport";
-            _btnImport.Mode = UIDEButton.ButtonMode.Step;
+            _btnImport.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnImport, 3, 5, "Restore", null, null);
             ConfigurePeers(_btnImport, null, null, _btnReset, _btnExport, _btnExport, _btnReset);
             sb = new StringBuilder();
@@ -195,7 +195,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // Load up RESET button.
             _btnReset.Name = "btnReset";
-            _btnReset.Mode = UIDEButton.ButtonMode.Step;
+            _btnReset.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnReset, 5, 5, "Reset", null, null);
             ConfigurePeers(_btnReset, null, null, null, _btnImport, _btnImport, _btnExport);
             sb = new StringBuilder();
@@ -250,7 +250,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             }
 
             // Apply skin to background.
-            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Border);
+            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         private void ReassessButtonAvailability()

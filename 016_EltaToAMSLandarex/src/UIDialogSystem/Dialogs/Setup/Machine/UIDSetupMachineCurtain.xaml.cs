@@ -201,7 +201,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // btnImport
             _btnImport.Name = "btnImport";
-            _btnImport.Mode = UIDEButton.ButtonMode.Label;
+            _btnImport.Mode = UIDEButton.ButtonMode.LabelSouth;
 
             // Import sits in column 3 and Reset in column 1 of row 5, so Reset is west of Import.
             ConfigureButton(_btnImport, 3, 5, "Import", null, null);
@@ -241,7 +241,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // btnReset
             _btnReset.Name = "btnReset";
-            _btnReset.Mode = UIDEButton.ButtonMode.Label;
+            _btnReset.Mode = UIDEButton.ButtonMode.LabelSouth;
 
             ConfigureButton(_btnReset, 1, 5, "Restore Original", null, null);
             ConfigurePeers(_btnReset,
@@ -285,7 +285,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             FocusMgr.Set(_btnImport);
 
             // ApplyBackgroundChroma
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Background1);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         // -------------------------------------------------------------------------------------

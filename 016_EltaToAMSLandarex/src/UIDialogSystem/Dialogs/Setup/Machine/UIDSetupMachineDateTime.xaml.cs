@@ -42,20 +42,20 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
       // Generic dialog handling runs first. Field stepping applies only to unhandled EXEC actions,
       // and only for the matching key: UP on an increase button, DOWN on a decrease button. Other
       // keys on those buttons fall through untouched.
-      if (!(actionReqMsg.Handled) && (actionReqMsg.Direction == PlayerActionDirection.EXEC))
+      if (!(actionReqMsg.Handled) && (actionReqMsg.Direction == PlayerActionDirection.Down))
       {
-        if (this.FocusMgr.Focused == this._btnYear_Increase   && actionReqMsg.Action == PlayerAction.Key_UP   ) { this.NewDateTime = this.NewDateTime.AddYears   (1);  actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnYear_Decrease   && actionReqMsg.Action == PlayerAction.Key_DOWN ) { this.NewDateTime = this.NewDateTime.AddYears   (-1); actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnMonth_Increase  && actionReqMsg.Action == PlayerAction.Key_UP   ) { this.NewDateTime = this.NewDateTime.AddMonths  (1);  actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnMonth_Decrease  && actionReqMsg.Action == PlayerAction.Key_DOWN ) { this.NewDateTime = this.NewDateTime.AddMonths  (-1); actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnDay_Increase    && actionReqMsg.Action == PlayerAction.Key_UP   ) { this.NewDateTime = this.NewDateTime.AddDays    (1);  actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnDay_Decrease    && actionReqMsg.Action == PlayerAction.Key_DOWN ) { this.NewDateTime = this.NewDateTime.AddDays    (-1); actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnHour_Increase   && actionReqMsg.Action == PlayerAction.Key_UP   ) { this.NewDateTime = this.NewDateTime.AddHours   (1);  actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnHour_Decrease   && actionReqMsg.Action == PlayerAction.Key_DOWN ) { this.NewDateTime = this.NewDateTime.AddHours   (-1); actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnMinute_Increase && actionReqMsg.Action == PlayerAction.Key_UP   ) { this.NewDateTime = this.NewDateTime.AddMinutes (1);  actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnMinute_Decrease && actionReqMsg.Action == PlayerAction.Key_DOWN ) { this.NewDateTime = this.NewDateTime.AddMinutes (-1); actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnSecond_Increase && actionReqMsg.Action == PlayerAction.Key_UP   ) { this.NewDateTime = this.NewDateTime.AddSeconds (1);  actionReqMsg.Handled = true; }
-        if (this.FocusMgr.Focused == this._btnSecond_Decrease && actionReqMsg.Action == PlayerAction.Key_DOWN ) { this.NewDateTime = this.NewDateTime.AddSeconds (-1); actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnYear_Increase   && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Up   ) { this.NewDateTime = this.NewDateTime.AddYears   (1);  actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnYear_Decrease   && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Down ) { this.NewDateTime = this.NewDateTime.AddYears   (-1); actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnMonth_Increase  && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Up   ) { this.NewDateTime = this.NewDateTime.AddMonths  (1);  actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnMonth_Decrease  && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Down ) { this.NewDateTime = this.NewDateTime.AddMonths  (-1); actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnDay_Increase    && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Up   ) { this.NewDateTime = this.NewDateTime.AddDays    (1);  actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnDay_Decrease    && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Down ) { this.NewDateTime = this.NewDateTime.AddDays    (-1); actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnHour_Increase   && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Up   ) { this.NewDateTime = this.NewDateTime.AddHours   (1);  actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnHour_Decrease   && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Down ) { this.NewDateTime = this.NewDateTime.AddHours   (-1); actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnMinute_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Up   ) { this.NewDateTime = this.NewDateTime.AddMinutes (1);  actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnMinute_Decrease && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Down ) { this.NewDateTime = this.NewDateTime.AddMinutes (-1); actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnSecond_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Up   ) { this.NewDateTime = this.NewDateTime.AddSeconds (1);  actionReqMsg.Handled = true; }
+        if (this.FocusMgr.Focused == this._btnSecond_Decrease && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Down ) { this.NewDateTime = this.NewDateTime.AddSeconds (-1); actionReqMsg.Handled = true; }
       }
       // ConsumeAction is called on every path, whether or not a field changed.
       UIDialog.ConsumeAction(actionReqMsg);
@@ -108,7 +108,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
       //
       // create the button
       this._btnYear_Increase.Name     = "btnYear_Increase";
-      this._btnYear_Increase.Mode     = UIDEButton.ButtonMode.IMAGE;
+      this._btnYear_Increase.Mode     = UIDEButton.ButtonMode.Image;
       // Column and row index into Host: odd columns 1 to 11 hold the six fields, row 5 holds the
       // up arrows, row 6 the values and row 7 the down arrows.
       this.ConfigureButton(this._btnYear_Increase,  1, 5,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE),    ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE_DISABLED) );
@@ -124,7 +124,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddYears(1);
                                                    };
       this._btnYear_Decrease.Name     = "btnYear_Decrease";
-      this._btnYear_Decrease.Mode     = UIDEButton.ButtonMode.IMAGE;
+      this._btnYear_Decrease.Mode     = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnYear_Decrease,  1, 7,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE ), ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE_DISABLED ));
       this.ConfigurePeers (this._btnYear_Decrease,                      this._btnYear_Increase,  null,                  this._btnMonth_Decrease,         null,                  this._btnYear_Increase,  this._btnMonth_Increase);
       this.ConfigureFocus (this._btnYear_Decrease,                      "Decrease year");
@@ -134,7 +134,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddYears(-1);
                                                    };
       this._btnMonth_Increase.Name    = "btnMonth_Increase";
-      this._btnMonth_Increase.Mode    = UIDEButton.ButtonMode.IMAGE;
+      this._btnMonth_Increase.Mode    = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnMonth_Increase, 3, 5,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE),    ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE_DISABLED) );
       this.ConfigurePeers (this._btnMonth_Increase,                     null,                  this._btnMonth_Decrease, this._btnDay_Increase  ,                this._btnYear_Increase,  this._btnYear_Decrease,  this._btnMonth_Decrease);
       this.ConfigureFocus (this._btnMonth_Increase,                     "Increase month");
@@ -148,7 +148,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddMonths(1);
                                                    };
       this._btnMonth_Decrease.Name    = "btnMonth_Decrease";
-      this._btnMonth_Decrease.Mode    = UIDEButton.ButtonMode.IMAGE;
+      this._btnMonth_Decrease.Mode    = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnMonth_Decrease, 3, 7,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE ), ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE_DISABLED));
       this.ConfigurePeers (this._btnMonth_Decrease,                     this._btnMonth_Increase, null,                  this._btnDay_Decrease  ,         this._btnYear_Decrease,  this._btnMonth_Increase, this._btnDay_Increase);
       this.ConfigureFocus (this._btnMonth_Decrease,                     "Decrease month");
@@ -158,7 +158,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddMonths(-1);
                                                    };
       this._btnDay_Increase.Name      = "btnDay_Increase";
-      this._btnDay_Increase.Mode      = UIDEButton.ButtonMode.IMAGE;
+      this._btnDay_Increase.Mode      = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnDay_Increase,   5, 5,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE),    ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE_DISABLED));
       this.ConfigurePeers (this._btnDay_Increase,                       null,                  this._btnDay_Decrease,   this._btnHour_Increase,                 this._btnMonth_Increase, this._btnMonth_Decrease, this._btnDay_Decrease);
       this.ConfigureFocus (this._btnDay_Increase,                       "Increase day");
@@ -168,7 +168,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddDays(1);
                                                    };
       this._btnDay_Decrease.Name      = "btnDay_Decrease";
-      this._btnDay_Decrease.Mode      = UIDEButton.ButtonMode.IMAGE;
+      this._btnDay_Decrease.Mode      = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnDay_Decrease,   5, 7,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE ), ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE_DISABLED) );
       this.ConfigurePeers (this._btnDay_Decrease,                       this._btnDay_Increase,   null,                  this._btnHour_Decrease  ,        this._btnMonth_Decrease, this._btnDay_Increase,   this._btnHour_Increase);
       this.ConfigureFocus (this._btnDay_Decrease,                       "Decrease day");
@@ -178,7 +178,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddDays(-1);
                                                    };
       this._btnHour_Increase.Name     = "btnHour_Increase";
-      this._btnHour_Increase.Mode     = UIDEButton.ButtonMode.IMAGE;
+      this._btnHour_Increase.Mode     = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnHour_Increase,  7, 5,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE),    ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE_DISABLED));
       this.ConfigurePeers (this._btnHour_Increase,                      null,                  this._btnHour_Decrease,  this._btnMinute_Increase,               this._btnDay_Increase,   this._btnDay_Decrease,   this._btnHour_Decrease);
       this.ConfigureFocus (this._btnHour_Increase,                      "Increase hour (24 hr)");
@@ -191,7 +191,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddHours(1);
                                                    };
       this._btnHour_Decrease.Name     = "btnHour_Decrease";
-      this._btnHour_Decrease.Mode     = UIDEButton.ButtonMode.IMAGE;
+      this._btnHour_Decrease.Mode     = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnHour_Decrease,  7, 7,  "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE ), ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE_DISABLED ) );
       this.ConfigurePeers (this._btnHour_Decrease,                      this._btnHour_Increase,  null,                  this._btnMinute_Decrease,        this._btnDay_Decrease,   this._btnHour_Increase,  this._btnMinute_Increase);
       this.ConfigureFocus (this._btnHour_Decrease,                      "Decrease hour (24 hr)");
@@ -202,7 +202,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                    };
 
       this._btnMinute_Increase.Name   = "btnMinute_Increase";
-      this._btnMinute_Increase.Mode   = UIDEButton.ButtonMode.IMAGE;
+      this._btnMinute_Increase.Mode   = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnMinute_Increase, 9, 5, "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE_DISABLED) );
       this.ConfigurePeers (this._btnMinute_Increase,                    null,                  this._btnMinute_Decrease,this._btnSecond_Increase,               this._btnHour_Increase,  this._btnHour_Decrease,  this._btnMinute_Decrease);
       this.ConfigureFocus (this._btnMinute_Increase,                    "Increase minutes");
@@ -212,7 +212,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddMinutes(1);
                                                    };
       this._btnMinute_Decrease.Name   = "btnMinute_Decrease";
-      this._btnMinute_Decrease.Mode   = UIDEButton.ButtonMode.IMAGE;
+      this._btnMinute_Decrease.Mode   = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnMinute_Decrease, 9, 7, "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE_DISABLED) );
       this.ConfigurePeers (this._btnMinute_Decrease,                    this._btnMinute_Increase,null,                  this._btnSecond_Decrease,        this._btnHour_Decrease,  this._btnMinute_Increase,this._btnSecond_Increase);
       this.ConfigureFocus (this._btnMinute_Decrease,                    "Decrease minutes");
@@ -222,7 +222,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddMinutes(-1);
                                                    };
       this._btnSecond_Increase.Name   = "btnSecond_Increase";
-      this._btnSecond_Increase.Mode   = UIDEButton.ButtonMode.IMAGE;
+      this._btnSecond_Increase.Mode   = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnSecond_Increase,11, 5, "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWUP_BLUE_DISABLED) );
       this.ConfigurePeers (this._btnSecond_Increase,                    null,                  this._btnSecond_Decrease,this._btnApply,                         this._btnMinute_Increase,this._btnMinute_Decrease,this._btnSecond_Decrease);
       this.ConfigureFocus (this._btnSecond_Increase,                    "Increase seconds");
@@ -232,7 +232,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                      this.NewDateTime = this.NewDateTime.AddSeconds(1);
                                                    };
       this._btnSecond_Decrease.Name   = "btnSecond_Decrease";
-      this._btnSecond_Decrease.Mode   = UIDEButton.ButtonMode.IMAGE;
+      this._btnSecond_Decrease.Mode   = UIDEButton.ButtonMode.Image;
       this.ConfigureButton(this._btnSecond_Decrease,11, 7, "",          ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE),ResourceTool.GetURI(IconIDs.ICON_256_ARROWDOWN_BLUE_DISABLED));
       this.ConfigurePeers (this._btnSecond_Decrease,                    this._btnSecond_Increase, null,                 this._btnApplyAll,               this._btnMinute_Decrease,this._btnSecond_Increase,this._btnTimeZone);
       this.ConfigureFocus (this._btnSecond_Decrease,                    "Decrease seconds");
@@ -245,7 +245,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                    };
       // apply
       this._btnApply.Name             = "btnApply";
-      this._btnApply.Mode             = UIDEButton.ButtonMode.LABEL;
+      this._btnApply.Mode             = UIDEButton.ButtonMode.LabelSouth;
       // Apply and Apply to All live in _gridButtons, not Host, so their column and row refer to
       // its three rows. Rows 0 and 2 take the buttons and row 1 is a gap.
       this.ConfigureButton(this._btnApply,           0, 0, "Apply",     null,                                null);
@@ -266,7 +266,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                    };
       // apply all
       this._btnApplyAll.Name          = "btnApplyAll";
-      this._btnApplyAll.Mode          = UIDEButton.ButtonMode.LABEL;
+      this._btnApplyAll.Mode          = UIDEButton.ButtonMode.LabelSouth;
       this.ConfigureButton(this._btnApplyAll,        0, 2, "Apply to All",null,                                null);
       this.ConfigurePeers (this._btnApplyAll,        this._btnApply,    null,                      null,                                this._btnSecond_Decrease,  this._btnApply,        this._btnYear_Increase);
       this.ConfigureFocus (this._btnApplyAll,        "Apply date & time to all machines");
@@ -313,7 +313,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                                    };
       // time zone
       this._btnTimeZone.Name = "btnTimeZone";
-      this._btnTimeZone.Mode = UIDEButton.ButtonMode.LABEL;
+      this._btnTimeZone.Mode = UIDEButton.ButtonMode.LabelSouth;
       this.ConfigureButton(this._btnTimeZone,        13,3, "Zone",      null,                                null);
       this.ConfigurePeers (this._btnTimeZone,        null,              this._btnApply,            null,                                null                     ,  this._btnSecond_Decrease, this._btnApply   );
       this.ConfigureFocus (this._btnTimeZone,        "Configure time zone");
@@ -327,7 +327,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
       this._btnTimeZone.Visibility             = Visibility.Hidden;
       // done
       this.FocusMgr.Set(this._btnYear_Increase);
-      this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.DIALOG_3);
+      this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Dialog);
     }
     /// <summary>
     /// Does nothing for a null button. Otherwise it positions the button, registers its name on

@@ -385,7 +385,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             }
 
             // Apply Skins
-            Manager.Core.SkinManager.ApplyBackground(_border, Skin.UISkinStyle.Default);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         public void PerformLayout(double height, double width)
@@ -434,7 +434,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
         }
 
         /// <summary>
-        /// Optional mode is applied to every button. The last argument to Configure is always null
+        /// The image-with-label mode is applied to every button. The last argument to Configure is always null
         /// here.
         /// </summary>
         private void ConfigureButton(UIDEButton button, int column, int row, string label, Uri enabledUri, Uri disabledUri)
@@ -444,7 +444,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // Setup
             button.Configure(column, row, label, enabledUri, disabledUri, null);
-            button.Mode = UIDEButton.ButtonMode.Optional;
+            button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             // Registering the name relies on the name scope set in the constructor and on Name
             // being set before this call.
             button.RegisterName(button.Name, this);
@@ -463,7 +463,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // Setup
             button.Configure(column, row, label);
-            button.Mode = UIDECheckBox.ButtonMode.CheckBox;            
+            button.Mode = UIDECheckBox.ButtonMode.ImageWithLabelEast;            
             button.RegisterName(button.Name, this);
             Host.Children.Add(button);
             

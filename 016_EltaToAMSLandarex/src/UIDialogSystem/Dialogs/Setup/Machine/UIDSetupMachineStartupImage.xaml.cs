@@ -67,7 +67,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 			// Install -------------------------------------------------------------------------------------------------------
 
 			_btnNone.Name			= "btnNone";
-			_btnNone.Mode			= UIDEButton.ButtonMode.Toggle;
+			_btnNone.Mode			= UIDEButton.ButtonMode.LabelSouth;
 			ConfigureButton(_btnNone, 1, 5, "None", null, null);
 			// Peer order is north, south, east, west, prev, next. East and west chain None, Reset,
 			// Import as a row, and prev/next wrap around the three.
@@ -93,7 +93,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 				});
 
 			_btnReset.Name			= "btnReset";
-			_btnReset.Mode			= UIDEButton.ButtonMode.Toggle;
+			_btnReset.Mode			= UIDEButton.ButtonMode.LabelSouth;
 			ConfigureButton(_btnReset, 3, 5, "Restore Original", null, null);
 			ConfigurePeers(_btnReset, null, null, _btnImport, _btnNone, _btnNone, _btnImport);
 			ConfigureFocus(_btnReset, "Restore the original curtain");
@@ -126,7 +126,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 				});
 
 			_btnImport.Name			= "btnImport";
-			_btnImport.Mode			= UIDEButton.ButtonMode.Toggle;
+			_btnImport.Mode			= UIDEButton.ButtonMode.LabelSouth;
 			ConfigureButton(_btnImport, 5, 5, "Import", null, null);
 			ConfigurePeers(_btnImport, null, null, null, _btnReset, _btnReset, _btnNone);
 			ConfigureFocus(_btnImport, "Import curtain from USB drive");
@@ -171,7 +171,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
 			// Theme ---------------------------------------------------------------------------------------------------------
 
-			Manager.Core.SkinManager.ApplyBackground(_border, Skin.UISkinStyle.Transparent);
+			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 			}
 
 		private void ConfigureButton(UIDEButton button, int column, int row, string label, Uri enabledUri, Uri disabledUri)

@@ -11,23 +11,13 @@ using System.Windows.Media.Effects;
 using System.Collections.ObjectModel;
 
 
-using EltaTo.AMS.Landarex.Comm;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.Landarex.UIDialogSystem.Elements.CollectionGrid;
-using EltaTo.AMS.Landarex.UIDialogSystem.Elements.FieldSet;
-using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TableList;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
-using EltaTo.AMS.Landarex.Utilities.SimpleFile;
 
-using AMS_Core = EltaTo.AMS.AMS_Core;
-using Page = EltaTo.AMS.Landarex.UIDialogSystem.Page;
-using EltaTo.AMS.Landarex.UIDialogSystem.Elements.DateTimeBox;
 
 using Alvotor.Logging;
-using Alvotor.Media.DataBase;
-using Alvotor.MessagePipeline;
 using Alvotor.Utilities;
 using Alvotor.Utilities.Machine.Clock;
 
@@ -105,7 +95,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // The Name must be set before ConfigureButton, because it calls RegisterName with it.
             _btnApply.Name = "btnApply";
-            _btnApply.Mode = UIDEButton.ButtonMode.Disabled;
+            _btnApply.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnApply, 3, 5, "Apply");
             ConfigurePeers(_btnApply, _cbxAdjust, null, null, _list, _cbxAdjust, _list);
             ConfigureFocus(_btnApply, "Apply time zone settings");
@@ -181,7 +171,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
 
             FocusMgr.Set(_list);
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Normal);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
         #endregion
 

@@ -81,7 +81,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (!actionReqMsg.Handled)
             {
                 // Only the press is acted on, so one press steps a timeout by exactly one second.
-                if (actionReqMsg.Direction == PlayerActionDirection.Pressed)
+                if (actionReqMsg.Direction == PlayerActionDirection.Down)
                 {
                     //
                     // If a button has the focus, then it handles all
@@ -93,7 +93,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                         // A left arrow on the focused decrease button steps the value down instead
                         // of moving focus. There is no lower bound here, so repeated presses take
                         // the value to zero and then below.
-                        if (actionReqMsg.Action == PlayerAction.PlayerWestDown)
+                        if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                         {
                             this.Manager.Core.Config.UIOverlay_NoticeTimeout =
                                 this.Manager.Core.Config.UIOverlay_NoticeTimeout.Subtract(TimeSpan.FromSeconds(1));
@@ -105,7 +105,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                     {
                         // A right arrow on the focused increase button steps the value up, so
                         // holding focus on it and pressing right has the same effect as clicking.
-                        if (actionReqMsg.Action == PlayerAction.PlayerEastDown)
+                        if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                         {
                             this.Manager.Core.Config.UIOverlay_NoticeTimeout =
                                 this.Manager.Core.Config.UIOverlay_NoticeTimeout.Add(TimeSpan.FromSeconds(1));
@@ -123,7 +123,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             {
                 // This is the same pattern as the notice timeout, applied to the warning timeout.
                 // It runs only if the notice block did not handle the message.
-                if (actionReqMsg.Direction == PlayerActionDirection.Pressed)
+                if (actionReqMsg.Direction == PlayerActionDirection.Down)
                 {
                     //
                     // If a button has the focus, then it handles all
@@ -132,7 +132,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                     //
                     if (_btnWarningTimeout_Decrease == FocusMgr.Focused)
                     {
-                        if (actionReqMsg.Action == PlayerAction.PlayerWestDown)
+                        if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                         {
                             this.Manager.Core.Config.UIOverlay_WarningTimeout =
                                 this.Manager.Core.Config.UIOverlay_WarningTimeout.Subtract(TimeSpan.FromSeconds(1));
@@ -142,7 +142,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
                     if (_btnWarningTimeout_Increase == FocusMgr.Focused)
                     {
-                        if (actionReqMsg.Action == PlayerAction.PlayerEastDown)
+                        if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                         {
                             this.Manager.Core.Config.UIOverlay_WarningTimeout =
                                 this.Manager.Core.Config.UIOverlay_WarningTimeout.Add(TimeSpan.FromSeconds(1));
@@ -216,7 +216,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             _txtbWarningTimeout.Text = ((Int32)this.Manager.Core.Config.UIOverlay_WarningTimeout.TotalSeconds).ToString();
 
             _btnNoticeTimeout_Decrease.Name = "btnNoticeTimeout_Decrease";
-            this._btnNoticeTimeout_Decrease.Mode = UIDEButton.ButtonMode.Push;
+            this._btnNoticeTimeout_Decrease.Mode = UIDEButton.ButtonMode.Image;
             // Column 0 of the three-column inner grid puts this arrow left of the value text,
             // which sits in column 1.
             this.ConfigureButton(this._btnNoticeTimeout_Decrease,
@@ -238,7 +238,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 };
 
             _btnNoticeTimeout_Increase.Name = "btnNoticeTimeout_Increase";
-            this._btnNoticeTimeout_Increase.Mode = UIDEButton.ButtonMode.Push;
+            this._btnNoticeTimeout_Increase.Mode = UIDEButton.ButtonMode.Image;
             // Column 2 of the inner grid puts this arrow right of the value text.
             this.ConfigureButton(this._btnNoticeTimeout_Increase,
                 2, 0, "", 
@@ -259,7 +259,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 };
 
             _btnWarningTimeout_Decrease.Name = "btnWarningTimeout_Decrease";
-            this._btnWarningTimeout_Decrease.Mode = UIDEButton.ButtonMode.Push;
+            this._btnWarningTimeout_Decrease.Mode = UIDEButton.ButtonMode.Image;
             this.ConfigureButton(this._btnWarningTimeout_Decrease,
                 0, 0, "",
                 ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE),
@@ -278,7 +278,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 };
 
             _btnWarningTimeout_Increase.Name = "btnWarningTimeout_Increase";
-            this._btnWarningTimeout_Increase.Mode = UIDEButton.ButtonMode.Push;
+            this._btnWarningTimeout_Increase.Mode = UIDEButton.ButtonMode.Image;
             this.ConfigureButton(this._btnWarningTimeout_Increase,
                 2, 0, "", 
                 ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE),
@@ -357,7 +357,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             setup = false;
             #endregion
             #region ... Applying skin
-            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.DefaultBackground);
+            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
             #endregion
             return;
         }
@@ -390,7 +390,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (null == button) { return; }
 
             button.Configure(column, row, label);
-            button.Mode = UIDECheckBox.ButtonMode.Push;
+            button.Mode = UIDECheckBox.ButtonMode.ImageWithLabelEast;
 
             button.RegisterName(button.Name, this);
             Host.Children.Add(button);
@@ -467,8 +467,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (level < _logFilter)
             { return; }
 
-            Logger ls = Logger.GetInstance(Defs.SubSystemIPCServer);
-            ls.Log(new LogMessage(_logSource, message, level, Defs.SubSystemIPCServer));
+            Logger ls = Logger.GetInstance();
+            ls.Log(new LogMessage(_logSource, message, level));
             return;
         }
         #endregion

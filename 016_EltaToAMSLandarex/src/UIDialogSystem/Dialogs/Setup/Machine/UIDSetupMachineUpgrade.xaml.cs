@@ -23,10 +23,11 @@ using EltaTo.IWS.ClientTools;
 using EltaTo.IWS.ClientTools.IWSLicenseServerSvc;
 using EltaTo.IWS.Licensing;
 using EltaTo.IWS.Upgrading;
-using License = EltaTo.IWS.Licensing.License;
 #endregion
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 {
+    using License = EltaTo.IWS.Licensing.License;
+
     /// <summary>
     /// Interaction logic for UIDSetupMachineUpgrade.xaml
     /// </summary>
@@ -59,7 +60,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             _cbxClean.FocusHelper.Enabled = false;
 
             _btnCheck.Name = "btnCheck";
-            _btnCheck.Mode = UIDEButton.ButtonMode.Action;
+            _btnCheck.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnCheck, 1, 9, "Check", null, null);
             ConfigurePeers(_btnCheck, _cbxClean, _btnDownload, _btnPerform, null, _btnDownload, _btnPerform);
             ConfigureFocus(_btnCheck, "Check to see if an upgrade is available...");
@@ -70,7 +71,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             _btnCheck.FocusHelper.Enabled = false;
 
             _btnDownload.Name = "btnDownload";
-            _btnDownload.Mode = UIDEButton.ButtonMode.Action;
+            _btnDownload.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnDownload, 3, 9, "Download", null, null);
             ConfigurePeers(_btnDownload, _cbxClean, _btnPerform, _btnPerform, _btnCheck, _btnCheck, _btnPerform);
             ConfigureFocus(_btnDownload, "Download the upgrade now...");
@@ -84,7 +85,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             _btnDownload.FocusHelper.Enabled = false;
 
             _btnPerform.Name = "btnPerform";
-            _btnPerform.Mode = UIDEButton.ButtonMode.Action;
+            _btnPerform.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(_btnPerform, 5, 9, "Perform", null, null);
             ConfigurePeers(_btnPerform, _cbxClean, _btnCheck, null, _btnDownload, _btnDownload, _btnCheck);
             ConfigureFocus(_btnPerform, "Perform the upgrade and reboot...");
@@ -99,7 +100,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             GetAgentInformation();
             
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.WindowInfo);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
         #endregion
 
@@ -108,7 +109,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
         {
             if (level < _logFilter)
                 return;
-            Alvotor.Logging.Logger.GetInstance(LandarexApp.LOGGER_PORT).Log(new LogMessage(_logSource, message, level, LandarexApp.LOGGER_PORT));
+            Alvotor.Logging.Logger.GetInstance().Log(new LogMessage(_logSource, message, level));
         }
         #endregion
         #region Events
@@ -192,7 +193,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
         public void PerformAction(ActionRequestMessage actionReqMsg)
         {
-            if (Busy && actionReqMsg.Action == PlayerAction.UIDialogPopup2)
+            if (Busy && actionReqMsg.Action == PlayerAction.Cancel)
             {
                 actionReqMsg.Handled = true;
             }
@@ -218,7 +219,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (button == null)
                 return;
             button.Configure(column, row, label);
-            button.Mode = UIDECheckBox.ButtonMode.CheckBox;
+            button.Mode = UIDECheckBox.ButtonMode.ImageWithLabelEast;
             button.RegisterName(button.Name, this);
             Host.Children.Add(button);
             FocusMgr.Add(button);

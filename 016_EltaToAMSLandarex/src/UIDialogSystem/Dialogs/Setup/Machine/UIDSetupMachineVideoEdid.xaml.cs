@@ -8,7 +8,6 @@ using Alvotor.Win32.DisplaySettings;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.Landarex.UIDialogSystem.Helpers;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 {
@@ -105,7 +104,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             Manager = manager;
 
             _btnFreezeAll.Name = "btnFreezeAll";
-            _btnFreezeAll.Mode = UIDEButton.ButtonMode.ModeA;
+            _btnFreezeAll.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton (_btnFreezeAll, 2, 3, "Freeze All", null, null);
             ConfigurePeers  (_btnFreezeAll, null, _btnUnfreezeAll, null, null, _btnUnfreezeAll, _btnUnfreezeAll);
             ConfigureFocus  (_btnFreezeAll, "Freeze all display EDIDs...");
@@ -143,7 +142,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             _btnFreezeAll.FocusHelper.Enabled = !EdidTools.AreAnyFrozen();
 
             _btnUnfreezeAll.Name = "btnUnfreezeAll";
-            _btnUnfreezeAll.Mode = UIDEButton.ButtonMode.ModeA;
+            _btnUnfreezeAll.Mode = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton (_btnUnfreezeAll, 2, 5, "Unfreeze All", null, null);
             ConfigurePeers  (_btnUnfreezeAll, _btnFreezeAll, null, null, null, _btnFreezeAll, _btnFreezeAll);
             ConfigureFocus  (_btnUnfreezeAll, "Unfreeze all display EDIDs");
@@ -174,7 +173,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (_btnUnfreezeAll.FocusHelper.Enabled)
                 FocusMgr.Set(_btnUnfreezeAll);
             
-            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.BasicSkin);
+            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         private void ConfigureButton(UIDEButton button, int column, int row, string label, Uri enabledUri, Uri disabledUri)

@@ -8,7 +8,6 @@ using Alvotor.Logging;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.Landarex.UIDialogSystem.Helpers;
 
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
@@ -119,7 +118,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             Manager = manager;
 
             _btnApply.Name = "btnApply";
-            _btnApply.Mode = UIDEButton.ButtonMode.ModeC;
+            _btnApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton (_btnApply, 2, 7, "Apply", ResourceTool.GetURI(IconIDs.ICON_256_APPLY), ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
             // With no peers the apply button is the only focus stop, so navigation stays on it.
             ConfigurePeers  (_btnApply, null, null, null, null, null, null);
@@ -141,7 +140,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             FocusMgr.Set(_btnApply);
 
-            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.BasicSkin);
+            manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         private void ConfigureButton(UIDEButton button, int column, int row, string label, Uri enabledUri, Uri disabledUri)

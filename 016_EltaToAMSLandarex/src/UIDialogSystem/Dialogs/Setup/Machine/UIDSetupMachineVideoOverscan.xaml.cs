@@ -5,10 +5,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
     using System.Windows.Controls;
     using System.Windows.Media;
     using Elements;
-    using Resources.Strings;
     using ClientTools.Resources;
     using ClientTools.Resources.Graphics.Icons;
-    using Skin;
+    using EltaTo.AMS.PelvaVia;
     using UISystem;
     using Machine;
     using Control;
@@ -200,7 +199,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             // Spanning 5 columns from column 2 covers columns 2 to 6. The button reaches from
             // under the top-left cross to under the bottom-right one.
             this._btnReset.SetValue(Grid.ColumnSpanProperty, 5);
-            this._btnReset.Mode = UIDEButton.ButtonMode.TextOnly;
+            this._btnReset.Mode = UIDEButton.ButtonMode.LabelSouth;
             this._btnReset.OnClick += () =>
             {
                 // An empty Thickness has all four insets at zero, which means no overscan
@@ -212,7 +211,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             // description line.
             this.FocusMgr.Set(this._btnTopLeft_Up);
             // The manager is known to be non-null here because of the check above.
-            this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Default);
+            this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Dialog);
         }
 
         /// <summary>
@@ -235,7 +234,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 return;
             }
 
-            button.Mode = UIDEButton.ButtonMode.TextAndIconWithFrame;
+            button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             button.Configure(column, row, label, enabledUri, disabledUri, null);
             button.RegisterName(button.Name, this);
             this.Host.Children.Add(button);

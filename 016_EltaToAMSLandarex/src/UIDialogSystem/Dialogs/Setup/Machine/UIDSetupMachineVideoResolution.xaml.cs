@@ -6,17 +6,10 @@ using System.Windows.Controls;
 
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
-using Computer = EltaTo.AMS.Akemi.Model;
-using Media = EltaTo.AMS.Akemi.Model.Media;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.Landarex.UIDialogSystem.Elements.List;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
-using EltaTo.AMS.ClientTools.Imaging;
-using EltaTo.AMS.Landarex.Imaging;
-using EltaTo.AMS.Landarex.Control.Messages.Responders;
-using EltaTo.AMS.Landarex.UIComponents.TitleFrame;
 using EltaTo.AMS.PelvaVia;
 
 using Alvotor.Win32.DisplaySettings;
@@ -376,7 +369,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
          if (FocusMgr.Focused == null) FocusMgr.Set(_opt1080i);
          if (FocusMgr.Focused == null) FocusMgr.Set(_opt720p);
 
-         this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Normal);
+         this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
       }
       /// <summary>
       /// Places the control in the grid, registers its name in this scope and adds it to focus

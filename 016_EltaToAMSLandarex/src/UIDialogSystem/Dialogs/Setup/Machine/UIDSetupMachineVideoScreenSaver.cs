@@ -66,7 +66,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 // Elements:
                 //  - Left Decrease
                 _btnScreenSaverDelay_Decrease.Name = "btnScreenSaverDelay_Decrease";
-                _btnScreenSaverDelay_Decrease.Mode = UIDEButton.ButtonMode.PushButton;
+                _btnScreenSaverDelay_Decrease.Mode = UIDEButton.ButtonMode.Image;
                 ConfigureButton(_btnScreenSaverDelay_Decrease, 0, 0,
                                 "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED) );
                 ConfigurePeers(_btnScreenSaverDelay_Decrease,
@@ -86,7 +86,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
                 // - Increase Increase
                 _btnScreenSaverDelay_Increase.Name = "btnScreenSaverDelay_Increase";
-                _btnScreenSaverDelay_Increase.Mode = UIDEButton.ButtonMode.PushButton;
+                _btnScreenSaverDelay_Increase.Mode = UIDEButton.ButtonMode.Image;
                 ConfigureButton(_btnScreenSaverDelay_Increase, 2, 0,
                                 "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED) );
                 ConfigurePeers(_btnScreenSaverDelay_Increase,
@@ -106,7 +106,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
                 //  - Left Decrease
                 _btnScreenSaverDelayForVideoEngine_Decrease.Name = "btnScreenSaverDelayForVideoEngine_Decrease";
-                _btnScreenSaverDelayForVideoEngine_Decrease.Mode = UIDEButton.ButtonMode.PushButton;
+                _btnScreenSaverDelayForVideoEngine_Decrease.Mode = UIDEButton.ButtonMode.Image;
                 ConfigureButton(_btnScreenSaverDelayForVideoEngine_Decrease, 0, 0,
                         "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED) );
                 ConfigurePeers(_btnScreenSaverDelayForVideoEngine_Decrease,
@@ -126,7 +126,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
                 // - Increase Increase
                 _btnScreenSaverDelayForVideoEngine_Increase.Name = "btnScreenSaverDelay_Increase";
-                _btnScreenSaverDelayForVideoEngine_Increase.Mode = UIDEButton.ButtonMode.PushButton;
+                _btnScreenSaverDelayForVideoEngine_Increase.Mode = UIDEButton.ButtonMode.Image;
                 ConfigureButton(_btnScreenSaverDelayForVideoEngine_Increase, 2, 0,
                                 "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED) );
                 ConfigurePeers(_btnScreenSaverDelayForVideoEngine_Increase,
@@ -162,7 +162,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 
                 // - Right
                 _btnClearCoverArtCache.Name = "btnClearCoverArtCache";
-                _btnClearCoverArtCache.Mode = UIDEButton.ButtonMode.StaticButton;
+                _btnClearCoverArtCache.Mode = UIDEButton.ButtonMode.LabelSouth;
                 ConfigureButton(_btnClearCoverArtCache, 3, 9, "Clear");
                 ConfigurePeers(_btnClearCoverArtCache,
                                _cbxUseCoverArtCache, null, null, null,
@@ -172,9 +172,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 Host.Children.Add(_btnClearCoverArtCache);
                 _btnClearCoverArtCache.OnClick += () =>
                 {
-                    Manager.Core.CoverArtCache.Clear(MediaKind.Movie);
-                    Manager.Core.CoverArtCache.Clear(MediaKind.Tv);
-                    Manager.Core.CoverArtCache.Clear(MediaKind.Generic);
+                    Manager.Core.CoverArtCache.Clear();
                     Manager.Core.CoverArtMemoryCache.Clear();
 
                     // Close the dialog.
@@ -194,7 +192,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             }
         
             // Skin
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Default);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         //
@@ -219,7 +217,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // Configure
             button.Configure(column, row, label);
-            button.Mode = UIDECheckBox.ButtonMode.Toggle;
+            button.Mode = UIDECheckBox.ButtonMode.ImageWithLabelEast;
             button.RegisterName(button.Name, this);
             Host.Children.Add(button);
             FocusMgr.Add(button);
@@ -367,18 +365,18 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             // External:
             // - Interface implemented methods
             UIDialog.PerformAction(Helper, FocusMgr, actionReqMsg);
-            if (actionReqMsg.Handled == false && actionReqMsg.Direction == PlayerActionDirection.Backward)
+            if (actionReqMsg.Handled == false && actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 // - Components of this UI Dialog
                 // - UIDFocusManager
-                if (FocusMgr.Focused == _btnScreenSaverDelay_Decrease && actionReqMsg.Action == PlayerAction.Left)
+                if (FocusMgr.Focused == _btnScreenSaverDelay_Decrease && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                 {
                     // If there was a change, realize it now.
                     Manager.Core.Config.ScreenSaverDelay = TimeSpan.FromMinutes(Manager.Core.Config.ScreenSaverDelay.Minutes - 1);
                     actionReqMsg.Handled = true;
                 }
                 // - UIDFocusManager
-                if (FocusMgr.Focused == _btnScreenSaverDelay_Increase && actionReqMsg.Action == PlayerAction.Right)
+                if (FocusMgr.Focused == _btnScreenSaverDelay_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                 {
                     // If there was a change, realize it now.
                     Manager.Core.Config.ScreenSaverDelay = TimeSpan.FromMinutes(Manager.Core.Config.ScreenSaverDelay.Minutes + 1);
@@ -386,14 +384,14 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 }
                 // - Components of this UI Dialog
                 // - UIDFocusManager
-                if (FocusMgr.Focused == _btnScreenSaverDelayForVideoEngine_Decrease && actionReqMsg.Action == PlayerAction.Left)
+                if (FocusMgr.Focused == _btnScreenSaverDelayForVideoEngine_Decrease && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                 {
                     // If there was a change, realize it now.
                     DecrementScreenSaverDelayForVideoEngine();
                     actionReqMsg.Handled = true;
                 }
                 // - UIDFocusManager
-                if (FocusMgr.Focused == _btnScreenSaverDelayForVideoEngine_Increase && actionReqMsg.Action == PlayerAction.Right)
+                if (FocusMgr.Focused == _btnScreenSaverDelayForVideoEngine_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                 {
                     // If there was a change, realize it now.
                     IncrementScreenSaverDelayForVideoEngine();

@@ -8,16 +8,11 @@ using Alvotor.Win32;
 
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
-using EltaTo.AMS.Landarex.Utilities;
-using EltaTo.AMS.Landarex.Graphics.UI;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.ClientTools.Snebs;
-using EltaTo.AMS.ClientTools.Iws;
 using EltaTo.AMS.ClientTools.License;
 using Alvotor.Logging;
 using Alvotor.Utilities;
 using System.ServiceProcess;
-using EltaTo.Throw;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 {
@@ -77,7 +72,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // setup StartStop button
             _btnStartStop.Name = "btnStartStop";   // assign a name unique within this class
-            _btnStartStop.Mode = UIDEButton.ButtonMode.Action;        // set this button to behave as an action
+            _btnStartStop.Mode = UIDEButton.ButtonMode.LabelSouth;        // set this button to behave as an action
             ConfigureButton(_btnStartStop, 2, 5, "Stop", null, null);
             // setup peers
             ConfigurePeers(_btnStartStop, _cbxAutoStart, null, null, null, _cbxAutoStart, _cbxAutoStart);
@@ -114,7 +109,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             // Cleared only after the first DisplayStatus so later user toggles reach the handler.
             setup = false;
 
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.FORM_BACK_01);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         public UIDialogHelper Helper { get { return _helper; } }
@@ -168,7 +163,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
         {
             if (button == null) return;
             button.Configure(column, row, label);
-            button.Mode = UIDECheckBox.ButtonMode.Check; 
+            button.Mode = UIDECheckBox.ButtonMode.ImageWithLabelEast; 
             button.RegisterName(button.Name, this);
             Host.Children.Add(button);
             FocusMgr.Add(button);

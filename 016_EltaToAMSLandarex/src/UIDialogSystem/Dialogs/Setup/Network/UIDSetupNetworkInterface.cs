@@ -85,7 +85,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
             EltaTo.AMS.Landarex.UIDialogSystem.UIDialog.PerformAction(this.Helper, this.FocusMgr, actionReqMsg);
             if (!actionReqMsg.Handled)
             {
-                if (actionReqMsg.Action == PlayerAction.Edit)
+                if (actionReqMsg.Action == PlayerAction.Enter)
                 {
                     if (actionReqMsg.Direction == PlayerActionDirection.Up)
                     {
@@ -213,7 +213,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
             ConfigureFocus(_txtSecondaryDNS, "Set an alternative DNS address");
 
             _buttonApply.Name = "btnApply";
-            _buttonApply.Mode = UIDEButton.ButtonMode.Center;
+            _buttonApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_buttonApply, 1, 17, "Apply Now", ResourceTool.GetURI(IconIDs.ICON_256_APPLY), ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
             _buttonApply.SetValue(Grid.ColumnSpanProperty, 5);
             _buttonApply.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
@@ -265,7 +265,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
             _txtGateway.FocusHelper.Enabled = !IsDynamic;
             _txtPrimaryDNS.FocusHelper.Enabled = !IsDynamic;
             _txtSecondaryDNS.FocusHelper.Enabled = !IsDynamic;
-            this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Default);
+            this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
         private void ConfigureOptionButton(UIDEOptionButton optionButton, int column, int row, String label)
         {

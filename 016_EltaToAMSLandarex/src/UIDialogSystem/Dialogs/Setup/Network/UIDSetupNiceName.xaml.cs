@@ -59,7 +59,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
 
 
 			this._buttonApply.Name					= "btnApply";
-			this._buttonApply.Mode					= UIDEButton.ButtonMode.ImageTextHorizontal;
+			this._buttonApply.Mode					= UIDEButton.ButtonMode.ImageWithLabelEast;
 			ConfigureButton(_buttonApply, 1, 5, "Apply", ResourceTool.GetURI(IconIDs.ICON_256_APPLY), 
 														 ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
 															 
@@ -86,7 +86,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
 
 			this.FocusMgr.Set(this._txtNiceName);
 
-			this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Style_01);
+			this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Dialog);
 		}
 
 		private void ConfigureTextBox(UIDETextEdit textbox, int column, int row, string text)
@@ -176,9 +176,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
 			
 			if (actionReqMsg.Handled == false)
 			{
-				if (actionReqMsg.Action == PlayerAction.KEY_ENTER)
+				if (actionReqMsg.Action == PlayerAction.Enter)
 				{
-					if (actionReqMsg.Direction == PlayerActionDirection.IN)
+					if (actionReqMsg.Direction == PlayerActionDirection.Down)
 					{
 						if (this.FocusMgr.Focused is UIDETextEdit)
 						{

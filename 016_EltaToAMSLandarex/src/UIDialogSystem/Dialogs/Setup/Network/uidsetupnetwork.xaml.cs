@@ -11,17 +11,12 @@ using System.ComponentModel;
 
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
-using EltaTo.AMS.Landarex.Utilities;
-using EltaTo.AMS.Landarex.Graphics.UI;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit;
-using EltaTo.AMS.ClientTools.Snebs;
-using EltaTo.AMS.ClientTools.Iws;
 using EltaTo.AMS.ClientTools.License;
 using Alvotor.Logging;
 using Alvotor.Utilities;
 using System.ServiceProcess;
-using EltaTo.Throw;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
 {
@@ -54,7 +49,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
 
             // setup NiceName button
             _buttonNiceName.Name = "btnNiceName";   // assign a name unique within this class
-            _buttonNiceName.Mode = UIDEButton.ButtonMode.Toggle;        // set this button to behave as a toggle
+            _buttonNiceName.Mode = UIDEButton.ButtonMode.LabelSouth;        // set this button to behave as a toggle
             // The label is seeded from the cached nice name; it is only refreshed after the name
             // dialog closes with success.
             ConfigureButton(_buttonNiceName, 3, 3, Manager.Core.SnebsClient.NiceName, null, null);
@@ -105,7 +100,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
             // buttons may be disabled.
             _focusMgr.Set(_buttonNiceName);
 
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.FORM_BACK_01);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         public UIDialogHelper Helper { get { return _helper; } }
@@ -211,7 +206,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
 
             // assign a name unique within this class
             button.Name = "btnInterface" + (adapterIndex).ToString();
-            button.Mode = UIDEButton.ButtonMode.Toggle;
+            button.Mode = UIDEButton.ButtonMode.LabelSouth;
             button.FocusHelper.Enabled = true;
 
             ConfigureButton(button, column, row, button.Label, null, null);

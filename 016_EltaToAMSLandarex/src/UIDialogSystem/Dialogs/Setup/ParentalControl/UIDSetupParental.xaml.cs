@@ -88,7 +88,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
 
             // btnApply
             _btnApply.Name = "btnApply";
-            _btnApply.Mode = UIDEButton.ButtonMode.IMAGE_TEXT;
+            _btnApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnApply, 3, 7, "Apply", ResourceTool.GetURI(IconIDs.ICON_256_APPLY), ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
             ConfigurePeers(_btnApply, _btnRating, _txtPassword, null, null, _btnRating, _txtPassword);
             ConfigureFocus(_btnApply, "Apply changes to parental restrictions");
@@ -103,7 +103,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
             _focusMgr.Set(_txtPassword);
 
             // Apply background texture
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.DEFAULT);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         #region IUIDialog Members
@@ -142,7 +142,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
             UIDialog.PerformAction(Helper, FocusMgr, actionReqMsg);
 
             // Open a keyboard for each text element, if the select button was pressed
-            if (!actionReqMsg.Handled && (actionReqMsg.Action == PlayerAction.SELECT) && (actionReqMsg.Direction == PlayerActionDirection.PRESSED))
+            if (!actionReqMsg.Handled && (actionReqMsg.Action == PlayerAction.Enter) && (actionReqMsg.Direction == PlayerActionDirection.Down))
             {
                 // We should only handle the select button on text elements
                 if (FocusMgr.Focused is UIDETextEdit)
@@ -254,19 +254,19 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
                 {
                     // "No Restriction" has no icon, so the button switches to text mode. The rated
                     // cases switch to image mode.
-                    case AudienceRating.NONE:       _btnRating.Label = "No Restriction"; _btnRating.EnabledUri = null; _btnRating.Mode = UIDEButton.ButtonMode.TEXT; break;
+                    case AudienceRating.NotRated:     _btnRating.Label = "No Restriction"; _btnRating.EnabledUri = null; _btnRating.Mode = UIDEButton.ButtonMode.LabelSouth; break;
 
-                    case AudienceRating.PG13X:      _btnRating.Label = "X"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_X); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.UNRATED:    _btnRating.Label = "Unrated"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_UR); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.NC17:       _btnRating.Label = "NC-17"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_NC17); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.TVMA:       _btnRating.Label = "TV-MA"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TVMA); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.R:          _btnRating.Label = "R"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_R); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.TV14:       _btnRating.Label = "TV-14"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TV14); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;    
-                    case AudienceRating.PG13:       _btnRating.Label = "PG-13"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_PG13); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.PG:         _btnRating.Label = "PG"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_PG); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.G:          _btnRating.Label = "G"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_G); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.TVY7:       _btnRating.Label = "TV-Y7"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TVY7); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
-                    case AudienceRating.TVY:        _btnRating.Label = "TV-Y"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TVY); _btnRating.Mode = UIDEButton.ButtonMode.IMAGE; break;
+                    case AudienceRating.X:          _btnRating.Label = "X"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_X); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.Unrated:    _btnRating.Label = "Unrated"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_UR); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.NC17:       _btnRating.Label = "NC-17"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_NC17); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.TVMA:       _btnRating.Label = "TV-MA"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TVMA); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.R:          _btnRating.Label = "R"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_R); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.TV14:       _btnRating.Label = "TV-14"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TV14); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;    
+                    case AudienceRating.PG13:       _btnRating.Label = "PG-13"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_PG13); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.PG:         _btnRating.Label = "PG"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_PG); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.G:          _btnRating.Label = "G"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_G); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.TVY7:       _btnRating.Label = "TV-Y7"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TVY7); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
+                    case AudienceRating.TVY:        _btnRating.Label = "TV-Y"; _btnRating.EnabledUri = ResourceTool.GetURI(IconIDs.ICON_RATING_TVY); _btnRating.Mode = UIDEButton.ButtonMode.Image; break;
                 }
             }
         }

@@ -70,11 +70,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
             // in reading order and wraps from X back to Remove.
             ConfigurePeers(_btnRatingRemove, _btnRatingTVMA, _btnRatingPG, _btnRatingTVY, _btnRatingX, _btnRatingX, _btnRatingTVY);
             ConfigureFocus(_btnRatingRemove, 1.2, "Remove restriction (show everything)");
-            // This must come after ConfigureButton, which always sets Normal mode and would
+            // This must come after ConfigureButton, which always sets the image-with-label mode and would
             // overwrite it.
-            _btnRatingRemove.Mode = UIDEButton.ButtonMode.Debug;
-            // Remove closes with UNRATED, so choosing it places no limit on playback.
-            _btnRatingRemove.OnClick += () => Helper.Close(true, AudienceRating.UNRATED);
+            _btnRatingRemove.Mode = UIDEButton.ButtonMode.LabelSouth;
+            // Remove closes with NotRated, so choosing it places no limit on playback.
+            _btnRatingRemove.OnClick += () => Helper.Close(true, AudienceRating.NotRated);
 
             _btnRatingTVY.Name = "btnRatingTVY";
             ConfigureButton(_btnRatingTVY , 3, 3, "TV-Y" , ResourceTool.GetURI(IconIDs.ICON_RATING_TVY));
@@ -134,7 +134,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
             ConfigureButton(_btnRatingUR    , 5, 7, "Unrated", ResourceTool.GetURI(IconIDs.ICON_RATING_UR));
             ConfigurePeers(_btnRatingUR, _btnRatingTV14, _btnRatingTVY7, _btnRatingX, _btnRatingNC17, _btnRatingNC17, _btnRatingX);
             ConfigureFocus(_btnRatingUR, 1.2, "Show Unrated and friendlier content");
-            _btnRatingUR.OnClick += () => Helper.Close(true, AudienceRating.UR);
+            _btnRatingUR.OnClick += () => Helper.Close(true, AudienceRating.Unrated);
 
             _btnRatingX.Name = "btnRatingX";
             ConfigureButton(_btnRatingX     , 7, 7, "X", ResourceTool.GetURI(IconIDs.ICON_RATING_X));
@@ -146,7 +146,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
             FocusMgr.Set(_btnRatingRemove);
 
             // Style Dialog Box
-            Manager.Core.SkinManager.ApplyBackground(_border);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         ////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -163,7 +163,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
             button.RegisterName(button.Name, this);
 
             // Define button mode
-            button.Mode = UIDEButton.ButtonMode.Normal;
+            button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 
             // Add child elements
             Host.Children.Add(button);

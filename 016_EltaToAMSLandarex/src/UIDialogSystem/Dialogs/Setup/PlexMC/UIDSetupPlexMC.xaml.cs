@@ -69,7 +69,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.PlexMC
 
 
 			this._buttonApply.Name					= "btnApply";
-			this._buttonApply.Mode					= UIDEButton.ButtonMode.ImageTextHorizontal;
+			this._buttonApply.Mode					= UIDEButton.ButtonMode.ImageWithLabelEast;
 			ConfigureButton(_buttonApply, 1, 5, "Apply Now", ResourceTool.GetURI(IconIDs.ICON_256_APPLY), 
 															 ResourceTool.GetURI(IconIDs.ICON_256_APPLY_DISABLED));
 			// Spanning five columns from column 1 centres the button under the whole content area
@@ -106,7 +106,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.PlexMC
 			VerifySettings();
 			this.FocusMgr.Set(this._txtIPAddress);
 
-			this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Style_01);
+			this.Manager.Core.SkinManager.ApplyBackground(this._border, UISkinStyle.Dialog);
 		}
 
 		private void ConfigureButton(UIDEButton button, int column, int row, string label, Uri enabledUri, Uri disabledUri)
@@ -237,9 +237,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.PlexMC
 			
 			if (actionReqMsg.Handled == false)
 			{
-				if (actionReqMsg.Action == PlayerAction.KEY_ENTER)
+				if (actionReqMsg.Action == PlayerAction.Enter)
 				{
-					if (actionReqMsg.Direction == PlayerActionDirection.IN)
+					if (actionReqMsg.Direction == PlayerActionDirection.Down)
 					{
 						if (this.FocusMgr.Focused is UIDETextEdit)
 						{

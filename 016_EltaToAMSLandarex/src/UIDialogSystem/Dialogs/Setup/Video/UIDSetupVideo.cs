@@ -15,6 +15,7 @@ using Alvotor.Logging;
 
 using Alvotor.AppCtrl.ArcsoftTMT;
 using Alvotor.AppCtrl.MediaPlayerClassic;
+using Key = System.Windows.Input.Key;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {
@@ -69,14 +70,14 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if ( ! actionReqMsg.Handled )
             {
-                if ( actionReqMsg.Direction == PlayerActionDirection.Pressed )
+                if ( actionReqMsg.Direction == PlayerActionDirection.Down )
                 {
                     // Left and right presses on the row count arrows step the value by 2 without
                     // needing a click. This mirrors the OnClick handlers below, so the value
                     // changes by the same amount whichever way it is triggered.
                     if ( FocusMgr.Focused == _btnVideoSeriesRowCount_Decrease )
                     {
-                        if ( actionReqMsg.Action == PlayerAction.DECREASE )
+                        if ( actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left )
                         {
                             // Steps of 2 keep the parity of the stored count, so an even value
                             // stays even. Whether Config clamps the lower or upper bound is up to
@@ -88,7 +89,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
                     
                     if ( FocusMgr.Focused == _btnVideoSeriesRowCount_Increase )
                     {
-                        if ( actionReqMsg.Action == PlayerAction.INCREASE )
+                        if ( actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right )
                         {
                             Manager.Core.Config.VideoSeriesRowCount                                             = Manager.Core.Config.VideoSeriesRowCount + 2;
                             actionReqMsg.Handled                                                                = true;
@@ -110,11 +111,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // pressed action, and every numeric key other than 1 or 9, resets it to empty.
             if ( ! actionReqMsg.Handled )
             {
-                if ( actionReqMsg.Direction == PlayerActionDirection.Pressed )
+                if ( actionReqMsg.Direction == PlayerActionDirection.Down )
                 {
                     switch ( actionReqMsg.Action )
                     {
-                        case PlayerAction.NUMERIC:
+                        case PlayerAction.KeyPress:
                         {
                             switch ( actionReqMsg.Key )
                             {
@@ -176,7 +177,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             Manager.Core.Config.PropertyChanged                                                                 += Config_PropertyChanged;
 
             _btnUnderscan.Name                                                                                  = "btnUnderscan";
-            _btnUnderscan.Mode                                                                                  = UIDEButton.ButtonMode.TEXT;
+            _btnUnderscan.Mode                                                                                  = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnUnderscan,                  3,  3,    ""   ,  null      ,  null             ) ;
             // The peers are north, south, east, west, prev and next. Prev from the first button
             // wraps to Advanced, and next from Advanced wraps back to Underscan, so the tab order
@@ -192,7 +193,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             ;
 
             _btnVideoSeriesRowCount_Decrease.Name                                                               = "btnVideoSeriesRowCount_Decrease";
-            _btnVideoSeriesRowCount_Decrease.Mode                                                               = UIDEButton.ButtonMode.ICON;
+            _btnVideoSeriesRowCount_Decrease.Mode                                                               = UIDEButton.ButtonMode.Image;
             // The current count is passed as the label, but the displayed count comes from
             // _txtbVideoSeriesRowCount, which Config_PropertyChanged keeps up to date.
             ConfigureButton(    _btnVideoSeriesRowCount_Decrease, 0,  0,    Manager.Core.Config.VideoSeriesRowCount.ToString()  ,  ResourceTool.GetURI( Graphics.Icons.IconIDs.ICON_256_ARROWLEFT_BLUE  ),  ResourceTool.GetURI( Graphics.Icons.IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED  )  ) ;
@@ -210,7 +211,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
                 
             _btnVideoSeriesRowCount_Increase.Name                                                               = "btnVideoSeriesRowCount_Increase";
-            _btnVideoSeriesRowCount_Increase.Mode                                                               = UIDEButton.ButtonMode.ICON;
+            _btnVideoSeriesRowCount_Increase.Mode                                                               = UIDEButton.ButtonMode.Image;
             ConfigureButton(    _btnVideoSeriesRowCount_Increase, 2,  0,    ""   ,  ResourceTool.GetURI( Graphics.Icons.IconIDs.ICON_256_ARROWRIGHT_BLUE  ),  ResourceTool.GetURI( Graphics.Icons.IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED  )  ) ;
             ConfigurePeers(     _btnVideoSeriesRowCount_Increase,   _btnUnderscan,   _btnArcsoftSettings,             null, _btnVideoSeriesRowCount_Decrease,   _btnVideoSeriesRowCount_Decrease, _btnArcsoftSettings ) ;
             ConfigureFocus(     _btnVideoSeriesRowCount_Increase, "Increase art row count"   ) ;
@@ -223,7 +224,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             ;
 
             _btnArcsoftSettings.Name                                                                            = "btnArcsoftSettings";
-            _btnArcsoftSettings.Mode                                                                            = UIDEButton.ButtonMode.TEXT;
+            _btnArcsoftSettings.Mode                                                                            = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnArcsoftSettings,              3,  7,    "Change..."   ,  null      ,  null             ) ;
             ConfigurePeers(     _btnArcsoftSettings, _btnVideoSeriesRowCount_Increase,   _btnBDSettings           ,  null,       null,_btnVideoSeriesRowCount_Increase,           _btnBDSettings ) ;
             ConfigureFocus(     _btnArcsoftSettings, "Change Arcsoft specific settings..."   ) ;
@@ -253,12 +254,12 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
                             return ;
                         }
             ;
-            // The button starts disabled and is enabled only for the detected versions ACTIVE, V5
-            // or V6 whose settings exist. Any other detection result leaves it disabled.
+            // The button starts disabled and is enabled only for the detected versions TMT30, TMT50
+            // or TMT53 whose settings exist. Any other detection result leaves it disabled.
             _btnArcsoftSettings.FocusHelper.Enabled                                                             = false;
             ArcsoftTMTVersion    arcsoftTMTVersion                                                              = ArcsoftTMTVersionHelper.AutoDetect();
             ArcsoftTMTSettings   arcsoftTMTSettings                                                             = null;
-            if ( ( arcsoftTMTVersion == ArcsoftTMTVersion.ACTIVE ) || ( arcsoftTMTVersion == ArcsoftTMTVersion.V5 ) || ( arcsoftTMTVersion == ArcsoftTMTVersion.V6) )
+            if ( ( arcsoftTMTVersion == ArcsoftTMTVersion.TMT30 ) || ( arcsoftTMTVersion == ArcsoftTMTVersion.TMT50 ) || ( arcsoftTMTVersion == ArcsoftTMTVersion.TMT53) )
             {
                 arcsoftTMTSettings                                                                              = new ArcsoftTMTSettings( arcsoftTMTVersion );
                 _btnArcsoftSettings.FocusHelper.Enabled                                                         = arcsoftTMTSettings.Exists;
@@ -266,7 +267,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             
             _btnBDSettings.Name                                                                                 = "btnBDSettings";
-            _btnBDSettings.Mode                                                                                 = UIDEButton.ButtonMode.TEXT;
+            _btnBDSettings.Mode                                                                                 = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnBDSettings,                   3,  9,    "Change..."   ,  null      ,  null             ) ;
             ConfigurePeers(     _btnBDSettings,                   _btnArcsoftSettings,   _btnDVDSettings           ,  null,       null,              _btnArcsoftSettings,                _btnDVDSettings ) ;
             ConfigureFocus(     _btnBDSettings, "Change Blu-ray specific settings..."   ) ;
@@ -280,7 +281,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             
 
             _btnDVDSettings.Name                                                                                = "btnDVDSettings";
-            _btnDVDSettings.Mode                                                                                = UIDEButton.ButtonMode.TEXT;
+            _btnDVDSettings.Mode                                                                                = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnDVDSettings,                  3, 11,    "Change..."   ,  null      ,  null             ) ;
             ConfigurePeers(     _btnDVDSettings,                      _btnBDSettings,   _btnAVCSettings           ,  null,       null,                    _btnBDSettings,               _btnAVCSettings ) ;
             ConfigureFocus(     _btnDVDSettings, "Change DVD specific settings..."   ) ;
@@ -293,7 +294,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             ;
 
             _btnAVCSettings.Name                                                                                = "btnAVCSettings";
-            _btnAVCSettings.Mode                                                                                = UIDEButton.ButtonMode.TEXT;
+            _btnAVCSettings.Mode                                                                                = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnAVCSettings,                  3, 13,    "Change..."   ,  null      ,  null             ) ;
             ConfigurePeers(     _btnAVCSettings,                  _btnDVDSettings,   _btnFileSettings           ,  null,       null,               _btnDVDSettings,               _btnFileSettings ) ;
             ConfigureFocus(     _btnAVCSettings, "Change AVC specific settings..."   ) ;
@@ -310,7 +311,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
 
             _btnFileSettings.Name                                                                               = "btnFileSettings";
-            _btnFileSettings.Mode                                                                               = UIDEButton.ButtonMode.TEXT;
+            _btnFileSettings.Mode                                                                               = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnFileSettings,                 3, 15,    "Change..."   ,  null      ,  null             ) ;
             ConfigurePeers(     _btnFileSettings,              _btnAVCSettings,   _btnMPCSettings           ,  null,       null,              _btnAVCSettings,                  _btnMPCSettings ) ;
             ConfigureFocus(     _btnFileSettings, "Change File specific settings..."   ) ;
@@ -324,7 +325,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             _btnFileSettings.FocusHelper.Enabled                                                                = false;
             
             _btnMPCSettings.Name                                                                                = "btnMPCSettings";
-            _btnMPCSettings.Mode                                                                                = UIDEButton.ButtonMode.TEXT;
+            _btnMPCSettings.Mode                                                                                = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnMPCSettings,                  3, 17,    "Change..."   ,  null      ,  null             ) ;
             ConfigurePeers(     _btnMPCSettings,                   _btnFileSettings,           _btnAdvanced,  null,       null,               _btnFileSettings,                      _btnAdvanced ) ;
             ConfigureFocus(     _btnMPCSettings, "Change UHD specific settings..."   ) ;
@@ -336,10 +337,10 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
                         }
             ;
             // The UHD button is usable whenever any MPC version is detected.
-            _btnMPCSettings.FocusHelper.Enabled                                                                 = MPCVersionHelper.AutoDetect() != MPCVersion.NotInstalled;
+            _btnMPCSettings.FocusHelper.Enabled                                                                 = MPCVersionHelper.AutoDetect() != MPCVersion.Auto;
 
             _btnAdvanced.Name                                                                                   = "btnAdvanced";
-            _btnAdvanced.Mode                                                                                   = UIDEButton.ButtonMode.TEXT;
+            _btnAdvanced.Mode                                                                                   = UIDEButton.ButtonMode.LabelSouth;
             ConfigureButton(    _btnAdvanced,                  3, 19,    "Change..."   ,  null      ,  null             ) ;
             ConfigurePeers(     _btnAdvanced,                          _btnMPCSettings,                       null,  null,       null,              _btnMPCSettings,                    _btnUnderscan ) ;
             ConfigureFocus(     _btnAdvanced, "Change advanced settings..."   ) ;
@@ -362,7 +363,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             DisplayUnderscan( Manager.Core.Config.VideoUnderscanInset );
             _txtbVideoSeriesRowCount.Text                                                                       = Manager.Core.Config.VideoSeriesRowCount.ToString();
 
-            Manager.Core.SkinManager.ApplyBackground( _border, Skin.UISkinStyle.LIGHT );
+            Manager.Core.SkinManager.ApplyBackground( _border, UISkinStyle.Dialog );
         }
         
         private         void         ConfigureButton(   UIDEButton  button, int column, int row, string  label,      Uri    enabledUri,  Uri disabledUri)
@@ -586,7 +587,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             {
                 return ;
             }
-            Logger.GetInstance( Core.Config.LOG_INSTANCE ).Log( new LogMessage( _logSource, message, level, Core.Config.LOG_INSTANCE ) );
+            Logger.GetInstance().Log( new LogMessage( _logSource, message, level ) );
         }
     }
 }

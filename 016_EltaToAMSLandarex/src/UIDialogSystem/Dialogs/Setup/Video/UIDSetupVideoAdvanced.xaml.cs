@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using Alvotor.Logging;
 
 using EltaTo.AMS.Landarex.Control;
-using EltaTo.AMS.Landarex.Media;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
-using EltaTo.AMS.Landarex.UIDialogSystem.Graphics;
 using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
@@ -122,7 +120,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             bool updatingAdvancedMenus = false;
 
             _cbxAdvancedMenus.Name = "btnAdvancedMenus";
-            _cbxAdvancedMenus.Mode = UIDECheckBox.ButtonMode.Indicator;
+            _cbxAdvancedMenus.Mode = UIDECheckBox.ButtonMode.ImageWithLabelEast;
             ConfigureCheckBox(_cbxAdvancedMenus, 3, 3, "Display");
             ConfigurePeers(_cbxAdvancedMenus, null, _cbxMultiProgramResume, null, null, _cbxMultiProgramResume, _cbxMultiProgramResume);
             Host.Children.Add(_cbxAdvancedMenus);
@@ -161,7 +159,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // Uses the same name as the menus checkbox. ConfigureCheckBox registers this name with
             // the dialog.
             _cbxMultiProgramResume.Name = "btnAdvancedMenus";
-            _cbxMultiProgramResume.Mode = UIDECheckBox.ButtonMode.Indicator;
+            _cbxMultiProgramResume.Mode = UIDECheckBox.ButtonMode.ImageWithLabelEast;
             ConfigureCheckBox(_cbxMultiProgramResume, 3, 5, "Allow");
             ConfigurePeers(_cbxMultiProgramResume, _cbxAdvancedMenus, null, null, null, _cbxAdvancedMenus, _cbxAdvancedMenus);
             Host.Children.Add(_cbxMultiProgramResume);
@@ -190,7 +188,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
 
             FocusMgr.Set(_cbxAdvancedMenus);
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Manual);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         #endregion

@@ -6,20 +6,12 @@ using Alvotor.Logging;
 using Alvotor.AppCtrl.ArcsoftTMT.Settings;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.PelvaVia;
-using EltaTo.AMS.Landarex.UI;
-using EltaTo.AMS.Landarex.UI.Controls;
-using EltaTo.AMS.Landarex.UI.Controls.Rendering;
-using EltaTo.AMS.Landarex.UI.Windows;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
-using EltaTo.AMS.Landarex.UIDialogSystem.Events;
-using EltaTo.AMS.Landarex.UIDialogSystem.Windows;
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.Landarex.Core;
-using EltaTo.AMS.Landarex.UI.Software;
-using EltaTo.Landarex.Uitilities_WPF.Graphics;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {
@@ -138,7 +130,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			#region Decease
 
 			_btnDepthPerception_Decrease.Name = "btnDepthPerception_Decrease";
-			_btnDepthPerception_Decrease.Mode = UIDEButton.ButtonMode.Silver;
+			_btnDepthPerception_Decrease.Mode = UIDEButton.ButtonMode.Image;
 			// Column 0 of the three-column depth grid. The value label sits in column 1 and the
 			// increase button in column 2.
 			ConfigureButton(_btnDepthPerception_Decrease, 0, 0, "",
@@ -157,7 +149,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			#region Increase
 
 			_btnDepthPerception_Increase.Name = "btnDepthPerception_Increase";
-			_btnDepthPerception_Increase.Mode = UIDEButton.ButtonMode.Silver;
+			_btnDepthPerception_Increase.Mode = UIDEButton.ButtonMode.Image;
 			ConfigureButton(_btnDepthPerception_Increase, 2, 0, "",
 						ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE),
 						ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED));
@@ -177,7 +169,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			#region Increase
 
 			_btnTvConfiguration_Increase.Name = "btnTvConfiguration_Increase";
-			_btnTvConfiguration_Increase.Mode = UIDEButton.ButtonMode.Silver;
+			_btnTvConfiguration_Increase.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			ConfigureButton(_btnTvConfiguration_Increase, 4, 0, "Next",
 						ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE),
 						ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED));
@@ -226,7 +218,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			// From here on, check-box changes are user input and are written to the configuration.
 			setup = false;
 
-			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Default);
+			Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 		}
 
 		#endregion
@@ -283,19 +275,19 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			{
 				#region Process UI Action
 
-				if (FocusMgr.Focused == _btnDepthPerception_Decrease && actionReqMsg.Action == PlayerAction.PlayerUIActionLeft)
+				if (FocusMgr.Focused == _btnDepthPerception_Decrease && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
 				{
 					DecreaseDepthPerception();
 					actionReqMsg.Handled = true;
 				}
 
-				if (FocusMgr.Focused == _btnDepthPerception_Increase && actionReqMsg.Action == PlayerAction.PlayerUIActionRight)
+				if (FocusMgr.Focused == _btnDepthPerception_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
 				{
 					IncreaseDepthPerception();
 					actionReqMsg.Handled = true;
 				}
 
-				if (FocusMgr.Focused == _btnTvConfiguration_Increase && actionReqMsg.Action == PlayerAction.PlayerUIActionRight)
+				if (FocusMgr.Focused == _btnTvConfiguration_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
 				{
 					IncreaseTvConfiguration();
 					actionReqMsg.Handled = true;

@@ -195,7 +195,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
                        &&
                        Alvotor.AppCtrl.MediaPlayerClassic.MPCVersionHelper.AutoDetect()
                        ==
-                       Alvotor.AppCtrl.MediaPlayerClassic.MPCVersion.UNKNOWN
+                       Alvotor.AppCtrl.MediaPlayerClassic.MPCVersion.Auto
                        )
                     {
                         UIOverlayManager mgr = Manager.OverlayManager;
@@ -313,7 +313,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // Implement Hardware Playlist Threshold Decrease Button
             {
                 _btnPlaylistThreshold_Decrease.Name = "btnPlaylistThreshold_Decrease";
-                _btnPlaylistThreshold_Decrease.Mode = UIDEButton.ButtonMode.Composite; // text+icon.
+                _btnPlaylistThreshold_Decrease.Mode = UIDEButton.ButtonMode.Image; // text+icon.
 
                 // Columns 0 and 2 of the inner grid hold the arrows; column 1 holds the value
                 // text.
@@ -337,7 +337,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // Implement Hardware Playlist Threshold Increase Button
             {
                 _btnPlaylistThreshold_Increase.Name = "btnPlaylistThreshold_Increase";
-                _btnPlaylistThreshold_Increase.Mode = UIDEButton.ButtonMode.Composite; // text+icon.
+                _btnPlaylistThreshold_Increase.Mode = UIDEButton.ButtonMode.Image; // text+icon.
 
                 ConfigureButton( _btnPlaylistThreshold_Increase,
                                  2, 0, "", EltaTo.AMS.ClientTools.Resources.ResourceTool.GetURI(EltaTo.AMS.ClientTools.Resources.Graphics.Icons.IconIDs.ICON_256_ARROWRIGHT_BLUE),
@@ -432,7 +432,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // From here on, checkbox and option changes write to the config.
             setup = false;
             
-            Manager.Core.SkinManager.ApplyBackground(_border, Skin.UISkinStyle.Dialog);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
         #endregion Constructors
 
@@ -469,13 +469,13 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // happens only if the generic handler left the action unhandled.
             if (!actionReqMsg.Handled && actionReqMsg.Direction == PlayerActionDirection.Down)
             {
-                if (FocusMgr.Focused == _btnPlaylistThreshold_Decrease && actionReqMsg.Action == PlayerAction.Left)
+                if (FocusMgr.Focused == _btnPlaylistThreshold_Decrease && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                 {
                     DecreasePlaylistThreshold();
                     actionReqMsg.Handled = true;
                 }
 
-                if (FocusMgr.Focused == _btnPlaylistThreshold_Increase && actionReqMsg.Action == PlayerAction.Right)
+                if (FocusMgr.Focused == _btnPlaylistThreshold_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                 {
                     IncreasePlaylistThreshold();
                     actionReqMsg.Handled = true;
@@ -491,7 +491,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // arrows consumed them.
             if (!actionReqMsg.Handled && actionReqMsg.Direction == PlayerActionDirection.Down)
             {
-                if (actionReqMsg.Action == PlayerAction.Key)
+                if (actionReqMsg.Action == PlayerAction.KeyPress)
                 {
                     switch (actionReqMsg.Key)
                     {

@@ -57,7 +57,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
       if(actionReqMsg.Handled) { UnlockCode = ""; }
 
       if(!actionReqMsg.Handled && actionReqMsg.Direction == PlayerActionDirection.Down) {
-        if(actionReqMsg.Action == PlayerAction.Key) {
+        if(actionReqMsg.Action == PlayerAction.KeyPress) {
           switch(actionReqMsg.Key) {
             // Only 1 and 9 on a key-down build the code; any other key or non-key action clears
             // it, so "911" must be typed in one unbroken run.
@@ -187,7 +187,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
       _videoFilters.Add(new VideoEntry(VideoDecoderType.LAVVideo));
 
       // VMR9 is offered only on Windows versions before Vista.
-      if(Alvotor.Win32.WindowsVersion.DetermineWinOSVersion.ActualVersion() < Alvotor.Win32.WindowsVersionEnum.Windows_Vista) {
+      if(Alvotor.Win32.WindowsVersion.DetermineWinOSVersion.ActualVersion() < Alvotor.Win32.WindowsVersion.WinVersion.Vista) {
         _videoFilters.Add(new VideoEntry(VideoDecoderType.VMR9));
       }
       _videoFilters.Add(new VideoEntry(VideoDecoderType.Other));
@@ -319,7 +319,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
       setup   = false;
 
       // Apply standard background (must be after control manager is set).
-      Manager.Core.SkinManager.ApplyBackground(_border, Skin.UISkinStyle.Window);
+      Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
     }
 
     /// <summary> 

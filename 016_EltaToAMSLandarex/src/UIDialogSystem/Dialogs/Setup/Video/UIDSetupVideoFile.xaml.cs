@@ -9,10 +9,8 @@ using Alvotor.Logging;
 using Alvotor.VideoEngine.Engine.Support;
 
 using EltaTo.AMS.Landarex.Control;
-using EltaTo.AMS.Landarex.Media;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
-using EltaTo.AMS.Landarex.UIDialogSystem.Graphics;
 using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
@@ -342,7 +340,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // From here on, user changes write through to the config.
             setup = false;
 
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Manual);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         #endregion

@@ -10,7 +10,6 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
 using EltaTo.AMS.Landarex.Control;
 
 using Alvotor.Logging;
-using Alvotor.ErrorHandling;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {
@@ -257,7 +256,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 		//
 
 			_btnAudio.Name = "btnAudio";
-			_btnAudio.Mode = UIDEButton.ButtonMode.Trigger;
+			_btnAudio.Mode = UIDEButton.ButtonMode.LabelSouth;
 			ConfigureButton(_btnAudio, 3, 13, "Audio");
 			ConfigurePeers(_btnAudio, _cbxPlayFile, _btnVideo, null, _subtitleLanguageList, _cbxPlayFile, _btnVideo);
 			ConfigureFocus(_btnAudio, "Configure audio settings");
@@ -272,7 +271,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 		//
 
 			_btnVideo.Name = "btnVideo";
-			_btnVideo.Mode = UIDEButton.ButtonMode.Trigger;
+			_btnVideo.Mode = UIDEButton.ButtonMode.LabelSouth;
 			ConfigureButton(_btnVideo, 3, 15, "Video");
 			ConfigurePeers(_btnVideo, _btnAudio, _btnApply, null, _subtitleLanguageList, _btnAudio, _btnApply);
 			ConfigureFocus(_btnVideo, "Configure video settings");
@@ -287,7 +286,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 		//
 
 			_btnApply.Name = "btnApply";
-			_btnApply.Mode = UIDEButton.ButtonMode.Trigger;
+			_btnApply.Mode = UIDEButton.ButtonMode.LabelSouth;
 			ConfigureButton(_btnApply, 3, 19, "Apply");
 			ConfigurePeers(_btnApply, _btnVideo, null, null, _cbxReset, _btnVideo, _cbxReset);
 			ConfigureFocus(_btnApply, "Apply settings to Blu-ray player");
@@ -303,7 +302,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 				
 				        // This returns without closing the dialog. The warning is shown and the
 				        // user stays on the form.
-				        if(version == MPCVersion.NotFound)
+				        if(version == MPCVersion.Auto)
 				        {
 				            Manager.Core.OverlayManager.Show_Warning("Unable to apply settings", "");
 					      return;
@@ -317,12 +316,12 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 					      if(_cbxReset.Checked)
 						     settings.ResetDefaults();
 					
-				        // AUTO is never written, so the player keeps its current language, or its
+				        // None is never written, so the player keeps its current language, or its
 				        // default after a reset.
-				        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Audio != MPCLanguage.AUTO)
+				        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Audio != MPCLanguage.None)
 					        settings.PreferredLanguages_Audio = MPCLanguageHelper.To3LetterString(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Audio);
 					
-				        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Subtitle != MPCLanguage.AUTO)
+				        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Subtitle != MPCLanguage.None)
 					   settings.PreferredLanguages_Subtitle = MPCLanguageHelper.To3LetterString(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Subtitle);
 
 		                  settings.Audio_Gain = Manager.Core.Config.VideoEngine_MPC_Audio_Gain;
@@ -365,7 +364,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 		setup = false;
 		
 	    // The background is applied after all children are added, using the border as the target.
-	    this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.LightColor);
+	    this.Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
 	}
 
 	private void ConfigureButton(UIDEButton button, int column, int row, string label, Uri enabledUri = null, Uri disabledUri = null)
@@ -409,9 +408,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
 	private MPCLanguage SelectAudioLanguage()
 	{
-	    // This returns Invalid when the index is -1 or out of range; the indexer throws and the
+	    // This returns Unspecified when the index is -1 or out of range; the indexer throws and the
 	    // exception is swallowed.
-	    MPCLanguage current = MPCLanguage.Invalid;
+	    MPCLanguage current = MPCLanguage.Unspecified;
 		try
 		{
 			current = _audioLanguageOptions[_audioLanguageList.SelectedIndex];
@@ -423,8 +422,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
 	private MPCLanguage SelectSubtitleLanguage()
 	{
-	    // This returns Invalid when the subtitle index does not point at an option.
-	    MPCLanguage current = MPCLanguage.Invalid;
+	    // This returns Unspecified when the subtitle index does not point at an option.
+	    MPCLanguage current = MPCLanguage.Unspecified;
 		try
 		{
 			current = _subtitleLanguageOptions[_subtitleLanguageList.SelectedIndex];
@@ -442,7 +441,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 	        {
 	            MPCVersion version = MPCVersionHelper.AutoDetect();
 		
-		        if(version == MPCVersion.NotFound)
+		        if(version == MPCVersion.Auto)
 		        {
 		            Manager.Core.OverlayManager.Show_Warning("Settings not applied", "Engine not found");
 			      return;
@@ -455,10 +454,10 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			      if(reset)
 				     settings.ResetDefaults();
 			
-		        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Audio != MPCLanguage.AUTO)
+		        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Audio != MPCLanguage.None)
 			        settings.PreferredLanguages_Audio = MPCLanguageHelper.To3LetterString(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Audio);
 			
-		        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Subtitle != MPCLanguage.AUTO)
+		        if(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Subtitle != MPCLanguage.None)
 			        settings.PreferredLanguages_Subtitle = MPCLanguageHelper.To3LetterString(Manager.Core.Config.VideoEngine_MPC_PreferredLanguages_Subtitle);
 
                            // The stored gain is divided by ten here; for example, a stored value

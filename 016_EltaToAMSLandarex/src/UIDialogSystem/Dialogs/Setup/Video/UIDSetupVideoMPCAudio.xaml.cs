@@ -59,12 +59,12 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             
             // Left on the decrease button and right on the increase button change the gain instead
             // of moving focus, so only messages the shared handler left unhandled are taken here.
-            if (!actionReqMsg.Handled && actionReqMsg.Direction == PlayerActionDirection.Activated)
+            if (!actionReqMsg.Handled && actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 // Handle Gain
                 if(
                     (FocusMgr.Focused == _btnAudioGain_Decrease) &&
-                    (actionReqMsg.Action == PlayerAction.UIMoveLeft)
+                    (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                 )
                 {
                     DecreaseAudioGain();
@@ -75,7 +75,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
                 // most one of them can match.
                 if(
                     (FocusMgr.Focused == _btnAudioGain_Increase) &&
-                    (actionReqMsg.Action == PlayerAction.UIMoveRight)
+                    (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                 )
                 {
                     IncreaseAudioGain();
@@ -190,7 +190,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             
             // PreGain slider
             _btnAudioGain_Decrease.Name = "btnAudioGain_Decrease";
-            _btnAudioGain_Decrease.Mode = UIDEButton.ButtonMode.Simple;
+            _btnAudioGain_Decrease.Mode = UIDEButton.ButtonMode.Image;
             // Column 0 places the button left of the value text, and column 2 places the increase
             // button to its right, inside the gain grid.
             ConfigureButton(_btnAudioGain_Decrease, 0, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED));
@@ -207,7 +207,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             _btnAudioGain_Decrease.FocusHelper.Enabled = !Manager.Core.Config.VideoEngine_MPC_Audio_AutoVolume;
             
             _btnAudioGain_Increase.Name = "btnAudioGain_Increase";
-            _btnAudioGain_Increase.Mode = UIDEButton.ButtonMode.Simple;
+            _btnAudioGain_Increase.Mode = UIDEButton.ButtonMode.Image;
             ConfigureButton(_btnAudioGain_Increase, 2, 0, "", ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE), ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED));
             ConfigurePeers(_btnAudioGain_Increase, _cbxAudioAutoVolume, null, null, _btnAudioGain_Decrease, _btnAudioGain_Decrease, _cbxAudioAutoVolume);
             ConfigureFocus(_btnAudioGain_Increase, "Increase audio gain (-3 - 10)");
@@ -226,7 +226,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // From here on, checkbox changes are written straight to the configuration.
             setup = false;
 
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Default);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
         #endregion
         

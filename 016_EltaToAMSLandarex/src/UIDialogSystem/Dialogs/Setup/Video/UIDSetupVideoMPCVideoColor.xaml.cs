@@ -4,21 +4,13 @@ using System.Windows;
 using System.Windows.Controls;
 using Alvotor.AppCtrl.MediaPlayerClassic;
 using Alvotor.Logging;
-using Alvotor.Logging.Loggers.UDP;
-using EltaTo.AMS.Core;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.ClientTools;
-using EltaTo.AMS.ClientTools.MDIA;
-using EltaTo.AMS.ClientTools.REMO;
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
-using EltaTo.AMS.ClientTools.Resources.Graphics.Images;
-using EltaTo.AMS.ClientTools.Types;
-using EltaTo.AMS.ClientTools.VGTV;
 using EltaTo.AMS.Landarex;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
-using EltaTo.AMS.Landarex.UIPageSystem;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {
@@ -110,12 +102,12 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
          // The eight checks are independent ifs, not else-ifs, but at most one can match because
          // Focused holds a single element.
-         if (!actionReqMsg.Handled && actionReqMsg.Direction == PlayerActionDirection.VIRTUAL)
+         if (!actionReqMsg.Handled && actionReqMsg.Direction == PlayerActionDirection.Down)
          {
 
             if (FocusMgr.Focused == _btnBrightness_Decrease)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_LEFT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                {
                   DecreaseBrightness();
                   actionReqMsg.Handled = true;
@@ -124,7 +116,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if (FocusMgr.Focused == _btnBrightness_Increase)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_RIGHT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                {
                   IncreaseBrightness();
                   actionReqMsg.Handled = true;
@@ -133,7 +125,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if (FocusMgr.Focused == _btnContrast_Decrease)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_LEFT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                {
                   DecreaseContrast();
                   actionReqMsg.Handled = true;
@@ -142,7 +134,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if (FocusMgr.Focused == _btnContrast_Increase)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_RIGHT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                {
                   IncreaseContrast();
                   actionReqMsg.Handled = true;
@@ -151,7 +143,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if (FocusMgr.Focused == _btnHue_Decrease)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_LEFT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                {
                   DecreaseHue();
                   actionReqMsg.Handled = true;
@@ -160,7 +152,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if (FocusMgr.Focused == _btnHue_Increase)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_RIGHT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                {
                   IncreaseHue();
                   actionReqMsg.Handled = true;
@@ -169,7 +161,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if (FocusMgr.Focused == _btnSaturation_Decrease)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_LEFT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                {
                   DecreaseSaturation();
                   actionReqMsg.Handled = true;
@@ -178,7 +170,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 
             if (FocusMgr.Focused == _btnSaturation_Increase)
             {
-               if (actionReqMsg.Action == PlayerAction.VIRTUAL_RIGHT)
+               if (actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                {
                   IncreaseSaturation();
                   actionReqMsg.Handled = true;
@@ -282,7 +274,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          this.Manager.Core.Config.PropertyChanged += new PropertyChangedEventHandler(Config_PropertyChanged);
 
          _btnBrightness_Decrease.Name = "btnBrightness_Decrease";
-         _btnBrightness_Decrease.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnBrightness_Decrease.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnBrightness_Decrease, 0, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED)
@@ -301,7 +293,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          };
 
          _btnBrightness_Increase.Name = "btnBrightness_Increase";
-         _btnBrightness_Increase.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnBrightness_Increase.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnBrightness_Increase, 2, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED)
@@ -317,7 +309,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          };
 
          _btnContrast_Decrease.Name = "btnContrast_Decrease";
-         _btnContrast_Decrease.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnContrast_Decrease.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnContrast_Decrease, 0, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED)
@@ -333,7 +325,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          };
 
          _btnContrast_Increase.Name = "btnContrast_Increase";
-         _btnContrast_Increase.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnContrast_Increase.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnContrast_Increase, 2, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED)
@@ -349,7 +341,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          };
 
          _btnHue_Decrease.Name = "btnHue_Decrease";
-         _btnHue_Decrease.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnHue_Decrease.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnHue_Decrease, 0, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED)
@@ -367,7 +359,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          // Unlike the brightness and contrast buttons, this name keeps the leading underscore. It
          // is registered in this dialog's name scope, so each name must be unique here.
          _btnHue_Increase.Name = "_btnHue_Increase";
-         _btnHue_Increase.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnHue_Increase.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnHue_Increase, 2, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED)
@@ -383,7 +375,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          };
 
          _btnSaturation_Decrease.Name = "_btnSaturation_Decrease";
-         _btnSaturation_Decrease.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnSaturation_Decrease.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnSaturation_Decrease, 0, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWLEFT_BLUE_DISABLED)
@@ -399,7 +391,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          };
 
          _btnSaturation_Increase.Name = "_btnSaturation_Increase";
-         _btnSaturation_Increase.Mode = UIDEButton.ButtonMode.IDLE;
+         _btnSaturation_Increase.Mode = UIDEButton.ButtonMode.Image;
          ConfigureButton(_btnSaturation_Increase, 2, 0, "",
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE),
              ResourceTool.GetURI(IconIDs.ICON_256_ARROWRIGHT_BLUE_DISABLED)
@@ -427,7 +419,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
          _txtbHue.Text = Manager.Core.Config.VideoEngine_MPC_Video_Hue.ToString();
          _txtbSaturation.Text = Manager.Core.Config.VideoEngine_MPC_Video_Saturation.ToString();
 
-         Manager.Core.SkinManager.ApplyBackground(_border, Skin.UISkinStyle.DIALOG);
+         Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
       }
 
       #endregion
@@ -447,8 +439,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             return;
          }
 
-         Logger.GetInstance((UInt64)UIDIDs.ENGINE).Log(
-             new LogMessage(_logSource, message, level, (UInt64)UIDIDs.ENGINE)
+         Logger.GetInstance().Log(
+             new LogMessage(_logSource, message, level)
              );
       }
 

@@ -95,14 +95,14 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             set { _logSource = value; }
         }
 
-        public LogLevel _logFilter = LOG_LEVEL.IMPORTANT;
+        public LogLevel _logFilter = LogLevel.Warning;
         public LogLevel LogFilter
         {
             get { return _logFilter; }
             set { _logFilter = value; }
         }
 
-        protected void Log(string message, LogLevel level = LOG_LEVEL.DEFAULT)
+        protected void Log(string message, LogLevel level = LogLevel.DEFAULT)
         {
             // Messages below the filter level are dropped before any log message is built.
             if (level < _logFilter) return;
@@ -233,7 +233,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             _btnReset.SetValue(Grid.ColumnSpanProperty, 5);
             // This must come after ConfigureButton, because that call sets every button to
             // ICON_AND_LABEL.
-            _btnReset.Mode = UIDEButton.ButtonMode.LABEL_ONLY;
+            _btnReset.Mode = UIDEButton.ButtonMode.LabelSouth;
             _btnReset.OnClick +=
                 () => Manager.Core.Config.VideoUnderscanInset = default(Thickness);
             #endregion
@@ -241,7 +241,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // Focus starts on the top-left Up button, which is also the "next" target from Reset,
             // so the previous/next cycle wraps around.
             FocusMgr.Set(_btnTopLeft_Up);
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.DEFAULT);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
         #endregion
 
@@ -257,7 +257,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
         )
         {
             if (button == null) return;            
-            button.Mode = UIDEButton.ButtonMode.ICON_AND_LABEL;
+            button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             button.Configure(column, row, label, enabledUri, disabledUri);
             // The name is registered in this control's name scope, so every button needs a unique
             // Name before this call.

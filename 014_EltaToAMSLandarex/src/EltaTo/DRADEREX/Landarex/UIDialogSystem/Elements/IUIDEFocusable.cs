@@ -1,7 +1,7 @@
 using System.Windows.Controls;
-using EltaTo.DRADEREX.Landarex.Control;
+using EltaTo.AMS.Landarex.Control;
 
-namespace EltaTo.DRADEREX.Landarex.UIDialogSystem.Elements
+namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements
 {
     /// <summary>
     /// Elements that can take keyboard or remote-control focus; each exposes its own focus helper

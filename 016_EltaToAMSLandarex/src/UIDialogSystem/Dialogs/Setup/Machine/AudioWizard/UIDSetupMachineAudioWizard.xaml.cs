@@ -183,7 +183,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard
             FocusMgr.Add(_list);
 
             _btnApply.Name = "btnApply";
-            _btnApply.Mode = UIDEButton.ButtonMode.Activation;
+            _btnApply.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
             ConfigureButton(_btnApply,
                 3,
                 5,
@@ -274,7 +274,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard
 
                     Manager.Core.Config.ArcsoftAudioMode = entry.Arcsoft;
 
-                    var v3 = new ArcsoftTMTSettings(ArcsoftTMTVersion.v3);
+                    var v3 = new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT30);
                     if (v3.Exists)
                     {
                         try
@@ -292,11 +292,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard
 
                     // Arcsoft 5 audio
 
-                    var v5 = new ArcsoftTMTSettings(ArcsoftTMTVersion.v5);
+                    var v5 = new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT53);
                     // The "Arcsoft 5" slot falls back to the v4 settings when v5 is not present;
                     // if neither exists the step is skipped silently.
                     if (!v5.Exists)
-                        v5 = new ArcsoftTMTSettings(ArcsoftTMTVersion.v4);
+                        v5 = new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT50);
                     if (v5.Exists)
                     {
                         try
@@ -322,7 +322,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard
             // once.
             FocusMgr.Set(_list);
             
-            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Full_Dashboard);
+            Manager.Core.SkinManager.ApplyBackground(_border, UISkinStyle.Dialog);
         }
 
         #region "Internals"

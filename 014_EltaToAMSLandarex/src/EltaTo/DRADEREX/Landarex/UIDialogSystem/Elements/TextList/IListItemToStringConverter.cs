@@ -1,6 +1,6 @@
 using System;
 
-namespace EltaTo.DRADEREX.Landarex.UIDialogSystem.Elements.TextList
+namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList
 {
     public interface IListItemToStringConverter
     {

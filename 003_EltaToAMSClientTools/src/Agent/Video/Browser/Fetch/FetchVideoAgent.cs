@@ -1,0 +1,63 @@
+using System;
+using System.Threading;
+using EltaTo.AMS.ClientTools.AkemiServerMgmtSvc;
+using EltaTo.Media.Generic;
+using EltaTo.Media.Video;
+
+namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
+{
+    /// <summary>
+    /// Fetches one series, program or medium by its guid from the media server's browse endpoint
+    /// and reports it through OnComplete.
+    /// </summary>
+    public class FetchVideoAgent<T> where T : MediaItemWithArt
+    {
+        public delegate void CompleteDelegate(object sender, T item, bool cancelled, Exception error);
+
+        public event CompleteDelegate OnComplete;
+
+        private readonly AMSServerAddress _serverAddress;
+        private volatile bool _cancelled;
+
+        public FetchVideoAgent(AMSServerAddress serverAddress)
+        {
+            if (serverAddress == null) throw new ArgumentNullException("serverAddress");
+            _serverAddress = serverAddress;
+        }
+
+        public void Cancel() { _cancelled = true; }
+
+        /// <summary>
+        /// Fetches the item; in the background unless synchronous.
+        /// </summary>
+        public void Start(Guid guid, bool synchronous)
+        {
+            _cancelled = false;
+            if (synchronous) Fetch(guid);
+            else ThreadPool.QueueUserWorkItem(state => Fetch(guid));
+        }
+
+        private void Fetch(Guid guid)
+        {
+            T item = null;
+            Exception error = null;
+            MgrVBrowseContractClient client = new MgrVBrowseContractClient(AMSServerAddress.Binding(), _serverAddress.SvcEP_VBrowse());
+            try
+            {
+                if (typeof(T) == typeof(VProgram)) item = client.GetVProgram(guid) as T;
+                else if (typeof(T) == typeof(VSeries)) item = client.GetVSeries(guid) as T;
+                else if (typeof(T) == typeof(VMedium)) item = client.GetVMedium(guid) as T;
+                else throw new NotSupportedException(typeof(T).Name);
+                client.Close();
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+                client.Abort();
+            }
+
+            CompleteDelegate handler = OnComplete;
+            if (handler != null) handler(this, item, _cancelled, error);
+        }
+    }
+}
