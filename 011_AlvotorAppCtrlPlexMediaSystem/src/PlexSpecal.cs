@@ -45,5 +45,13 @@ namespace Alvotor.AppCtrl.PlexMediaSystem
 		Playback_BigStepBack,
 		Playback_SkipNext,
 		Playback_SkipPrevious,
+
+		// Remote keys of the front end that have no Plex path in PlexActionHelper, so nothing is
+		// sent for them.
+		Home,
+		SwitchUser,
+		RbLeft,
+		RbBottom,
+		RbTop,
 	}
 }

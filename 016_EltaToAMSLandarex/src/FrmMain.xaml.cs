@@ -147,26 +147,26 @@ namespace EltaTo.AMS.Landarex
             if (actionReqMsg == null)
                 return;
 
-            if (actionReqMsg.Action == PlayerAction.Null)
+            if (actionReqMsg.Action == PlayerAction.Noop)
                 return;
 
-            if(actionReqMsg.Direction == PlayerActionDirection.Clicked)
+            if(actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 switch (actionReqMsg.Action)
                 {
-                    case PlayerAction.FullscreenOn:
+                    case PlayerAction.Window_Fullscreen:
                         actionReqMsg.Handled = true;
                         _fullscreenTool.Fullscreen = true;
                         break;
-                    case PlayerAction.FullscreenOff:
+                    case PlayerAction.Window_Windowed:
                         actionReqMsg.Handled = true;
                         _fullscreenTool.Fullscreen = false;
                         break;
-                    case PlayerAction.FullscreenToggle:
+                    case PlayerAction.Window_FullscreenWindowedToggle:
                         actionReqMsg.Handled = true;
                         _fullscreenTool.Fullscreen = !_fullscreenTool.Fullscreen;
                         break;
-                    case PlayerAction.Keypress:
+                    case PlayerAction.KeyPress:
                         if (actionReqMsg.Key == System.Windows.Input.Key.Q && actionReqMsg.IsKeyCtrlDown)
                         {
                             Application.Current.Shutdown(98);
@@ -180,8 +180,8 @@ namespace EltaTo.AMS.Landarex
                 // Select held for more than 20 seconds, measured from its Clicked message to its
                 // Released message, becomes Blindfold. For example, a Select released 25 s after
                 // it was clicked is sent to the core as Blindfold.
-                if (lastMsg != null && lastMsg.Action == PlayerAction.Select && lastMsg.Direction == PlayerActionDirection.Clicked &&
-                    actionReqMsg.Action == PlayerAction.Select && actionReqMsg.Direction == PlayerActionDirection.Released)
+                if (lastMsg != null && lastMsg.Action == PlayerAction.Enter && lastMsg.Direction == PlayerActionDirection.Down &&
+                    actionReqMsg.Action == PlayerAction.Enter && actionReqMsg.Direction == PlayerActionDirection.Up)
                 {
                     TimeSpan ts = new TimeSpan(actionReqMsg.Occurred.Ticks - lastMsg.Occurred.Ticks);
                     if (ts.TotalSeconds > 20)
@@ -207,7 +207,7 @@ namespace EltaTo.AMS.Landarex
         {
             PlayerCore core = PlayerCore.GetInstance();
             ActionRequestMessage msg = null;
-            PlayerAction pa = PlayerAction.Null;
+            PlayerAction pa = PlayerAction.Noop;
 
             // A button missing from the MCE map becomes the Null action, which PerformAction
             // drops.
@@ -216,9 +216,9 @@ namespace EltaTo.AMS.Landarex
                 pa = core.Config.ActionMap_MCERemote[button];
             }
 
-            if (pa == PlayerAction.Keypress)
+            if (pa == PlayerAction.KeyPress)
             {
-                msg = new ActionRequestMessage(PlayerAction.Keypress, PlayerActionSource.MCERemote);
+                msg = new ActionRequestMessage(PlayerAction.KeyPress, PlayerActionSource.MCERemote);
                 msg.Key = MCERemoteListener_Base.ButtonToKeypress(button);
             }
             else
@@ -233,16 +233,16 @@ namespace EltaTo.AMS.Landarex
         {
             PlayerCore core = PlayerCore.GetInstance();
             ActionRequestMessage msg = null;
-            PlayerAction pa = PlayerAction.Null;
+            PlayerAction pa = PlayerAction.Noop;
 
             if (core.Config.ActionMap_MCERemote.ContainsKey(button))
             {
                 pa = core.Config.ActionMap_MCERemote[button];
             }
 
-            if (pa == PlayerAction.Keypress)
+            if (pa == PlayerAction.KeyPress)
             {
-                msg = new ActionRequestMessage(PlayerAction.Keypress, PlayerActionSource.MCERemote);
+                msg = new ActionRequestMessage(PlayerAction.KeyPress, PlayerActionSource.MCERemote);
                 msg.Key = MCERemoteListener_Base.ButtonToKeypress(button);
             }
             else
@@ -252,7 +252,7 @@ namespace EltaTo.AMS.Landarex
 
             // Release mirrors press exactly, so press and release pairs reach the core with the
             // same action.
-            msg.Direction = PlayerActionDirection.Released;
+            msg.Direction = PlayerActionDirection.Up;
 
             PerformAction(msg);
         }
@@ -261,7 +261,7 @@ namespace EltaTo.AMS.Landarex
         {
             // While an MCE button is down, keyboard events are swallowed, so a remote press that
             // also arrives as a key is not handled twice.
-            if (_mceRemote.CurrentButton != MCERemoteButtons.None)
+            if (_mceRemote.CurrentButton != MCERemoteButtons.Unknown)
             {
                 e.Handled = true;
                 return;
@@ -284,7 +284,7 @@ namespace EltaTo.AMS.Landarex
 
             PlayerCore core = PlayerCore.GetInstance();
             ActionRequestMessage msg = null;
-            PlayerAction pa = PlayerAction.Keypress;
+            PlayerAction pa = PlayerAction.KeyPress;
 
             if (core.Config.ActionMap_Keyboard.ContainsKey(e.Key))
             {
@@ -299,9 +299,9 @@ namespace EltaTo.AMS.Landarex
                     pa = core.Config.ActionMap_Keyboard[e.Key];
             }
 
-            if (pa == PlayerAction.Keypress)
+            if (pa == PlayerAction.KeyPress)
             {
-                msg = new ActionRequestMessage(PlayerAction.Keypress, PlayerActionSource.Keyboard);
+                msg = new ActionRequestMessage(PlayerAction.KeyPress, PlayerActionSource.Keyboard);
                 msg.Key = e.Key;
                 msg.IsKeyShifted = _keyboardShiftDown;
                 msg.IsKeyCtrlDown = _keyboardCtrlDown;
@@ -332,7 +332,7 @@ namespace EltaTo.AMS.Landarex
 
             PlayerCore core = PlayerCore.GetInstance();
             ActionRequestMessage msg = null;
-            PlayerAction pa = PlayerAction.Keypress;
+            PlayerAction pa = PlayerAction.KeyPress;
 
             if (core.Config.ActionMap_Keyboard.ContainsKey(e.Key))
             {
@@ -345,9 +345,9 @@ namespace EltaTo.AMS.Landarex
                     pa = core.Config.ActionMap_Keyboard[e.Key];
             }
 
-            if (pa == PlayerAction.Keypress)
+            if (pa == PlayerAction.KeyPress)
             {
-                msg = new ActionRequestMessage(PlayerAction.Keypress, PlayerActionSource.Keyboard);
+                msg = new ActionRequestMessage(PlayerAction.KeyPress, PlayerActionSource.Keyboard);
                 msg.Key = e.Key;
                 msg.IsKeyShifted = _keyboardShiftDown;
                 msg.IsKeyCtrlDown = _keyboardCtrlDown;
@@ -357,7 +357,7 @@ namespace EltaTo.AMS.Landarex
                 msg = new ActionRequestMessage(pa, PlayerActionSource.Keyboard);
             }
 
-            msg.Direction = PlayerActionDirection.Released;
+            msg.Direction = PlayerActionDirection.Up;
 
             PerformAction(msg);
         }
@@ -366,7 +366,7 @@ namespace EltaTo.AMS.Landarex
         {
             // Any mouse click sends a Null action straight to the core, bypassing PerformAction's
             // filter.
-            PlayerCore.GetInstance().PerformAction(new ActionRequestMessage(PlayerAction.Null, PlayerActionSource.Keyboard));
+            PlayerCore.GetInstance().PerformAction(new ActionRequestMessage(PlayerAction.Noop, PlayerActionSource.Keyboard));
         }
 
         private void _streamzapRemote_OnStreamzapButtonPress(StreamzapRemoteListener sender, StreamzapRemoteButtons button)
@@ -376,16 +376,16 @@ namespace EltaTo.AMS.Landarex
             // The default is Keypress, unlike the MCE default of Null, so an unmapped Streamzap
             // button is still sent as a key. Streamzap produces Clicked messages only, with no
             // release.
-            PlayerAction pa = PlayerAction.Keypress;
+            PlayerAction pa = PlayerAction.KeyPress;
 
             if (core.Config.ActionMap_StreamzapRemote.ContainsKey(button))
             {
                 pa = core.Config.ActionMap_StreamzapRemote[button];
             }
 
-            if (pa == PlayerAction.Keypress)
+            if (pa == PlayerAction.KeyPress)
             {
-                msg = new ActionRequestMessage(PlayerAction.Keypress, PlayerActionSource.StreamzapRemote);
+                msg = new ActionRequestMessage(PlayerAction.KeyPress, PlayerActionSource.StreamzapRemote);
                 msg.Key = StreamzapRemoteListener.ButtonToKeypress(button);
             }
             else

@@ -40,13 +40,13 @@ namespace EltaTo.AMS.Landarex
         }
 
         /// <summary>
-        /// Sends a raw key under PlayerAction.Key. This is the same message the default branch of
+        /// Sends a raw key under PlayerAction.KeyPress. This is the same message the default branch of
         /// Window_KeyDown builds, so the digit buttons and the main-row digit keys reach the core
         /// the same way.
         /// </summary>
         private void DoIt(Key key)
         {
-            var actionRequestMessage = new ActionRequestMessage(PlayerAction.Key, PlayerActionSource.UserInterface)
+            var actionRequestMessage = new ActionRequestMessage(PlayerAction.KeyPress, PlayerActionSource.UserInterface)
             {
                 Key = key
             }; 
@@ -57,12 +57,12 @@ namespace EltaTo.AMS.Landarex
 
         private void btnPower_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         private void btnEject_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         /// <summary>
@@ -120,12 +120,12 @@ namespace EltaTo.AMS.Landarex
 
         private void btnChannelPlus_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         private void btnChannelMinus_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         /// <summary>
@@ -133,32 +133,32 @@ namespace EltaTo.AMS.Landarex
         /// </summary>
         private void btnVolumePlus_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.IncreaseVolume);
+            DoIt(PlayerAction.VolumeUp);
         }
 
         private void btnVolumeMinus_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.DecreaseVolume);
+            DoIt(PlayerAction.VolumeDown);
         }
 
         private void btnUp_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.MoveUp);
+            DoIt(PlayerAction.Cursor_Scroll_Up);
         }
 
         private void btnDown_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.MoveDown);
+            DoIt(PlayerAction.Cursor_Scroll_Down);
         }
 
         private void btnLeft_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.MoveLeft);
+            DoIt(PlayerAction.Cursor_Scroll_Left);
         }
 
         private void btnRight_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.MoveRight);
+            DoIt(PlayerAction.Cursor_Scroll_Right);
         }
 
         /// <summary>
@@ -166,48 +166,48 @@ namespace EltaTo.AMS.Landarex
         /// </summary>
         private void btnEnter_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.SelectOK);
+            DoIt(PlayerAction.Enter);
         }
 
         private void btnMenu_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.DisplayRootMenu);
+            DoIt(PlayerAction.Menu);
         }
 
         private void btnExit_Click(object sender, RoutedEventArgs e)
         {
             // Sends the same action as the Escape key.
-            DoIt(PlayerAction.DisplayPreviousMenu);
+            DoIt(PlayerAction.Cancel);
         }
 
         private void btnPlay_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.PlayStart);
+            DoIt(PlayerAction.Transport_Play);
         }
 
         private void btnPause_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.PlayPause);
+            DoIt(PlayerAction.Transport_Pause);
         }
 
         private void btnStop_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.PlayStop);
+            DoIt(PlayerAction.Transport_Stop);
         }
 
         private void btnPrev_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.PlayPrevious);
+            DoIt(PlayerAction.Transport_Prev);
         }
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.PlayNext);
+            DoIt(PlayerAction.Transport_Next);
         }
 
         private void btnRec_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.RecordStart);
+            DoIt(PlayerAction.Transport_Record);
         }
 
         private void btnRew_Click(object sender, RoutedEventArgs e)
@@ -222,27 +222,27 @@ namespace EltaTo.AMS.Landarex
 
         private void btnRed_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         private void btnGreen_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         private void btnYellow_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         private void btnBlue_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.None);
+            DoIt(PlayerAction.Noop);
         }
 
         /// <summary>
         /// Keyboard mapping for the window. The listed keys become fixed actions and carry no Key.
-        /// Every other key is forwarded unchanged under PlayerAction.Key, so each key press sends
+        /// Every other key is forwarded unchanged under PlayerAction.KeyPress, so each key press sends
         /// exactly one message.
         /// </summary>
         private void Window_KeyDown(object sender, KeyEventArgs e)
@@ -254,7 +254,7 @@ namespace EltaTo.AMS.Landarex
                 // Home and End have no matching button, so ActionSelect and ShowOnScreenDisplay
                 // can only be reached from the keyboard here.
                 case Key.Home:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.ActionSelect, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Enter, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
@@ -266,49 +266,49 @@ namespace EltaTo.AMS.Landarex
                     break;
 
                 case Key.PageUp:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.IncreaseVolume, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.VolumeUp, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
 
                 case Key.PageDown:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.DecreaseVolume, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.VolumeDown, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
 
                 case Key.Up:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveUp, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Up, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
 
                 case Key.Down:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveDown, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Down, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
 
                 case Key.Left:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveLeft, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Left, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
 
                 case Key.Right:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.MoveRight, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Cursor_Scroll_Right, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
 
                 case Key.Escape:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.DisplayPreviousMenu, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Cancel, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
 
                 case Key.Enter:
-                     actionRequestMessage = new ActionRequestMessage(PlayerAction.SelectOK, PlayerActionSource.UserInterface);
+                     actionRequestMessage = new ActionRequestMessage(PlayerAction.Enter, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
@@ -317,7 +317,7 @@ namespace EltaTo.AMS.Landarex
                 // digits. NumPad1 arrives as NumPad1, not D1, so the core sees it as a different
                 // key from the 1 button.
                 default:
-                     actionRequestMessage = new ActionRequestMessage(PlayerAction.Key, PlayerActionSource.UserInterface)
+                     actionRequestMessage = new ActionRequestMessage(PlayerAction.KeyPress, PlayerActionSource.UserInterface)
                     {
                         Key = e.Key
                     };

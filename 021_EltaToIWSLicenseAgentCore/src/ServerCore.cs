@@ -640,7 +640,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
                             delay = (_playerStatus.TransportState.Equals("Play",StringComparison.OrdinalIgnoreCase) ||
                                 _playerStatus.TransportState.Equals("Pause",StringComparison.OrdinalIgnoreCase) ||
                                 _playerStatus.Ripping) &&
-                                _playerStatus.IsStale(TimeSpan.FromHours(1));
+                                !_playerStatus.IsStale(TimeSpan.FromHours(1));
                         }
                     }
 

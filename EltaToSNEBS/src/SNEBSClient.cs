@@ -432,6 +432,15 @@ namespace EltaTo.SNEBS
 
         private static string OwnIPAddress()
         {
+            // On the loopback interface only, peers reach this one at the loopback address.
+            bool loopbackOnly = true;
+            foreach (string s in DefaultInterface.Split(','))
+            {
+                IPAddress a;
+                if (!System.Net.IPAddress.TryParse(s.Trim(), out a) || !System.Net.IPAddress.IsLoopback(a)) loopbackOnly = false;
+            }
+            if (loopbackOnly) return System.Net.IPAddress.Loopback.ToString();
+
             try
             {
                 IPAddress[] addresses = NicTool.GetAllUnicastIPAddressesIPv4(true, true, true);

@@ -42,6 +42,8 @@ namespace EltaTo.AMS.Landarex.Control
     {
         Noop = 0,
         KeyPress = 1,
+        // Bound to the digit buttons; kept apart from Noop (Nothing) on purpose.
+        Ignore = 2,
 
         Window_Fullscreen = 10,
         Window_Windowed = 11,
@@ -109,6 +111,79 @@ namespace EltaTo.AMS.Landarex.Control
 
         Power_Off = 300,
         Power_Restart = Power_Off + 1,
+
+        // Actions named by the front end for which no member above means the same; numbered
+        // above the existing ones so the existing numbers stay as they are.
+        Blindfold = 400,
+        ShowDesktop = 401,
+        ShowOnScreenDisplay = 402,
+        MAIN_APPLICATION_OPEN_HELP = 403,
+
+        VolumeUp = 410,
+        VolumeDown = 411,
+        MuteOn = 412,
+        MuteOff = 413,
+        SeekForward = 414,
+        SeekBackward = 415,
+        StepForward = 416,
+        StepBackward = 417,
+        IncreaseSpeed = 418,
+        DecreaseSpeed = 419,
+        ReturnForward = 420,
+        ReturnBackward = 421,
+
+        Pw_Close = 430,
+        Pw_CloseWhileMenu = 431,
+
+        Optical_Disc_Import = 440,
+        Opt_Attach = 441,
+
+        VmResume = 450,
+        PLAY_VIDEO_FILTER = 451,
+        PLAY_VIDEO_FILTER_REPLACE = 452,
+        VFILTER_CLEAR = 453,
+        NAVIGATE_LIST_RELATIVE_ROW_NUMERIC = 454,
+
+        KEYDOWN_B = 500,
+        KEYDOWN_D = 501,
+        KEYDOWN_E = 502,
+        KEYDOWN_F = 503,
+        KEYDOWN_I = 504,
+        KEYDOWN_K = 505,
+        KEYDOWN_L = 506,
+        KEYDOWN_N = 507,
+        KEYDOWN_P = 508,
+        KEYDOWN_R = 509,
+        KEYDOWN_U = 510,
+        KEYDOWN_V = 511,
+        KEYDOWN_NUMPAD = 512,
+        CUTHOLE_FWD = 520,
+        CUTHOLE_RWD = 521,
+        MENUANDQUIT = 522,
+        MOUSELEFT = 523,
+        PLAYCONTROL = 524,
+        TOUCH_DOWN = 525,
+        USER_DATA = 526,
+        USER_SETTING_AND_VALUE_0 = 527,
+        USER_SETTING_AND_VALUE_1 = 528,
+        BROWSER_ZOOM_IN = 529,
+        BROWSER_ZOOM_OUT = 530,
+
+        PLAYIOW_CAMERA_VIEW_NEXT = 600,
+        PLAYIOW_CAMERA_VIEW_PREVIOUS = 601,
+        PLAYIOW_RUN_ANGLE_NEXT = 602,
+        PLAYIOW_RUN_ANGLE_PREVIOUS = 603,
+        PLAYIOW_RUN_MENU_NAV_DOWN = 604,
+        PLAYIOW_RUN_MENU_NAV_LEFT = 605,
+        PLAYIOW_RUN_MENU_NAV_RIGHT = 606,
+        PLAYIOW_RUN_MENU_NAV_UP = 607,
+        PLAYIOW_RUN_NOW_MENU = 608,
+        PLAYIOW_RUN_RIGHTVIEW_ON_OFF = 609,
+        PLAYIOW_RUN_STOP_MENU = 610,
+        PLAYIOW_RUN_STOP_POPUP = 611,
+        PLAYIOW_RUN_STOP_RESUME = 612,
+        PLAYIOW_TRUEREST_ON_OFF = 613,
+        PLAYIOW_TRUEREST_SAVE_NOW = 614,
     }
 
     public enum PlayerActionDirection
@@ -131,6 +206,8 @@ namespace EltaTo.AMS.Landarex.Control
         UDP,
         HTTP,
         MCERemote,
-        StreamzapRemote
+        StreamzapRemote,
+        UserInterface,
+        HID
     }
 }

@@ -1399,7 +1399,7 @@ namespace EltaTo.AMS.Landarex.Core
             }
         }
 
-        ArcsoftTMTAudioMode _arcsoftAudioMode = ArcsoftTMTAudioMode.AC3;
+        ArcsoftTMTAudioMode _arcsoftAudioMode = ArcsoftTMTAudioMode.SPDIF_DolbyDigital;
 
         [RobustConfigurationMember]
         public ArcsoftTMTAudioMode ArcsoftAudioMode
@@ -1505,7 +1505,7 @@ namespace EltaTo.AMS.Landarex.Core
             }
         }
 
-        MPCLanguage _videoEngine_MPC_PreferredLanguages_Audio = MPCLanguage.EN;
+        MPCLanguage _videoEngine_MPC_PreferredLanguages_Audio = MPCLanguage.English;
 
         [RobustConfigurationMember]
         public MPCLanguage VideoEngine_MPC_PreferredLanguages_Audio
@@ -1522,7 +1522,7 @@ namespace EltaTo.AMS.Landarex.Core
             }
         }
 
-        MPCLanguage _videoEngine_MPC_PreferredLanguages_Subtitle = MPCLanguage.EN;
+        MPCLanguage _videoEngine_MPC_PreferredLanguages_Subtitle = MPCLanguage.English;
 
         [RobustConfigurationMember]
         public MPCLanguage VideoEngine_MPC_PreferredLanguages_Subtitle
@@ -1725,121 +1725,111 @@ namespace EltaTo.AMS.Landarex.Core
         /// </summary>
         public Configuration()
         {
-            // MCE Remote
-            _actionMap_MCERemote.Add(MCERemoteButtons.GoTo, PlayerAction.NextTitle);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Record, PlayerAction.PreviousTitle);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Up, PlayerAction.NavigateUp);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Down, PlayerAction.NavigateDown);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Left, PlayerAction.NavigateLeft);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Right, PlayerAction.NavigateRight);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Enter, PlayerAction.NavigateSelect);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Back, PlayerAction.NavigateBack);
-            _actionMap_MCERemote.Add(MCERemoteButtons.More, PlayerAction.NavigateBack);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Help, PlayerAction.ShowConsole);
+            // MCE Remote. The listener has one mute button (Mute_Toggle) and reports no GoTo, Help,
+            // Del or Adv* buttons, so those defaults are not bound.
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Record, PlayerAction.Cursor_Page_Down);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Up, PlayerAction.Cursor_Scroll_Up);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Down, PlayerAction.Cursor_Scroll_Down);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Left, PlayerAction.Cursor_Scroll_Left);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Right, PlayerAction.Cursor_Scroll_Right);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Select, PlayerAction.Enter);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Back, PlayerAction.Cancel);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Menu, PlayerAction.Cancel);
             // The digit buttons are bound to Ignore, while Clear, Asterix and Del are bound to
             // Nothing. The two actions are kept apart on purpose, so a digit should not be
             // switched to Nothing without checking how PlayerAction handles each one.
-            _actionMap_MCERemote.Add(MCERemoteButtons.Zero, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.One, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Two, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Three, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Four, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Five, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Six, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Seven, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Eight, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Nine, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Clear, PlayerAction.Nothing);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Asterix, PlayerAction.Nothing);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Skip, PlayerAction.SeekForward);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Replay, PlayerAction.SeekBackward);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Stop, PlayerAction.PlaybackStop);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Pause, PlayerAction.PlaybackPause);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Del, PlayerAction.Nothing);
-            _actionMap_MCERemote.Add(MCERemoteButtons.AdvCallerId, PlayerAction.ToggleFullscreen);
-            _actionMap_MCERemote.Add(MCERemoteButtons.AdvMedia, PlayerAction.TogglePower);
-            _actionMap_MCERemote.Add(MCERemoteButtons.AdvRecorded, PlayerAction.ShowInfo);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Plus, PlayerAction.VolumeUp);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Minus, PlayerAction.VolumeDown);
-            _actionMap_MCERemote.Add(MCERemoteButtons.MuteOn, PlayerAction.MuteOn);
-            _actionMap_MCERemote.Add(MCERemoteButtons.MuteOff, PlayerAction.MuteOff);
-            _actionMap_MCERemote.Add(MCERemoteButtons.MetalPlus, PlayerAction.NextChapter);
-            _actionMap_MCERemote.Add(MCERemoteButtons.MetalMinus, PlayerAction.PreviousChapter);
-            _actionMap_MCERemote.Add(MCERemoteButtons.FastForward, PlayerAction.ScanForward);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Rewind, PlayerAction.ScanBackward);
-            _actionMap_MCERemote.Add(MCERemoteButtons.Logo, PlayerAction.ShowDesktop);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_0, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_1, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_2, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_3, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_4, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_5, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_6, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_7, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_8, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_9, PlayerAction.Ignore);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Clear, PlayerAction.Noop);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_Star, PlayerAction.Noop);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Next, PlayerAction.SeekForward);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Previous, PlayerAction.SeekBackward);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Stop, PlayerAction.Transport_Stop);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Pause, PlayerAction.Transport_Pause);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Volume_Up, PlayerAction.VolumeUp);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Volume_Down, PlayerAction.VolumeDown);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Mute_Toggle, PlayerAction.MuteOn);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Channel_Up, PlayerAction.Transport_Next);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Channel_Down, PlayerAction.Transport_Prev);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_FastForward, PlayerAction.Transport_FastForward);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Rewind, PlayerAction.Transport_Rewind);
+            _actionMap_MCERemote.Add(MCERemoteButtons.MyOEM, PlayerAction.ShowDesktop);
 
             // Keyboard
-            _actionMap_Keyboard.Add(Key.Home, PlayerAction.FirstTitle);
-            _actionMap_Keyboard.Add(Key.End, PlayerAction.LastTitle);
-            _actionMap_Keyboard.Add(Key.PageUp, PlayerAction.NextTitle);
-            _actionMap_Keyboard.Add(Key.PageDown, PlayerAction.PreviousTitle);
+            _actionMap_Keyboard.Add(Key.Home, PlayerAction.Cursor_Home);
+            _actionMap_Keyboard.Add(Key.End, PlayerAction.Cursor_End);
+            _actionMap_Keyboard.Add(Key.PageUp, PlayerAction.Cursor_Page_Up);
+            _actionMap_Keyboard.Add(Key.PageDown, PlayerAction.Cursor_Page_Down);
 
-            _actionMap_Keyboard.Add(Key.Up, PlayerAction.NavigateUp);
-            _actionMap_Keyboard.Add(Key.Down, PlayerAction.NavigateDown);
-            _actionMap_Keyboard.Add(Key.Left, PlayerAction.NavigateLeft);
-            _actionMap_Keyboard.Add(Key.Right, PlayerAction.NavigateRight);
+            _actionMap_Keyboard.Add(Key.Up, PlayerAction.Cursor_Scroll_Up);
+            _actionMap_Keyboard.Add(Key.Down, PlayerAction.Cursor_Scroll_Down);
+            _actionMap_Keyboard.Add(Key.Left, PlayerAction.Cursor_Scroll_Left);
+            _actionMap_Keyboard.Add(Key.Right, PlayerAction.Cursor_Scroll_Right);
 
-            _actionMap_Keyboard.Add(Key.Escape, PlayerAction.NavigateBack);
-            _actionMap_Keyboard.Add(Key.Enter, PlayerAction.NavigateSelect);
+            _actionMap_Keyboard.Add(Key.Escape, PlayerAction.Cancel);
+            _actionMap_Keyboard.Add(Key.Enter, PlayerAction.Enter);
 
             // Two keys open the console, so duplicate actions across different keys are allowed.
             // Only duplicate keys are not.
-            _actionMap_Keyboard.Add(Key.Oem3, PlayerAction.ShowConsole);
-            _actionMap_Keyboard.Add(Key.F1, PlayerAction.ShowConsole);
+            _actionMap_Keyboard.Add(Key.Oem3, PlayerAction.Menu);
+            _actionMap_Keyboard.Add(Key.F1, PlayerAction.Menu);
 
             _actionMap_Keyboard.Add(Key.W, PlayerAction.ShowDesktop);
-            _actionMap_Keyboard.Add(Key.M, PlayerAction.PlaybackPlay);
+            _actionMap_Keyboard.Add(Key.M, PlayerAction.Transport_Play);
 
-            _actionMap_Keyboard.Add(Key.F, PlayerAction.ToggleFullscreen);
-            _actionMap_Keyboard.Add(Key.O, PlayerAction.TogglePower);
-            _actionMap_Keyboard.Add(Key.D, PlayerAction.ShowInfo);
+            _actionMap_Keyboard.Add(Key.F, PlayerAction.Window_FullscreenWindowedToggle);
+            _actionMap_Keyboard.Add(Key.O, PlayerAction.Power_Off);
+            _actionMap_Keyboard.Add(Key.D, PlayerAction.Detail_Show);
 
             // Streamzap Remote
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.ChannelUp, PlayerAction.NextTitle);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.ChannelDown, PlayerAction.PreviousTitle);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Up, PlayerAction.NavigateUp);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Down, PlayerAction.NavigateDown);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Left, PlayerAction.NavigateLeft);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Right, PlayerAction.NavigateRight);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Select, PlayerAction.NavigateSelect);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Channel_Up, PlayerAction.Cursor_Page_Up);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Channel_Down, PlayerAction.Cursor_Page_Down);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Cursor_Up, PlayerAction.Cursor_Scroll_Up);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Cursor_Down, PlayerAction.Cursor_Scroll_Down);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Cursor_Left, PlayerAction.Cursor_Scroll_Left);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Cursor_Right, PlayerAction.Cursor_Scroll_Right);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Cursor_Select, PlayerAction.Enter);
 
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Exit, PlayerAction.NavigateBack);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Menu, PlayerAction.ShowConsole);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Exit, PlayerAction.Cancel);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Menu, PlayerAction.Menu);
 
             // The digit buttons are bound to Ignore, which matches the digit buttons on the MCE
             // map.
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D0, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D1, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D2, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D3, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D4, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D5, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D6, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D7, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D8, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.D9, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_0, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_1, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_2, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_3, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_4, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_5, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_6, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_7, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_8, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_9, PlayerAction.Ignore);
 
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Time, PlayerAction.Nothing);
 
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Red, PlayerAction.ToggleFullscreen);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Green, PlayerAction.TogglePower);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Yellow, PlayerAction.ShowInfo);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Macro_Red, PlayerAction.Window_FullscreenWindowedToggle);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Macro_Green, PlayerAction.Power_Off);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Macro_Yellow, PlayerAction.Detail_Show);
 
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.VolumeUp, PlayerAction.VolumeUp);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.VolumeDown, PlayerAction.VolumeDown);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.MuteOn, PlayerAction.MuteOn);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.MuteOff, PlayerAction.MuteOff);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Next, PlayerAction.NextChapter);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Previous, PlayerAction.PreviousChapter);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Forward, PlayerAction.ScanForward);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Rewind, PlayerAction.ScanBackward);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Volume_Up, PlayerAction.VolumeUp);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Volume_Down, PlayerAction.VolumeDown);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Mute_Toggle, PlayerAction.MuteOn);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_Next, PlayerAction.Transport_Next);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_Previous, PlayerAction.Transport_Prev);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_FastForward, PlayerAction.Transport_FastForward);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_Rewind, PlayerAction.Transport_Rewind);
 
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Power, PlayerAction.ShowDesktop);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Play, PlayerAction.PlaybackPlay);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Power_Toggle, PlayerAction.ShowDesktop);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_Play, PlayerAction.Transport_Play);
 
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Open, PlayerAction.Nothing);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Eject, PlayerAction.Nothing);
         }
 
         /// <summary>

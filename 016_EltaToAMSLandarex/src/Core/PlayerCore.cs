@@ -29,6 +29,8 @@ using EltaTo.AMS.Landarex.VideoPlayerSystem;
 using EltaTo.Media.Generic;
 using EltaTo.Media.Video;
 using EltaTo.SNEBS;
+using EltaTo.SNEBS.DNS;
+using EltaTo.Storage;
 using License = EltaTo.IWS.Licensing.License;
 
 namespace EltaTo.AMS.Landarex.Core
@@ -121,7 +123,7 @@ namespace EltaTo.AMS.Landarex.Core
             ODMonitor.OnDiscInserted += (sender, info) =>
             {
                 if (!Config.DiscAutoDetect) return;
-                var msg = new ActionRequestMessage(PlayerAction.Disc_Show_Automatic, PlayerActionSource.Keyboard) { Data = info };
+                var msg = new ActionRequestMessage(PlayerAction.Disc_Show_Automatic, PlayerActionSource.HID) { Data = info };
                 RunOnDispatcher(() => PerformAction(msg));
             };
         }
@@ -610,7 +612,7 @@ namespace EltaTo.AMS.Landarex.Core
         {
             OpticalDiscInfo info = ODMonitor.Read();
             if (info == null) return;
-            PerformAction(new ActionRequestMessage(PlayerAction.Disc_Show_Automatic, PlayerActionSource.Keyboard) { Data = info });
+            PerformAction(new ActionRequestMessage(PlayerAction.Optical_Disc_Import, PlayerActionSource.HID) { Data = info });
         }
 
         #endregion

@@ -52,13 +52,13 @@ namespace EltaTo.AMS.Landarex.Core
 
             button.EnabledUri = UISkinTool.GetButtonUri(name, ButtonState.Enabled);
             button.DisabledUri = UISkinTool.GetButtonUri(name, ButtonState.Disabled);
-            button.FocusedUri = UISkinTool.GetButtonUri(name, ButtonState.Focused);
+            button.FocusedUri = UISkinTool.GetButtonUri(name, ButtonState.Selected);
 
-            // Only the Pelvavia switches to hover images. Other styles keep the button's current
+            // Only the unlabeled three-state style switches to image buttons. Other styles keep the button's current
             // mode.
-            if (style == UISkinStyle.PelvaVia)
+            if (style == UISkinStyle.DialogButton_Unlabeled_ThreeState)
             {
-                button.Mode = UIDEButton.ButtonMode.HoverImage;
+                button.Mode = UIDEButton.ButtonMode.Image;
             }
         }
     }

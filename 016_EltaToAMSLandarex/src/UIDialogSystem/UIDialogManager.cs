@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Alvotor.Logging;
@@ -184,8 +185,6 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         #region Dialogs whose class exists nowhere: callers accept null
 
         public IUIDialog Open_Video_Disc(OpticalDiscInfo disc) { return null; }
-        public IUIDialog Open_Setup_Machine_Video() { return null; }
-        public IUIDialog Open_Setup_Machine_Audio() { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDInstall() { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDRegions() { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDRemove() { return null; }
@@ -248,6 +247,26 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         public IUIDialog Open_Setup_Machine_Curtain() { return Show(new UIDSetupMachineCurtain(this)); }
         public IUIDialog Open_Setup_Machine_StartupImage() { return Show(new UIDSetupMachineStartupImage(this)); }
         public IUIDialog Open_Setup_Machine_Upgrade(EltaTo.IWS.Licensing.License license) { return Show(new UIDSetupMachineUpgrade(this, license)); }
+        public IUIDialog Open_Setup_Machine_Video() { return Show(new UIDSetupMachineVideo(this)); }
+
+        /// <summary>
+        /// With audio presets present (AudioWizard.xml in the user data folder, else beside the
+        /// program) the audio wizard opens; without any, the list of output devices.
+        /// </summary>
+        public IUIDialog Open_Setup_Machine_Audio()
+        {
+            FileInfo presets = new FileInfo(Path.Combine(Core.UserSpecificDataLocation.FullName, AUDIO_WIZARD_FILE_NAME));
+            if (!presets.Exists) presets = new FileInfo(Path.Combine(Core.InstallLocation.FullName, AUDIO_WIZARD_FILE_NAME));
+            if (presets.Exists)
+            {
+                AudioWizardConfiguration config = AudioWizardConfiguration.LoadFromFile(presets);
+                if (config != null && config.Entries.Count > 0) return Show(new UIDSetupMachineAudioWizard(this, config));
+            }
+            return Show(new UIDSetupMachineAudioOutput(this));
+        }
+
+        public const string AUDIO_WIZARD_FILE_NAME = "AudioWizard.xml";
+
         public IUIDialog Open_Setup_Machine_VideoResolution() { return Show(new UIDSetupMachineVideoResolution(this)); }
         public IUIDialog Open_Setup_Machine_VideoOverscan() { return Show(new UIDSetupMachineVideoOverscan(this)); }
         public IUIDialog Open_Setup_Machine_VideoEdid() { return Show(new UIDSetupMachineVideoEdid(this)); }

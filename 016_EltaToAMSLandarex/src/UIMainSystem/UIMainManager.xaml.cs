@@ -419,7 +419,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
                 return;
             }
 
-            if (actionReqMsg.Direction != PlayerActionDirection.INPUT) {
+            if (actionReqMsg.Direction != PlayerActionDirection.Down) {
                 return;
             }
 
@@ -427,7 +427,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
                 actionReqMsg.Action == PlayerAction.Mode_Audio ||
                 actionReqMsg.Action == PlayerAction.Mode_Image ||
                 actionReqMsg.Action == PlayerAction.Mode_PlexMC ||
-                actionReqMsg.Action == PlayerAction.Mode_Rotate) {
+                actionReqMsg.Action == PlayerAction.Mode_Next) {
 
                 // Mode actions are claimed before the connection check. While disconnected they
                 // fail and never reach the current screen.
@@ -447,7 +447,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
                 case PlayerAction.Mode_Image:  this.Mode = PlayerModes.Image;  break;
                 case PlayerAction.Mode_PlexMC: this.Mode = PlayerModes.PlexMC; break;
 
-                case PlayerAction.Mode_Rotate: {
+                case PlayerAction.Mode_Next: {
                     this.Mode = this.Mode.NextMode(_modeAvailability);
                     break;
                 }
@@ -471,7 +471,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
 
             // The root-folder action opens setup, but does nothing while a disc video import is in
             // progress.
-            if (actionReqMsg.Action == PlayerAction.Folder_Root) {
+            if (actionReqMsg.Action == PlayerAction.Mode_Setup) {
 
                 actionReqMsg.Handled = true;
 
@@ -485,8 +485,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
             
             // Disc arrival or idle either offers to cancel a running import or starts reading the
             // disc.
-            if (actionReqMsg.Action == PlayerAction.Optical_Disc_Inserted ||
-                actionReqMsg.Action == PlayerAction.Optical_Disc_Idle) {
+            if (actionReqMsg.Action == PlayerAction.Disc_Show_Automatic ||
+                actionReqMsg.Action == PlayerAction.Disc_Show) {
                 actionReqMsg.Handled = true;
 
                 if (this.Core.ODVideoImport != null) {

@@ -20,7 +20,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
         /// </summary>
         private DateTime _menuPressed = DateTime.Now;
 
-        public ArcsoftTMTWrapper(FileInfo file, int initialPlayCommandDelay) : base(ArcsoftTMTVersion.THETAMOVIE6, file, initialPlayCommandDelay) { }
+        public ArcsoftTMTWrapper(FileInfo file, int initialPlayCommandDelay) : base(ArcsoftTMTVersion.Auto, file, initialPlayCommandDelay) { }
 
         public void PerformAction(ActionRequestMessage actionReqMsg)
         {
@@ -36,23 +36,23 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
             // if we are going to process this, mark the msg as being handled
             actionReqMsg.Handled = true;
 
-            if (actionReqMsg.Direction == PlayerActionDirection.Clicked)
+            if (actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 switch (actionReqMsg.Action)
                 {
-                    case PlayerAction.Up:
+                    case PlayerAction.Cursor_Scroll_Up:
                         if (ShouldWeSend(actionReqMsg))
                             SendKeyPress(Key.Up);
                         break;
-                    case PlayerAction.Down:
+                    case PlayerAction.Cursor_Scroll_Down:
                         if (ShouldWeSend(actionReqMsg))
                             SendKeyPress(Key.Down);
                         break;
-                    case PlayerAction.Left:
+                    case PlayerAction.Cursor_Scroll_Left:
                         if (ShouldWeSend(actionReqMsg))
                             SendKeyPress(Key.Left);
                         break;
-                    case PlayerAction.Right:
+                    case PlayerAction.Cursor_Scroll_Right:
                         if (ShouldWeSend(actionReqMsg))
                             SendKeyPress(Key.Right);
                         break;
@@ -60,70 +60,67 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         if (ShouldWeSend(actionReqMsg))
                             SendKeyPress(Key.Enter);
                         break;
-                    case PlayerAction.Select:
-                        if (ShouldWeSend(actionReqMsg))
-                            SendCommand(Command.ShowMainMenu, 0);
-                        break;
+                    // Select (main menu) is the same action as Enter, handled above.
                     case PlayerAction.Menu:
                         // A Menu press more than 1 s after the last popup opens the popup and
                         // restarts the timer. A second press within 1 s opens the disc menu
                         // without restarting the timer.
                         if (DateTime.Now.Subtract(_menuPressed).TotalSeconds > 1.0)
                         {
-                            SendCommand(Command.GotoPopup, 0);
+                            SendCommand(Command.Popup, 0);
                             _menuPressed = DateTime.Now;
                         }
                         else
                         {
-                            SendCommand(Command.GotoDvdMenu, 0);
+                            SendCommand(Command.Menu, 0);
                         }
                         break;
-                    case PlayerAction.Pause:
+                    case PlayerAction.Transport_Pause:
                         if (ShouldWeSend(actionReqMsg))
                             SendCommand(Command.Pause, 0);
                         break;
-                    case PlayerAction.PlayForward:
+                    case PlayerAction.Transport_Play:
                         if (ShouldWeSend(actionReqMsg))
                             SendCommand(Command.Play, 0);
                         break;
-                    case PlayerAction.Stop:
+                    case PlayerAction.Transport_Stop:
                         // Stop is sent as Quit; see the Handled reset below.
                         SendQuit();  // if Arcsoft is ignoring Stop, we send Quit instead
                         break;
                     case PlayerAction.StepForward:
                         if (ShouldWeSend(actionReqMsg))
-                            SendCommand(Command.StepForward, 0);
+                            SendCommand(Command.Forward, 0);
                         break;
                     case PlayerAction.StepBackward:
                         if (ShouldWeSend(actionReqMsg))
-                            SendCommand(Command.StepReverse, 0);
+                            SendCommand(Command.Backward, 0);
                         break;
-                    case PlayerAction.FastForward:
+                    case PlayerAction.Transport_FastForward:
                         if (ShouldWeSend(actionReqMsg))
-                            SendCommand(Command.FastForward, 0);
+                            SendCommand(Command.Forward, 0);
                         break;
-                    case PlayerAction.FastBackward:
+                    case PlayerAction.Transport_Rewind:
                         if (ShouldWeSend(actionReqMsg))
-                            SendCommand(Command.FastReverse, 0);
+                            SendCommand(Command.Backward, 0);
                         break;
                     case PlayerAction.IncreaseSpeed:
                         // A and S are sent for both the speed actions and the audio or subtitle
                         // actions, so each pair produces the same key.
-                        SendKeyPress(Key.A);
+                        SendKeyPress(Key.Audio);
                         break;
                     case PlayerAction.DecreaseSpeed:
-                        SendKeyPress(Key.S);
+                        SendKeyPress(Key.Subpic);
                         break;
-                    case PlayerAction.SelectAudio:
-                        SendKeyPress(Key.A);
+                    case PlayerAction.Stream_Audio_Next:
+                        SendKeyPress(Key.Audio);
                         break;
-                    case PlayerAction.SelectSubtitles:
-                        SendKeyPress(Key.S);
+                    case PlayerAction.Stream_Subpic_Next:
+                        SendKeyPress(Key.Subpic);
                         break;
                 }
 
                 // Stop is left unhandled so that the caller can also act on it.
-                if (actionReqMsg.Action == PlayerAction.Stop)  // because we faked out a STOP action, we should let someone else also process it
+                if (actionReqMsg.Action == PlayerAction.Transport_Stop)  // because we faked out a STOP action, we should let someone else also process it
                     actionReqMsg.Handled = false;
             }
         }

@@ -114,16 +114,16 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
             actionReqMsg.Handled = true;
 
-            if (actionReqMsg.Direction == PlayerActionDirection.BACKTOFRONTEND)
+            if (actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 switch (actionReqMsg.Action)
                 {
-                    case PlayerAction.RWD:
+                    case PlayerAction.Transport_Rewind:
                         // Seek and play/pause keys are sent only when the action does not come
                         // from a HID device, as ShouldWeSend decides.
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_REVERSE);
                         break;
-                    case PlayerAction.FWD:
+                    case PlayerAction.Transport_FastForward:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_FORWARD);
                         break;
                     case PlayerAction.CUTHOLE_RWD:

@@ -35,7 +35,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
         #region Constructors
 
         public MediaPlayerClassicWrapper( FileInfo file, int initialPlayCommandDelay, StartParameters startParameters )
-            : base(MPCVersion.v1, file, initialPlayCommandDelay)
+            : base(MPCVersion.Auto, file, initialPlayCommandDelay)
         {
             this._menuPressed = DateTime.Now;
 
@@ -104,60 +104,60 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
             actionReqMsg.Handled = true;
 
-            if (actionReqMsg.Direction == PlayerActionDirection.BACKTOFRONTEND)
+            if (actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 switch (actionReqMsg.Action)
                 {
-                    case PlayerAction.FWD:
-                        SendCommand(Command.MediaPlayerClassic_FORWARD_SHORT);    
+                    case PlayerAction.Transport_FastForward:
+                        SendCommand(Command.Position_JumpForward_Small);    
                         break;
                     case PlayerAction.CUTHOLE_RWD:
-                        SendCommand(Command.MediaPlayerClassic_BACKWARD_MEDIUM);     
+                        SendCommand(Command.Position_JumpBackward_Medium);     
                         break;
                     case PlayerAction.CUTHOLE_FWD:
-                        SendCommand(Command.MediaPlayerClassic_FORWARD_MEDIUM);      
+                        SendCommand(Command.Position_JumpForward_Medium);      
                         break;
                     case PlayerAction.KEYDOWN_K:
                         // Sends play/pause and then play, so the player ends up playing whatever
                         // state it was in.
                         if (this.ShouldWeSend(actionReqMsg))
                         {
-                            SendCommand(Command.MediaPlayerClassic_PLAYPAUSE);
-                            SendCommand(Command.MediaPlayerClassic_PLAY);
+                            SendCommand(Command.Transport_PlayPauseToggle);
+                            SendCommand(Command.Transport_Play);
                         }
                         break;
                     case PlayerAction.KEYDOWN_P:
-                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_PAUSE);
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Pause);
                         break;
                     case PlayerAction.MENUANDQUIT:
                         SendQuit();
                         break;
                     case PlayerAction.KEYDOWN_N:
-                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_NEXT);
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Chapter_Next);
                         break;
                     case PlayerAction.KEYDOWN_B:
-                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_PREVIOUS);
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Chapter_Previous);
                         break;
                     case PlayerAction.KEYDOWN_F:
-                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_DECREASE_RATE);
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Rate_Decrease);
                         break;
                     case PlayerAction.KEYDOWN_R:
-                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.MediaPlayerClassic_INCREASE_RATE);
+                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Rate_Increase);
                         break;
                     case PlayerAction.KEYDOWN_I:
-                        SendCommand(Command.MediaPlayerClassic_CYCLE_AUDIO);                    
+                        SendCommand(Command.Audio_Next);                    
                         break;
                     case PlayerAction.KEYDOWN_U:
-                        SendCommand(Command.MediaPlayerClassic_CYCLE_SUBTITLE);                    
+                        SendCommand(Command.Subtitle_Next);                    
                         break;
                     case PlayerAction.KEYDOWN_E:
-                        SendCommand(Command.MediaPlayerClassic_CYCLE_AUDIO);                    
+                        SendCommand(Command.Audio_Next);                    
                         break;
                     case PlayerAction.KEYDOWN_D:
-                        SendCommand(Command.MediaPlayerClassic_CYCLE_SUBTITLE);
+                        SendCommand(Command.Subtitle_Next);
                         break;
                     case PlayerAction.KEYDOWN_L:
-                        SendCommand(Command.MediaPlayerClassic_FORWARD_SHORT);
+                        SendCommand(Command.Position_JumpForward_Small);
                         break;
                     // NumPad0 opens the player's go-to command. Keys 1 to 9 jump to 10 % to 90 %
                     // of the file, and other keys do nothing.
@@ -165,7 +165,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         switch (actionReqMsg.Key)
                         {
                             case Key.NumPad0:
-								SendCommand(Command.MediaPlayerClassic_GOTO);
+								SendCommand(Command.OpenDialog_GotoPosition);
                             	break;
 							case Key.NumPad1:
 								GotoPosition("10%");
@@ -198,7 +198,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         break;
 
                     case PlayerAction.KEYDOWN_V:
-                        SendCommand(Command.MediaPlayerClassic_KEEP_ASPECT);
+                        SendCommand(Command.Zoom_NextARPreset);
                         break;
 
                     case PlayerAction.MOUSELEFT:

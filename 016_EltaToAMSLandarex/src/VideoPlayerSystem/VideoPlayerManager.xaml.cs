@@ -166,9 +166,9 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
         {
             get
             {
-                return ((ArcsoftTMTVersionHelper.AutoDetect() == ArcsoftTMTVersion.Netbox) ||
-                        (ArcsoftTMTVersionHelper.AutoDetect() == ArcsoftTMTVersion.LightBox) ||
-                        (ArcsoftTMTVersionHelper.AutoDetect() == ArcsoftTMTVersion.MediaBox));
+                return ((ArcsoftTMTVersionHelper.AutoDetect() == ArcsoftTMTVersion.TMT30) ||
+                        (ArcsoftTMTVersionHelper.AutoDetect() == ArcsoftTMTVersion.TMT50) ||
+                        (ArcsoftTMTVersionHelper.AutoDetect() == ArcsoftTMTVersion.TMT53));
             }
         }
         #endregion Properties
@@ -718,7 +718,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     {
                         try
                         {
-                            BluRayPlaybackType prefOutput = Reader.IndexFile(startParameters.File).AppInfo.InitialOutputModePreference;
+                            Alvotor.Bluray.Elements.OutputMode prefOutput = Reader.IndexFile(startParameters.File).AppInfo.InitialOutputModePreference;
                         }
                         catch
                         {

@@ -230,7 +230,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                 {
                     // Posted while holding the lock; PostMessage does not wait for the engine, so
                     // the lock is held only briefly.
-                    Send(ViaWindowsMessages.Command.FINALISE_AND_QUIT);
+                    Send(ViaWindowsMessages.Command.TerminateEngine);
                 }
             }
 
@@ -266,7 +266,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
             {
                 switch (ViaWindowsMessages.CommandHelper.Parse(lParam))
                 {
-                    case ViaWindowsMessages.Command.READY_FOR_SP:
+                    case ViaWindowsMessages.Command.EngineReady:
                         {
                             try
                             {
@@ -285,7 +285,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         }
                         break;
 
-                    case ViaWindowsMessages.Command.ASK_FINALISE_AND_QUIT:
+                    case ViaWindowsMessages.Command.PlaybackCompleted:
                         Dispose();
                         break;
                 }
@@ -323,7 +323,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         Clipboard.SetText(reader.ReadToEnd(), TextDataFormat.UnicodeText);
                     }
 
-                    Send(ViaWindowsMessages.Command.TRANSMISSION_SP_VIA_CLIPBOARD);
+                    Send(ViaWindowsMessages.Command.StartEngineFromClipboard);
                     ok = true;
                 }
                 catch (Exception ex)
@@ -363,7 +363,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         }
 
                         // Send it
-                        Send(ViaWindowsMessages.Command.TRANSMISSION_SP_VIA_FILE);
+                        Send(ViaWindowsMessages.Command.StartEngineFromFile);
                         ok = true;
                     }
                     catch (Exception ex2)
@@ -438,9 +438,9 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
             actionReqMsg.Handled = true;
 
-            if (actionReqMsg.Direction == AMS.Landarex.Control.PlayerActionDirection.PRESSED)
+            if (actionReqMsg.Direction == AMS.Landarex.Control.PlayerActionDirection.Down)
             {
-                if (actionReqMsg.Action != AMS.Landarex.Control.PlayerAction.NOTHING)
+                if (actionReqMsg.Action != AMS.Landarex.Control.PlayerAction.Noop)
                 {
                     // Redesign keys for usual operations
                     switch (actionReqMsg.Action)

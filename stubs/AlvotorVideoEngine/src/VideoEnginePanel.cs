@@ -51,7 +51,7 @@ namespace Alvotor.VideoEngine.Component.Forms
         /// <summary>Position and duration in 100 ns units.</summary>
         public long Position { get { return _position; } set { _position = Math.Max(0, Math.Min(Duration, value)); } }
         public long Duration { get; set; }
-        public TimeSpan PositionAsTimeSpan { get { return TimeSpan.FromTicks(Position); } }
+        public TimeSpan PositionAsTimeSpan { get { return TimeSpan.FromTicks(Position); } set { Position = value.Ticks; } }
         public TimeSpan DurationAsTimeSpan { get { return TimeSpan.FromTicks(Duration); } }
 
         public int Title { get; set; }

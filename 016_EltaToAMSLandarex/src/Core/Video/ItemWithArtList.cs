@@ -137,7 +137,7 @@ namespace EltaTo.AMS.Landarex.Core.Video
             }
         }
 
-        public IEnumerable<string> FilterSearchTerms { get { return _filterSearchTerms; } }
+        public string[] FilterSearchTerms { get { return _filterSearchTerms; } }
 
         public string FilterKindDescription
         {

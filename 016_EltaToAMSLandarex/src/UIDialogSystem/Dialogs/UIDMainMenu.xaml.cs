@@ -11,6 +11,7 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
+using EltaTo.Media.Generic;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
 {
@@ -206,7 +207,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_VIDEO_DISABLED));
             ConfigurePeers(_btnVideo, null, _btnFilter, _btnAudio, _btnRating, _btnRating, _btnAudio);
             ConfigureFocus(_btnVideo, zoomFactor, "Display TV & Movies...");
-            _btnVideo.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Video, PlayerActionSource.UI));
+            _btnVideo.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Video, PlayerActionSource.UserInterface));
             _btnVideo.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasMode_Video;
             // The button for the mode already active is disabled, so the menu never offers to
             // switch into the current mode. This overrides the license check above.
@@ -222,7 +223,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_AUDIO_DISABLED));
             ConfigurePeers(_btnAudio, null, _btnSort, _btnImage, _btnVideo, _btnVideo, _btnImage);
             ConfigureFocus(_btnAudio, zoomFactor, "Display Music...");
-            _btnAudio.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Audio, PlayerActionSource.UI));
+            _btnAudio.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Audio, PlayerActionSource.UserInterface));
             _btnAudio.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasMode_Audio;
             if (Manager.Core.MainManager.Mode == PlayerModes.Audio)
                 _btnAudio.FocusHelper.Enabled = false;
@@ -236,7 +237,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_IMAGE_DISABLED));
             ConfigurePeers(_btnImage, null, _btnDetail, _btnPlexMC, _btnAudio, _btnAudio, _btnPlexMC);
             ConfigureFocus(_btnImage, zoomFactor, "Display Photos...");
-            _btnImage.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Image, PlayerActionSource.UI));
+            _btnImage.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Image, PlayerActionSource.UserInterface));
             _btnImage.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasMode_Image;
             if (Manager.Core.MainManager.Mode == PlayerModes.Image)
                 _btnImage.FocusHelper.Enabled = false;
@@ -250,7 +251,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_PLEXMC_DISABLED));
             ConfigurePeers(_btnPlexMC, null, _btnDisc, _btnSetup, _btnImage, _btnImage, _btnSetup);
             ConfigureFocus(_btnPlexMC, zoomFactor, "Switch into PlexMC...");
-            _btnPlexMC.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_PlexMC, PlayerActionSource.UI));
+            _btnPlexMC.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_PlexMC, PlayerActionSource.UserInterface));
             _btnPlexMC.FocusHelper.Enabled = PlayerCore.GetInstance().License.Feature_HasComponent_PlexMC;
 
             _btnSetup.Name = "btnSetup";
@@ -262,7 +263,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_MODE_SETUP_DISABLED));
             ConfigurePeers(_btnSetup, null, _btnPower, _btnJump, _btnPlexMC, _btnPlexMC, _btnJump);
             ConfigureFocus(_btnSetup, zoomFactor, "Enter Setup...");
-            _btnSetup.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Setup, PlayerActionSource.UI));
+            _btnSetup.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Mode_Setup, PlayerActionSource.UserInterface));
             // Setup is unavailable while an optical disc video import is in progress, that is,
             // while ODVideoImport is set.
             _btnSetup.FocusHelper.Enabled = !(Manager.Core.ODVideoImport != null);
@@ -276,7 +277,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_256_SORT_DISABLED));
             ConfigurePeers(_btnJump, _btnRating, null, _btnFilter, _btnSetup, _btnSetup, _btnFilter);
             ConfigureFocus(_btnJump, zoomFactor, "Jump to TV & Movies by letter");
-            _btnJump.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.LetterJump_Show, PlayerActionSource.UI));
+            _btnJump.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.LetterJump_Show, PlayerActionSource.UserInterface));
 
             _btnFilter.Name = "btnFilter";
             _btnFilter.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
@@ -290,7 +291,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
             // description disables the matching button, so the current view decides which of these
             // actions it offers.
             ConfigureFocus(_btnFilter, zoomFactor, descriptionFilter);
-            _btnFilter.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Filter_Show, PlayerActionSource.UI));
+            _btnFilter.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Filter_Show, PlayerActionSource.UserInterface));
             _btnFilter.FocusHelper.Enabled = !String.IsNullOrEmpty(descriptionFilter);
 
             _btnSort.Name = "btnSort";
@@ -302,7 +303,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_256_SORT_DISABLED));
             ConfigurePeers(_btnSort, _btnAudio, null, _btnDetail, _btnFilter, _btnFilter, _btnDetail);
             ConfigureFocus(_btnSort, zoomFactor, descriptionSort);
-            _btnSort.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Sort_Show, PlayerActionSource.UI));
+            _btnSort.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Sort_Show, PlayerActionSource.UserInterface));
             _btnSort.FocusHelper.Enabled = !String.IsNullOrEmpty(descriptionSort);
 
             _btnDetail.Name = "btnDetail";
@@ -314,7 +315,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_256_DEMO_DISABLED));
             ConfigurePeers(_btnDetail, _btnImage, null, _btnDisc, _btnSort, _btnSort, _btnDisc);
             ConfigureFocus(_btnDetail, zoomFactor, descriptionDetail);
-            _btnDetail.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Detail_Show, PlayerActionSource.UI));
+            _btnDetail.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Detail_Show, PlayerActionSource.UserInterface));
             _btnDetail.FocusHelper.Enabled = !String.IsNullOrEmpty(descriptionDetail);
 
             _btnDisc.Name = "btnDisc";
@@ -326,7 +327,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
                             ResourceTool.GetURI(IconIDs.ICON_DISC_SILVER));
             ConfigurePeers(_btnDisc, _btnPlexMC, null, _btnPower, _btnDetail, _btnDetail, _btnPower);
             ConfigureFocus(_btnDisc, zoomFactor, "Look at the disc in the drive...");
-            _btnDisc.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Disc_Show, PlayerActionSource.UI));
+            _btnDisc.OnClick += () => Helper.Close(true, new ActionRequestMessage(PlayerAction.Disc_Show, PlayerActionSource.UserInterface));
             // Disc is enabled only when at least one real optical drive is detected when the menu
             // is built; a drive attached later is not picked up.
             _btnDisc.FocusHelper.Enabled = OpticalDriveTool.GetRealOpticalDrives().Count > 0;

@@ -104,7 +104,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Boxee {
             if (actionReqMsg == null) {
                 return;
             }
-            if (actionReqMsg.Action == PlayerAction.NONE) {
+            if (actionReqMsg.Action == PlayerAction.Noop) {
                 return;
             }
 

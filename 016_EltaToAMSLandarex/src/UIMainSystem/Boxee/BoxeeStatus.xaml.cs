@@ -41,7 +41,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Boxee
             // here; only a TextBlock gets its FontSize set.
             if ((e.Source is TextBlock) && e.HeightChanged)
             {
-                ((TextBlock)e.Source).FontSize = EltaTo.AMS.Landarex.UISystem.UITools.CalculateFontSize(e.NewSize.Height, 1d);
+                ((TextBlock)e.Source).FontSize = EltaTo.AMS.Landarex.UISystem.UITools.CalculateFontSize(e.NewSize.Height, 1);
             }
         }
     }

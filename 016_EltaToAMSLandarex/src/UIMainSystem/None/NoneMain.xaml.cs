@@ -38,12 +38,12 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.None
             if (actionReqMsg == null)
                 return;
 
-            if (actionReqMsg.Action == PlayerAction.NONE)
+            if (actionReqMsg.Action == PlayerAction.Noop)
                 return;
 
             // STOP_POPUP is rewritten to NOW_MENU, and both return before Handled is set, so the
             // menu request stays unhandled.
-            if (actionReqMsg.Direction == PlayerActionDirection.REQUEST_TO_DO)
+            if (actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 if (actionReqMsg.Action == PlayerAction.PLAYIOW_RUN_STOP_POPUP) actionReqMsg.ChangeAction(PlayerAction.PLAYIOW_RUN_NOW_MENU);
                 if (actionReqMsg.Action == PlayerAction.PLAYIOW_RUN_NOW_MENU) return;
@@ -52,7 +52,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.None
             // Every other non-NONE message is consumed here, including ones with no matching case.
             actionReqMsg.Handled = true;
 
-            if (actionReqMsg.Direction == PlayerActionDirection.REQUEST_TO_DO)
+            if (actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 switch (actionReqMsg.Action)
                 {

@@ -165,7 +165,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
             if (actionReqMsg == null)
                 return;
 
-            if (actionReqMsg.Action == PlayerAction.NONE)
+            if (actionReqMsg.Action == PlayerAction.Noop)
                 return;
             actionReqMsg.Handled = true;
 
@@ -173,7 +173,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
             // message stays handled.
             try
             {
-                if (actionReqMsg.Direction == PlayerActionDirection.REQUEST_TO_DO)
+                if (actionReqMsg.Direction == PlayerActionDirection.Down)
                 {
                     switch (actionReqMsg.Action)
                     {
@@ -183,31 +183,31 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
                         case PlayerAction.PLAYIOW_RUN_STOP_RESUME:
                             // Select and the four arrows are dropped when they come from the
                             // keyboard, yet the message is still consumed.
-                            if (actionReqMsg.Source != PlayerActionSource.KEYBOARD)
-                                PlexMCDevice.GetInstance().SendAction(PlexAction.Select);
+                            if (actionReqMsg.Source != PlayerActionSource.Keyboard)
+                                PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_Select);
                             break;
 
                         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////////
                         /// Navigation (DVD, BD)
                         /// 
                         case PlayerAction.PLAYIOW_RUN_STOP_MENU:
-                            PlexMCDevice.GetInstance().SendAction(PlexAction.Back);
+                            PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_Back);
                             break;
                         case PlayerAction.PLAYIOW_RUN_MENU_NAV_UP:
-                            if (actionReqMsg.Source != PlayerActionSource.KEYBOARD)
-                                PlexMCDevice.GetInstance().SendAction(PlexAction.Up);
+                            if (actionReqMsg.Source != PlayerActionSource.Keyboard)
+                                PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveUp);
                             break;
                         case PlayerAction.PLAYIOW_RUN_MENU_NAV_DOWN:
-                            if (actionReqMsg.Source != PlayerActionSource.KEYBOARD)
-                                PlexMCDevice.GetInstance().SendAction(PlexAction.Down);
+                            if (actionReqMsg.Source != PlayerActionSource.Keyboard)
+                                PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveDown);
                             break;
                         case PlayerAction.PLAYIOW_RUN_MENU_NAV_LEFT:
-                            if (actionReqMsg.Source != PlayerActionSource.KEYBOARD)
-                                PlexMCDevice.GetInstance().SendAction(PlexAction.Left);
+                            if (actionReqMsg.Source != PlayerActionSource.Keyboard)
+                                PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveLeft);
                             break;
                         case PlayerAction.PLAYIOW_RUN_MENU_NAV_RIGHT:
-                            if (actionReqMsg.Source != PlayerActionSource.KEYBOARD)
-                                PlexMCDevice.GetInstance().SendAction(PlexAction.Right);
+                            if (actionReqMsg.Source != PlayerActionSource.Keyboard)
+                                PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveRight);
                             break;
 
                         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////////
@@ -239,10 +239,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
                         /// TrueRest (DVD)
                         /// 
                         case PlayerAction.PLAYIOW_TRUEREST_ON_OFF:
-                            PlexMCDevice.GetInstance().SendAction(PlexAction.Info);
+                            PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_ToggleOSD);
                             break;
                         case PlayerAction.PLAYIOW_TRUEREST_SAVE_NOW:
-                            PlexMCDevice.GetInstance().SendAction(PlexAction.ContextMenu);
+                            PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_ContextMenu);
                             break;
 
                     }

@@ -359,13 +359,13 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
         public void PerformAction(ActionRequestMessage actionReqMsg)
         {
             if (actionReqMsg == null) return;
-            if (actionReqMsg.Action == PlayerAction.NONE) return;
-            if (actionReqMsg.Direction == PlayerActionDirection.TO_FRAME_BEHIND)
+            if (actionReqMsg.Action == PlayerAction.Noop) return;
+            if (actionReqMsg.Direction == PlayerActionDirection.Down)
             {
                 switch (actionReqMsg.Action)
                 {
                     // UP
-                    case PlayerAction.NAVIGATE_LIST_RELATIVE_ROW_UP:
+                    case PlayerAction.Cursor_Scroll_Up:
                         {
                             _list.ScrollUp();
 
@@ -374,7 +374,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // DOWN
-                    case PlayerAction.NAVIGATE_LIST_RELATIVE_ROW_DOWN:
+                    case PlayerAction.Cursor_Scroll_Down:
                         {
                             _list.ScrollDown();
 
@@ -383,7 +383,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // PAGEUP
-                    case PlayerAction.NAVIGATE_LIST_RELATIVE_PAGE_UP:
+                    case PlayerAction.Cursor_Page_Up:
                         {
                             _list.PageUp();
 
@@ -392,7 +392,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // PAGEDOWN
-                    case PlayerAction.NAVIGATE_LIST_RELATIVE_PAGE_DOWN:
+                    case PlayerAction.Cursor_Page_Down:
                         {
                             _list.PageDown();
 
@@ -401,10 +401,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // SELECT
-                    case PlayerAction.SELECT_HIGHLIGHTED:
+                    case PlayerAction.Enter:
                     // Select and the contextual menu both open the action dialog for the current
                     // item. An empty list marks the action handled without opening anything.
-                    case PlayerAction.MENU_OPEN_CONTEXTUAL:
+                    case PlayerAction.Menu:
                         {
                             VProgram item = Core.VProgramList.SelectedItem;
                             if (item != null) Core.DialogManager.Open_Video_Action(item);
@@ -497,29 +497,29 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // BY GUID
-                    case PlayerAction.VIDEO_BY_GUID:
+                    case PlayerAction.Video_Program:
                         {
                             Guid g = actionReqMsg.Guid;
                             switch (actionReqMsg.GuidAction)
                             {
-                                case PlayerActionGuidAction.SELECT:
+                                case PlayerActionGuidAction.Select:
                                     {
                                         Core.VProgramList.SelectByGuid(g);
                                     }
                                     break;
 
-                                case PlayerActionGuidAction.HIGHLIGHT:
+                                case PlayerActionGuidAction.Open:
                                     {
                                         // highlight the item
                                         if (Core.VProgramList.SelectByGuid(g))
                                         {
                                             // perform action on it
-                                            Core.PerformAction(new ActionRequestMessage(PlayerAction.MENU_OPEN_CONTEXTUAL, actionReqMsg.Source));
+                                            Core.PerformAction(new ActionRequestMessage(PlayerAction.Menu, actionReqMsg.Source));
                                         }
                                     }
                                     break;
 
-                                case PlayerActionGuidAction.SELECT_RESUME:
+                                case PlayerActionGuidAction.Play2:
                                     {
                                         // make sure the item exist
                                         if (Core.VProgramList.SelectByGuid(g))
@@ -535,7 +535,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                     }
                                     break;
 
-                                case PlayerActionGuidAction.SELECT_PLAY:
+                                case PlayerActionGuidAction.Play1:
                                     {
                                         // make sure the item exist
                                         if (Core.VProgramList.SelectByGuid(g))

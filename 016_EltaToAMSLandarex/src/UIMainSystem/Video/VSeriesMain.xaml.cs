@@ -581,11 +581,11 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                 if (actionReqMsg == null)
                     return;
 
-                if (actionReqMsg.Action == PlayerAction.None)
+                if (actionReqMsg.Action == PlayerAction.Noop)
                     return;
 
                 // Only Backward actions are handled here; anything else is left unhandled.
-                if (actionReqMsg.Direction == PlayerActionDirection.Backward) 
+                if (actionReqMsg.Direction == PlayerActionDirection.Down) 
                 {
                     /* Has the list of Programs taken Focus? Pass the action to it */
                     if (ProgramListVisible)
@@ -596,7 +596,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                             return;
                         
                         /* Some specific commands */
-                        if (actionReqMsg.Action == PlayerAction.VmPrevScreen)
+                        if (actionReqMsg.Action == PlayerAction.Cancel)
                         {
                             HideProgramList();
                             actionReqMsg.Handled = true;
@@ -605,7 +605,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         // VmFilter is left unhandled so it can go on to the caller; every other
                         // action is consumed so the grid underneath does not react while the list
                         // is open.
-                        if (actionReqMsg.Action == PlayerAction.VmFilter) // Don't exchange this with the above on..
+                        if (actionReqMsg.Action == PlayerAction.Filter_Show) // Don't exchange this with the above on..
                             return;
 
                         // Consume all else
@@ -616,37 +616,37 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                     /* Process action in our instance */
                     switch (actionReqMsg.Action)
                     {
-                        case PlayerAction.NavUp:
+                        case PlayerAction.Cursor_Scroll_Up:
                             _art.ScrollUp();
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.NavDown:
+                        case PlayerAction.Cursor_Scroll_Down:
                             _art.ScrollDown();
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.NavLeft:
+                        case PlayerAction.Cursor_Scroll_Left:
                             _art.ScrollLeft();
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.NavRight:
+                        case PlayerAction.Cursor_Scroll_Right:
                             _art.ScrollRight();
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.NavPageUp:
+                        case PlayerAction.Cursor_Page_Up:
                             _art.PageUp();
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.NavPageDown:
+                        case PlayerAction.Cursor_Page_Down:
                             _art.PageDown();
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.VmFilter:
+                        case PlayerAction.Filter_Show:
                             actionReqMsg.Handled = true;
                             Core.DialogManager.Open_MainMenu(
                                     "Filter TV & Movies...",
@@ -654,7 +654,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                     "Show/hide media details...");
                             break;
 
-                        case PlayerAction.VmFilterSeries:
+                        case PlayerAction.Filter_Show:
                         {
                             actionReqMsg.Handled = true;
                             var dialog = Core.DialogManager.Open_Video_SeriesFilter    (Items.FilterKindDescription, Items.FilterValueDescription) as UIDVSeriesFilter;
@@ -697,7 +697,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         }
                         break;
 
-                        case PlayerAction.VmSortSeries:
+                        case PlayerAction.Sort_Show:
                         {
                             actionReqMsg.Handled = true;
                             var dialog = Core.DialogManager.Open_Video_SeriesSort       (Items.SortByField) as UIDVSeriesSort;
@@ -714,7 +714,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         }
                         break;
 
-                        case PlayerAction.VmLetterJump:
+                        case PlayerAction.LetterJump_Show:
                         {
                             actionReqMsg.Handled = true;
                             var item = Items.SelectedItem;
@@ -738,12 +738,12 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         }
                         break;
 
-                        case PlayerAction.VmDetailToggle:
+                        case PlayerAction.Detail_Show:
                             DetailVisible = !DetailVisible;
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.VmPlay:
+                        case PlayerAction.Transport_Play:
                         case PlayerAction.VmResume:
 
                             var series = Core.VSeriesList.SelectedItem;
@@ -779,7 +779,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         // Each press undoes one thing in turn: it closes the detail panel, then
                         // clears the sort, then clears the filters; with none of these, the action
                         // stays unhandled.
-                        case PlayerAction.VmPrevScreen:
+                        case PlayerAction.Cancel:
                             if (DetailVisible) {
                                 DetailVisible       = false;
                                 actionReqMsg.Handled = true;
@@ -826,7 +826,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         }
                         break;
                         
-                        case PlayerAction.GmSelectSeries:
+                        case PlayerAction.Video_Series:
                         {
                             Guid seriesGuid = actionReqMsg.Guid;
 
@@ -835,11 +835,11 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                     Core.VSeriesList.SelectByGuid(seriesGuid);
                                     break;
                                     
-                                case PlayerActionGuidAction.SelectPlay:
+                                case PlayerActionGuidAction.Play1:
                                     // Play is sent only when a series with that Guid was found and
                                     // selected.
                                     if (Core.VSeriesList.SelectByGuid(seriesGuid))
-                                        Core.PerformAction(new ActionRequestMessage(PlayerAction.VmPlay, actionReqMsg.Source));
+                                        Core.PerformAction(new ActionRequestMessage(PlayerAction.Transport_Play, actionReqMsg.Source));
                                     break;
                             }
 
@@ -847,12 +847,12 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         } 
                         break;
 
-                        case PlayerAction.GmSelectMedium:
+                        case PlayerAction.Video_Medium:
                         {
                             Guid videoGuid = actionReqMsg.Guid;
                             
                             switch (actionReqMsg.GuidAction) {
-                                case PlayerActionGuidAction.PlayDirect:
+                                case PlayerActionGuidAction.Play1:
                                     if (Core.VMediumList.SelectByGuid(videoGuid)) {
                                         VMedium medium = Core.VMediumList.SelectedItem;
                                         // This returns without setting Handled.
@@ -866,7 +866,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                     } 
                                     break;
                                     
-                                case PlayerActionGuidAction.ResumeDirect:
+                                case PlayerActionGuidAction.Play2:
                                     if (Core.VMediumList.SelectByGuid(videoGuid)) {
                                         VMedium medium = Core.VMediumList.SelectedItem;
                                         if (medium == null || medium.Programs.Count <= 0)

@@ -131,7 +131,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
                 return;
 
             //configure UI
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             // Registers the name in this control's namescope, so FindName on the dialog can reach
             // the element added in code.
             button.RegisterName(button.Name, this);

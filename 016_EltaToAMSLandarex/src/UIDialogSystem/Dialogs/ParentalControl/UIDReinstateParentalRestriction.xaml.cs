@@ -208,7 +208,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl
             // A null button is ignored rather than added to the grid or the focus manager.
             if (button == null) return;
 
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             // The button's Name must be set before this call, because that name is what gets
             // registered in this dialog's name scope.
             button.RegisterName(button.Name, this);

@@ -10,6 +10,7 @@ using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.ParentalControl;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl;
+using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup
 {
@@ -206,7 +207,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup
 		{
 			if (button == null) return;
 
-			button.Configure(column, row, label, enabledUri, disabledUri);
+			button.Configure(column, row, label, enabledUri, disabledUri, null);
 			button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
 			// Needs the name scope set in the constructor; a duplicate name would make
 			// registration fail.

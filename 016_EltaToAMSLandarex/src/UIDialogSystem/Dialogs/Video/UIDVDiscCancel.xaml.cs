@@ -106,7 +106,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 		private void ConfigureButton(UIDEButton button, int column, int row, string label, Uri enabledUri, Uri disabledUri)
 		{
 			if (button == null) return;
-			button.Configure(column, row, label, enabledUri, disabledUri);
+			button.Configure(column, row, label, enabledUri, disabledUri, null);
 			button.Mode = UIDEButton.ButtonMode.LabelSouth;
 			// Name has to be set before this call, because RegisterName uses it. Both buttons set
 			// it just before ConfigureButton.

@@ -151,7 +151,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
           default:
             // Category, Genre and Participant need a value, so a click moves focus forward to the
             // visible value list instead of closing.
-            this.FocusMgr.Shift(FocusDirection.Forward);
+            this.FocusMgr.Shift(FocusDirection.Next);
             break;
         }
       };

@@ -86,85 +86,85 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 					switch (key) 
 					{
 						case "#": 
-							arm = new ActionRequestMessage(Key.D0, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.D0, true, PlayerActionSource.UserInterface); 
 							break;
 						case "A": 
-							arm = new ActionRequestMessage(Key.A, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.A, true, PlayerActionSource.UserInterface); 
 							break;
 						case "B": 
-							arm = new ActionRequestMessage(Key.B, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.B, true, PlayerActionSource.UserInterface); 
 							break;
 						case "C": 
-							arm = new ActionRequestMessage(Key.C, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.C, true, PlayerActionSource.UserInterface); 
 							break;
 						case "D": 
-							arm = new ActionRequestMessage(Key.D, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.D, true, PlayerActionSource.UserInterface); 
 							break;
 						case "E": 
-							arm = new ActionRequestMessage(Key.E, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.E, true, PlayerActionSource.UserInterface); 
 							break;
 						case "F": 
-							arm = new ActionRequestMessage(Key.F, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.F, true, PlayerActionSource.UserInterface); 
 							break;
 						case "G": 
-							arm = new ActionRequestMessage(Key.G, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.G, true, PlayerActionSource.UserInterface); 
 							break;
 						case "H": 
-							arm = new ActionRequestMessage(Key.H, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.H, true, PlayerActionSource.UserInterface); 
 							break;
 						case "I": 
-							arm = new ActionRequestMessage(Key.I, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.I, true, PlayerActionSource.UserInterface); 
 							break;
 						case "J": 
-							arm = new ActionRequestMessage(Key.J, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.J, true, PlayerActionSource.UserInterface); 
 							break;
 						case "K": 
-							arm = new ActionRequestMessage(Key.K, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.K, true, PlayerActionSource.UserInterface); 
 							break;
 						case "L": 
-							arm = new ActionRequestMessage(Key.L, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.L, true, PlayerActionSource.UserInterface); 
 							break;
 						case "M": 
-							arm = new ActionRequestMessage(Key.M, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.M, true, PlayerActionSource.UserInterface); 
 							break;
 						case "N": 
-							arm = new ActionRequestMessage(Key.N, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.N, true, PlayerActionSource.UserInterface); 
 							break;
 						case "O": 
-							arm = new ActionRequestMessage(Key.O, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.O, true, PlayerActionSource.UserInterface); 
 							break;
 						case "P": 
-							arm = new ActionRequestMessage(Key.P, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.P, true, PlayerActionSource.UserInterface); 
 							break;
 						case "Q": 
-							arm = new ActionRequestMessage(Key.Q, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.Q, true, PlayerActionSource.UserInterface); 
 							break;
 						case "R": 
-							arm = new ActionRequestMessage(Key.R, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.R, true, PlayerActionSource.UserInterface); 
 							break;
 						case "S": 
-							arm = new ActionRequestMessage(Key.S, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.S, true, PlayerActionSource.UserInterface); 
 							break;
 						case "T": 
-							arm = new ActionRequestMessage(Key.T, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.T, true, PlayerActionSource.UserInterface); 
 							break;
 						case "U": 
-							arm = new ActionRequestMessage(Key.U, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.U, true, PlayerActionSource.UserInterface); 
 							break;
 						case "V": 
-							arm = new ActionRequestMessage(Key.V, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.V, true, PlayerActionSource.UserInterface); 
 							break;
 						case "W": 
-							arm = new ActionRequestMessage(Key.W, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.W, true, PlayerActionSource.UserInterface); 
 							break;
 						case "X": 
-							arm = new ActionRequestMessage(Key.X, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.X, true, PlayerActionSource.UserInterface); 
 							break;
 						case "Y": 
-							arm = new ActionRequestMessage(Key.Y, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.Y, true, PlayerActionSource.UserInterface); 
 							break;
 						case "Z": 
-							arm = new ActionRequestMessage(Key.Z, true, PlayerActionSource.UIDialog); 
+							arm = new ActionRequestMessage(Key.Z, true, PlayerActionSource.UserInterface); 
 							break;
 					}
 

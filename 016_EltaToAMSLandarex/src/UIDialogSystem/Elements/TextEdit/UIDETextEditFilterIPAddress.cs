@@ -42,31 +42,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit
 
             if (!actionReqMsg.IsValid()) { return currentText; }
 
-            string newText = null;
-
-            switch (actionReqMsg.Action)
-            {
-                // Only the dot action is filtered; every other action leaves the text and the
-                // Handled flag untouched.
-                case PlayerAction.DotListAdd:
-                    newText = currentText + ".";
-                    if (IPAddressTool.CouldBecomeValid(newText))
-                    {
-                        actionReqMsg.Handled = true;
-                        return newText;
-                    }
-                    else
-                    {
-                        // When the dot cannot be added and the current text is not a complete
-                        // address, the action is consumed so it goes no further.
-                        if (!IPAddressTool.IsValid(currentText))
-                        {
-                            actionReqMsg.Handled = true;
-                            return currentText;
-                        }
-                    }
-                    break;
-            }
+            // No player action adds a dot (the dot comes as a key press, see ProcessKeypress), so
+            // every action leaves the text and the Handled flag untouched.
 
             return currentText;
         }

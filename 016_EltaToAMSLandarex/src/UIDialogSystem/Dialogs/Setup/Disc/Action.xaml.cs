@@ -11,6 +11,7 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 
 
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
+using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 {

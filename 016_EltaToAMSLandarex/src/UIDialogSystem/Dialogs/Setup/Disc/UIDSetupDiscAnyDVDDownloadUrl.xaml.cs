@@ -281,7 +281,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 				return;
 
 			// Configure our locations and register the names for the buttons
-			button.Configure(column, row, label, enabledUri, disabledUri);
+			button.Configure(column, row, label, enabledUri, disabledUri, null);
 
 			// Register our new name
 			button.RegisterName(button.Name, this);

@@ -91,7 +91,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.License
 
                 LicenseAgentAgent agent = new LicenseAgentAgent(NetworkConstants.NETPORT_IWS_LICENSE_AGENT_WCF);
 
-                agent.SetHwSerialNo(_txtHwSerialNo.Text, persistent: true);
+                agent.SetHwSerialNo(_txtHwSerialNo.Text, true);
                 
                 // The notice is shown before the dialog closes, so the user has feedback while the
                 // licence change is still running.

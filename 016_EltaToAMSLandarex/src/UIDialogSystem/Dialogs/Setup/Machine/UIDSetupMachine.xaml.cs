@@ -6,6 +6,8 @@ using System.Windows.Input;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.ClientTools.Resources;
+using EltaTo.AMS.PelvaVia;
+using Graphics = EltaTo.AMS.ClientTools.Resources.Graphics;
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 {
 	public partial class UIDSetupMachine : UserControl, IUIDialog, IActionPerformer

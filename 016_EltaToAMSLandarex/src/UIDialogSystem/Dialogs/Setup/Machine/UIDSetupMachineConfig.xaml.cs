@@ -386,7 +386,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 return;
             }
 
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             // The name is registered with this control as its scope, so each button needs a
             // distinct Name.
             button.RegisterName(button.Name, this);

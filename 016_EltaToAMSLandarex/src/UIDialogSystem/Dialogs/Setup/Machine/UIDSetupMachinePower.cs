@@ -8,6 +8,7 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.SNEBS;
 using EltaTo.SNEBS.DNS;
 using ClientResources = EltaTo.AMS.ClientTools.Resources;
+using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 {

@@ -18,6 +18,7 @@ using Alvotor.Win32.Logon;
 using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.ClientTools.Resources;
+using EltaTo.AMS.PelvaVia;
 
 #endregion Obralin
 
@@ -106,7 +107,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 					if (sysFile.ReallyExists())
 						{
 						LogonBackground.Enable();
-						LogonBackground.SetImage(sysFile, LogonBackground.GraphicSize.Desktop);
+						LogonBackground.SetImage(sysFile);
 
 						SetWallpaper(sysFile);
 						}
@@ -150,7 +151,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 					source.CopyTo(userFile.FullName, true);
 
 					LogonBackground.Enable();
-					LogonBackground.SetImage(userFile, LogonBackground.GraphicSize.Desktop);
+					LogonBackground.SetImage(userFile);
 
 					SetWallpaper(userFile);
 
@@ -320,7 +321,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 			if (level < _logFilter) return;
 
 			Alvotor.Logging.Logger logger = Alvotor.Logging.Logger.GetInstance();
-			logger.Log(new Alvotor.Logging.LogMessage(_logSource, message, level, Alvotor.IPL.Thread.SystemThreads.MainThread));
+			logger.Log(new Alvotor.Logging.LogMessage(_logSource, message, level));
 			}
 		public Alvotor.Logging.LogMessageSource LogSource
 			{

@@ -263,7 +263,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
         private void ConfigureButton(UIDEButton button, int column, int row, String label, Uri enabledUri = null, Uri disabledUri = null)
         {
             if (button == null) return;
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             button.RegisterName(button.Name, this);
             FocusMgr.Add(button);
         }

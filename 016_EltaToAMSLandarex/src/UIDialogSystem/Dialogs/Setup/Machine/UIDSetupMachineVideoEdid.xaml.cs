@@ -181,7 +181,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (button == null)
                 return;
 
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             
             button.RegisterName(button.Name, this);
 

@@ -148,7 +148,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (button == null)
                 return;
 
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             
             // Registering the name makes the button findable by name within this control's
             // namescope.

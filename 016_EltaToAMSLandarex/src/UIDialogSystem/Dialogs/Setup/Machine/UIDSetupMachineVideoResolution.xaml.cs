@@ -389,7 +389,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
           if (button == null) return;
 
           button.Mode = UIDEButton.ButtonMode.Image;
-          button.Configure(column, row, label, enabledUri, disabledUri);
+          button.Configure(column, row, label, enabledUri, disabledUri, null);
           button.RegisterName(button.Name, this);
           Host.Children.Add(button);
           FocusMgr.Add(button);

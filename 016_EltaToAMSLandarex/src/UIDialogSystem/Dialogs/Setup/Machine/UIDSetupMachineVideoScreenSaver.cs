@@ -203,7 +203,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if (button == null) return;
 
             // Configure
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             button.RegisterName(button.Name, this);
             FocusMgr.Add(button);
         }

@@ -13,6 +13,7 @@ using EltaTo.AMS.ClientTools.License;
 using Alvotor.Logging;
 using Alvotor.Utilities;
 using System.ServiceProcess;
+using ServiceInstaller = Alvotor.Win32.ServiceInstaller;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 {

@@ -82,7 +82,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
         /// </summary>
         public void PerformAction(ActionRequestMessage actionReqMsg)
         {
-            EltaTo.AMS.Landarex.UIDialogSystem.UIDialog.PerformAction(this.Helper, this.FocusMgr, actionReqMsg);
+            EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.UIDialog.PerformAction(this.Helper, this.FocusMgr, actionReqMsg);
             if (!actionReqMsg.Handled)
             {
                 if (actionReqMsg.Action == PlayerAction.Enter)
@@ -119,7 +119,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
                     }
                 }
             }
-            EltaTo.AMS.Landarex.UIDialogSystem.UIDialog.ConsumeAction(actionReqMsg);
+            EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.UIDialog.ConsumeAction(actionReqMsg);
         }
 
         public EltaTo.AMS.Landarex.UIDialogSystem.UIDialogManager Manager

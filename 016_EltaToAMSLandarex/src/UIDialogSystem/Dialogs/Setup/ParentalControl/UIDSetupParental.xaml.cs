@@ -291,7 +291,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
         {
             if (button == null) return;
 
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             button.RegisterName(button.Name, this);
             Host.Children.Add(button);
             FocusMgr.Add(button);

@@ -8,6 +8,7 @@ using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.Media.Generic;
 using Alvotor.Logging;
+using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
 {

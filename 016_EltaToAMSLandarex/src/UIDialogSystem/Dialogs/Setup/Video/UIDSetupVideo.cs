@@ -16,6 +16,8 @@ using Alvotor.Logging;
 using Alvotor.AppCtrl.ArcsoftTMT;
 using Alvotor.AppCtrl.MediaPlayerClassic;
 using Key = System.Windows.Input.Key;
+using EltaTo.AMS.PelvaVia;
+using Graphics = EltaTo.AMS.ClientTools.Resources.Graphics;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {
@@ -373,7 +375,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
                 return;
             }
 
-            button.Configure(column, row, label, enabledUri, disabledUri );
+            button.Configure(column, row, label, enabledUri, disabledUri , null);
 
             // Registering the name in this control's namescope lets the buttons, which are created
             // in code, be found by name like the controls declared in the XAML.

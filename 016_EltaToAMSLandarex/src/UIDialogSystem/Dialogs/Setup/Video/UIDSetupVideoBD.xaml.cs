@@ -10,6 +10,7 @@ using EltaTo.AMS.Landarex.UIOverlaySystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.Core;
+using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {
@@ -198,7 +199,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
                        Alvotor.AppCtrl.MediaPlayerClassic.MPCVersion.Auto
                        )
                     {
-                        UIOverlayManager mgr = Manager.OverlayManager;
+                        UIOverlayManager mgr = Manager.Core.OverlayManager;
                         if (mgr != null)
                             mgr.Show_Warning("Engine missing", "MPC not at default location", TimeSpan.FromSeconds(5));
                     }

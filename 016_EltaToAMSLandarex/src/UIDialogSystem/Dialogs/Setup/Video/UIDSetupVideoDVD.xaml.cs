@@ -9,6 +9,7 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
 
 using Alvotor.Logging;
 using Alvotor.VideoEngine.Engine.Support;
+using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {

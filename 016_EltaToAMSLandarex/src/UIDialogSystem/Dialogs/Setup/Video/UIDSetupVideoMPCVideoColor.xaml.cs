@@ -11,6 +11,7 @@ using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.Landarex;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
+using EltaTo.AMS.PelvaVia;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 {

@@ -258,7 +258,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
         {
             if (button == null) return;            
             button.Mode = UIDEButton.ButtonMode.ImageWithLabelSouth;
-            button.Configure(column, row, label, enabledUri, disabledUri);
+            button.Configure(column, row, label, enabledUri, disabledUri, null);
             // The name is registered in this control's name scope, so every button needs a unique
             // Name before this call.
             button.RegisterName(button.Name, this);
