@@ -181,13 +181,11 @@ namespace Stubs.IWSVideoMetadataServer
             program.Guid = Guid.NewGuid();
             program.TitleDisplay = title;
             program.TitleSort = TitlingTool.StrU_ForSortingPurposes(title);
-            if (movieGetsItsOwnSeries)
-            {
-                VSeries series = new VSeries(TitlingTool.StrU_ForSortingPurposes(title), title);
-                series.Guid = Guid.NewGuid();
-                program.Series = series.Guid;
-                bundle.Series.Add(series);
-            }
+            // Every programme is in a series; here the film's own.
+            VSeries series = new VSeries(TitlingTool.StrU_ForSortingPurposes(title), title);
+            series.Guid = Guid.NewGuid();
+            program.Series = series.Guid;
+            bundle.Series.Add(series);
             VMedium medium = new VMedium(TitlingTool.StrU_ForSortingPurposes(title), title);
             medium.Guid = Guid.NewGuid();
             medium.Kind = kind;

@@ -41,7 +41,7 @@ namespace EltaTo.IWS.LicenseAgent.Core.Tests
             Assert.True(Math.Abs((client.GetDateTime() - DateTime.Now).TotalMinutes) < 1);
             Assert.EndsWith("stage", client.GetUpgradeStage().FullName);
 
-            RebootSchedule schedule = client.GetRebootSettings();
+            EltaTo.AMS.ClientTools.LicenseAgentSvc.RebootSchedule schedule = client.GetRebootSettings();
             Assert.True(schedule.Enabled && schedule.Daily && schedule.Hour == 3);
             schedule.Hour = 2;
             client.SetRebootSettings(schedule);

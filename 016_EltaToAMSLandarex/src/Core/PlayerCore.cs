@@ -282,7 +282,7 @@ namespace EltaTo.AMS.Landarex.Core
 
         #region Start and stop
 
-        private HttpServer _httpServer;
+        private PlayerHttpServer _httpServer;
         private HtmlApiProcessor _htmlApiProcessor;
         private LicenseRetriever _licenseRetriever;
         private Timer _serverSearchTimer;
@@ -333,14 +333,7 @@ namespace EltaTo.AMS.Landarex.Core
                 _htmlApiProcessor.OnActionRequest += (sender, arm) => RunOnDispatcher(() => PerformAction(arm));
                 _htmlApiProcessor.OnConfigRequest += (object sender, ref Configuration config) => { config = Config; };
 
-                _httpServer = new HttpServer();
-                _httpServer.OnRequestAvailable += (HttpServer sender, HttpServerRequest request, HttpServerResponse response, ref object userData) =>
-                {
-                    if (request == null || response == null) return;
-                    response.ContentType = "text/html";
-                    response.ReadBodyFromString(_htmlApiProcessor.Process(sender, request, response, ref userData));
-                };
-                _httpServer.Port = Config.HttpPort;
+                _httpServer = new PlayerHttpServer(_htmlApiProcessor, Config.HttpPort);
                 _httpServer.Listen();
             }
             catch (Exception ex)

@@ -23,6 +23,7 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video;
 using EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs;
 using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
+using EltaTo.Media.Video;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem
 {
@@ -160,6 +161,12 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
 
         #region Video player dialogs (015)
 
+        public IUIDialog Open_Bookmarks(VProgram vprogram)
+        {
+            if (vprogram == null) return null;
+            return Show(new UIDVResume(this, vprogram.Guid));
+        }
+
         public IUIDialog Open_SelectChapter(int current, int count)
         {
             return Show(new UIDVPauseSelectChapter(this, current, count));
@@ -291,6 +298,12 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         public IUIDialog Open_Video_SeriesSort(string sortField) { return Show(new UIDVSeriesSort(this, sortField)); }
         public IUIDialog Open_Video_SeriesLetterJump(string currentLetter) { return Show(new UIDVSeriesLetterJump(this, currentLetter)); }
         public IUIDialog Open_Video_Advanced(EltaTo.Media.Video.VProgram program) { return Show(new UIDVAdvanced(this, program)); }
+
+        /// <summary>
+        /// The per-program dialog of the lists (Enter/Menu on a program). The only per-program
+        /// dialog there is is the advanced one (update metadata, delete).
+        /// </summary>
+        public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return Open_Video_Advanced(program); }
         public IUIDialog Open_Video_Resume(Guid programGuid) { return Show(new UIDVResume(this, programGuid)); }
 
         #endregion

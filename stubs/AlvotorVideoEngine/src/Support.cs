@@ -126,20 +126,23 @@ namespace Alvotor.VideoEngine.Engine.Support.MediaAttributes
     /// </summary>
     public class StreamAttributes
     {
-        public StreamAttributes(int index, int format, CultureInfo language)
+        public StreamAttributes(int id, int format, CultureInfo language)
         {
-            Index = index;
+            Id = id;
             Format = format;
             Language = language;
         }
 
-        public int Index { get; private set; }
+        public int Id { get; private set; }
         public int Format { get; private set; }
         public CultureInfo Language { get; private set; }
 
+        /// <summary>
+        /// The language's name, or null without a language.
+        /// </summary>
         public string Description
         {
-            get { return Language == null ? "Stream " + (Index + 1) : Language.DisplayName; }
+            get { return Language == null ? null : Language.DisplayName; }
         }
     }
 

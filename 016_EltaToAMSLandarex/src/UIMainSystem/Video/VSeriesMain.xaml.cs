@@ -646,7 +646,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                             actionReqMsg.Handled = true;
                             break;
 
-                        case PlayerAction.Filter_Show:
+                        case PlayerAction.Menu:
                             actionReqMsg.Handled = true;
                             Core.DialogManager.Open_MainMenu(
                                     "Filter TV & Movies...",

@@ -89,7 +89,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
                 // caller passed in as current.
                 Helper.Close(true, (_list.SelectedIndex + 1));
             };
-            _list.OnIndexChanged += delegate(Int32 index)
+            _list.OnIndexChanged += delegate(Int32 newIndex)
             {
                 DisplayDescription();
             };

@@ -73,7 +73,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             // setup StartStop button
             _btnStartStop.Name = "btnStartStop";   // assign a name unique within this class
-            _btnStartStop.Mode = UIDEButton.ButtonMode.LabelSouth;        // set this button to behave as an action
+            _btnStartStop.Mode = UIDEButton.ButtonMode.LabelSouth;        // the label alone, no icon
             ConfigureButton(_btnStartStop, 2, 5, "Stop", null, null);
             // setup peers
             ConfigurePeers(_btnStartStop, _cbxAutoStart, null, null, null, _cbxAutoStart, _cbxAutoStart);

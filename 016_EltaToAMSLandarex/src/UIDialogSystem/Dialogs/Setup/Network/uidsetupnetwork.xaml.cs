@@ -49,7 +49,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
 
             // setup NiceName button
             _buttonNiceName.Name = "btnNiceName";   // assign a name unique within this class
-            _buttonNiceName.Mode = UIDEButton.ButtonMode.LabelSouth;        // set this button to behave as a toggle
+            _buttonNiceName.Mode = UIDEButton.ButtonMode.LabelSouth;        // the label alone, no icon
             // The label is seeded from the cached nice name; it is only refreshed after the name
             // dialog closes with success.
             ConfigureButton(_buttonNiceName, 3, 3, Manager.Core.SnebsClient.NiceName, null, null);

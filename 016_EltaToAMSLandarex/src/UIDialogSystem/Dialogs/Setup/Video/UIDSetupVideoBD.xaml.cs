@@ -314,7 +314,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // Implement Hardware Playlist Threshold Decrease Button
             {
                 _btnPlaylistThreshold_Decrease.Name = "btnPlaylistThreshold_Decrease";
-                _btnPlaylistThreshold_Decrease.Mode = UIDEButton.ButtonMode.Image; // text+icon.
+                _btnPlaylistThreshold_Decrease.Mode = UIDEButton.ButtonMode.Image; // the arrow icon alone (no label).
 
                 // Columns 0 and 2 of the inner grid hold the arrows; column 1 holds the value
                 // text.
@@ -338,7 +338,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             // Implement Hardware Playlist Threshold Increase Button
             {
                 _btnPlaylistThreshold_Increase.Name = "btnPlaylistThreshold_Increase";
-                _btnPlaylistThreshold_Increase.Mode = UIDEButton.ButtonMode.Image; // text+icon.
+                _btnPlaylistThreshold_Increase.Mode = UIDEButton.ButtonMode.Image; // the arrow icon alone (no label).
 
                 ConfigureButton( _btnPlaylistThreshold_Increase,
                                  2, 0, "", EltaTo.AMS.ClientTools.Resources.ResourceTool.GetURI(EltaTo.AMS.ClientTools.Resources.Graphics.Icons.IconIDs.ICON_256_ARROWRIGHT_BLUE),
