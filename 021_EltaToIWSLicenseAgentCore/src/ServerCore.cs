@@ -688,7 +688,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
             //set the SNEBS information for the about page
             SnebsClient.SvcPort = Config.WcfPort;
             SnebsClient.NiceName = Config.NiceName;
-            SnebsClient.AboutPath = ":" + (Config.WcfPort+1) + "/ams/licenseagent";
+            SnebsClient.AboutPath = ":" + Config.HttpPort + "/ams/licenseagent";
 
             SnebsClient.OnMessage += new SNEBS.SNEBSMessageDelegate((message) =>
                 {

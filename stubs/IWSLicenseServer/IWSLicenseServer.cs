@@ -16,7 +16,7 @@ using License = EltaTo.IWS.Licensing.License;
 
 namespace Stubs.IWSLicenseServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false, IncludeExceptionDetailInFaults = true)]
     public class RefusingLicenseServer : ISignInContract, IAgentContract, IUpgradeContract
     {
         private readonly List<string> _requests = new List<string>();

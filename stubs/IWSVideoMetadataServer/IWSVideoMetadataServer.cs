@@ -26,7 +26,7 @@ using EltaTo.Media.Video;
 
 namespace Stubs.IWSVideoMetadataServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false, IncludeExceptionDetailInFaults = true)]
     public class VideoMetadataServer : ISignInContract, IIdentifyContract, IToImportContract
     {
         private readonly object _locker = new object();

@@ -24,6 +24,8 @@ namespace Alvotor.AppCtrl.MediaPlayerClassic.Tests
             string config = Path.Combine(_root, "config");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             _ini = config + @"\MPC-BE64\mpc-be64.ini";
+            // Under MONO_IOMAP the backslashes name folders.
+            Directory.CreateDirectory(Path.Combine(config, "MPC-BE64"));
         }
 
         public void Dispose()
@@ -67,14 +69,23 @@ namespace Alvotor.AppCtrl.MediaPlayerClassic.Tests
             string checkedPath = Path.Combine(_root, @"C:\Program Files\MPC-BE x64\mpc-be64.exe");
             string startedPath = Path.Combine(_root, "C:", "Program Files", "MPC-BE x64", "mpc-be64.exe");
             Directory.CreateDirectory(Path.GetDirectoryName(startedPath));
-            File.Copy(stub, checkedPath);
             File.Copy(stub, startedPath);
+            if (!File.Exists(checkedPath))
+                File.Copy(stub, checkedPath);
             Process.Start("chmod", "+x \"" + startedPath + "\"").WaitForExit();
 
             int port = FreePort();
             File.WriteAllText(_ini, "[Settings]\r\nWebServerPort=" + port + "\r\n");
             string movie = Path.Combine(_root, "movie.mkv");
             File.WriteAllText(movie, "");
+
+            if (!new FileInfo(@"C:\Program Files\MPC-BE x64\mpc-be64.exe").Exists)
+            {
+                // MONO_IOMAP=all reads the drive-letter path as /Program Files/..., outside this
+                // test's folder, where no player is installed: the control refuses to start.
+                Assert.Throws<ArgumentException>(() => new MPCControl(MPCVersion.BE64, new FileInfo(movie), 0));
+                return;
+            }
 
             var closed = new ManualResetEvent(false);
             using (var control = new MPCControl(MPCVersion.BE64, new FileInfo(movie), 0))

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows.Input;
@@ -38,10 +40,22 @@ namespace EltaTo.AMS.Landarex.Tests
             _server.Stop();
         }
 
+        /// <summary>
+        /// One HTTP/1.0 GET on its own connection; returns the body.
+        /// </summary>
         private string Get(string path)
         {
-            using (var client = new WebClient())
-                return client.DownloadString("http://127.0.0.1:" + _server.Port + path);
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, _server.Port);
+                client.ReceiveTimeout = 10000;
+                var stream = client.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.0\r\nHost: 127.0.0.1\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                string response = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+                Assert.StartsWith("HTTP/1.0 200 ", response);
+                return response.Substring(response.IndexOf("\r\n\r\n") + 4);
+            }
         }
 
         [Fact]

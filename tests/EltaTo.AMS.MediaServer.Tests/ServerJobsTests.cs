@@ -57,7 +57,7 @@ namespace EltaTo.AMS.MediaServer.Tests
         {
             VDatabase db = F.Core.VDatabase;
             int total;
-            Assert.Equal("Movie One", db.GetMedium(ServerFixture.MovieMedium).TitleDisplay);
+            Assert.Equal("MovieOne", db.GetMedium(ServerFixture.MovieMedium).Title);
             Assert.Contains("Drama", db.ListGenres(0, 50, out total, null));
             Assert.Contains("Favourites", db.ListCategories(0, 50, out total, null));
             Assert.Contains("Jane Doe", db.ListParticipants(0, 50, out total, null, ParticipantKind.Actor));
@@ -95,7 +95,7 @@ namespace EltaTo.AMS.MediaServer.Tests
         public void Http_MetadataApi_CountsListsFiltersSortsAndGets()
         {
             string api = "/ams/akemi/api/media/video";
-            Assert.Contains("<genre count=", ServerFixture.Get(api + "/genre/count"));
+            Assert.Contains("<genres count=", ServerFixture.Get(api + "/genre/count"));
             string drama = ServerFixture.Get(api + "/program/list/0/10/NotRated?Genre=Drama");
             Assert.Contains("Movie One", drama);
             Assert.DoesNotContain("Extra Feature", drama);
@@ -173,7 +173,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             edit.DeleteVSeries(series.Guid);
             Assert.Null(browse.GetVSeries(series.Guid));
 
-            edit.AddVProgramBookmark(ServerFixture.MovieProgram, new VBookmark { Description = "Best scene", Location = TimeSpan.FromMinutes(42) }, false);
+            edit.AddVProgramBookmark(ServerFixture.MovieProgram, new VBookmark { Description = "Best scene", Type = VBookmarkType.File, Position = 2520 }, false);
             Assert.Contains(browse.GetVProgram(ServerFixture.MovieProgram).Bookmarks.List, b => b.Description == "Best scene");
             Assert.Contains("Best scene", File.ReadAllText(Path.Combine(F.LocationA.FullName, "Movies", "MovieOne.xml")));
 
@@ -188,7 +188,7 @@ namespace EltaTo.AMS.MediaServer.Tests
         public void Wcf_Data_ResumeBookmarksSaveListRemove_AndEnvelope()
         {
             IMiscDataContract data = Wcf.Client<IMiscDataContract>("data");
-            data.Player_VBookmarkResume_Save(new VBookmarkResume { MediumGuid = ServerFixture.MovieMedium, PlayerSwSerialNo = "P1", Position = 1234 });
+            data.Player_VBookmarkResume_Save(new VBookmarkResume { MediumGuid = ServerFixture.MovieMedium, PlayerSwSerialNo = "P1", Type = VBookmarkType.File, Position = 1234 });
             Assert.Equal(1234, data.Player_VBookmarkResume_List(ServerFixture.MovieMedium).Single().Position);
             data.Player_VBookmarkResume_Remove("P1", ServerFixture.MovieMedium);
             Assert.Empty(data.Player_VBookmarkResume_List(ServerFixture.MovieMedium));
@@ -216,7 +216,7 @@ namespace EltaTo.AMS.MediaServer.Tests
                 IIdentifyClient identify = Wcf.Client<IIdentifyClient>("identify");
                 Assert.Equal(ServerFixture.IwsPort, identify.GetVideoIdentificationCredentials().Port);
                 identify.UpdateVideoMetadata_OfMedium(ServerFixture.MovieMedium, true);
-                ServerFixture.WaitFor(() => F.Core.VDatabase.ListProgramsInMedium(ServerFixture.MovieMedium).Any(p => p.TitleDisplay == "Movie One (Remastered)"));
+                ServerFixture.WaitFor(() => F.Core.VDatabase.GetMedium(ServerFixture.MovieMedium).Programs.Any(g => F.Core.VDatabase.GetProgram(g).TitleDisplay == "Movie One (Remastered)"));
             }
             finally
             {

@@ -92,6 +92,8 @@ namespace EltaTo.AMS.MediaServer.Core
             _storage.StorageUtilization = _vdatabase;
 
             _httpServer.OnRequestAvailable += new Alvotor.Sockets.TCP.HTTP.Server.HttpServer.RequestAvailableDelegate(_httpServer_OnRequestAvailable);
+            // Start after Stop binds the port again while closed connections still hold it.
+            _httpServer.ReuseAddress = true;
 
             _c4System.OnArtRequired += new C4System.ArtRequiredDelegate(_c4System_OnArtRequired);
         }

@@ -49,7 +49,7 @@ namespace EltaTo.AMS.Landarex.Control
             {
                 if (_videoPlayerHandle.Equals(IntPtr.Zero))
                 {
-                    _videoPlayerHandle = WindowHandleTool.FindWindowByCaption("Media Player");
+                    _videoPlayerHandle = WindowHandleTool.FindWindowByCaption("Landarex");
                 }
                 return _videoPlayerHandle;
             }

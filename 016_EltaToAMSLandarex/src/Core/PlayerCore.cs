@@ -77,6 +77,8 @@ namespace EltaTo.AMS.Landarex.Core
         private PlayerCore(DirectoryInfo install, DirectoryInfo commonData, DirectoryInfo userData,
                            Grid background, Grid main, Grid dialog, Grid overlay, Grid screenSaver, Grid videoPlayer, Grid videoUnderscan)
         {
+            // Set first, so that a manager built below which asks GetInstance() gets this core.
+            _singleton = this;
             InstallLocation = install ?? new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             CommonDataLocation = commonData;
             UserSpecificDataLocation = userData ?? new DirectoryInfo(Path.Combine(Path.GetTempPath(), "Landarex"));
@@ -425,8 +427,11 @@ namespace EltaTo.AMS.Landarex.Core
                 if (ServerAddress != null && ServerAddress.IPAddress == peer.IPAddress) return;
 
                 ServerAddress = new AMSServerAddress(peer.IPAddress, peer.SvcPort > 0 ? peer.SvcPort : EltaTo.NetworkConstants.NETPORT_AKEMI_SERVER_WCF, "", "");
-                RunOnDispatcher(() => { if (OverlayManager != null) OverlayManager.Close_ServerUnavailable(); });
-                RefreshVideoLists();
+                RunOnDispatcher(() =>
+                {
+                    if (OverlayManager != null) OverlayManager.Close_ServerUnavailable();
+                    RefreshVideoLists();
+                });
             }
             catch (Exception ex)
             {

@@ -262,7 +262,7 @@ namespace EltaTo.IWS.LicenseAgent.Core.Http
                 // General Information
                 // 
 
-                html.Append("<b>License</b> <font size=\"-1\"><a href=\"/license/download\">download</a></font><p />");
+                html.Append("<b>License</b> <font size=\"-1\"><a href=\"" + BASEPATH + "/license/download\">download</a></font><p />");
                 html.Append("<table border=\"0\">");
                 html.Append("<tr><td>Model: </td><td><b>");
                 html.Append(license.ModelId);

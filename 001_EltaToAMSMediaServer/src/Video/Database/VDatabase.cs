@@ -1455,6 +1455,8 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     {
                         this.DeleteProgram(current.Guid, notify);
                     }
+                    // A series without programs is not removed by DeleteProgram.
+                    _series.Remove(guid);
                     if (notify)
                     {
                         notifyGuid = vseries.Guid;

@@ -175,18 +175,8 @@ namespace EltaTo.AMS.Landarex.Core.Http {
                 if (path.StartsWith(BASEPATH_CONTROL + "/config/set/audio/", StringComparison.OrdinalIgnoreCase))
                     arm = new ActionRequestMessage(PlayerAction.Reconfigure_Audio, PlayerActionSource.HTTP) { Data = path.Substring((BASEPATH_CONTROL + "/config/set/audio/").Length) };
 
-                if (path.StartsWith(BASEPATH_CONTROL + "/config/get/", StringComparison.OrdinalIgnoreCase)) {
-                    Configuration config = null;
-                    this.NotifyOnConfigRequest(ref config);
-
-                    resultData.Clear();
-                    if (config != null) {
-                        if (path.StartsWith(BASEPATH_CONTROL + "/config/get/parentalrating", StringComparison.OrdinalIgnoreCase))
-                            resultData.Append(config.ParentalRating);
-                        if (path.StartsWith(BASEPATH_CONTROL + "/config/get/parentalpassword", StringComparison.OrdinalIgnoreCase))
-                            resultData.Append(config.ParentalPassword);
-                    }
-                }
+                if (path.StartsWith(BASEPATH_CONTROL + "/config/get/", StringComparison.OrdinalIgnoreCase))
+                    this.ConfigGet(path, resultData);
 
                 if (path.StartsWith(BASEPATH_CONTROL + "/keypress/", StringComparison.OrdinalIgnoreCase)) {
                     bool modifierOnly = false;
@@ -259,6 +249,23 @@ namespace EltaTo.AMS.Landarex.Core.Http {
             resultData.Append(HtmlApiProcessor.Page_Home());
             resultData.Append(HttpTool.PageFooter());
             return (resultData.ToString());
+        }
+
+        /// <summary>
+        /// Replaces the page with the requested configuration value. Kept apart from Process so
+        /// that only a config request loads the configuration type.
+        /// </summary>
+        private void ConfigGet(string path, StringBuilder resultData) {
+            Configuration config = null;
+            this.NotifyOnConfigRequest(ref config);
+
+            resultData.Clear();
+            if (config != null) {
+                if (path.StartsWith(BASEPATH_CONTROL + "/config/get/parentalrating", StringComparison.OrdinalIgnoreCase))
+                    resultData.Append(config.ParentalRating);
+                if (path.StartsWith(BASEPATH_CONTROL + "/config/get/parentalpassword", StringComparison.OrdinalIgnoreCase))
+                    resultData.Append(config.ParentalPassword);
+            }
         }
 
         public static string Page_Home() {

@@ -34,7 +34,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
         private UIDialogManager _manager;
 
         private const string FILENAME = "Curtain";
-        private const string FILEEXT = "JPG";
+        private const string FILEEXT = "jpg";
 
         // -------------------------------------------------------------------------------------
         // Interface implementations
@@ -215,7 +215,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
             _btnImport.OnClick += () =>
             {
-                // FetchFile looks only for a file named exactly "Curtain.JPG" in drive roots.
+                // FetchFile looks only for a file named exactly "Curtain.jpg" (the name the video player reads) in drive roots.
                 FileInfo found = FetchFile(FILENAME + "." + FILEEXT);
                 if(found == null)
                 {
