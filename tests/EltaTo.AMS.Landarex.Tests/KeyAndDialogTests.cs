@@ -41,6 +41,19 @@ namespace EltaTo.AMS.Landarex.Tests
         }
 
         [Fact]
+        public void UrlAndBookmarkFilters_TakeTheirOwnCharacters()
+        {
+            string url = "";
+            foreach (var press in new[] { Press(Key.H), Press(Key.T), Press(Key.T), Press(Key.P), Press(Key.Oem1, true), Press(Key.Oem2),
+                                          Press(Key.Oem5), Press(Key.A), Press(Key.OemPeriod), Press(Key.D1, true), Press(Key.OemMinus, true) })
+                url = UIDETextEditFilterUrl.ProcessKeypress(press, url);
+            Assert.Equal("http://a.1_", url);
+
+            Assert.Equal("Scene #", EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList.UIDETextEditFilterBookmarkDescription.ProcessKeypress(Press(Key.D3, true), "Scene "));
+            Assert.Equal(new string('x', 25), EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList.UIDETextEditFilterBookmarkDescription.ProcessKeypress(Press(Key.Y), new string('x', 26)));
+        }
+
+        [Fact]
         public void PlayerActionHelper_ParsesNamesAndWireNumbers()
         {
             Assert.Equal(PlayerAction.Transport_Play, PlayerActionHelper.Parse("transport_play"));
