@@ -149,7 +149,7 @@ namespace EltaTo.AMS.ClientTools.Tests
         public void ResumeAgent_ListsWhatAPlayerSaved()
         {
             var data = new MiscDataContractClient(AMSServerAddress.Binding(), _server.SvcEP_MiscData());
-            data.Player_VBookmarkResume_Save(new VBookmarkResume { MediumGuid = MediaServerFixture.Medium, PlayerSwSerialNo = "PLAYER-1", PlayerNiceName = "Den" });
+            data.Player_VBookmarkResume_Save(new VBookmarkResume { MediumGuid = MediaServerFixture.Medium, PlayerSwSerialNo = "PLAYER-1", Type = VBookmarkType.File, Position = 600000000 });
             data.Close();
 
             var done = new ManualResetEvent(false);

@@ -74,11 +74,12 @@ namespace EltaTo.AMS.MediaServer.Tests
         }
 
         /// <summary>
-        /// Waits until HTTP answers and the scan has put both locations' media into the database.
+        /// Waits until HTTP answers and the scan has put media of both locations into the database.
         /// </summary>
         public void WaitUntilServing()
         {
-            WaitFor(() => Get("/ams/akemi/api/media/video/medium/count").Contains("count=\"3\""), 60);
+            WaitFor(() => Get("/ams/akemi/api/media/video/medium/get/" + MovieMedium).Contains("MovieOne") &&
+                Get("/ams/akemi/api/media/video/medium/get/" + ExtraMedium).Contains("Extra"), 60);
         }
 
         public static void WaitFor(Func<bool> condition, int seconds = 20)

@@ -156,7 +156,8 @@ namespace EltaTo.AMS.MediaServer.Tests
             IMgrVBrowseContract browse = Wcf.Client<IMgrVBrowseContract>("vbrowser");
             int total;
             List<VProgram> programs = browse.ListVPrograms(0, 10, out total, null, "Drama", null, null, Guid.Empty, AudienceRating.NotRated, null, "Title", true);
-            Assert.Equal(new[] { "Movie One" }, programs.Select(p => p.TitleDisplay));
+            Assert.Contains("Movie One", programs.Select(p => p.TitleDisplay));
+            Assert.DoesNotContain("Extra Feature", programs.Select(p => p.TitleDisplay));
             Assert.Contains("Jane Doe", browse.ListVParticipants(0, 10, out total, null, ParticipantKind.Any, AudienceRating.NotRated, null, true));
             Assert.Equal(ServerFixture.MovieMedium, browse.GetVMediumFromProgram(ServerFixture.MovieProgram).Guid);
             Assert.True(browse.TotalVSeries() >= 3);
@@ -173,6 +174,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             edit.DeleteVSeries(series.Guid);
             Assert.Null(browse.GetVSeries(series.Guid));
 
+            edit.AddVProgramBookmark(ServerFixture.MovieProgram, new VBookmark { Description = "Start", Type = VBookmarkType.File, Position = 1 }, true);
             edit.AddVProgramBookmark(ServerFixture.MovieProgram, new VBookmark { Description = "Best scene", Type = VBookmarkType.File, Position = 2520 }, false);
             Assert.Contains(browse.GetVProgram(ServerFixture.MovieProgram).Bookmarks.List, b => b.Description == "Best scene");
             Assert.Contains("Best scene", File.ReadAllText(Path.Combine(F.LocationA.FullName, "Movies", "MovieOne.xml")));

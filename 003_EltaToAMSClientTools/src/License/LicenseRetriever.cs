@@ -313,6 +313,7 @@ namespace EltaTo.AMS.ClientTools.License {
 
         private void _worker_ProgressChanged (object sender, ProgressChangedEventArgs e) {
             Log ("Still trying to fetch license...", Loggez.LogLevel.WARN);
+            NotifyOnStillTrying ( );
         }
 
         private void _worker_RunWorkerCompleted (object sender, RunWorkerCompletedEventArgs e) {

@@ -363,6 +363,10 @@ namespace EltaTo.AMS.Landarex.Core
         private void FetchLicense()
         {
             _licenseRetriever = new LicenseRetriever(EltaTo.NetworkConstants.NETPORT_IWS_LICENSE_AGENT_WCF);
+            // While the agent has no licence to give (e.g. the licence server refuses), the
+            // licence notice stays up.
+            _licenseRetriever.OnStillTrying += sender =>
+                RunOnDispatcher(() => { if (OverlayManager != null) OverlayManager.Show_LicenseProblematic(null); });
             _licenseRetriever.OnComplete += (sender, license, cancelled, error) =>
             {
                 _licenseRetriever = null;
