@@ -61,6 +61,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             config.TcpPort = TcpPort;
             config.StorageLocation_MonitorDelay = 0;
             config.StorageLocation_MonitorInterval = 1;
+            config.StorageLogFilter = Alvotor.Logging.LogLevel.Debug;
             config.IwsVideoIdentificationCredentials = new IWSServerAddress("127.0.0.1", IwsPort, "tester", "secret");
             config.AddStorageLocation(a);
             config.AddStorageLocation(b);

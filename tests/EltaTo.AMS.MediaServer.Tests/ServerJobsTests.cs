@@ -63,12 +63,16 @@ namespace EltaTo.AMS.MediaServer.Tests
             Assert.Contains("Jane Doe", db.ListParticipants(0, 50, out total, null, ParticipantKind.Actor));
             Assert.Contains(db.ListAllSeries(0, 50, out total, "Title", true), s => s.TitleDisplay == "Extras");
 
-            string away = F.LocationB.FullName.TrimEnd('/') + "-away";
-            Directory.Move(F.LocationB.FullName, away);
+            // A file in the folder's place: the monitor can neither find nor create the folder.
+            string folder = F.LocationB.FullName.TrimEnd('/'), blocker = folder + ".file";
+            File.WriteAllText(blocker, "");
+            Directory.Move(folder, folder + "-away");
+            File.Move(blocker, folder);
             ServerFixture.WaitFor(() => db.GetMedium(ServerFixture.ExtraMedium) == null);
             Assert.NotNull(db.GetMedium(ServerFixture.MovieMedium));
 
-            Directory.Move(away, F.LocationB.FullName);
+            File.Delete(folder);
+            Directory.Move(folder + "-away", folder);
             ServerFixture.WaitFor(() => db.GetMedium(ServerFixture.ExtraMedium) != null);
         }
 
@@ -156,7 +160,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             IMgrVBrowseContract browse = Wcf.Client<IMgrVBrowseContract>("vbrowser");
             int total;
             List<VProgram> programs = browse.ListVPrograms(0, 10, out total, null, "Drama", null, null, Guid.Empty, AudienceRating.NotRated, null, "Title", true);
-            Assert.Contains("Movie One", programs.Select(p => p.TitleDisplay));
+            Assert.Contains(programs, p => p.TitleDisplay.StartsWith("Movie One"));
             Assert.DoesNotContain("Extra Feature", programs.Select(p => p.TitleDisplay));
             Assert.Contains("Jane Doe", browse.ListVParticipants(0, 10, out total, null, ParticipantKind.Any, AudienceRating.NotRated, null, true));
             Assert.Equal(ServerFixture.MovieMedium, browse.GetVMediumFromProgram(ServerFixture.MovieProgram).Guid);
@@ -202,8 +206,10 @@ namespace EltaTo.AMS.MediaServer.Tests
         {
             DirectoryInfo catalogue = F.Root.CreateSubdirectory("iws");
             File.WriteAllText(Path.Combine(catalogue.FullName, "users.txt"), "tester:secret\n");
-            VMedium medium = new VMedium("MovieOne", "Movie One") { Guid = ServerFixture.MovieMedium, VDBID = 500, Kind = MediumKind.File };
+            File.WriteAllBytes(Path.Combine(catalogue.FullName, F.ArtMD5 + ".jpg"), ServerFixture.Jpeg());
+            VMedium medium = new VMedium("MovieOne", "Movie One") { Guid = ServerFixture.MovieMedium, VDBID = 500, Kind = MediumKind.File, ArtMD5 = F.ArtMD5 };
             VProgram program = new VProgram { Guid = Guid.NewGuid(), VDBID = 501, TitleSort = "Movie One Remastered", TitleDisplay = "Movie One (Remastered)" };
+            program.GenreAdd("Drama", 1);
             VSeries series = new VSeries("Movie One", "Movie One") { Guid = Guid.NewGuid(), VDBID = 502 };
             program.Series = series.Guid;
             medium.Programs.Add(program.Guid);

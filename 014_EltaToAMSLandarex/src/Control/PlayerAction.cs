@@ -138,7 +138,6 @@ namespace EltaTo.AMS.Landarex.Control
         Optical_Disc_Import = 440,
         Opt_Attach = 441,
 
-        VmResume = 450,
         PLAY_VIDEO_FILTER = 451,
         PLAY_VIDEO_FILTER_REPLACE = 452,
         VFILTER_CLEAR = 453,

@@ -192,6 +192,21 @@ namespace EltaTo.Storage
             return clone;
         }
 
+        /// <summary>
+        /// Two locations are the same place when their URLs match (copies, and a location made
+        /// again from the same path, compare equal).
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            StorageLocation other = obj as StorageLocation;
+            return other != null && String.Equals(_locationURL, other._locationURL, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public override int GetHashCode()
+        {
+            return (_locationURL ?? "").ToUpperInvariant().GetHashCode();
+        }
+
         public override string ToString()
         {
             return _locationURL;

@@ -743,8 +743,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                             actionReqMsg.Handled = true;
                             break;
 
+                        case PlayerAction.Enter:
                         case PlayerAction.Transport_Play:
-                        case PlayerAction.VmResume:
 
                             var series = Core.VSeriesList.SelectedItem;
                             if (series == null) {
