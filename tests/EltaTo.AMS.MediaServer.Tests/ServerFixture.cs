@@ -19,11 +19,12 @@ namespace EltaTo.AMS.MediaServer.Tests
     /// </summary>
     public class ServerFixture : IDisposable
     {
-        public const int WcfPort = 47350, HttpPort = 47351, TcpPort = 47352, Control4Port = 47353, IwsPort = 47354;
+        public const int WcfPort = 47350, HttpPort = 47351, TcpPort = 47352, Control4Port = 47353, IwsPort = 47354; // SNEBS: 47359
         public static readonly Guid MovieMedium = new Guid("11111111-0000-0000-0000-000000000001");
         public static readonly Guid MovieProgram = new Guid("11111111-0000-0000-0000-000000000002");
         public static readonly Guid ExtraMedium = new Guid("22222222-0000-0000-0000-000000000001");
         public static readonly Guid OldProgram = new Guid("33333333-0000-0000-0000-000000000002");
+        public static readonly Guid ClassicMedium = new Guid("44444444-0000-0000-0000-000000000001");
 
         public DirectoryInfo Root, Data, LocationA, LocationB;
         public string ArtMD5;
@@ -37,6 +38,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             LocationA = Root.CreateSubdirectory("locA");
             LocationB = Root.CreateSubdirectory("locB");
             Environment.SetEnvironmentVariable("LMSHARES_DIR", Root.CreateSubdirectory("shares").FullName);
+            EltaTo.SNEBS.SNEBSClient.DefaultPort = 47359;
 
             byte[] jpg = Jpeg();
             ArtMD5 = BitConverter.ToString(MD5.Create().ComputeHash(jpg)).Replace("-", "").ToLowerInvariant();
@@ -47,6 +49,8 @@ namespace EltaTo.AMS.MediaServer.Tests
                 s.Write(jpg, 0, jpg.Length);
             Medium(LocationA, "OldNews", new Guid("33333333-0000-0000-0000-000000000001"), 0, "",
                 Program(OldProgram, "Old News", "G", "2000-01-01T00:00:00", "News", "Ann Chor", "Old News"));
+            Medium(LocationA, "Classic", ClassicMedium, 600, "",
+                Program(new Guid("44444444-0000-0000-0000-000000000002"), "Classic", "G", "never", "Western", "Old Star", "Classic"));
             Medium(LocationB, "Extra", ExtraMedium, 0, "",
                 Program(new Guid("22222222-0000-0000-0000-000000000002"), "Extra Feature", "G", "never", "Comedy", "Joe Bloggs", "Extras"));
 

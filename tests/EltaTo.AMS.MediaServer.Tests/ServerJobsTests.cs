@@ -160,7 +160,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             IMgrVBrowseContract browse = Wcf.Client<IMgrVBrowseContract>("vbrowser");
             int total;
             List<VProgram> programs = browse.ListVPrograms(0, 10, out total, null, "Drama", null, null, Guid.Empty, AudienceRating.NotRated, null, "Title", true);
-            Assert.Contains(programs, p => p.TitleDisplay.StartsWith("Movie One"));
+            Assert.Contains("Movie One", programs.Select(p => p.TitleDisplay));
             Assert.DoesNotContain("Extra Feature", programs.Select(p => p.TitleDisplay));
             Assert.Contains("Jane Doe", browse.ListVParticipants(0, 10, out total, null, ParticipantKind.Any, AudienceRating.NotRated, null, true));
             Assert.Equal(ServerFixture.MovieMedium, browse.GetVMediumFromProgram(ServerFixture.MovieProgram).Guid);
@@ -207,10 +207,9 @@ namespace EltaTo.AMS.MediaServer.Tests
             DirectoryInfo catalogue = F.Root.CreateSubdirectory("iws");
             File.WriteAllText(Path.Combine(catalogue.FullName, "users.txt"), "tester:secret\n");
             File.WriteAllBytes(Path.Combine(catalogue.FullName, F.ArtMD5 + ".jpg"), ServerFixture.Jpeg());
-            VMedium medium = new VMedium("MovieOne", "Movie One") { Guid = ServerFixture.MovieMedium, VDBID = 500, Kind = MediumKind.File, ArtMD5 = F.ArtMD5 };
-            VProgram program = new VProgram { Guid = Guid.NewGuid(), VDBID = 501, TitleSort = "Movie One Remastered", TitleDisplay = "Movie One (Remastered)" };
-            program.GenreAdd("Drama", 1);
-            VSeries series = new VSeries("Movie One", "Movie One") { Guid = Guid.NewGuid(), VDBID = 502 };
+            VMedium medium = new VMedium("Classic", "Classic") { Guid = Guid.NewGuid(), VDBID = 600, Kind = MediumKind.File, ArtMD5 = F.ArtMD5 };
+            VProgram program = new VProgram { Guid = Guid.NewGuid(), VDBID = 601, TitleSort = "Classic Remastered", TitleDisplay = "Classic (Remastered)" };
+            VSeries series = new VSeries("Classic", "Classic") { Guid = Guid.NewGuid(), VDBID = 602 };
             program.Series = series.Guid;
             medium.Programs.Add(program.Guid);
             VMediumBundle bundle = new VMediumBundle { Medium = medium };
@@ -223,8 +222,9 @@ namespace EltaTo.AMS.MediaServer.Tests
             {
                 IIdentifyClient identify = Wcf.Client<IIdentifyClient>("identify");
                 Assert.Equal(ServerFixture.IwsPort, identify.GetVideoIdentificationCredentials().Port);
-                identify.UpdateVideoMetadata_OfMedium(ServerFixture.MovieMedium, true);
-                ServerFixture.WaitFor(() => F.Core.VDatabase.GetMedium(ServerFixture.MovieMedium).Programs.Any(g => F.Core.VDatabase.GetProgram(g).TitleDisplay == "Movie One (Remastered)"));
+                identify.UpdateVideoMetadata_OfMedium(ServerFixture.ClassicMedium, true);
+                ServerFixture.WaitFor(() => F.Core.VDatabase.GetMedium(ServerFixture.ClassicMedium).Programs.Any(g => F.Core.VDatabase.GetProgram(g).TitleDisplay == "Classic (Remastered)"));
+                Assert.Equal(F.ArtMD5, F.Core.VDatabase.GetMedium(ServerFixture.ClassicMedium).ArtMD5);
             }
             finally
             {
