@@ -10,23 +10,10 @@ using Xunit;
 namespace Alvotor.Forms.Tests
 {
     /// <summary>
-    /// Runs the tools on a real WinForms window; without a display an Xvfb server is started.
+    /// Runs the tools on a real WinForms window (CI gives it an Xvfb display).
     /// </summary>
     public class FormsToolsTests : IDisposable
     {
-        private static Process _xvfb;
-
-        static FormsToolsTests()
-        {
-            if (!String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                return;
-            int display = 90 + new Random().Next(200);
-            _xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + display + " -screen 0 1280x720x24 -nolisten tcp") { UseShellExecute = false });
-            for (int i = 0; i < 50 && !File.Exists("/tmp/.X11-unix/X" + display); i++)
-                Thread.Sleep(100);
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + display);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { _xvfb.Kill(); } catch { } };
-        }
 
         private readonly Form _form = new Form();
 

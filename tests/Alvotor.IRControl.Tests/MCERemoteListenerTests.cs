@@ -9,22 +9,10 @@ using Xunit;
 namespace Alvotor.IRControl.Tests
 {
     /// <summary>
-    /// Attaches the WinForms MCE remote listener to a real window; without a display an Xvfb
-    /// server is started.
+    /// Attaches the WinForms MCE remote listener to a real window (CI gives it an Xvfb display).
     /// </summary>
     public class MCERemoteListenerTests
     {
-        static MCERemoteListenerTests()
-        {
-            if (!String.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                return;
-            int display = 90 + new Random().Next(200);
-            Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", ":" + display + " -screen 0 1280x720x24 -nolisten tcp") { UseShellExecute = false });
-            for (int i = 0; i < 50 && !File.Exists("/tmp/.X11-unix/X" + display); i++)
-                Thread.Sleep(100);
-            Environment.SetEnvironmentVariable("DISPLAY", ":" + display);
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { xvfb.Kill(); } catch { } };
-        }
 
         [Fact]
         public void WinFormsListener_AttachesToTheWindowAndPassesOtherMessagesOn()
