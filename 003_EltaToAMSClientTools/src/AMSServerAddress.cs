@@ -19,10 +19,6 @@ namespace EltaTo.AMS.ClientTools
         private string _userName = "";
         private string _password = "";
 
-        public AMSServerAddress()
-        {
-        }
-
         public AMSServerAddress(string ipAddress, int port, string userName, string password)
         {
             IPAddress = ipAddress;
@@ -80,12 +76,9 @@ namespace EltaTo.AMS.ClientTools
             return new EndpointAddress("http://" + IPAddress + ":" + Port + path);
         }
 
-        public EndpointAddress SvcEP_Management() { return Endpoint(MANAGEMENT_PATH + "management"); }
-        public EndpointAddress SvcEP_SignIn() { return Endpoint(MANAGEMENT_PATH + "signin"); }
         public EndpointAddress SvcEP_VBrowse() { return Endpoint(MANAGEMENT_PATH + "vbrowser"); }
         public EndpointAddress SvcEP_VEdit() { return Endpoint(MANAGEMENT_PATH + "veditor"); }
         public EndpointAddress SvcEP_MiscData() { return Endpoint(MANAGEMENT_PATH + "data"); }
-        public EndpointAddress SvcEP_Storage() { return Endpoint(MANAGEMENT_PATH + "storage"); }
         public EndpointAddress SvcEP_Identify() { return Endpoint(MANAGEMENT_PATH + "identify"); }
 
         /// <summary>

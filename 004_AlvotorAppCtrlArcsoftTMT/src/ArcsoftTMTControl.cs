@@ -1,8 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
+using Alvotor.Win32.WindowHandles;
 using Alvotor.Win32.WindowMessages;
 
 namespace Alvotor.AppCtrl.ArcsoftTMT
@@ -29,9 +29,6 @@ namespace Alvotor.AppCtrl.ArcsoftTMT
 		private ClosedDelegate _onClosed;
 
 		private const int SW_MAXIMIZE = 3;
-
-		[DllImport("user32.dll")]
-		private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
 		#endregion
 
@@ -166,7 +163,7 @@ namespace Alvotor.AppCtrl.ArcsoftTMT
 			IntPtr handle = Handle;
 			if (handle == IntPtr.Zero)
 				return;
-			ShowWindow(handle, SW_MAXIMIZE);
+			WindowHandleTool.ShowWindow(handle, SW_MAXIMIZE);
 		}
 
 		private void _player_Exited(object sender, EventArgs e)

@@ -13,11 +13,8 @@ namespace Alvotor.Bluray.Elements
 	{
 		#region Properties
 
-		public int OperandCount { get; private set; }
 		public int CommandGroup { get; private set; }
 		public int CommandSubGroup { get; private set; }
-		public bool ImmediateOperand1 { get; private set; }
-		public bool ImmediateOperand2 { get; private set; }
 		public int BranchOption { get; private set; }
 		public int CompareOption { get; private set; }
 		public int SetOption { get; private set; }
@@ -50,14 +47,11 @@ namespace Alvotor.Bluray.Elements
 
 			// Operand count (3 bits), group (2 bits), subgroup (3 bits).
 			byte _byte = reader.ReadByte();
-			command.OperandCount = (_byte & 0xE0) >> 5;
 			command.CommandGroup = (_byte & 0x18) >> 3;
 			command.CommandSubGroup = _byte & 0x07;
 
 			// Immediate flags (1 bit each), 2 reserved bits, branch option (4 bits).
 			_byte = reader.ReadByte();
-			command.ImmediateOperand1 = (_byte & 0x80) == 0x80;
-			command.ImmediateOperand2 = (_byte & 0x40) == 0x40;
 			command.BranchOption = _byte & 0x0F;
 
 			// 4 reserved bits, compare option (4 bits).

@@ -212,12 +212,12 @@ namespace EltaTo.AMS.Landarex
 
         private void btnRew_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.ReturnBackward);
+            DoIt(PlayerAction.Transport_Rewind);
         }
 
         private void btnFFwd_Click(object sender, RoutedEventArgs e)
         {
-            DoIt(PlayerAction.ReturnForward);
+            DoIt(PlayerAction.Transport_FastForward);
         }
 
         private void btnRed_Click(object sender, RoutedEventArgs e)

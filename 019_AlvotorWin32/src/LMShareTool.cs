@@ -4,19 +4,14 @@ using System.Runtime.InteropServices;
 namespace Alvotor.Win32
 {
     /// <summary>
-    /// Thrown when a LAN Manager share call fails; Error is the NET_API_STATUS.
+    /// Thrown when a LAN Manager share call fails; the message ends with the NET_API_STATUS.
     /// </summary>
     public class LMShareException : Exception
     {
-        private readonly int _error;
-
         public LMShareException(string message, int error)
             : base(message + " (error " + error + ")")
         {
-            _error = error;
         }
-
-        public int Error { get { return _error; } }
     }
 
     /// <summary>

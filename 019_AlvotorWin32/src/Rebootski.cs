@@ -17,9 +17,7 @@ namespace Alvotor.Win32
         {
             None = 0,
             SHTDN_REASON_MINOR_OTHER = 0x00000000,
-            SHTDN_REASON_MAJOR_OTHER = 0x00000000,
             SHTDN_REASON_MAJOR_SOFTWARE = 0x00030000,
-            SHTDN_REASON_MAJOR_APPLICATION = 0x00040000,
             UserRequested = 0x40000000,
             Planned = 0x80000000
         }

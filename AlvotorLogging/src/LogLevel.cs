@@ -4,40 +4,37 @@ namespace Alvotor.Logging
   /// Level of a log message, lowest first: a filter lets through every level at or above it.
   /// </summary>
   /// <remarks>
-  /// The canonical names come first; the other names are the spellings the callers use for the same level.
+  /// Each level has a canonical name (Undefined, Debug, Info, Notice, Warning, Error, Critical, Alert, Fatal);
+  /// the other names are the spellings the callers use for the same level. The names are declared in the
+  /// order of their values, and within a level the canonical name stands where Enum.ToString's binary
+  /// search over the names lands, so a configuration file gets the canonical name written. Adding or
+  /// removing a name moves those places.
   /// </remarks>
   public enum LogLevel
   {
-    Undefined = 0,
-    Debug = 1,
-    Info = 2,
-    Notice = 3,
-    Warning = 4,
-    Error = 5,
-    Critical = 6,
-    Alert = 7,
-    Fatal = 8,
-
     // Lowest level: nothing is filtered out
-    Unknown = Undefined, UNKNOWN = Undefined, UNDEFINED = Undefined, Unset = Undefined, Invalid = Undefined,
-    None = Undefined, NONE = Undefined, No = Undefined, OFF = Undefined, All = Undefined, Trace = Undefined,
-    SpewLevel = Undefined,
+    Unknown = 0, UNKNOWN = 0, UNDEFINED = 0, Unset = 0, Invalid = 0, None = 0, NONE = 0, No = 0, OFF = 0,
+    All = 0, Trace = 0, SpewLevel = 0, Undefined = 0,
 
     // Debugging
-    DEBUG = Debug, DEBUGGING = Debug, DebugLevel = Debug, DEBUG_LEVEL_5 = Debug, Detail = Debug, FINE = Debug,
-    FINE_1 = Debug, FULL = Debug, Verbose = Debug, VERBOSE = Debug, Relaxed = Debug,
+    DEBUG = 1, DEBUGGING = 1, DebugLevel = 1, DEBUG_LEVEL_5 = 1, Detail = 1, Debug = 1, FINE = 1, FINE_1 = 1,
+    FULL = 1, Verbose = 1, VERBOSE = 1, Relaxed = 1,
 
     // Information
-    INFO = Info, Information = Info, INFORMATION = Info, Informational = Info, INFORMATIONAL = Info, INFORM = Info,
-    Normal = Info, NORMAL = Info, DEFAULT = Info, REMARK = Info, User = Info, Custom = Info,
+    Info = 2, INFO = 2, Information = 2, INFORMATION = 2, Informational = 2, INFORMATIONAL = 2, INFORM = 2,
+    Normal = 2, NORMAL = 2, DEFAULT = 2, REMARK = 2, User = 2, Custom = 2,
 
-    NOTICE = Notice,
+    Notice = 3, NOTICE = 3,
 
     // Warnings
-    WARN = Warning, WARNING = Warning, Warnings = Warning, Caution = Warning, Assert = Warning,
+    WARN = 4, WARNING = 4, Warnings = 4, Caution = 4, Assert = 4, Warning = 4,
 
-    ERROR = Error,
+    Error = 5, ERROR = 5,
 
-    FATAL = Fatal
+    Critical = 6,
+
+    Alert = 7,
+
+    Fatal = 8, FATAL = 8
   }
 }

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Windows share functions (Netapi32.dll NetShareAdd/NetShareDel/NetShareSetInfo
  * and advapi32.dll SetNamedSecurityInfoW for SE_LMSHARE) that Alvotor.Win32.LMShareTool and
- * GeneralSecurity call; Linux has no LAN Manager shares. Mono finds these as libNetapi32.so and
+ * GeneralSecurity call; this machine has no such network shares. Mono finds these as libNetapi32.so and
  * libadvapi32.so. Each share is kept as a file <name> in $LMSHARES_DIR (default /tmp/lmshares):
  * line 1 path, line 2 remark, line 3 the number of ACEs of the last DACL set on it.
  */

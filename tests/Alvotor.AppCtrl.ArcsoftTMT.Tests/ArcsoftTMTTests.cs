@@ -66,6 +66,9 @@ namespace Alvotor.AppCtrl.ArcsoftTMT.Tests
         [Fact]
         public void Settings_TMT30HasItsOwnAudioCodesAndNo3D()
         {
+            // A missing file is reported, not thrown.
+            Assert.False(new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT30).Exists);
+
             string file = WriteIni(Path.Combine("Arcsoft TotalMedia Theatre 3(Vista Media Center)", "3.0"), "PlayDVD.ini",
                 "[General]\r\nAudioMode=7\r\n");
 
@@ -78,12 +81,6 @@ namespace Alvotor.AppCtrl.ArcsoftTMT.Tests
             string text = File.ReadAllText(file);
             Assert.Contains("AudioMode=4", text);
             Assert.DoesNotContain("Layout", text);
-        }
-
-        [Fact]
-        public void Settings_MissingFileIsReportedNotThrown()
-        {
-            Assert.False(new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT50).Exists);
         }
 
         [Fact]

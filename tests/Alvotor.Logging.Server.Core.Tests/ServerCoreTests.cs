@@ -24,6 +24,8 @@ namespace Alvotor.Logging.Server.Core.Tests
     public void Dispose()
     {
       _core.Stop();
+      // The next test's settings make the folder again.
+      try { Directory.Delete(Install.FullName, true); } catch (IOException) { }
     }
 
     private static int FreePort()

@@ -27,7 +27,8 @@ namespace EltaTo.AMS.ClientTools.Tests
     /// </summary>
     public class MediaServerFixture : IDisposable
     {
-        public const int WcfPort = 47450, HttpPort = 47451, TcpPort = 47452, IwsPort = 47454;
+        // Free ports, so that runs side by side don't meet (clients take HTTP at the WCF port + 1).
+        public static readonly int WcfPort = FreePorts(3), HttpPort = WcfPort + 1, TcpPort = WcfPort + 2, IwsPort = FreePorts(2);
         public static readonly Guid Medium = new Guid("44444444-0000-0000-0000-000000000001");
         public static readonly Guid Program = new Guid("44444444-0000-0000-0000-000000000002");
 
@@ -93,6 +94,27 @@ namespace EltaTo.AMS.ClientTools.Tests
         {
             Core.Stop();
             try { Root.Delete(true); } catch { }
+        }
+
+        /// <summary>
+        /// The first of count free loopback ports in a row.
+        /// </summary>
+        private static int FreePorts(int count)
+        {
+            while (true)
+            {
+                var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                int port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                bool free = true;
+                for (int i = 1; i < count; i++)
+                {
+                    try { var n = new System.Net.Sockets.TcpListener(IPAddress.Loopback, port + i); n.Start(); n.Stop(); }
+                    catch (System.Net.Sockets.SocketException) { free = false; }
+                }
+                if (free) return port;
+            }
         }
     }
 

@@ -29,7 +29,7 @@ namespace EltaTo.IWS.LicenseAgent.Core.Tests
 
         public AgentFixture()
         {
-            SNEBSClient.DefaultPort = 47351;
+            SNEBSClient.DefaultPort = 25354;
             Data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iws-agent-" + Guid.NewGuid().ToString("N")));
             WcfPort = FreePort();
             HttpPort = FreePort();

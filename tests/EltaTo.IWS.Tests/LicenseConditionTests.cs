@@ -20,12 +20,12 @@ namespace EltaTo.IWS.Tests
             _dir.Delete(true);
         }
 
-        // A licence as the server would word it for this machine, with the server's sum, written
+        // A licence as the server would word it for another machine, with the server's sum, written
         // to License.xml and read back the way the agent reads it.
         private License SaveAndLoad(Action<License> beforeSum, Action<License> afterSum)
         {
             License license = new License() { ModelId = "AX", HwSerialNo = "HW-1", SwSerialNo = "AX01-T", Created = DateTime.Now.AddDays(-10), Enabled = true };
-            license.AddMACAddress(License.ListLocalMacAddresses().First().ToString());
+            license.AddMACAddress("00-11-22-33-44-55");
             license.Feature_HasMode_Video = true;
             beforeSum(license);
             license.Md5Sum = License.GenerateMD5Sum(license);
@@ -38,11 +38,15 @@ namespace EltaTo.IWS.Tests
         [Fact]
         public void EditedLicenseFile_IsTampered_AndStaysSo()
         {
-            License loaded = SaveAndLoad(l => { }, l => l.Feature_StorageLimit_GB = 5000);
+            // The file edited to this machine's MAC and a larger storage cap, the sum left as it was.
+            License loaded = SaveAndLoad(l => { }, l => { l.MACAddresses.Clear(); l.AddMACAddress(License.ListLocalMacAddresses().First().ToString()); l.Feature_StorageLimit_GB = 5000; });
             Assert.Equal(LicenseCondition.Tampered, License.DetermineCondition_AtAgent(loaded));
 
-            // The agent stores the verdict with a fresh sum; the file must not pass on the next load.
+            // The agent stores the verdict with a fresh sum; the file must not pass on the next load
+            // (with the other machine's MAC, so that only the stored verdict gives Tampered).
             loaded.Condition = LicenseCondition.Tampered;
+            loaded.MACAddresses.Clear();
+            loaded.AddMACAddress("00-11-22-33-44-55");
             loaded.Md5Sum = License.GenerateMD5Sum(loaded);
             Assert.Equal(LicenseCondition.Tampered, License.DetermineCondition_AtAgent(loaded));
         }
@@ -50,7 +54,7 @@ namespace EltaTo.IWS.Tests
         [Fact]
         public void LicenseOfOtherMachine_IsWrongHardware()
         {
-            License loaded = SaveAndLoad(l => { l.MACAddresses.Clear(); l.AddMACAddress("00-11-22-33-44-55"); }, l => { });
+            License loaded = SaveAndLoad(l => { }, l => { });
             Assert.Equal(LicenseCondition.WrongHardware, License.DetermineCondition_AtAgent(loaded));
         }
 

@@ -13,7 +13,7 @@ namespace EltaTo.SNEBS.Tests
         {
             // Loopback interface only (the default setting), a port of this test's own.
             SNEBSClient.DefaultInterface = "127.0.0.1";
-            SNEBSClient.DefaultPort = 45351;
+            SNEBSClient.DefaultPort = 25351;
 
             SNEBSClient server = new SNEBSClient(SNEBSConstants.SNEBS_SERVICE_CLASS_MEDIASERVER, SNEBSConstants.SNEBS_SERVICE_ID_AKEMISERVER);
             server.SwSerialNo = "SW-SERVER";

@@ -13,7 +13,7 @@ namespace EltaTo.Tests
         public void PowerOffAndRebootSendTheirEventsToThePeerOnly()
         {
             SNEBSClient.DefaultInterface = "127.0.0.1";
-            SNEBSClient.DefaultPort = 45353;
+            SNEBSClient.DefaultPort = 25353;
             SNEBSClient agent = new SNEBSClient(SNEBSConstants.SNEBS_SERVICE_CLASS_LICENSING, SNEBSConstants.SNEBS_SERVICE_ID_LICENSEAGENT, 0);
             agent.SwSerialNo = "SW-AGENT";
             SNEBSClient target = new SNEBSClient(SNEBSConstants.SNEBS_SERVICE_CLASS_LICENSING, SNEBSConstants.SNEBS_SERVICE_ID_LICENSEAGENT, 0);

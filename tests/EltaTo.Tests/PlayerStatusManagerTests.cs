@@ -21,8 +21,8 @@ namespace EltaTo.Tests
         {
             using (PlayerStatusManager manager = new PlayerStatusManager())
             {
-                manager.Start(45352, "127.0.0.1");
-                using (TcpClient client = new TcpClient("127.0.0.1", 45352))
+                manager.Start(25352, "127.0.0.1");
+                using (TcpClient client = new TcpClient("127.0.0.1", 25352))
                 {
                     client.ReceiveTimeout = 5000;
                     StreamReader reader = new StreamReader(client.GetStream());

@@ -43,9 +43,6 @@ namespace EltaTo.AMS.ClientTools.AkemiServerMgmtSvc
         int TotalVProgramsInSeries(Guid seriesGuid);
 
         [OperationContract]
-        VSeries GetVSeries(Guid guid);
-
-        [OperationContract]
         List<VSeries> ListVSeries(int start, int count, out int total,
                                   string category, string genre, Participation[] participants,
                                   string[] searchTerms, AudienceRating userAudienceRatingFilter, bool? visible,
@@ -53,9 +50,6 @@ namespace EltaTo.AMS.ClientTools.AkemiServerMgmtSvc
 
         [OperationContract]
         int TotalVSeries();
-
-        [OperationContract]
-        VMedium GetVMedium(Guid guid);
 
         [OperationContract]
         VMedium GetVMediumFromProgram(Guid programGuid);
@@ -89,12 +83,6 @@ namespace EltaTo.AMS.ClientTools.AkemiServerMgmtSvc
 
         [OperationContract]
         void DeleteVProgram(Guid guid);
-
-        [OperationContract]
-        void DeleteVSeries(Guid guid);
-
-        [OperationContract]
-        void DeleteVMedium(Guid guid);
     }
 
     [ServiceContract(Namespace = "http://www.mediasystem.example/ams/2012/08")]
@@ -143,13 +131,11 @@ namespace EltaTo.AMS.ClientTools.AkemiServerMgmtSvc
 
         public int TotalVPrograms() { return Channel.TotalVPrograms(); }
         public int TotalVProgramsInSeries(Guid seriesGuid) { return Channel.TotalVProgramsInSeries(seriesGuid); }
-        public VSeries GetVSeries(Guid guid) { return Channel.GetVSeries(guid); }
 
         public List<VSeries> ListVSeries(int start, int count, out int total, string category, string genre, Participation[] participants, string[] searchTerms, AudienceRating userAudienceRatingFilter, bool? visible, string sortBy, bool sortAscending)
         { return Channel.ListVSeries(start, count, out total, category, genre, participants, searchTerms, userAudienceRatingFilter, visible, sortBy, sortAscending); }
 
         public int TotalVSeries() { return Channel.TotalVSeries(); }
-        public VMedium GetVMedium(Guid guid) { return Channel.GetVMedium(guid); }
         public VMedium GetVMediumFromProgram(Guid programGuid) { return Channel.GetVMediumFromProgram(programGuid); }
 
         public List<VMedium> ListVMediums(int start, int count, out int total, string category, string genre, Participation[] participants, string[] searchTerms, AudienceRating userAudienceRatingFilter, bool? visible, string sortBy, bool sortAscending)
@@ -176,8 +162,6 @@ namespace EltaTo.AMS.ClientTools.AkemiServerMgmtSvc
         }
 
         public void DeleteVProgram(Guid guid) { Channel.DeleteVProgram(guid); }
-        public void DeleteVSeries(Guid guid) { Channel.DeleteVSeries(guid); }
-        public void DeleteVMedium(Guid guid) { Channel.DeleteVMedium(guid); }
     }
 
     public class MiscDataContractClient : ClientBase<IMiscDataContract>, IMiscDataContract

@@ -129,8 +129,6 @@ namespace EltaTo.AMS.Landarex.Control
         StepBackward = 417,
         IncreaseSpeed = 418,
         DecreaseSpeed = 419,
-        ReturnForward = 420,
-        ReturnBackward = 421,
 
         Pw_Close = 430,
         Pw_CloseWhileMenu = 431,
@@ -142,6 +140,7 @@ namespace EltaTo.AMS.Landarex.Control
         PLAY_VIDEO_FILTER_REPLACE = 452,
         VFILTER_CLEAR = 453,
         NAVIGATE_LIST_RELATIVE_ROW_NUMERIC = 454,
+        DotListAdd = 455,
 
         KEYDOWN_B = 500,
         KEYDOWN_D = 501,

@@ -98,20 +98,6 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
             if (element != null) _host.Children.Remove(element);
         }
 
-        /// <summary>
-        /// Closes every open dialog, newest first, each without success.
-        /// </summary>
-        public void CloseAll()
-        {
-            IUIDialog top;
-            while ((top = TopDialog) != null)
-            {
-                top.Helper.Close();
-                lock (_dialogs) { _dialogs.Remove(top); }
-                if (top is UIElement) _host.Children.Remove((UIElement)top);
-            }
-        }
-
         private void LayoutAll()
         {
             IUIDialog[] dialogs;
@@ -192,6 +178,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         #region Dialogs whose class exists nowhere: callers accept null
 
         public IUIDialog Open_Video_Disc(OpticalDiscInfo disc) { return null; }
+        public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDInstall() { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDRegions() { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDRemove() { return null; }
@@ -298,12 +285,6 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         public IUIDialog Open_Video_SeriesSort(string sortField) { return Show(new UIDVSeriesSort(this, sortField)); }
         public IUIDialog Open_Video_SeriesLetterJump(string currentLetter) { return Show(new UIDVSeriesLetterJump(this, currentLetter)); }
         public IUIDialog Open_Video_Advanced(EltaTo.Media.Video.VProgram program) { return Show(new UIDVAdvanced(this, program)); }
-
-        /// <summary>
-        /// The per-program dialog of the lists (Enter/Menu on a program). The only per-program
-        /// dialog there is is the advanced one (update metadata, delete).
-        /// </summary>
-        public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return Open_Video_Advanced(program); }
         public IUIDialog Open_Video_Resume(Guid programGuid) { return Show(new UIDVResume(this, programGuid)); }
 
         #endregion

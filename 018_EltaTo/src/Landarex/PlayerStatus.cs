@@ -92,8 +92,6 @@ namespace EltaTo.Landarex
 
         public string SwSerialNo { get { return _swSerialNo; } }
         public string HwSerialNo { get { return _hwSerialNo; } }
-        /// <summary>When the last status event was applied.</summary>
-        public DateTime LastUpdate { get { return _lastUpdate; } }
 
         public string Mode { get { return _mode; } set { Set(ref _mode, value ?? "", "Mode"); } }
         public string View { get { return _view; } set { Set(ref _view, value ?? "", "View"); } }

@@ -86,18 +86,8 @@ namespace Alvotor.Win32.Logon
             /// <summary>
             /// Size 1920x1200 pixels in landscape
             /// </summary>
-            w1920h1200,
-            /// <summary>
-            /// Size of the primary screen
-            /// </summary>
-            Desktop
+            w1920h1200
         };
-
-        private const int SM_CXSCREEN = 0;
-        private const int SM_CYSCREEN = 1;
-
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
-        private static extern int GetSystemMetrics(int nIndex);
 
         #endregion
 
@@ -305,8 +295,6 @@ namespace Alvotor.Win32.Logon
                     return new Size(1600, 1200);
                 case GraphicSize.w1920h1200:
                     return new Size(1920, 1200);
-                case GraphicSize.Desktop:
-                    return new Size(GetSystemMetrics(SM_CXSCREEN), GetSystemMetrics(SM_CYSCREEN));
                 default:
                     // Unknown enum values fall back to 1024x768.
                     return new Size(1024, 768);

@@ -81,7 +81,7 @@ namespace EltaTo.AMS.MediaServer.Core.WCF
 		public List<string> ListVParticipants(
 			  int start, int count, out int total
 			, string[] searchTerms
-			, ParticipantKind kind = ParticipantKind.Any
+			, ParticipantKind kind = ParticipantKind.Unknown
 			, AudienceRating userAudienceRatingFilter = AudienceRating.NotRated
 			, bool? visible = true
 			, bool sortAscending = true
@@ -101,7 +101,7 @@ namespace EltaTo.AMS.MediaServer.Core.WCF
 				.ListParticipants(start, count, out total, searchTerms, kind, userAudienceRatingFilter, visible, sortAscending);
 		}
 
-		public int TotalVParticipants(ParticipantKind kind = ParticipantKind.Any)
+		public int TotalVParticipants(ParticipantKind kind = ParticipantKind.Unknown)
 		{
 			return ServerCore
 				.GetInstance()

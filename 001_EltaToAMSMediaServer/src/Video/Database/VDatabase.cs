@@ -1434,7 +1434,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
         /// <summary>
         /// Deletes a series by deleting each of its programs. Removal of the series itself happens
         /// in DeleteProgram once its last program is gone. Programs with AllowDelete false stay,
-        /// and then the series stays too. A series with no programs is left in place.
+        /// and then the series stays too. A series with no programs is removed here.
         /// </summary>
         public void DeleteSeries(Guid guid, bool notify)
         {
@@ -1456,7 +1456,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                         this.DeleteProgram(current.Guid, notify);
                     }
                     // A series without programs is not removed by DeleteProgram.
-                    _series.Remove(guid);
+                    if (!_programs.Values.Any(a => a.Series.Equals(guid))) _series.Remove(guid);
                     if (notify)
                     {
                         notifyGuid = vseries.Guid;

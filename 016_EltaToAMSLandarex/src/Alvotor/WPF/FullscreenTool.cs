@@ -55,12 +55,6 @@ namespace Alvotor.WPF
 
 		private Rect _originalRect = Rect.Empty;
 
-		public Rect OriginalRect
-		{
-			get { return _originalRect; }
-			set { _originalRect = value; }
-		}
-
 		#endregion
 
 		#region -- CONSTRUCTORS --
@@ -71,12 +65,6 @@ namespace Alvotor.WPF
 
 			Window = window;
 			TopMost = topMost;
-		}
-
-		public FullscreenTool(Window window, Boolean topMost, Boolean only)
-			: this(window, topMost)
-		{
-			Only = only;
 		}
 
 		public FullscreenTool(Window window, Boolean topMost, Boolean only, Size clientSize, Size minimumSize)

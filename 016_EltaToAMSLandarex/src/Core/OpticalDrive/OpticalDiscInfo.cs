@@ -13,12 +13,6 @@ namespace EltaTo.AMS.Landarex.Core.OpticalDrive
         }
 
         public DriveInfo Drive { get; private set; }
-
-        public string VolumeLabel { get { try { return Drive.VolumeLabel; } catch { return ""; } } }
-
-        public bool IsBluray { get { return Directory.Exists(Path.Combine(Drive.RootDirectory.FullName, "BDMV")); } }
-
-        public bool IsDvd { get { return Directory.Exists(Path.Combine(Drive.RootDirectory.FullName, "VIDEO_TS")); } }
     }
 
     /// <summary>
@@ -26,11 +20,5 @@ namespace EltaTo.AMS.Landarex.Core.OpticalDrive
     /// </summary>
     public class ODVideoImport
     {
-        public ODVideoImport(OpticalDiscInfo disc)
-        {
-            Disc = disc;
-        }
-
-        public OpticalDiscInfo Disc { get; private set; }
     }
 }

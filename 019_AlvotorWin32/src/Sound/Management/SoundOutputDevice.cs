@@ -14,7 +14,7 @@ namespace Alvotor.Win32.Sound.Management
 
         /// <param name="id">Row index in the applet's list.</param>
         /// <param name="name">First column, e.g. "Speakers".</param>
-        /// <param name="periheral">Second column, e.g. "Realtek High Definition Audio".</param>
+        /// <param name="periheral">Second column, e.g. "High Definition Audio Device".</param>
         /// <param name="description">Third column, the status, e.g. "Default Device" or "Ready".</param>
         public SoundOutputDevice(int id, String name, String periheral, String description)
         {

@@ -84,12 +84,6 @@ namespace EltaTo.IWS.ClientTools.Agent.License
             if (handler != null) handler(this, license, cancelled, error);
         }
 
-        public void Cancel()
-        {
-            _worker.CancelAsync();
-            _proxy.Abort();
-        }
-
         public void FetchLicense(string hwSerialNo)
         {
             if (_worker.IsBusy) throw new Exception("Already working!");

@@ -7,7 +7,7 @@ using System.Runtime.Serialization.Json;
 namespace Alvotor.Utilities.MediaIDServices.TheMovieDB {
 	/// <summary>
 	/// Calls TheMovieDB's web API: GET {BaseUrl}/search/movie?query=..., GET {BaseUrl}/movie/{id}
-	/// (both with api_key and language), and downloads poster images.
+	/// (both with api_key), and downloads poster images.
 	/// </summary>
 	public class TmdbAPI {
 		private readonly TmdbConnection _connection;
@@ -16,10 +16,6 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB {
 			if (connection == null)
 				throw new ArgumentNullException("connection");
 			_connection = connection;
-		}
-
-		public TmdbConnection Connection {
-			get { return _connection; }
 		}
 
 		/// <summary>
@@ -51,7 +47,6 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB {
 
 		private T Get<T>(string path, string query) where T : class {
 			string url = _connection.BaseUrl + path + "?api_key=" + Uri.EscapeDataString(_connection.ApiKey) +
-				"&language=" + Uri.EscapeDataString(_connection.Language) +
 				(String.IsNullOrEmpty(query) ? "" : "&" + query);
 			using (WebClient client = new WebClient()) {
 				byte[] data = client.DownloadData(url);

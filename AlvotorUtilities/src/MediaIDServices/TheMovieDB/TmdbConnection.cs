@@ -10,7 +10,6 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB {
 
 		private string _baseUrl = DEFAULT_BASEURL;
 		private string _apiKey = "";
-		private string _language = "en";
 
 		public string BaseUrl {
 			get { return _baseUrl; }
@@ -20,11 +19,6 @@ namespace Alvotor.Utilities.MediaIDServices.TheMovieDB {
 		public string ApiKey {
 			get { return _apiKey; }
 			set { _apiKey = value ?? ""; }
-		}
-
-		public string Language {
-			get { return _language; }
-			set { _language = String.IsNullOrEmpty(value) ? "en" : value; }
 		}
 
 		public TmdbConnection() {

@@ -8,7 +8,7 @@ using EltaTo.Media.Video;
 namespace EltaTo.AMS.ClientTools.Agent.Video.Editor
 {
     /// <summary>
-    /// Edits or deletes series, programs or mediums on the media server's edit endpoint, in the
+    /// Edits or deletes programs on the media server's edit endpoint, in the
     /// background, reporting through OnComplete.
     /// </summary>
     public class EditVideoAgent<T> where T : MediaItemWithArt
@@ -39,10 +39,8 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Editor
 
         public void StartDelete(Guid guid)
         {
-            if (typeof(T) == typeof(VProgram)) Run(client => client.DeleteVProgram(guid));
-            else if (typeof(T) == typeof(VSeries)) Run(client => client.DeleteVSeries(guid));
-            else if (typeof(T) == typeof(VMedium)) Run(client => client.DeleteVMedium(guid));
-            else throw new NotSupportedException(typeof(T).Name);
+            if (typeof(T) != typeof(VProgram)) throw new NotSupportedException(typeof(T).Name);
+            Run(client => client.DeleteVProgram(guid));
         }
 
         private void Run(Action<MgrVEditContractClient> work)

@@ -9,6 +9,7 @@ using System;
 using System.Windows.Input;
 using Alvotor.WPF;
 using Alvotor.Utilities.Extensions;
+using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 using Key = System.Windows.Input.Key;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit
@@ -42,8 +43,31 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit
 
             if (!actionReqMsg.IsValid()) { return currentText; }
 
-            // No player action adds a dot (the dot comes as a key press, see ProcessKeypress), so
-            // every action leaves the text and the Handled flag untouched.
+            string newText = null;
+
+            switch (actionReqMsg.Action)
+            {
+                // Only the dot action is filtered; every other action leaves the text and the
+                // Handled flag untouched.
+                case PlayerAction.DotListAdd:
+                    newText = currentText + ".";
+                    if (IPAddressTool.CouldBecomeValid(newText))
+                    {
+                        actionReqMsg.Handled = true;
+                        return newText;
+                    }
+                    else
+                    {
+                        // When the dot cannot be added and the current text is not a complete
+                        // address, the action is consumed so it goes no further.
+                        if (!IPAddressTool.IsValid(currentText))
+                        {
+                            actionReqMsg.Handled = true;
+                            return currentText;
+                        }
+                    }
+                    break;
+            }
 
             return currentText;
         }

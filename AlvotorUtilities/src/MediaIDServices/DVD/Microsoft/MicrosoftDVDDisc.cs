@@ -7,10 +7,5 @@ namespace Alvotor.Utilities.MediaIDServices.DVD.Microsoft {
 	/// </summary>
 	[DataContract(Name = "MicrosoftDVDDisc", Namespace = "http://www.alvotor.com/ams/2012")]
 	public class MicrosoftDVDDisc {
-		[DataMember]
-		public string DiscID { get; set; }
-
-		[DataMember]
-		public string Title { get; set; }
 	}
 }

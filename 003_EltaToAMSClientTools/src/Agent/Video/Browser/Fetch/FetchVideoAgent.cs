@@ -7,7 +7,7 @@ using EltaTo.Media.Video;
 namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
 {
     /// <summary>
-    /// Fetches one series, program or medium by its guid from the media server's browse endpoint
+    /// Fetches one program by its guid from the media server's browse endpoint
     /// and reports it through OnComplete.
     /// </summary>
     public class FetchVideoAgent<T> where T : MediaItemWithArt
@@ -17,7 +17,6 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
         public event CompleteDelegate OnComplete;
 
         private readonly AMSServerAddress _serverAddress;
-        private volatile bool _cancelled;
 
         public FetchVideoAgent(AMSServerAddress serverAddress)
         {
@@ -25,14 +24,11 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
             _serverAddress = serverAddress;
         }
 
-        public void Cancel() { _cancelled = true; }
-
         /// <summary>
         /// Fetches the item; in the background unless synchronous.
         /// </summary>
         public void Start(Guid guid, bool synchronous)
         {
-            _cancelled = false;
             if (synchronous) Fetch(guid);
             else ThreadPool.QueueUserWorkItem(state => Fetch(guid));
         }
@@ -45,8 +41,6 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
             try
             {
                 if (typeof(T) == typeof(VProgram)) item = client.GetVProgram(guid) as T;
-                else if (typeof(T) == typeof(VSeries)) item = client.GetVSeries(guid) as T;
-                else if (typeof(T) == typeof(VMedium)) item = client.GetVMedium(guid) as T;
                 else throw new NotSupportedException(typeof(T).Name);
                 client.Close();
             }
@@ -57,7 +51,7 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
             }
 
             CompleteDelegate handler = OnComplete;
-            if (handler != null) handler(this, item, _cancelled, error);
+            if (handler != null) handler(this, item, false, error);
         }
     }
 }
