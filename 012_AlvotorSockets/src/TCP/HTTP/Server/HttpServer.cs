@@ -232,6 +232,21 @@ namespace Alvotor.Sockets.TCP.HTTP.Server
           #endregion
 
           #region Send HTTP Response
+          // Close connection if not HTTP/1.1
+          bool close = true;
+          // The connection stays open only when the server, the response and the request's
+          // Connection header all agree on HTTP/1.1 keep-alive.
+          if (Version == HttpVersion.HTTP1_1 &&
+            response.Version == HttpVersion.HTTP1_1 &&
+            request.Connection.Equals("keep-alive", StringComparison.OrdinalIgnoreCase))
+            close = false;
+          // If the response doesnt have a content length then it means it may be transfer encoding it
+          if (response.ContentLength < 0)
+            close = true;
+          // A connection that is closed after this response says so, so the client does not send its
+          // next request on it.
+          if (close)
+            response.Connection = "close";
           try
           {
             Log("Returning HTTP response...", LogLevel.DEBUG_LEVEL_5);
@@ -244,17 +259,6 @@ namespace Alvotor.Sockets.TCP.HTTP.Server
           #endregion
 
           #region Connection Closing
-          // Close connection if not HTTP/1.1
-          bool close = true;
-          // The connection stays open only when the server, the response and the request's
-          // Connection header all agree on HTTP/1.1 keep-alive.
-          if (Version == HttpVersion.HTTP1_1 &&
-            response.Version == HttpVersion.HTTP1_1 &&
-            request.Connection.Equals("keep-alive", StringComparison.OrdinalIgnoreCase))
-            close = false;
-          // If the response doesnt have a content length then it means it may be transfer encoding it
-          if (response.ContentLength < 0)
-            close = true;
           // Define close the connection
           if (close)
           {
