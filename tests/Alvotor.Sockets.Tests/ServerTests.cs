@@ -68,6 +68,8 @@ namespace Alvotor.Sockets.Tests
             Assert.StartsWith("HTTP/1.1 200 ", get);
             Assert.Contains("Content-Type: text/plain\r\n", get);
             Assert.Contains("X-Method: GET\r\n", get);
+            // No keep-alive asked for: the server closes the connection and says so.
+            Assert.Contains("Connection: close\r\n", get);
             Assert.EndsWith("\r\n\r\nhi Ann B 3", get);
 
             string body = "name=Bob+C&n=42";
