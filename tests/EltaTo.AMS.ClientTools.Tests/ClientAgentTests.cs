@@ -17,6 +17,7 @@ using EltaTo.Media.Generic;
 using EltaTo.Media.Video;
 using EltaTo.Media.Video.Bookmarks;
 using EltaTo.Storage;
+using EltaTo.AMS.Tests;
 using Xunit;
 
 namespace EltaTo.AMS.ClientTools.Tests
@@ -28,7 +29,7 @@ namespace EltaTo.AMS.ClientTools.Tests
     public class MediaServerFixture : IDisposable
     {
         // Free ports, so that runs side by side don't meet (clients take HTTP at the WCF port + 1).
-        public static readonly int WcfPort = FreePorts(3), HttpPort = WcfPort + 1, TcpPort = WcfPort + 2, IwsPort = FreePorts(2);
+        public static readonly int WcfPort = LoopbackPorts.FreePorts(3), HttpPort = WcfPort + 1, TcpPort = WcfPort + 2, IwsPort = LoopbackPorts.FreePorts(2);
         public static readonly Guid Medium = new Guid("44444444-0000-0000-0000-000000000001");
         public static readonly Guid Program = new Guid("44444444-0000-0000-0000-000000000002");
 
@@ -94,27 +95,6 @@ namespace EltaTo.AMS.ClientTools.Tests
         {
             Core.Stop();
             try { Root.Delete(true); } catch { }
-        }
-
-        /// <summary>
-        /// The first of count free loopback ports in a row.
-        /// </summary>
-        private static int FreePorts(int count)
-        {
-            while (true)
-            {
-                var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                bool free = true;
-                for (int i = 1; i < count; i++)
-                {
-                    try { var n = new System.Net.Sockets.TcpListener(IPAddress.Loopback, port + i); n.Start(); n.Stop(); }
-                    catch (System.Net.Sockets.SocketException) { free = false; }
-                }
-                if (free) return port;
-            }
         }
     }
 

@@ -7,6 +7,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
 using EltaTo.AMS.MediaServer.Core;
+using EltaTo.AMS.Tests;
 using EltaTo.IWS.ClientTools;
 using EltaTo.Storage;
 using Stubs.Control4Controller;
@@ -20,7 +21,7 @@ namespace EltaTo.AMS.MediaServer.Tests
     public class ServerFixture : IDisposable
     {
         // Free ports, so that runs side by side don't meet (clients take HTTP at the WCF port + 1).
-        public static readonly int WcfPort = FreePorts(3), HttpPort = WcfPort + 1, TcpPort = WcfPort + 2, Control4Port = FreePorts(1), IwsPort = FreePorts(2);
+        public static readonly int WcfPort = LoopbackPorts.FreePorts(3), HttpPort = WcfPort + 1, TcpPort = WcfPort + 2, Control4Port = LoopbackPorts.FreePorts(1), IwsPort = LoopbackPorts.FreePorts(2);
         public static readonly Guid MovieMedium = new Guid("11111111-0000-0000-0000-000000000001");
         public static readonly Guid MovieProgram = new Guid("11111111-0000-0000-0000-000000000002");
         public static readonly Guid ExtraMedium = new Guid("22222222-0000-0000-0000-000000000001");
@@ -39,7 +40,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             LocationA = Root.CreateSubdirectory("locA");
             LocationB = Root.CreateSubdirectory("locB");
             Environment.SetEnvironmentVariable("LMSHARES_DIR", Root.CreateSubdirectory("shares").FullName);
-            EltaTo.SNEBS.SNEBSClient.DefaultPort = FreePorts(1);
+            EltaTo.SNEBS.SNEBSClient.DefaultPort = LoopbackPorts.FreePorts(1);
 
             byte[] jpg = Jpeg();
             ArtMD5 = BitConverter.ToString(MD5.Create().ComputeHash(jpg)).Replace("-", "").ToLowerInvariant();
@@ -97,27 +98,6 @@ namespace EltaTo.AMS.MediaServer.Tests
                 catch (Exception) { if (DateTime.Now > end) throw; }
                 if (DateTime.Now > end) throw new TimeoutException("Condition not met in " + seconds + " s");
                 Thread.Sleep(200);
-            }
-        }
-
-        /// <summary>
-        /// The first of count free loopback ports in a row.
-        /// </summary>
-        private static int FreePorts(int count)
-        {
-            while (true)
-            {
-                var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-                l.Start();
-                int port = ((IPEndPoint)l.LocalEndpoint).Port;
-                l.Stop();
-                bool free = true;
-                for (int i = 1; i < count; i++)
-                {
-                    try { var n = new System.Net.Sockets.TcpListener(IPAddress.Loopback, port + i); n.Start(); n.Stop(); }
-                    catch (System.Net.Sockets.SocketException) { free = false; }
-                }
-                if (free) return port;
             }
         }
 
