@@ -1,31 +1,22 @@
 using System;
 using System.IO;
-using Microsoft.Win32;
 
 namespace Alvotor.AppCtrl.Passkey.Utilities
 {
     /// <summary>
-    /// Finds the Passkey installation through its entry in the Windows uninstall list (64-bit view
-    /// first, then the 32-bit view), and reads registration keys from a key file.
+    /// Finds the Passkey installation through its entry in the Windows uninstall list, and reads
+    /// registration keys from a key file.
     /// </summary>
     public static class RegistryInstallationTool
     {
-        private const string UNINSTALL_KEY = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\DVDFab Passkey";
-        private const string UNINSTALL_KEY_WOW64 = "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\DVDFab Passkey";
+        private const string UNINSTALL_ENTRY = "DVDFab Passkey";
 
         /// <summary>
         /// The install folder, or null when Passkey is not registered.
         /// </summary>
         public static DirectoryInfo GetPath()
         {
-            string location = ReadValue("InstallLocation");
-            if (String.IsNullOrEmpty(location))
-            {
-                string uninstall = ReadValue("UninstallString");
-                if (String.IsNullOrEmpty(uninstall)) return null;
-                location = Path.GetDirectoryName(uninstall.Trim('"'));
-            }
-            return new DirectoryInfo(location.Trim('"'));
+            return UninstallEntry.GetPath(UNINSTALL_ENTRY);
         }
 
         /// <summary>
@@ -33,7 +24,7 @@ namespace Alvotor.AppCtrl.Passkey.Utilities
         /// </summary>
         public static bool IsRegistered()
         {
-            return ReadValue("DisplayName") != null;
+            return UninstallEntry.IsRegistered(UNINSTALL_ENTRY);
         }
 
         /// <summary>
@@ -63,20 +54,6 @@ namespace Alvotor.AppCtrl.Passkey.Utilities
                 if (equals <= 0) continue;
                 if (line.Substring(0, equals).Trim().Equals(name, StringComparison.OrdinalIgnoreCase))
                     return line.Substring(equals + 1).Trim();
-            }
-            return null;
-        }
-
-        private static string ReadValue(string name)
-        {
-            foreach (string keyName in new string[] { UNINSTALL_KEY, UNINSTALL_KEY_WOW64 })
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName))
-                {
-                    if (key == null) continue;
-                    object value = key.GetValue(name);
-                    if (value != null) return value.ToString();
-                }
             }
             return null;
         }

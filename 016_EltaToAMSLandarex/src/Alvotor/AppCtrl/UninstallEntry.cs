@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+
+namespace Alvotor.AppCtrl
+{
+    /// <summary>
+    /// A program's entry in the Windows uninstall list (64-bit view first, then the 32-bit view),
+    /// read by the AnyDVD and Passkey installation tools.
+    /// </summary>
+    internal static class UninstallEntry
+    {
+        /// <summary>
+        /// The install folder, or null when the program is not registered.
+        /// </summary>
+        public static DirectoryInfo GetPath(string entryName)
+        {
+            string location = ReadValue(entryName, "InstallLocation");
+            if (String.IsNullOrEmpty(location))
+            {
+                // Entries without InstallLocation still name the uninstaller inside the folder.
+                string uninstall = ReadValue(entryName, "UninstallString");
+                if (String.IsNullOrEmpty(uninstall)) return null;
+                location = Path.GetDirectoryName(uninstall.Trim('"'));
+            }
+            return new DirectoryInfo(location.Trim('"'));
+        }
+
+        /// <summary>
+        /// True when Windows lists the program as installed.
+        /// </summary>
+        public static bool IsRegistered(string entryName)
+        {
+            return ReadValue(entryName, "DisplayName") != null;
+        }
+
+        private static string ReadValue(string entryName, string name)
+        {
+            foreach (string keyName in new string[] { "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\", "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" })
+            {
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(keyName + entryName))
+                {
+                    if (key == null) continue;
+                    object value = key.GetValue(name);
+                    if (value != null) return value.ToString();
+                }
+            }
+            return null;
+        }
+    }
+}
