@@ -179,13 +179,13 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
 
         public IUIDialog Open_Video_Disc(OpticalDiscInfo disc) { return null; }
         public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return null; }
-        public IUIDialog Open_Setup_Disc_AnyDVDInstall() { return null; }
-        public IUIDialog Open_Setup_Disc_AnyDVDRegions() { return null; }
-        public IUIDialog Open_Setup_Disc_AnyDVDRemove() { return null; }
-        public IUIDialog Open_Setup_Disc_AnyDVDUpdate() { return null; }
-        public IUIDialog Open_Setup_Disc_PasskeyRegions() { return null; }
-        public IUIDialog Open_Setup_Disc_PasskeyRemove() { return null; }
-        public IUIDialog Open_Setup_Disc_PasskeyUpdate() { return null; }
+        public IUIDialog Open_Setup_Disc_AnyDVDInstall() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.AnyDVD, UIDSetupDiscInstall.Operation.Install)); }
+        public IUIDialog Open_Setup_Disc_AnyDVDRegions() { return Show(new UIDSetupDiscRegions(this, false)); }
+        public IUIDialog Open_Setup_Disc_AnyDVDRemove() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.AnyDVD, UIDSetupDiscInstall.Operation.Remove)); }
+        public IUIDialog Open_Setup_Disc_AnyDVDUpdate() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.AnyDVD, UIDSetupDiscInstall.Operation.Update)); }
+        public IUIDialog Open_Setup_Disc_PasskeyRegions() { return Show(new UIDSetupDiscRegions(this, true)); }
+        public IUIDialog Open_Setup_Disc_PasskeyRemove() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.Passkey, UIDSetupDiscInstall.Operation.Remove)); }
+        public IUIDialog Open_Setup_Disc_PasskeyUpdate() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.Passkey, UIDSetupDiscInstall.Operation.Update)); }
 
         #endregion
 
@@ -228,7 +228,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         public IUIDialog Open_Setup_Disc_AnyDVD() { return Show(new UIDSetupDiscAnyDVD(this)); }
         public IUIDialog Open_Setup_Disc_AnyDVDDownloadUrl() { return Show(new UIDSetupDiscAnyDVDDownloadUrl(this)); }
         public IUIDialog Open_Setup_Disc_Passkey() { return Show(new UIDSetupDiscPasskey(this)); }
-        public IUIDialog Open_Setup_Disc_PasskeyInstall() { return Show(new UIDSetupDiscPasskeyInstall(this)); }
+        public IUIDialog Open_Setup_Disc_PasskeyInstall() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.Passkey, UIDSetupDiscInstall.Operation.Install)); }
         public IUIDialog Open_Setup_Disc_PasskeyVersionUrl() { return Show(new UIDSetupDiscPasskeyVersionUrl(this)); }
 
         public IUIDialog Open_Setup_Machine() { return Show(new UIDSetupMachine(this)); }

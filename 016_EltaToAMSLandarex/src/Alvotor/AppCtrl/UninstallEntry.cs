@@ -34,6 +34,22 @@ namespace Alvotor.AppCtrl
             return ReadValue(entryName, "DisplayName") != null;
         }
 
+        /// <summary>
+        /// Runs the program's uninstall command from its entry (the quiet one where the entry has
+        /// it) and waits for it; throws when there is none or it fails.
+        /// </summary>
+        public static void Uninstall(string entryName)
+        {
+            string command = ReadValue(entryName, "QuietUninstallString") ?? ReadValue(entryName, "UninstallString");
+            if (String.IsNullOrEmpty(command)) throw new InvalidOperationException(entryName + " has no uninstall command");
+
+            // "C:\Program Files\X\uninst.exe" /args or MsiExec.exe /X{...}: program, then arguments.
+            command = command.Trim();
+            int split = command.StartsWith("\"") ? command.IndexOf('"', 1) + 1 : command.IndexOf(".exe ", StringComparison.OrdinalIgnoreCase) + 4;
+            if (split < 4) split = command.Length;
+            InstallAgent.RunAndWait(command.Substring(0, split).Trim('"'), command.Substring(split).Trim());
+        }
+
         private static string ReadValue(string entryName, string name)
         {
             foreach (string keyName in new string[] { "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\", "SOFTWARE\\Wow6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\" })

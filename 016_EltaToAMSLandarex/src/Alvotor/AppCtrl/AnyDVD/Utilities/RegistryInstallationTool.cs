@@ -7,7 +7,7 @@ namespace Alvotor.AppCtrl.AnyDVD.Utilities
     /// </summary>
     public static class RegistryInstallationTool
     {
-        private const string UNINSTALL_ENTRY = "AnyDVD";
+        internal const string UNINSTALL_ENTRY = "AnyDVD";
 
         /// <summary>
         /// The install folder, or null when AnyDVD is not registered.

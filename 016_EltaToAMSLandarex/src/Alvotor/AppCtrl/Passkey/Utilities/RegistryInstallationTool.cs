@@ -9,7 +9,7 @@ namespace Alvotor.AppCtrl.Passkey.Utilities
     /// </summary>
     public static class RegistryInstallationTool
     {
-        private const string UNINSTALL_ENTRY = "DVDFab Passkey";
+        internal const string UNINSTALL_ENTRY = "DVDFab Passkey";
 
         /// <summary>
         /// The install folder, or null when Passkey is not registered.
