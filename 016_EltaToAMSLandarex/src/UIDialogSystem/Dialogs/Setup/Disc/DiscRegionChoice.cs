@@ -12,22 +12,30 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
     public class DiscRegionChoice
     {
         #region Vars
-        private readonly Configuration _config;
         private readonly bool _passkey;
         private int _dvdRegion;
         private int _bdIndex;
         #endregion
 
         /// <summary>
-        /// AnyDVD removes the Blu-ray region code or not; Passkey plays as region A, B or C.
+        /// AnyDVD removes the Blu-ray region code ("Auto") or not ("Off"); Passkey plays as region
+        /// A, B or C. A Blu-ray choice not among these starts at the first.
         /// </summary>
-        public DiscRegionChoice(Configuration config, bool passkey)
+        public DiscRegionChoice(bool passkey, int dvdRegion, string bdRegion)
         {
-            if (config == null) throw new ArgumentNullException("config");
-            _config = config;
             _passkey = passkey;
-            _dvdRegion = passkey ? config.PasskeyDvdRegion : config.AnyDvdDvdRegion;
-            _bdIndex = Math.Max(0, Array.IndexOf(this.BdRegions, passkey ? config.PasskeyBdRegion : (config.AnyDvdBdRegionRemoval ? "Auto" : "Off")));
+            _dvdRegion = dvdRegion;
+            _bdIndex = Math.Max(0, Array.IndexOf(this.BdRegions, bdRegion));
+        }
+
+        /// <summary>
+        /// The choice as the configuration holds it for AnyDVD or Passkey. (The configuration is
+        /// taken by the methods only, so that the choice loads without WPF.)
+        /// </summary>
+        public static DiscRegionChoice FromConfiguration(Configuration config, bool passkey)
+        {
+            if (passkey) return new DiscRegionChoice(true, config.PasskeyDvdRegion, config.PasskeyBdRegion);
+            return new DiscRegionChoice(false, config.AnyDvdDvdRegion, config.AnyDvdBdRegionRemoval ? "Auto" : "Off");
         }
 
         #region Properties
@@ -68,16 +76,16 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
         /// Saves the choice to the configuration; Passkey also gets it in its settings, as after an
         /// install.
         /// </summary>
-        public void Save()
+        public void Save(Configuration config)
         {
             if (!_passkey)
             {
-                _config.AnyDvdDvdRegion = _dvdRegion;
-                _config.AnyDvdBdRegionRemoval = (this.BdRegion == "Auto");
+                config.AnyDvdDvdRegion = _dvdRegion;
+                config.AnyDvdBdRegionRemoval = (this.BdRegion == "Auto");
                 return;
             }
-            _config.PasskeyDvdRegion = _dvdRegion;
-            _config.PasskeyBdRegion = this.BdRegion;
+            config.PasskeyDvdRegion = _dvdRegion;
+            config.PasskeyBdRegion = this.BdRegion;
             InstallUpdateAgent.WriteRegions(DVDRegionModeHelper.FromInt(_dvdRegion), BDRegionModeHelper.FromString(this.BdRegion));
         }
         #endregion

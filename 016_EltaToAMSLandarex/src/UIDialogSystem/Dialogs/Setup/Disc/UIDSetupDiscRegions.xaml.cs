@@ -60,7 +60,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
             if (manager == null) throw new ArgumentNullException("manager");
             _manager = manager;
             _passkey = passkey;
-            _choice = new DiscRegionChoice(manager.Core.Config, passkey);
+            _choice = DiscRegionChoice.FromConfiguration(manager.Core.Config, passkey);
 
             string product = passkey ? "Passkey" : "AnyDVD";
             _txtbTitle.Text = product + " Regions";
@@ -135,7 +135,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
         {
             try
             {
-                _choice.Save();
+                _choice.Save(_manager.Core.Config);
             }
             catch (Exception ex)
             {
