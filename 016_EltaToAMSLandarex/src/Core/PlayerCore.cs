@@ -11,6 +11,8 @@ using System.Windows.Threading;
 using Alvotor.Logging;
 using Alvotor.Sockets.TCP.HTTP;
 using Alvotor.Sockets.TCP.HTTP.Server;
+using Alvotor.Win32;
+using Alvotor.Win32.Sound.Management;
 using Alvotor.WPF;
 using EltaTo.AMS.ClientTools;
 using EltaTo.AMS.ClientTools.Agent;
@@ -23,6 +25,7 @@ using EltaTo.AMS.Landarex.Core.Http;
 using EltaTo.AMS.Landarex.Core.OpticalDrive;
 using EltaTo.AMS.Landarex.Core.Video;
 using EltaTo.AMS.Landarex.UIDialogSystem;
+using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard;
 using EltaTo.AMS.Landarex.UIMainSystem;
 using EltaTo.AMS.Landarex.UIOverlaySystem;
 using EltaTo.AMS.Landarex.VideoPlayerSystem;
@@ -48,7 +51,17 @@ namespace EltaTo.AMS.Landarex.Core
         private static PlayerCore _singleton;
         private static LogMessageSource _logSource = new LogMessageSource("Landarex", "PlayerCore");
 
-        public const string CONFIG_FILE_NAME = "Landarex.Configuration.xml";
+        /// <summary>
+        /// The configuration in the user-specific Landarex folder, named as 018's
+        /// ConfigurationBackupRestoreTool backs it up.
+        /// </summary>
+        public const string CONFIG_FILE_NAME = "AMSLandarexConfig.xml";
+
+        /// <summary>
+        /// The audio-wizard presets in the common Landarex folder, named as 018's
+        /// ConfigurationBackupRestoreTool backs them up.
+        /// </summary>
+        public const string AUDIO_WIZARD_FILE_NAME = "AMSAudioWizardConfig.xml";
 
         #region Singleton
 
@@ -265,6 +278,21 @@ namespace EltaTo.AMS.Landarex.Core
                 VProgramList.FilterAudienceRating = Config.ParentalRating;
             }
             if (e.PropertyName == "HttpPort") RestartHttpServer();
+            if (ScreenSaver != null)
+            {
+                if (e.PropertyName == "ScreenSaverDelay") ScreenSaver.Delay = Config.ScreenSaverDelay;
+                if (e.PropertyName == "ScreenSaverUseCoverArtCache") ScreenSaver.UseCoverArtCache = Config.ScreenSaverUseCoverArtCache;
+            }
+            if (OverlayManager != null)
+            {
+                if (e.PropertyName == "UIOverlay_NoticeTimeout") OverlayManager.NoticeTimeout = Config.UIOverlay_NoticeTimeout;
+                if (e.PropertyName == "UIOverlay_WarningTimeout") OverlayManager.WarningTimeout = Config.UIOverlay_WarningTimeout;
+            }
+            if ((e.PropertyName == "DiscAutoDetect" || e.PropertyName == "DiscScanInterval") && _started)
+            {
+                if (Config.DiscAutoDetect) ODMonitor.Start(Config.DiscScanInterval);
+                else ODMonitor.Stop();
+            }
         }
 
         public void SaveConfiguration()
@@ -290,6 +318,8 @@ namespace EltaTo.AMS.Landarex.Core
         private Timer _serverSearchTimer;
         private DispatcherTimer _parentalTimer;
         private DateTime _parentalRestrictionLiftedUntil = DateTime.MinValue;
+        private PlayerSnebsListener _snebsListener;
+        private bool _started;
 
         /// <summary>
         /// Called by FrmMain once the window is loaded.
@@ -298,6 +328,10 @@ namespace EltaTo.AMS.Landarex.Core
         {
             StartHttpServer();
 
+            _snebsListener = new PlayerSnebsListener(SnebsClient);
+            _snebsListener.OnLibraryChanged += () => RunOnDispatcher(() => { if (ServerAddress != null) RefreshVideoLists(); });
+            _snebsListener.OnLicenseChanged += () => RunOnDispatcher(FetchLicense);
+            _snebsListener.OnPowerRequest += action => RunOnDispatcher(() => Power(action));
             try { SnebsClient.Start(); }
             catch (Exception ex) { Log("SNEBS client not started: " + ex.Message, LogLevel.Error); }
 
@@ -314,10 +348,12 @@ namespace EltaTo.AMS.Landarex.Core
             _parentalTimer.Start();
 
             if (Config.DiscAutoDetect) ODMonitor.Start(Config.DiscScanInterval);
+            _started = true;
         }
 
         private void Stop()
         {
+            _started = false;
             if (_serverSearchTimer != null) { _serverSearchTimer.Dispose(); _serverSearchTimer = null; }
             if (_parentalTimer != null) { _parentalTimer.Stop(); _parentalTimer = null; }
             if (_licenseRetriever != null) _licenseRetriever.Cancel();
@@ -360,8 +396,14 @@ namespace EltaTo.AMS.Landarex.Core
 
         #region Licence
 
+        /// <summary>
+        /// Fetches the licence from the licence agent: at start, and again whenever the agent
+        /// announces a new or refreshed licence (Setup > Licence, a changed hardware serial). A
+        /// fetch still running will bring the agent's latest licence.
+        /// </summary>
         private void FetchLicense()
         {
+            if (_licenseRetriever != null) return;
             _licenseRetriever = new LicenseRetriever(EltaTo.NetworkConstants.NETPORT_IWS_LICENSE_AGENT_WCF);
             // While the agent has no licence to give (e.g. the licence server refuses), the
             // licence notice stays up.
@@ -448,6 +490,8 @@ namespace EltaTo.AMS.Landarex.Core
         /// </summary>
         public void RefreshVideoLists()
         {
+            ShowLoadingNotice(VSeriesList, "VSeries");
+            ShowLoadingNotice(VMediumList, "VMedium");
             VSeriesList.FilterAudienceRating = Config.ParentalRating;
             VProgramList.FilterAudienceRating = Config.ParentalRating;
             VMediumList.Refresh();
@@ -475,6 +519,21 @@ namespace EltaTo.AMS.Landarex.Core
                     Log("Filter lists not loaded: " + ex.Message, LogLevel.Warning);
                 }
             });
+        }
+
+        /// <summary>
+        /// Shows the loading notice of a list until its next load completes.
+        /// </summary>
+        private void ShowLoadingNotice<T>(ItemWithArtList<T> list, string metadataType) where T : MediaItemWithArt
+        {
+            if (OverlayManager == null) return;
+            OverlayManager.Show_LoadingMetadata(metadataType, TimeSpan.FromMinutes(5), 0);
+            Action next = list.PerformOnNextComplete;
+            list.PerformOnNextComplete = () =>
+            {
+                RunOnDispatcher(() => OverlayManager.Close_LoadingMetadata(metadataType));
+                if (next != null) next();
+            };
         }
 
         private static void Fill(ObservableCollection<string> target, List<string> items)
@@ -658,6 +717,17 @@ namespace EltaTo.AMS.Landarex.Core
 
             if (!actionReqMsg.IsValid()) return;
 
+            // Power and audio act on the machine whatever has the user's attention.
+            if (actionReqMsg.Action == PlayerAction.Power_Off || actionReqMsg.Action == PlayerAction.Power_Restart ||
+                actionReqMsg.Action == PlayerAction.Reconfigure_Audio)
+            {
+                actionReqMsg.Handled = true;
+                if (actionReqMsg.Direction != PlayerActionDirection.Down) return;
+                if (actionReqMsg.Action == PlayerAction.Reconfigure_Audio) ReconfigureAudio(actionReqMsg.Data as string);
+                else Power(actionReqMsg.Action);
+                return;
+            }
+
             if (VideoPlayer != null && VideoPlayer.Visibility == System.Windows.Visibility.Visible)
             {
                 VideoPlayer.PerformAction(actionReqMsg);
@@ -671,6 +741,172 @@ namespace EltaTo.AMS.Landarex.Core
             }
 
             if (MainManager != null) MainManager.PerformAction(actionReqMsg);
+        }
+
+        #endregion
+
+        #region Power
+
+        /// <summary>
+        /// Shuts this machine down (Power_Off) or restarts it (Power_Restart), as the power
+        /// dialog's buttons do; a failure shows as a warning.
+        /// </summary>
+        public void Power(PlayerAction action)
+        {
+            bool restart = action == PlayerAction.Power_Restart;
+            try
+            {
+                if (restart) Rebootski.Reboot(Rebootski.ShutdownReason.UserRequested);
+                else Rebootski.Shutdown(Rebootski.ShutdownReason.UserRequested);
+            }
+            catch (Exception ex)
+            {
+                if (OverlayManager != null) OverlayManager.Show_Warning(restart ? "Unable to Reboot" : "Unable to Shutdown", ex.Message);
+            }
+        }
+
+        #endregion
+
+        #region Audio
+
+        /// <summary>
+        /// The audio-wizard presets; null when there are none.
+        /// </summary>
+        public AudioWizardConfiguration LoadAudioWizardConfiguration()
+        {
+            FileInfo presets = new FileInfo(Path.Combine((CommonDataLocation ?? InstallLocation).FullName, AUDIO_WIZARD_FILE_NAME));
+            if (!presets.Exists) return null;
+            return AudioWizardConfiguration.LoadFromFile(presets);
+        }
+
+        /// <summary>
+        /// Applies the audio-wizard entry of that name (Reconfigure_Audio).
+        /// </summary>
+        private void ReconfigureAudio(string name)
+        {
+            name = Uri.UnescapeDataString(name ?? "");
+            AudioWizardConfiguration config = LoadAudioWizardConfiguration();
+            AudioWizardConfigurationEntry entry = config == null ? null
+                : config.Entries.FirstOrDefault(e => string.Equals(e.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (entry == null)
+            {
+                if (OverlayManager != null) OverlayManager.Show_Warning("Audio Error", "Unable to find audio configuration " + name);
+                return;
+            }
+            ApplyAudioWizardEntry(entry);
+        }
+
+        /// <summary>
+        /// Applies an audio-wizard entry in order: default sound device, then per-source playback
+        /// audio paths, then the installed Arcsoft players. A failing step warns and marks failure
+        /// but does not stop the later steps. Returns false if the device was not found or an
+        /// Arcsoft save failed.
+        /// </summary>
+        public bool ApplyAudioWizardEntry(AudioWizardConfigurationEntry entry)
+        {
+            bool success = true;
+
+            // Change the default audio output
+
+            var soundTool = new SoundDeviceToolEx();
+            try
+            {
+                soundTool.Open();
+
+                SoundOutputDevice device = null;
+                // Devices are matched by display name, ignoring case; if several match,
+                // the last one wins.
+                foreach (var d in soundTool.Devices)
+                    if (d.ToString().Equals(entry.Device, StringComparison.OrdinalIgnoreCase))
+                        device = d;
+
+                if (device == null)
+                {
+                    OverlayManager.Show_Warning(
+                        "Audio Error", "Unable to find selected audio device");
+                    success = false;
+                }
+                else
+                {
+                    soundTool.SetDefault(device);
+                }
+            }
+            finally
+            {
+                // Close runs even when Open or SetDefault throws, though such an exception
+                // still leaves the caller.
+                soundTool.Close();
+            }
+
+            // Applying audio settings on our AppCtrl
+
+            if (entry.Bd != null)
+            {
+                Config.VideoEngine_BDAudioPath.Decoder = entry.Bd.Decoder;
+                Config.VideoEngine_BDAudioPath.Channels = entry.Bd.Channels;
+                Config.VideoEngine_BDAudioPath.Renderer = entry.Bd.Renderer;
+                Config.Touch();
+            }
+
+            if (entry.Dvd != null)
+            {
+                Config.VideoEngine_DVDAudioPath.Decoder = entry.Dvd.Decoder;
+                Config.VideoEngine_DVDAudioPath.Channels = entry.Dvd.Channels;
+                Config.VideoEngine_DVDAudioPath.Renderer = entry.Dvd.Renderer;
+                Config.Touch();
+            }
+
+            if (entry.Avc != null)
+            {
+                Config.VideoEngine_AVCAudioPath.Decoder = entry.Avc.Decoder;
+                Config.VideoEngine_AVCAudioPath.Channels = entry.Avc.Channels;
+                Config.VideoEngine_AVCAudioPath.Renderer = entry.Avc.Renderer;
+                Config.Touch();
+            }
+
+            // Arcsoft 3 audio
+
+            Config.ArcsoftAudioMode = entry.Arcsoft;
+
+            var v3 = new Alvotor.AppCtrl.ArcsoftTMT.ArcsoftTMTSettings(Alvotor.AppCtrl.ArcsoftTMT.ArcsoftTMTVersion.TMT30);
+            if (v3.Exists)
+            {
+                try
+                {
+                    v3.Audio = Config.ArcsoftAudioMode;
+                    v3.Save();
+                }
+                catch
+                {
+                    OverlayManager.Show_Warning(
+                        "Arcsoft Audio Error", "Unable to apply Arcsoft 3 audio setting");
+                    success = false;
+                }
+            }
+
+            // Arcsoft 5 audio
+
+            var v5 = new Alvotor.AppCtrl.ArcsoftTMT.ArcsoftTMTSettings(Alvotor.AppCtrl.ArcsoftTMT.ArcsoftTMTVersion.TMT53);
+            // The "Arcsoft 5" slot falls back to the v4 settings when v5 is not present;
+            // if neither exists the step is skipped silently.
+            if (!v5.Exists)
+                v5 = new Alvotor.AppCtrl.ArcsoftTMT.ArcsoftTMTSettings(Alvotor.AppCtrl.ArcsoftTMT.ArcsoftTMTVersion.TMT50);
+            if (v5.Exists)
+            {
+                try
+                {
+                    v5.Audio = Config.ArcsoftAudioMode;
+                    v5.Save();
+                }
+                catch
+                {
+                    OverlayManager.Show_Warning(
+                        "Arcsoft Audio Error", "Unable to apply Arcsoft 5 audio setting");
+                    success = false;
+                }
+            }
+
+            return success;
         }
 
         #endregion

@@ -244,22 +244,15 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         public IUIDialog Open_Setup_Machine_Video() { return Show(new UIDSetupMachineVideo(this)); }
 
         /// <summary>
-        /// With audio presets present (AudioWizard.xml in the user data folder, else beside the
-        /// program) the audio wizard opens; without any, the list of output devices.
+        /// With audio presets present (PlayerCore.AUDIO_WIZARD_FILE_NAME in the common Landarex
+        /// folder) the audio wizard opens; without any, the list of output devices.
         /// </summary>
         public IUIDialog Open_Setup_Machine_Audio()
         {
-            FileInfo presets = new FileInfo(Path.Combine(Core.UserSpecificDataLocation.FullName, AUDIO_WIZARD_FILE_NAME));
-            if (!presets.Exists) presets = new FileInfo(Path.Combine(Core.InstallLocation.FullName, AUDIO_WIZARD_FILE_NAME));
-            if (presets.Exists)
-            {
-                AudioWizardConfiguration config = AudioWizardConfiguration.LoadFromFile(presets);
-                if (config != null && config.Entries.Count > 0) return Show(new UIDSetupMachineAudioWizard(this, config));
-            }
+            AudioWizardConfiguration config = Core.LoadAudioWizardConfiguration();
+            if (config != null && config.Entries.Count > 0) return Show(new UIDSetupMachineAudioWizard(this, config));
             return Show(new UIDSetupMachineAudioOutput(this));
         }
-
-        public const string AUDIO_WIZARD_FILE_NAME = "AudioWizard.xml";
 
         public IUIDialog Open_Setup_Machine_VideoResolution() { return Show(new UIDSetupMachineVideoResolution(this)); }
         public IUIDialog Open_Setup_Machine_VideoOverscan() { return Show(new UIDSetupMachineVideoOverscan(this)); }

@@ -116,16 +116,10 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
 
             _btnShutdown.OnClick += delegate()
             {
-                try
-                {
-                    // Any exception from shutdown is shown as a warning with its message, so a
-                    // failed request leaves the dialog open instead of failing the handler.
-                    Rebootski.Shutdown(Rebootski.ShutdownReason.UserRequested);
-                }
-                catch (Exception e)
-                {
-                    this.Manager.Core.OverlayManager.Show_Warning("Unable to Shutdown", e.Message);
-                }
+                // The core shows any failure as a warning with its message, so a failed request
+                // leaves the dialog open instead of failing the handler. Power_Off (HTTP, keys)
+                // and the players' shutdown command take the same way.
+                this.Manager.Core.Power(PlayerAction.Power_Off);
             };
             #endregion
 
@@ -141,15 +135,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs
 
             _btnReboot.OnClick += delegate()
             {
-                try
-                {
-                    // Reboot failures are reported the same way as shutdown failures.
-                    Rebootski.Reboot(Rebootski.ShutdownReason.UserRequested);
-                }
-                catch (Exception e)
-                {
-                    this.Manager.Core.OverlayManager.Show_Warning("Unable to Reboot", e.Message);
-                }
+                // Reboot failures are reported the same way as shutdown failures.
+                this.Manager.Core.Power(PlayerAction.Power_Restart);
             };
             #endregion
             #endregion

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using Alvotor.Logging;
-using Alvotor.Win32.Sound.Management;
 using EltaTo.AMS;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem;
@@ -12,7 +11,6 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
 using EltaTo.AMS.PelvaVia;
-using Alvotor.AppCtrl.ArcsoftTMT;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard
 {
@@ -202,119 +200,16 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine.AudioWizard
             ConfigureFocus(_btnApply, "Apply selected audio configuration...");
             Host.Children.Add(_btnApply);
 
-            // Applies the preset in order: default sound device, then per-source playback audio
-            // paths, then the installed Arcsoft players. A failing step warns and marks failure
-            // but does not stop the later steps.
+            // Applies the preset through the core, which also applies presets asked for by name
+            // (Reconfigure_Audio).
             _btnApply.OnClick += () =>
                 {
                     var entry = SelectEntry();
                     if (entry == null) return;
 
-                    bool success = true;
-                    
-                    // Change the default audio output
-
-                    var soundTool = new SoundDeviceToolEx();
-                    try
-                    {
-                        soundTool.Open();
-                    
-                        SoundOutputDevice device = null;
-                        // Devices are matched by display name, ignoring case; if several match,
-                        // the last one wins.
-                        foreach (var d in soundTool.Devices)
-                            if (d.ToString().Equals(entry.Device, StringComparison.OrdinalIgnoreCase))
-                                device = d;
-
-                        if (device == null)
-                        {
-                            Manager.Core.OverlayManager.Show_Warning(
-                                "Audio Error", "Unable to find selected audio device");
-                            success = false;
-                        }
-                        else
-                        {
-                            soundTool.SetDefault(device);
-                        }
-                    }
-                    finally
-                    {
-                        // Close runs even when Open or SetDefault throws, though such an exception
-                        // still leaves the click handler.
-                        soundTool.Close();
-                    }
-
-                    // Applying audio settings on our AppCtrl
-
-                    if (entry.Bd != null)
-                    {
-                        Manager.Core.Config.VideoEngine_BDAudioPath.Decoder = entry.Bd.Decoder;
-                        Manager.Core.Config.VideoEngine_BDAudioPath.Channels = entry.Bd.Channels;
-                        Manager.Core.Config.VideoEngine_BDAudioPath.Renderer = entry.Bd.Renderer;
-                        Manager.Core.Config.Touch();
-                    }
-
-                    if (entry.Dvd != null)
-                    {
-                        Manager.Core.Config.VideoEngine_DVDAudioPath.Decoder = entry.Dvd.Decoder;
-                        Manager.Core.Config.VideoEngine_DVDAudioPath.Channels = entry.Dvd.Channels;
-                        Manager.Core.Config.VideoEngine_DVDAudioPath.Renderer = entry.Dvd.Renderer;
-                        Manager.Core.Config.Touch();
-                    }
-
-                    if (entry.Avc != null)
-                    {
-                        Manager.Core.Config.VideoEngine_AVCAudioPath.Decoder = entry.Avc.Decoder;
-                        Manager.Core.Config.VideoEngine_AVCAudioPath.Channels = entry.Avc.Channels;
-                        Manager.Core.Config.VideoEngine_AVCAudioPath.Renderer = entry.Avc.Renderer;
-                        Manager.Core.Config.Touch();
-                    }
-                    
-                    // Arcsoft 3 audio
-
-                    Manager.Core.Config.ArcsoftAudioMode = entry.Arcsoft;
-
-                    var v3 = new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT30);
-                    if (v3.Exists)
-                    {
-                        try
-                        {
-                            v3.Audio = Manager.Core.Config.ArcsoftAudioMode;
-                            v3.Save();
-                        }
-                        catch
-                        {
-                            Manager.Core.OverlayManager.Show_Warning(
-                                "Arcsoft Audio Error", "Unable to apply Arcsoft 3 audio setting");
-                            success = false;
-                        }
-                    }
-
-                    // Arcsoft 5 audio
-
-                    var v5 = new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT53);
-                    // The "Arcsoft 5" slot falls back to the v4 settings when v5 is not present;
-                    // if neither exists the step is skipped silently.
-                    if (!v5.Exists)
-                        v5 = new ArcsoftTMTSettings(ArcsoftTMTVersion.TMT50);
-                    if (v5.Exists)
-                    {
-                        try
-                        {
-                            v5.Audio = Manager.Core.Config.ArcsoftAudioMode;
-                            v5.Save();
-                        }
-                        catch
-                        {
-                            Manager.Core.OverlayManager.Show_Warning(
-                                "Arcsoft Audio Error", "Unable to apply Arcsoft 5 audio setting");
-                            success = false;
-                        }
-                    }
-
                     // The dialog closes in every case, reporting false if the device was not found
                     // or an Arcsoft save failed.
-                    Helper.Close(success, null);
+                    Helper.Close(Manager.Core.ApplyAudioWizardEntry(entry), null);
 
                 };
 
