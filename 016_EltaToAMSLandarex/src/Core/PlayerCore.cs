@@ -785,15 +785,23 @@ namespace EltaTo.AMS.Landarex.Core
         private void ReconfigureAudio(string name)
         {
             name = Uri.UnescapeDataString(name ?? "");
-            AudioWizardConfiguration config = LoadAudioWizardConfiguration();
-            AudioWizardConfigurationEntry entry = config == null ? null
-                : config.Entries.FirstOrDefault(e => string.Equals(e.Name, name, StringComparison.OrdinalIgnoreCase));
-            if (entry == null)
+            try
             {
-                if (OverlayManager != null) OverlayManager.Show_Warning("Audio Error", "Unable to find audio configuration " + name);
-                return;
+                AudioWizardConfiguration config = LoadAudioWizardConfiguration();
+                AudioWizardConfigurationEntry entry = config == null ? null
+                    : config.Entries.FirstOrDefault(e => string.Equals(e.Name, name, StringComparison.OrdinalIgnoreCase));
+                if (entry == null)
+                {
+                    if (OverlayManager != null) OverlayManager.Show_Warning("Audio Error", "Unable to find audio configuration " + name);
+                    return;
+                }
+                ApplyAudioWizardEntry(entry);
             }
-            ApplyAudioWizardEntry(entry);
+            catch (Exception ex)
+            {
+                // A request from outside (HTTP) must not end the player.
+                if (OverlayManager != null) OverlayManager.Show_Warning("Audio Error", ex.Message);
+            }
         }
 
         /// <summary>
