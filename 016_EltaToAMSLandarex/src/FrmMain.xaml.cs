@@ -96,14 +96,6 @@ namespace EltaTo.AMS.Landarex
             }
         }
 
-        /// <summary>
-        /// Video cover art by its MD5, from the core's memory cache (used by the pause dialog).
-        /// </summary>
-        public System.Windows.Media.Imaging.BitmapImage GetCoverArt(string md5)
-        {
-            return PlayerCore.GetInstance().GetVideoCoverArt_FromMemory(md5, 0, 0);
-        }
-
         private void Window_SourceInitialized(object sender, EventArgs e)
         {            
             // The core gets the native handle here because it exists only from SourceInitialized

@@ -171,8 +171,6 @@ namespace EltaTo.AMS.Landarex.Core
         public ObservableCollection<string> VGenres { get { return _vGenres; } }
         public ObservableCollection<Participant> VParticipants { get { return _vParticipants; } }
 
-        public bool ShowFullReleaseDate { get { return Config.UIDisplay_ShowFullReleaseDate; } }
-
         private SNEBSClient _snebsClient;
         public SNEBSClient SnebsClient
         {
@@ -186,12 +184,13 @@ namespace EltaTo.AMS.Landarex.Core
 
         private AMSServerAddress _serverAddress;
         /// <summary>
-        /// The media server in use; null until one is found.
+        /// The media server in use; null until one is found (in the player program: the one its start
+        /// parameters name).
         /// </summary>
         public AMSServerAddress ServerAddress
         {
             get { return _serverAddress; }
-            private set { _serverAddress = value; NotifyPropertyChanged("ServerAddress"); }
+            set { _serverAddress = value; NotifyPropertyChanged("ServerAddress"); }
         }
 
         /// <summary>

@@ -21,8 +21,6 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.PlexMC;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video;
-using EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs;
-using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 using EltaTo.Media.Video;
 
 namespace EltaTo.AMS.Landarex.UIDialogSystem
@@ -141,36 +139,6 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
         public IUIDialog Open_Stock_Confirmation(string title, string message, string okLabel, string okDescr, string cancelLabel, string cancelDescr, double heightPercent, double widthPercent)
         {
             return Show(new UIDStockConfirmation(title, message, okLabel, okDescr, cancelLabel, cancelDescr, heightPercent, widthPercent));
-        }
-
-        #endregion
-
-        #region Video player dialogs (015)
-
-        public IUIDialog Open_Bookmarks(VProgram vprogram)
-        {
-            if (vprogram == null) return null;
-            return Show(new UIDVResume(this, vprogram.Guid));
-        }
-
-        public IUIDialog Open_SelectChapter(int current, int count)
-        {
-            return Show(new UIDVPauseSelectChapter(this, current, count));
-        }
-
-        public IUIDialog Open_Additional(Guid currentProgramGuid, int currentAudio, int currentSubpic, MediaAttributes mediaAttributes)
-        {
-            return Show(new UIDVPauseAdditional(this, currentProgramGuid, currentAudio, currentSubpic, mediaAttributes));
-        }
-
-        public IUIDialog Open_SelectAudioStream(int current, List<StreamAttributes> streams)
-        {
-            return Show(new UIDVPauseSelectAudio(this, current, streams));
-        }
-
-        public IUIDialog Open_SelectSubpicStream(int current, List<StreamAttributes> streams)
-        {
-            return Show(new UIDVPauseSelectSubpic(this, current, streams));
         }
 
         #endregion

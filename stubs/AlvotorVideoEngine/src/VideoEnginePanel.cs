@@ -7,6 +7,7 @@ using System.IO;
 using System.Windows.Forms;
 using Alvotor.Logging;
 using Alvotor.VideoEngine.Engine.Support;
+using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 
 namespace Alvotor.VideoEngine.Component.Forms
 {
@@ -25,6 +26,11 @@ namespace Alvotor.VideoEngine.Component.Forms
         public StretchMode Stretch { get; set; }
         public bool Mute { get; set; }
         public bool SubpicVisible { get; set; }
+
+        private readonly MediaAttributes _mediaAttributes = new MediaAttributes();
+
+        /// <summary>The audio and subpicture streams of the playing title (none without video).</summary>
+        public MediaAttributes MediaAttributes { get { return _mediaAttributes; } }
 
         /// <summary>
         /// Setting a source (a VIDEO_TS folder's .IFO means DVD, anything else a file) resets

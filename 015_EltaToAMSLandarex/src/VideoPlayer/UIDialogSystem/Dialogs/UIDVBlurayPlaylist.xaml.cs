@@ -5,7 +5,6 @@ using System.Threading;
 using Alvotor.Bluray.Elements;
 using Alvotor.Logging;
 using EltaTo.AMS.Landarex.Control;
-using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;

@@ -15,7 +15,6 @@ using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 
 using EltaTo.AMS.ClientTools.Resources;
 using EltaTo.AMS.ClientTools.Resources.Graphics.Icons;
-using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.Scroller;

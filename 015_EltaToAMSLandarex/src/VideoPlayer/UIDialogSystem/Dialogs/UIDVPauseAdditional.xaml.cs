@@ -2,7 +2,6 @@ using System;
 using Alvotor.Bluray.Elements;
 using Alvotor.Logging;
 using EltaTo.AMS.Landarex.Control;
-using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements;
 using System.Windows;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Alvotor.Logging;
 using EltaTo.AMS.Landarex.Control;
-using EltaTo.AMS.Landarex.UIDialogSystem;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList;
 using Alvotor.VideoEngine.Engine.Support.MediaAttributes;

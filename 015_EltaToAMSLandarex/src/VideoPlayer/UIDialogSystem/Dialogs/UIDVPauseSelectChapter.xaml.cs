@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EltaTo.AMS.Landarex.UIDialogSystem;
 
 namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
 {
