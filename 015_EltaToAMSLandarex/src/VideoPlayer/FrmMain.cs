@@ -48,6 +48,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         private readonly UIDialogManager _dialogManager;
         private StartParameters _start = new StartParameters();
         private List<FileInfo> _playlists = new List<FileInfo>();
+        private bool _playing;
 
         public FrmMain(Dictionary<string, string> switches)
         {
@@ -87,9 +88,14 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             _popupMenu.OnSetFullscreen += (sender, fullscreen) => SetFullscreen(fullscreen);
             _popupMenu.OnIsDetailVisible += (object sender, out bool isVisible) => { isVisible = _hostTop.Visible; };
             _popupMenu.OnSetDetailVisible += (sender, visible) => ShowDetail(visible);
-            _popupMenu.Closed += (sender, e) => RefreshDetail();
 
-            _clock.Tick += (sender, e) => RefreshDetail();
+            // Once a second: playback that has stopped (by the popup menu, or at the end of the
+            // media) is completed, and the detail panels follow the engine.
+            _clock.Tick += (sender, e) =>
+            {
+                if (_playing && (_engine.TransportState == TransportState.Stopped || _engine.TransportState == TransportState.Disposed)) Complete();
+                RefreshDetail();
+            };
         }
 
         #region Window messages
@@ -209,6 +215,8 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             if (_start.StartBookmark != null)
                 Seek(_start.StartBookmark.Title, _start.StartBookmark.Position, _start.StartBookmark.Audio, _start.StartBookmark.Subpic);
             _engine.TransportState = TransportState.Playing;
+            _playing = true;
+            _clock.Start();
             _detailTop.Video_OnMediaOpened(_engine);
             RefreshDetail();
         }
@@ -223,6 +231,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
 
         private void Complete()
         {
+            _playing = false;
             _engine.TransportState = TransportState.Stopped;
             Respond(ViaWindowsMessages.Command.PlaybackCompleted);
         }
@@ -367,7 +376,6 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         private void ShowDetail(bool visible)
         {
             _hostTop.Visible = _hostBottom.Visible = visible;
-            _clock.Enabled = visible;
             RefreshDetail();
         }
 
