@@ -435,17 +435,18 @@ namespace Alvotor.Bluray.Elements
                 // Are we dealing with different angles, but do we want to seemlessly pass between them - 1 bit
                 // 1 bit reserved
                 flags = reader.ReadByte();
-                // The top 6 bits hold the audio value and 0x02 is the seamless bit. For example,
-                // flags 0x0E gives IsDifferentAudios 3 and IsSeamlessAngleChange true.
-                ret.IsDifferentAudios = ((flags & 0xfc) >> 2);
-                ret.IsSeamlessAngleChange = ((flags & 0x02) == 0x02);
+                // 0x02 is the different-audios bit and 0x01 the seamless bit. For example,
+                // flags 0x03 gives IsDifferentAudios 1 and IsSeamlessAngleChange true.
+                ret.IsDifferentAudios = ((flags & 0x02) >> 1);
+                ret.IsSeamlessAngleChange = ((flags & 0x01) == 0x01);
 
                 // Reset the Angles list
                 ret.Angles.Clear();
 
                 // These angles are read straight after the flags byte, before the STN table; they
-                // need the fixed 10-byte size to stay aligned.
-                for (int i = 0; i < numberOfAngles; i++)
+                // need the fixed 10-byte size to stay aligned. The count includes the item's own
+                // clip, so one entry fewer follows.
+                for (int i = 1; i < numberOfAngles; i++)
                 {
                     ret.Angles.Add(PlayItemAngle.Parse(reader));
                 }

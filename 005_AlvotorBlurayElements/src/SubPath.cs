@@ -119,8 +119,8 @@ namespace Alvotor.Bluray.Elements
             byte flags = reader.ReadByte();
             ret.IsRepeatSubPath = ((flags & 0x01) == 0x01);
 
-            // The count is a single byte, so at most 255 sub play items; the byte before it is not
-            // read.
+            // 8 reserved bits, then the count - 8 bits, so at most 255 sub play items.
+            reader.ReadByte();
             int numberOfSubPlayItems = reader.ReadByte();
 
             // Reset the SubPlayItems list

@@ -206,7 +206,8 @@ namespace Alvotor.Bluray.Elements
         Byte noOfMultiClips = reader.ReadByte();
         reader.ReadByte();   // reserved byte
         subPlayItem.MultiClipEntries.Clear();
-        for (Int32 index = 0; index < noOfMultiClips; index++) {
+        // The count includes the item's own clip, so one entry fewer follows.
+        for (Int32 index = 1; index < noOfMultiClips; index++) {
           subPlayItem.MultiClipEntries.Add(MultiClipEntry.Parse(reader));
         }
       }

@@ -410,6 +410,9 @@ namespace Alvotor.AppCtrl.PlexMediaSystem
 						{
 							next = _commands.Dequeue();
 						}
+						// Wake again at once while commands wait, so every queued command is sent.
+						if (_commands.Count > 0)
+							_event.Set();
 					}
 
 					if ((null == next) || (null == next.ServerAddress) || String.IsNullOrEmpty(next.ClientName) || String.IsNullOrEmpty(next.Command))

@@ -76,6 +76,17 @@ namespace Alvotor.Win32
 
         private static void Exit(uint flags, ShutdownReason reason)
         {
+            EnablePrivilege(SE_SHUTDOWN_NAME);
+
+            if (!ExitWindowsEx(flags, (uint)reason))
+                throw new Win32Exception(Marshal.GetLastWin32Error());
+        }
+
+        /// <summary>
+        /// Enables a privilege (e.g. "SeShutdownPrivilege") in this process's token.
+        /// </summary>
+        public static void EnablePrivilege(string privilegeName)
+        {
             IntPtr htok = IntPtr.Zero;
             if (!OpenProcessToken(GetCurrentProcess(), TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, ref htok))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
@@ -84,12 +95,9 @@ namespace Alvotor.Win32
             tp.Count = 1;
             tp.Luid = 0;
             tp.Attr = SE_PRIVILEGE_ENABLED;
-            if (!LookupPrivilegeValue(null, SE_SHUTDOWN_NAME, ref tp.Luid))
+            if (!LookupPrivilegeValue(null, privilegeName, ref tp.Luid))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             if (!AdjustTokenPrivileges(htok, false, ref tp, 0, IntPtr.Zero, IntPtr.Zero))
-                throw new Win32Exception(Marshal.GetLastWin32Error());
-
-            if (!ExitWindowsEx(flags, (uint)reason))
                 throw new Win32Exception(Marshal.GetLastWin32Error());
         }
     }

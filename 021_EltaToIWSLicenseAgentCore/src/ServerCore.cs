@@ -39,6 +39,8 @@ namespace EltaTo.IWS.LicenseAgent.Core
             SnebsClient.OnMessage += new SNEBS.SNEBSMessageDelegate(SnebsClient_OnMessage);
             SnebsClient.OnJoin += new SNEBS.DNS.JoinDelegate(SnebsClient_OnJoin);
             HttpServer.OnRequestAvailable += new HttpServer.RequestAvailableDelegate(HttpServer_OnRequestAvailable);
+            // Start after Stop binds the port again while closed connections still hold it.
+            HttpServer.ReuseAddress = true;
 
             Upgrading.UpgradeResult upgradeResult = ClientTools.UpgradeTools.GetResult(Config.UpgradeStage);
             if (upgradeResult != null)
@@ -1034,6 +1036,10 @@ namespace EltaTo.IWS.LicenseAgent.Core
                             error = "Failed to shutdown system (" + e.Message + ")";
                         }
                     }
+                    else if (request.Arguments.ContainsKey("btnClearPeers"))
+                    {
+                        PeerManager.Clear();
+                    }
                         try
                     {
                         List<string> powerOn = request.GetArgumentsStartingWith("btnPowerOn_");
@@ -1228,6 +1234,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
                             body.Append(candidate.SwSerialNo);
                             body.Append("=");
                             body.Append(candidate.NiceName);
+                            body.Append("\r\n");
                         }
                     }
                     else
@@ -1241,6 +1248,7 @@ namespace EltaTo.IWS.LicenseAgent.Core
                             body.Append(candidate.SwSerialNo);
                             body.Append("=");
                             body.Append(candidate.NiceName);
+                            body.Append("\r\n");
                         }
                     }
                     if (body.Length == 0) body.Append("Error: No peers found.");

@@ -324,6 +324,9 @@ namespace Alvotor.Logging.Server.Core
       
       this.HttpServer.OnRequestAvailable += new HttpServer.RequestAvailableDelegate(HttpServer_OnRequestAvailable);
       this.TcpServer.OnConnectionAvailable += new TcpServer.ConnectionAvailableDelegate(TcpServer_OnConnectionAvailable);
+      // Start after Stop binds the ports again while closed connections still hold them.
+      this.HttpServer.ReuseAddress = true;
+      this.TcpServer.ReuseAddress = true;
     }
     #endregion
 

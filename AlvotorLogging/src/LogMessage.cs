@@ -90,7 +90,13 @@ namespace Alvotor.Logging
           WriteAttributes(writer);
           string text = Message;
           if (text.Length > MAX_MESSAGE_LENGTH) text = text.Substring(0, MAX_MESSAGE_LENGTH);
-          writer.WriteString(text);
+          // A line break in the text is written as an entity, so the message stays on one line.
+          string[] lines = text.Split('\n');
+          for (int i = 0; i < lines.Length; i++)
+          {
+            if (i > 0) writer.WriteCharEntity('\n');
+            writer.WriteString(lines[i]);
+          }
           writer.WriteEndElement();
           if (document) writer.WriteEndElement();
         }

@@ -75,7 +75,8 @@ namespace Alvotor.AppCtrl.MediaPlayerClassic.Tests
             Process.Start("chmod", "+x \"" + startedPath + "\"").WaitForExit();
 
             int port = FreePort();
-            File.WriteAllText(_ini, "[Settings]\r\nWebServerPort=" + port + "\r\n");
+            // As the settings' INIFile writes it (Encoding.Default: a byte-order mark under Mono).
+            File.WriteAllText(_ini, "[Settings]\r\nWebServerPort=" + port + "\r\n", System.Text.Encoding.Default);
             string movie = Path.Combine(_root, "movie.mkv");
             File.WriteAllText(movie, "");
 

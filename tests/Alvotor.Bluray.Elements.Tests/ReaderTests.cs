@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Alvotor.Bluray.Elements.Tests
 {
-    public class ReaderTests : IDisposable
+    public partial class ReaderTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "bdmv-" + Guid.NewGuid().ToString("N"));
 

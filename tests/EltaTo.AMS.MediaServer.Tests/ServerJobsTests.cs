@@ -22,7 +22,7 @@ namespace EltaTo.AMS.MediaServer.Tests
     /// <summary>
     /// The media server's jobs, each run from the server started by the fixture.
     /// </summary>
-    public class ServerJobsTests : IClassFixture<ServerFixture>
+    public partial class ServerJobsTests : IClassFixture<ServerFixture>
     {
         private readonly ServerFixture F;
 

@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
+using System.Text;
 
 using Alvotor.Utilities.Cloning;
+using Alvotor.Utilities.Cryptography;
 using Alvotor.Utilities.ConfigurationSerializer;
 using Alvotor.Utilities.Extensions;
 
@@ -142,11 +144,15 @@ namespace EltaTo.Storage
         }
 
         /// <summary>
-        /// The name under which the server shares a drive location on the network.
+        /// The name under which the server shares a drive location on the network; taken from the
+        /// location's URL, so every object made for the same place gives the same name.
         /// </summary>
         public string ShareName()
         {
-            return "AMSMedia_" + _guid.ToString("N").Substring(0, 8).ToUpperInvariant();
+            using (MemoryStream url = new MemoryStream(Encoding.UTF8.GetBytes((_locationURL ?? "").ToUpperInvariant())))
+            {
+                return "AMSMedia_" + HashMD5.Sum(url).Substring(0, 8).ToUpperInvariant();
+            }
         }
 
         public IEnumerable<string> GetReadMedia()

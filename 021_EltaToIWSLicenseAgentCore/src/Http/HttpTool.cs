@@ -980,12 +980,10 @@ namespace EltaTo.IWS.LicenseAgent.Core.Http
             StringBuilder html = new StringBuilder();
 
             html.Append("<b>Peer Management</b><p />");
-            // This button sits outside the peer form below, so it does not post the peer buttons
-            // with it.
-            html.Append("<input type=\"submit\" name=\"btnClearPeers\" id=\"btnClearPeers\" value=\"Clear List\" /><p />");
 
 
             html.Append("<form id=\"frmPeers\" name=\"frmPeers\" method=\"post\" action=\"\">");
+            html.Append("<input type=\"submit\" name=\"btnClearPeers\" id=\"btnClearPeers\" value=\"Clear List\" /><p />");
             html.Append("<table border=\"1\">");
             html.Append("<tr>");
             html.Append("<th>SwSN</th>");

@@ -404,7 +404,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
 					int count = PopInt(ref u, 10);
 					int total = 0;
 					AudienceRating rating = AudienceRatingHelper.Parse(PopStr(ref u, "Not Rated"));
-					ParticipantKind kind = ParticipantKindHelper.Parse(PopStr(ref u, ""));
+					ParticipantKind kind = ParticipantKindHelper.Parse(PopStr(ref u, "Any"));
 
 					string[] searchTerms = null;
 					bool? doAnd = true;

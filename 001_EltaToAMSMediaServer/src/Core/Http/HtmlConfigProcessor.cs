@@ -1072,7 +1072,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
                 if (!request.Arguments.ContainsKey("txtNewLocation"))
                     throw new Exception("Folder must be specified.");
                 string      newFolder = request.Arguments["txtNewLocation"];
-                if (string.IsNullOrEmpty(drive))
+                if (string.IsNullOrEmpty(newFolder))
                     throw new Exception("Folder cannot be blank.");
 
                 // Strip double back-slash and remove leading and trailing back-slash 
@@ -1094,7 +1094,10 @@ namespace EltaTo.AMS.MediaServer.Core.Http
                 storageLocation.SetReadMedia_All();
 
                 if (storageLocation.IsValid())
-                    this.Config.AddStorageLocation(storageLocation);
+                {
+                    if (this.Config.AddStorageLocation(storageLocation) == null)
+                        throw new Exception("Location overlaps an existing storage location.");
+                }
                 else
                     throw new Exception("Location is not valid");
 
@@ -1469,7 +1472,8 @@ namespace EltaTo.AMS.MediaServer.Core.Http
                 string              hash        = UserRecord.AuthenticationHash (serverAddress.UserName, serverAddress.Password, token);
                 EmployeeRecord      employee    = null;
                 CustomerRecord      customer    = null;
-                svcSI.SignIn (out employee, out customer, serverAddress.UserName, token, hash);
+                if (!svcSI.SignIn (out employee, out customer, serverAddress.UserName, token, hash))
+                    throw new Exception ("IWS credentials not accepted.");
                 svcSI.SignOut (token);
             }
             finally

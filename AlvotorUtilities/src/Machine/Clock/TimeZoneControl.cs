@@ -10,6 +10,7 @@ namespace Alvotor.Utilities.Machine.Clock {
 		private static extern bool SetTimeZoneInformation(ref TimeZoneInformation tzi);
 
 		public static void SetTimeZone(TimeZoneInformation tzi) {
+			Alvotor.Win32.Rebootski.EnablePrivilege("SeTimeZonePrivilege");
 			if (!SetTimeZoneInformation(ref tzi))
 				throw new Win32Exception(Marshal.GetLastWin32Error());
 		}
