@@ -9,6 +9,8 @@ using MediaItem = EltaTo.Media.Generic.MediaItem;
 using VMediumBundle = EltaTo.Media.Video.VMediumBundle;
 using VMediumEnvelope = EltaTo.Media.Video.VMediumEnvelope;
 using VProgram = EltaTo.Media.Video.VProgram;
+using VBookmarkData = EltaTo.Media.Video.Bookmarks.VBookmarkData;
+using VBookmarkType = EltaTo.Media.Video.Bookmarks.VBookmarkType;
 using AudioRenderingPath = Alvotor.VideoEngine.Engine.Support.AudioRenderingPath;
 using VideoRenderingPath = Alvotor.VideoEngine.Engine.Support.VideoRenderingPath;
 
@@ -198,6 +200,33 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             this.ProgramGuid = programGuid;
             this.StartBookmark = startBookmark;
             this.TryToPlayMovie = tryToPlayMovie;
+        }
+
+        /// <summary>
+        /// Start parameters that play a program from a stored bookmark (its start bookmark, or a
+        /// resume point chosen from a list). The bookmark type decides how the engine is told the
+        /// point: a file position, a stored DVD bookmark, or a DVD title and position, each with
+        /// its audio and subpicture tracks. Without a bookmark, playback begins from the start.
+        /// A bookmark type not listed here gives null, which VideoPlayerManager.Open ignores.
+        /// </summary>
+        public static StartParameters FromBookmark(String swSerialNo, Guid programGuid, VBookmarkData bookmark)
+        {
+            if (bookmark == null)
+            {
+                return new StartParameters(swSerialNo, programGuid, null, true);
+            }
+
+            switch (bookmark.Type)
+            {
+                case VBookmarkType.File:
+                    return new StartParameters(swSerialNo, programGuid, new Bookmark(bookmark.Position, bookmark.Audio, bookmark.Subpic), true);
+                case VBookmarkType.MsDvd:
+                case VBookmarkType.MsDvdPortable:
+                    return new StartParameters(swSerialNo, programGuid, new Bookmark(bookmark.MSDvdBookmark, false), true);
+                case VBookmarkType.DvdGeneric:
+                    return new StartParameters(swSerialNo, programGuid, new Bookmark(bookmark.Title, bookmark.Position, bookmark.Audio, bookmark.Subpic), true);
+            }
+            return null;
         }
 
         public StartParameters(String swSerialNo, VMediumBundle mediumBundle, bool tryToPlayMovie)

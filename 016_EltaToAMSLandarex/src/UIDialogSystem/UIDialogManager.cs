@@ -177,8 +177,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
 
         #region Dialogs whose class exists nowhere: callers accept null
 
-        public IUIDialog Open_Video_Disc(OpticalDiscInfo disc) { return null; }
-        public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return null; }
+        public IUIDialog Open_Video_Disc(OpticalDiscInfo disc) { return (disc == null) ? null : Show(new UIDVDisc(this, disc)); }
+        public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return (program == null) ? null : Show(new UIDVAction(this, program)); }
         public IUIDialog Open_Setup_Disc_AnyDVDInstall() { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDRegions() { return null; }
         public IUIDialog Open_Setup_Disc_AnyDVDRemove() { return null; }

@@ -548,9 +548,9 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
                         return;
                     }
 
-                    // A disc offered for import in video mode opens the import dialog. The disc is
+                    // A disc offered in video mode opens the disc dialog (play or eject). The disc is
                     // ejected if no dialog opens or the dialog closes without success.
-                    IUIDialog disc = this.Core.DialogManager.Open_Video_Disc(actionReqMsg.Data as OpticalDiscInfo);
+                    UIDVDisc disc = this.Core.DialogManager.Open_Video_Disc(actionReqMsg.Data as OpticalDiscInfo) as UIDVDisc;
 
                     if (disc == null) {
                         this.Core.ODMonitor.Eject();
@@ -569,8 +569,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
                 default: break;
             }
 
-            // An import request no mode accepted is rejected with a notice and the disc is
-            // ejected.
+            // A disc no mode accepted is offered in video mode (interrupt mode), or else rejected
+            // with a notice and ejected.
             if (actionReqMsg.Action == PlayerAction.Optical_Disc_Import) {
 
                 if (actionReqMsg.Handled) {
@@ -578,6 +578,18 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
                 }
 
                 actionReqMsg.Handled = true;
+
+                // With interrupt mode on, the disc interrupts the current mode: video mode takes
+                // over and the disc is offered again there.
+                if (this.Core.Config.DiscInterruptMode) {
+                    this.Mode = PlayerModes.Video;
+
+                    if (Mode == PlayerModes.Video) {
+                        actionReqMsg.Handled = false;
+                        PerformAction(actionReqMsg);
+                        return;
+                    }
+                }
 
                 this.Core.OverlayManager.Show_UserNotice2(
                     ResourceTool.GetURI(IconIDs.ICON_256_AGT_STOP), 

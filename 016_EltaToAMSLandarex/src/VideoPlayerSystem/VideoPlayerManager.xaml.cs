@@ -374,6 +374,34 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
         }
 
         /// <summary>
+        /// Hands the settings setup keeps for ArcSoft TMT to TMT's own settings file before it
+        /// starts: its defaults (ArcsoftResetConfiguration), the audio mode and 3D settings
+        /// (ArcsoftMaintainConfiguration), and the drive that holds the file to play.
+        /// </summary>
+        private void Arcsoft_ApplySettings(FileInfo file)
+        {
+            ArcsoftTMTSettings settings = new ArcsoftTMTSettings(ArcsoftTMTVersionHelper.AutoDetect());
+            if (!settings.Exists)
+            {
+                return;
+            }
+
+            if (Core.Config.ArcsoftResetConfiguration)
+            {
+                settings.ResetDefaults();
+            }
+
+            if (Core.Config.ArcsoftMaintainConfiguration)
+            {
+                settings.Audio = Core.Config.ArcsoftAudioMode;
+                settings.ThreeD = Core.Config.Arcsoft3DConfiguration;
+            }
+
+            settings.DefaultDrive(new DriveInfo(Path.GetPathRoot(file.FullName)));
+            settings.Save();
+        }
+
+        /// <summary>
         /// Plays a program from the server. A null start parameter or an empty ProgramGuid returns
         /// before the curtain shows. _playingDisc is cleared first, so closing will not eject the
         /// drive.
@@ -396,6 +424,9 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
             startParameters.ScreensaverUseCoverArtCache = Core.Config.ScreenSaverUseCoverArtCache;
             startParameters.ShowFullReleaseDate = Core.Config.UIDisplay_ShowFullReleaseDate;
             startParameters.ServerAddress = Core.ServerAddress;
+            // Setup's Blu-ray choice: without a Blu-ray capable built-in engine, ArcSoft TMT plays
+            // Blu-rays where it is installed.
+            startParameters.BlurayPreferArcsoft = !Core.Config.VideoEngine_BlurayCapable;
 
             // The curtain fades in at once. Loading continues on a BackgroundWorker, so Wrapper is
             // assigned from a worker thread.
@@ -536,6 +567,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         // finally the built-in engine.
                         if (sourceIsBD && IsArcsoftAvailable && startParameters.BlurayPreferArcsoft)
                         {
+                            Arcsoft_ApplySettings(f);
                             Wrapper = new ArcsoftTMTWrapper(f, Core.Config.ArcsoftInitialPlayCommandDelay);
 
                             if ((startParameters != null) &&
@@ -561,6 +593,10 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                             Wrapper = new MediaPlayerClassicWrapper(f, 0, startParameters);
                         }
                         else if (sourceIsBD && startParameters.VMediumEnvelope.PrimaryVProgram.Is4K)
+                        {
+                            Wrapper = new MediaPlayerClassicWrapper(f, 0, startParameters);
+                        }
+                        else if (sourceIsDVD && mpc_BDInstalled && Core.Config.VideoEngine_MPC_PlayDVD)
                         {
                             Wrapper = new MediaPlayerClassicWrapper(f, 0, startParameters);
                         }
@@ -691,6 +727,9 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
             startParameters.ScreensaverUseCoverArtCache = Core.Config.ScreenSaverUseCoverArtCache;
             startParameters.ShowFullReleaseDate = Core.Config.UIDisplay_ShowFullReleaseDate;
             startParameters.ServerAddress = Core.ServerAddress;
+            // Setup's Blu-ray choice: without a Blu-ray capable built-in engine, ArcSoft TMT plays
+            // Blu-rays where it is installed.
+            startParameters.BlurayPreferArcsoft = !Core.Config.VideoEngine_BlurayCapable;
 
             Show();
 
@@ -726,6 +765,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
                         if (IsArcsoftAvailable && startParameters.BlurayPreferArcsoft)
                         {
+                            Arcsoft_ApplySettings(startParameters.File);
                             Wrapper = new ArcsoftTMTWrapper(startParameters.File, Core.Config.ArcsoftInitialPlayCommandDelay);
 
                             if ((Wrapper != null) &&

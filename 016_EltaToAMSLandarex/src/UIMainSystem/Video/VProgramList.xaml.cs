@@ -543,37 +543,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                             VProgram oo = Core.VProgramList.SelectedItem;
                                             if (oo == null) return;
 
-                                            StartParameters sp = null;
-                                            // A start bookmark is converted according to its type:
-                                            // a generic position, a stored DVD bookmark, or a DVD
-                                            // title and position, each with its audio and
-                                            // subpicture tracks. Without a start bookmark,
-                                            // playback begins from the start.
-                                            if (oo != null &&
-                                                oo.Bookmarks != null &&
-                                                oo.Bookmarks.Start != null)
-                                            {
-                                                switch (oo.Bookmarks.Start.Type)
-                                                {
-                                                    case VBookmarkType.File:
-                                                        sp = new StartParameters(Core.SnebsClient.SwSerialNo, oo.Guid, new Bookmark(oo.Bookmarks.Start.Position, oo.Bookmarks.Start.Audio, oo.Bookmarks.Start.Subpic), true);
-                                                        break;
-                                                    case VBookmarkType.MsDvd:
-                                                    case VBookmarkType.MsDvdPortable:
-                                                        sp = new StartParameters(Core.SnebsClient.SwSerialNo, oo.Guid, new Bookmark(oo.Bookmarks.Start.MSDvdBookmark, false), true);
-                                                        break;
-                                                    case VBookmarkType.DvdGeneric:
-                                                        sp = new StartParameters(Core.SnebsClient.SwSerialNo, oo.Guid, new Bookmark(oo.Bookmarks.Start.Title, oo.Bookmarks.Start.Position, oo.Bookmarks.Start.Audio, oo.Bookmarks.Start.Subpic), true);
-                                                        break;
-                                                }
-                                            }
-                                            else
-                                            {
-                                                sp = new StartParameters(Core.SnebsClient.SwSerialNo, oo.Guid, null, true);
-                                            }
-
-                                            // For a bookmark type not listed above, sp stays null
-                                            // when it is passed to Open.
+                                            // The start bookmark, if any, decides where playback
+                                            // begins (StartParameters.FromBookmark).
+                                            StartParameters sp = StartParameters.FromBookmark(Core.SnebsClient.SwSerialNo, oo.Guid,
+                                                (oo.Bookmarks != null) ? oo.Bookmarks.Start : null);
                                             Core.VideoPlayer.Open(sp);
                                         }
                                     }

@@ -887,42 +887,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                             if (error != null)
                                                 return;
 
-                                            StartParameters start = null;
-                                            // The saved start bookmark type decides how the player
-                                            // gets the resume point; with no bookmark, playback
-                                            // opens without one.
-                                            if (program.Bookmarks != null && program.Bookmarks.Start != null) 
-                                            {
-                                                switch (program.Bookmarks.Start.Type) 
-                                                {
-                                                    case VBookmarkType.File:
-                                                        start = new StartParameters(Core.SnebsClient.SwSerialNo, program.Guid, 
-                                                                new Bookmark(program.Bookmarks.Start.Position, // Don't use "ff:ff:ff of 05:00" bullshit
-                                                                             program.Bookmarks.Start.Audio, 
-                                                                             program.Bookmarks.Start.Subpic), true);
-                                                        break;
-            
-                                                    // Both of these DVD types resume from the stored
-                                                    // MSDvdBookmark data.
-                                                    case VBookmarkType.MsDvd:
-                                                    case VBookmarkType.MsDvdPortable:
-                                                        start = new StartParameters(Core.SnebsClient.SwSerialNo, program.Guid, 
-                                                                new Bookmark(program.Bookmarks.Start.MSDvdBookmark, false), true);
-                                                        break;
-            
-                                                    // Multi-title media need the title number as well as
-                                                    // the position.
-                                                    case VBookmarkType.DvdGeneric:
-                                                        start = new StartParameters(Core.SnebsClient.SwSerialNo, program.Guid, 
-                                                                new Bookmark(program.Bookmarks.Start.Title,
-                                                                             program.Bookmarks.Start.Position, // Don't use "ff:ff:ff of 05:00" bullshit
-                                                                             program.Bookmarks.Start.Audio, 
-                                                                             program.Bookmarks.Start.Subpic), true);
-                                                        break;
-                                                }
-                                            } 
-                                            else
-                                                start = new StartParameters(Core.SnebsClient.SwSerialNo, program.Guid, null, true);
+                                            // The saved start bookmark, if any, decides where
+                                            // playback begins (StartParameters.FromBookmark).
+                                            StartParameters start = StartParameters.FromBookmark(Core.SnebsClient.SwSerialNo, program.Guid,
+                                                (program.Bookmarks != null) ? program.Bookmarks.Start : null);
 
                                             Core.VideoPlayer.Open(start);
                                         });
