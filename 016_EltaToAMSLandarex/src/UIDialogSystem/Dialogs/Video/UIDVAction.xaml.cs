@@ -251,17 +251,6 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
             set { _logFilter = value; }
         }
 
-        protected void Log(string message, LogLevel level = LogLevel.Debug)
-        {
-            if (level < _logFilter) { return; }
-
-            Logger.Instance.Log(
-                new LogMessage(
-                    _logSource,
-                    message,
-                    level));
-        }
-
         #endregion
     }
 }
