@@ -564,7 +564,8 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
                         // Blu-ray engine priority: Arcsoft when available and preferred, then
                         // DVDFab, then MPC when enabled for BD, then MPC for 4K programs, and
-                        // finally the built-in engine.
+                        // finally the built-in engine. A DVD goes to MPC when enabled for DVD,
+                        // else to the built-in engine.
                         if (sourceIsBD && IsArcsoftAvailable && startParameters.BlurayPreferArcsoft)
                         {
                             Arcsoft_ApplySettings(f);
