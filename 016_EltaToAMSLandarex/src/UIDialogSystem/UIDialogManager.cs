@@ -143,10 +143,10 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
 
         #endregion
 
-        #region Dialogs whose class exists nowhere: callers accept null
+        #region Video action and disc dialogs, AnyDVD and Passkey install, remove, regions and update
 
-        public IUIDialog Open_Video_Disc(OpticalDiscInfo disc) { return null; }
-        public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return null; }
+        public IUIDialog Open_Video_Disc(OpticalDiscInfo disc) { return (disc == null) ? null : Show(new UIDVDisc(this, disc)); }
+        public IUIDialog Open_Video_Action(EltaTo.Media.Video.VProgram program) { return (program == null) ? null : Show(new UIDVAction(this, program)); }
         public IUIDialog Open_Setup_Disc_AnyDVDInstall() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.AnyDVD, UIDSetupDiscInstall.Operation.Install)); }
         public IUIDialog Open_Setup_Disc_AnyDVDRegions() { return Show(new UIDSetupDiscRegions(this, false)); }
         public IUIDialog Open_Setup_Disc_AnyDVDRemove() { return Show(new UIDSetupDiscInstall(this, UIDSetupDiscInstall.Product.AnyDVD, UIDSetupDiscInstall.Operation.Remove)); }
