@@ -86,9 +86,9 @@ namespace EltaTo.AMS.Landarex
             _mceRemote.OnMCEButtonRelease += new MCERemoteListener_Base.MCEButtonReleaseDelegate(_mceRemote_OnMCEButtonRelease);
             _mceRemote.Start();
 
-            // Unlike the MCE listener, no Start call is made on the Streamzap listener here.
             _streamzapRemote = StreamzapRemoteListener.GetInstance();
             _streamzapRemote.OnStreamzapButtonPress += new StreamzapRemoteListener.StreamzapButtonPressDelegate(_streamzapRemote_OnStreamzapButtonPress);
+            _streamzapRemote.Start(this);
 
             if (App.CmdLineArgs.ContainsKey("FULLSCREEN"))
             {

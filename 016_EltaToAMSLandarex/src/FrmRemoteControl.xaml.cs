@@ -260,7 +260,7 @@ namespace EltaTo.AMS.Landarex
                     break;
 
                 case Key.End:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.ShowOnScreenDisplay, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Detail_Show, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;

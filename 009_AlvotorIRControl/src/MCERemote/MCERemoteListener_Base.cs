@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows.Input;
 
 namespace Alvotor.IRControl.MCERemote
@@ -19,59 +18,11 @@ namespace Alvotor.IRControl.MCERemote
 		public delegate void MCEButtonReleaseDelegate(MCERemoteListener_Base sender, MCERemoteButtons button, bool local);
 		public delegate void RawHIDDataDelegate(MCERemoteListener_Base sender, int vid, int pid, byte[] data);
 
-		[StructLayout(LayoutKind.Sequential)]
-		private struct RAWINPUTDEVICE
-		{
-			public ushort usUsagePage;
-			public ushort usUsage;
-			public uint dwFlags;
-			public IntPtr hwndTarget;
-		}
-
-		[StructLayout(LayoutKind.Sequential)]
-		private struct RAWINPUTHEADER
-		{
-			public uint dwType;
-			public uint dwSize;
-			public IntPtr hDevice;
-			public IntPtr wParam;
-		}
-
-		[StructLayout(LayoutKind.Sequential)]
-		private struct RID_DEVICE_INFO_HID
-		{
-			public uint cbSize;
-			public uint dwType;
-			public uint dwVendorId;
-			public uint dwProductId;
-			public uint dwVersionNumber;
-			public ushort usUsagePage;
-			public ushort usUsage;
-		}
-
-		#endregion
-
-		#region Native
-
-		private const int WM_INPUT = 0x00FF;
-		private const uint RID_INPUT = 0x10000003;
-		private const uint RIDI_DEVICEINFO = 0x2000000b;
-		private const uint RIM_TYPEHID = 2;
-		private const uint RIDEV_INPUTSINK = 0x00000100;
-		private const int HOLD_TICKS = 2;
-
-		[DllImport("user32.dll", SetLastError = true)]
-		private static extern bool RegisterRawInputDevices(RAWINPUTDEVICE[] devices, uint numDevices, uint size);
-
-		[DllImport("user32.dll", SetLastError = true)]
-		private static extern uint GetRawInputData(IntPtr hRawInput, uint command, IntPtr data, ref uint size, uint sizeHeader);
-
-		[DllImport("user32.dll", SetLastError = true)]
-		private static extern uint GetRawInputDeviceInfo(IntPtr hDevice, uint command, ref RID_DEVICE_INFO_HID data, ref uint size);
-
 		#endregion
 
 		#region Fields
+
+		private const int HOLD_TICKS = 2;
 
 		private readonly IntPtr _windowHandle;
 		private readonly object _locker = new object();
@@ -103,17 +54,7 @@ namespace Alvotor.IRControl.MCERemote
 		/// </summary>
 		public void Start()
 		{
-			RAWINPUTDEVICE[] devices = new RAWINPUTDEVICE[2];
-			devices[0].usUsagePage = 0xFFBC;
-			devices[0].usUsage = 0x88;
-			devices[0].dwFlags = RIDEV_INPUTSINK;
-			devices[0].hwndTarget = _windowHandle;
-			devices[1].usUsagePage = 0x0C;
-			devices[1].usUsage = 0x01;
-			devices[1].dwFlags = RIDEV_INPUTSINK;
-			devices[1].hwndTarget = _windowHandle;
-			if (!RegisterRawInputDevices(devices, (uint)devices.Length, (uint)Marshal.SizeOf(typeof(RAWINPUTDEVICE))))
-				throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+			RawInput.Register(_windowHandle, RawInput.RIDEV_INPUTSINK, 0xFFBC, 0x88, 0x0C, 0x01);
 		}
 
 		protected abstract void StartTimer();
@@ -150,55 +91,41 @@ namespace Alvotor.IRControl.MCERemote
 		/// </summary>
 		protected IntPtr ProcessMessage(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
-			if (msg != WM_INPUT)
+			if (msg != RawInput.WM_INPUT)
 				return IntPtr.Zero;
 
-			uint headerSize = (uint)Marshal.SizeOf(typeof(RAWINPUTHEADER));
-			uint size = 0;
-			GetRawInputData(lParam, RID_INPUT, IntPtr.Zero, ref size, headerSize);
-			if (size == 0)
+			int vid, pid;
+			ushort usagePage;
+			byte[] report = RawInput.Read(lParam, out vid, out pid, out usagePage);
+			if (report == null)
 				return IntPtr.Zero;
 
-			IntPtr buffer = Marshal.AllocHGlobal((int)size);
-			try
+			bool local = MCERemoteDevice.Find(vid, pid) != null;
+
+			RawHIDDataDelegate raw = OnRawHIDData;
+			if (raw != null)
+				raw(this, vid, pid, report);
+
+			MCERemoteButtons button = DecodeReport(usagePage, report);
+			if (button != MCERemoteButtons.Unknown)
 			{
-				if (GetRawInputData(lParam, RID_INPUT, buffer, ref size, headerSize) != size)
-					return IntPtr.Zero;
-
-				RAWINPUTHEADER header = (RAWINPUTHEADER)Marshal.PtrToStructure(buffer, typeof(RAWINPUTHEADER));
-				if (header.dwType != RIM_TYPEHID)
-					return IntPtr.Zero;
-
-				// RAWHID: dwSizeHid, dwCount, then dwCount reports of dwSizeHid bytes.
-				int sizeHid = Marshal.ReadInt32(buffer, (int)headerSize);
-				int count = Marshal.ReadInt32(buffer, (int)headerSize + 4);
-				if (sizeHid <= 0 || count <= 0)
-					return IntPtr.Zero;
-				byte[] report = new byte[sizeHid];
-				Marshal.Copy(new IntPtr(buffer.ToInt64() + headerSize + 8), report, 0, sizeHid);
-
-				RID_DEVICE_INFO_HID info = new RID_DEVICE_INFO_HID();
-				uint infoSize = (uint)Marshal.SizeOf(typeof(RID_DEVICE_INFO_HID));
-				info.cbSize = infoSize;
-				GetRawInputDeviceInfo(header.hDevice, RIDI_DEVICEINFO, ref info, ref infoSize);
-				bool local = MCERemoteDevice.Find((int)info.dwVendorId, (int)info.dwProductId) != null;
-
-				RawHIDDataDelegate raw = OnRawHIDData;
-				if (raw != null)
-					raw(this, (int)info.dwVendorId, (int)info.dwProductId, report);
-
-				MCERemoteButtons button = info.usUsagePage == 0x0C ? ConsumerToButton(report) : VendorToButton(report);
-				if (button != MCERemoteButtons.Unknown)
-				{
-					Press(button, local);
-					handled = true;
-				}
-			}
-			finally
-			{
-				Marshal.FreeHGlobal(buffer);
+				Press(button, local);
+				handled = true;
 			}
 			return IntPtr.Zero;
+		}
+
+		/// <summary>
+		/// The button a report of the receiver's vendor page (0xFFBC) or consumer page (0x0C)
+		/// stands for; reports of other pages (another remote's receiver) give Unknown.
+		/// </summary>
+		public static MCERemoteButtons DecodeReport(ushort usagePage, byte[] report)
+		{
+			if (usagePage == 0x0C)
+				return ConsumerToButton(report);
+			if (usagePage == 0xFFBC)
+				return VendorToButton(report);
+			return MCERemoteButtons.Unknown;
 		}
 
 		private void Press(MCERemoteButtons button, bool local)
@@ -273,6 +200,7 @@ namespace Alvotor.IRControl.MCERemote
 				case 0x22: return MCERemoteButtons.Cursor_Select;
 				case 0x23: return MCERemoteButtons.Back;
 				case 0x25: return MCERemoteButtons.LiveTV;
+				case 0x48: return MCERemoteButtons.AdvRecorded;
 				case 0x47: return MCERemoteButtons.MyMusic;
 				case 0x49: return MCERemoteButtons.MyPictures;
 				case 0x4A: return MCERemoteButtons.MyVideos;
@@ -308,6 +236,10 @@ namespace Alvotor.IRControl.MCERemote
 				case 0x09D: return MCERemoteButtons.Channel_Down;
 				case 0x209: return MCERemoteButtons.Menu;
 				case 0x224: return MCERemoteButtons.Back;
+				case 0x095: return MCERemoteButtons.Help;
+				case 0x222: return MCERemoteButtons.GoTo;
+				case 0x193: return MCERemoteButtons.AdvMedia;
+				case 0x19A: return MCERemoteButtons.AdvCallerId;
 				default: return MCERemoteButtons.Unknown;
 			}
 		}

@@ -60,6 +60,12 @@ namespace Alvotor.IRControl.MCERemote
 		Macro_Red, Macro_Green, Macro_Yellow, Macro_Blue,
 		
 		LiveTV,				// Live TV / Info / ?
+
+		Help,				// Help
+		GoTo,				// Go to
+		AdvCallerId,		// Caller ID / telephony
+		AdvMedia,			// Media player
+		AdvRecorded,		// Recorded TV
 	}
 	
 	/// <summary>

@@ -1,18 +1,28 @@
 using System;
+using System.Windows;
 using System.Windows.Input;
+using System.Windows.Interop;
 
 namespace Alvotor.IRControl.StreamzapRemote
 {
 	/// <summary>
-	/// One listener per process for the Streamzap remote. This library holds no Streamzap receiver
-	/// driver, so OnStreamzapButtonPress is not raised here.
+	/// One listener per process for the Streamzap remote. Like the MCE listener it reads the
+	/// receiver through Windows raw input (WM_INPUT) on a window: each report from the receiver
+	/// (USB vendor id 0x0E9C, vendor usage page 0xFF00) carries the button code in its second byte
+	/// and raises OnStreamzapButtonPress. The remote has no release, so a held button repeats the
+	/// press.
 	/// </summary>
 	public class StreamzapRemoteListener
 	{
 		public delegate void StreamzapButtonPressDelegate(StreamzapRemoteListener sender, StreamzapRemoteButtons button);
 
+		private const int STREAMZAP_VID = 0x0E9C;
+		private const ushort STREAMZAP_USAGE_PAGE = 0xFF00;
+
 		private static StreamzapRemoteListener _listener;
 		private static readonly object _locker = new object();
+
+		private HwndSource _hwndsource;
 
 		public event StreamzapButtonPressDelegate OnStreamzapButtonPress;
 
@@ -28,6 +38,57 @@ namespace Alvotor.IRControl.StreamzapRemote
 					_listener = new StreamzapRemoteListener();
 				return _listener;
 			}
+		}
+
+		/// <summary>
+		/// Hooks the window's messages and registers it for the receiver's raw input, also while it
+		/// is in the background. The window must have been shown (its HwndSource exists).
+		/// </summary>
+		public void Start(Window window)
+		{
+			if (window == null)
+				throw new ArgumentNullException("window");
+
+			if (_hwndsource == null)
+			{
+				_hwndsource = PresentationSource.FromVisual(window) as HwndSource;
+				_hwndsource.AddHook(WndProc);
+			}
+			RawInput.Register(_hwndsource.Handle, RawInput.RIDEV_PAGEONLY | RawInput.RIDEV_INPUTSINK, STREAMZAP_USAGE_PAGE, 0);
+		}
+
+		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+		{
+			if (msg != RawInput.WM_INPUT)
+				return IntPtr.Zero;
+
+			int vid, pid;
+			ushort usagePage;
+			byte[] report = RawInput.Read(lParam, out vid, out pid, out usagePage);
+			if (report == null || vid != STREAMZAP_VID)
+				return IntPtr.Zero;
+
+			StreamzapRemoteButtons button;
+			if (TryDecode(report, out button))
+			{
+				handled = true;
+				StreamzapButtonPressDelegate press = OnStreamzapButtonPress;
+				if (press != null)
+					press(this, button);
+			}
+			return IntPtr.Zero;
+		}
+
+		/// <summary>
+		/// Receiver report: [report id, button code, ...]. Codes outside the button list give false.
+		/// </summary>
+		public static bool TryDecode(byte[] report, out StreamzapRemoteButtons button)
+		{
+			button = StreamzapRemoteButtons.Power_Toggle;
+			if (report == null || report.Length < 2 || !Enum.IsDefined(typeof(StreamzapRemoteButtons), (int)report[1]))
+				return false;
+			button = (StreamzapRemoteButtons)report[1];
+			return true;
 		}
 
 		/// <summary>

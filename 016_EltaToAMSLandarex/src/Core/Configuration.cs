@@ -1725,8 +1725,9 @@ namespace EltaTo.AMS.Landarex.Core
         /// </summary>
         public Configuration()
         {
-            // MCE Remote. The listener has one mute button (Mute_Toggle) and reports no GoTo, Help,
-            // Del or Adv* buttons, so those defaults are not bound.
+            // MCE Remote. The listener has one mute button (Mute_Toggle) and no Del button, so
+            // those defaults are not bound.
+            _actionMap_MCERemote.Add(MCERemoteButtons.GoTo, PlayerAction.Cursor_Page_Up);
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Record, PlayerAction.Cursor_Page_Down);
             _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Up, PlayerAction.Cursor_Scroll_Up);
             _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Down, PlayerAction.Cursor_Scroll_Down);
@@ -1735,6 +1736,7 @@ namespace EltaTo.AMS.Landarex.Core
             _actionMap_MCERemote.Add(MCERemoteButtons.Cursor_Select, PlayerAction.Enter);
             _actionMap_MCERemote.Add(MCERemoteButtons.Back, PlayerAction.Cancel);
             _actionMap_MCERemote.Add(MCERemoteButtons.Menu, PlayerAction.Cancel);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Help, PlayerAction.Menu);
             // The digit buttons are bound to Ignore, while Clear, Asterix and Del are bound to
             // Nothing. The two actions are kept apart on purpose, so a digit should not be
             // switched to Nothing without checking how PlayerAction handles each one.
@@ -1754,6 +1756,9 @@ namespace EltaTo.AMS.Landarex.Core
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Previous, PlayerAction.SeekBackward);
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Stop, PlayerAction.Transport_Stop);
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Pause, PlayerAction.Transport_Pause);
+            _actionMap_MCERemote.Add(MCERemoteButtons.AdvCallerId, PlayerAction.Window_FullscreenWindowedToggle);
+            _actionMap_MCERemote.Add(MCERemoteButtons.AdvMedia, PlayerAction.Power_Off);
+            _actionMap_MCERemote.Add(MCERemoteButtons.AdvRecorded, PlayerAction.Detail_Show);
             _actionMap_MCERemote.Add(MCERemoteButtons.Volume_Up, PlayerAction.VolumeUp);
             _actionMap_MCERemote.Add(MCERemoteButtons.Volume_Down, PlayerAction.VolumeDown);
             _actionMap_MCERemote.Add(MCERemoteButtons.Mute_Toggle, PlayerAction.MuteOn);
@@ -1788,6 +1793,12 @@ namespace EltaTo.AMS.Landarex.Core
             _actionMap_Keyboard.Add(Key.F, PlayerAction.Window_FullscreenWindowedToggle);
             _actionMap_Keyboard.Add(Key.O, PlayerAction.Power_Off);
             _actionMap_Keyboard.Add(Key.D, PlayerAction.Detail_Show);
+
+            // The media keys stand for the same transport actions as the remotes' buttons.
+            _actionMap_Keyboard.Add(Key.Pause, PlayerAction.Transport_Pause);
+            _actionMap_Keyboard.Add(Key.MediaStop, PlayerAction.Transport_Stop);
+            _actionMap_Keyboard.Add(Key.MediaNextTrack, PlayerAction.Transport_Next);
+            _actionMap_Keyboard.Add(Key.MediaPreviousTrack, PlayerAction.Transport_Prev);
 
             // Streamzap Remote
             _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Channel_Up, PlayerAction.Cursor_Page_Up);
@@ -1829,6 +1840,8 @@ namespace EltaTo.AMS.Landarex.Core
 
             _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Power_Toggle, PlayerAction.ShowDesktop);
             _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_Play, PlayerAction.Transport_Play);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_Pause, PlayerAction.Transport_Pause);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Transport_Stop, PlayerAction.Transport_Stop);
 
         }
 

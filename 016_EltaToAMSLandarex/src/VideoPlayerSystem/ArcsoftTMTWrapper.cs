@@ -60,7 +60,10 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         if (ShouldWeSend(actionReqMsg))
                             SendKeyPress(Key.Enter);
                         break;
-                    // Select (main menu) is the same action as Enter, handled above.
+                    case PlayerAction.Cursor_Home:
+                        if (ShouldWeSend(actionReqMsg))
+                            SendCommand(Command.Title, 0);
+                        break;
                     case PlayerAction.Menu:
                         // A Menu press more than 1 s after the last popup opens the popup and
                         // restarts the timer. A second press within 1 s opens the disc menu
@@ -87,11 +90,11 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         // Stop is sent as Quit; see the Handled reset below.
                         SendQuit();  // if Arcsoft is ignoring Stop, we send Quit instead
                         break;
-                    case PlayerAction.StepForward:
+                    case PlayerAction.Transport_Next:
                         if (ShouldWeSend(actionReqMsg))
                             SendCommand(Command.Forward, 0);
                         break;
-                    case PlayerAction.StepBackward:
+                    case PlayerAction.Transport_Prev:
                         if (ShouldWeSend(actionReqMsg))
                             SendCommand(Command.Backward, 0);
                         break;
@@ -103,12 +106,12 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         if (ShouldWeSend(actionReqMsg))
                             SendCommand(Command.Backward, 0);
                         break;
-                    case PlayerAction.IncreaseSpeed:
+                    case PlayerAction.Cursor_Page_Up:
                         // A and S are sent for both the speed actions and the audio or subtitle
                         // actions, so each pair produces the same key.
                         SendKeyPress(Key.Audio);
                         break;
-                    case PlayerAction.DecreaseSpeed:
+                    case PlayerAction.Cursor_Page_Down:
                         SendKeyPress(Key.Subpic);
                         break;
                     case PlayerAction.Stream_Audio_Next:

@@ -126,16 +126,16 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     case PlayerAction.Transport_FastForward:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_FORWARD);
                         break;
-                    case PlayerAction.CUTHOLE_RWD:
+                    case PlayerAction.SeekBackward:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_REVERSE_INTERVAL);
                         break;
-                    case PlayerAction.CUTHOLE_FWD:
+                    case PlayerAction.SeekForward:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_FORWARD_INTERVAL);
                         break;
-                    case PlayerAction.PLAYCONTROL:
+                    case PlayerAction.Transport_Play:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.DVDFabPlayer_DVD_PLAY_PAUSE);
                         break;
-                    case PlayerAction.MOUSELEFT:
+                    case PlayerAction.Menu:
                         // A second left click within one second of a menu command sends play
                         // rather than opening the menu again. The timestamp moves only when a menu
                         // command is sent.
@@ -146,19 +146,16 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         }
                         else SendCommand(Command.DVDFabPlayer_DVD_PLAY);
                             break;
-                    case PlayerAction.KEYDOWN_K:
-                        SendCommand(Command.DVDFabPlayer_DVD_PAUSE);
-                        break;
-                    case PlayerAction.KEYDOWN_P:
+                    case PlayerAction.Transport_Pause:
                         SendCommand(Command.DVDFabPlayer_DVD_PAUSE);
                             break;
-                    case PlayerAction.MENUANDQUIT:
+                    case PlayerAction.Transport_Stop:
                         SendCommand(Command.DVDFabPlayer_DVD_STOP);
                             break;
-                    case PlayerAction.KEYDOWN_N:
+                    case PlayerAction.Transport_Next:
                         SendCommand(Command.DVDFabPlayer_DVD_NEXT);
                         break;
-                    case PlayerAction.KEYDOWN_B:
+                    case PlayerAction.Transport_Prev:
                         SendCommand(Command.DVDFabPlayer_DVD_PREV);
                         break;
                     case PlayerAction.KEYDOWN_F:
@@ -167,19 +164,10 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     case PlayerAction.KEYDOWN_R:
                         SendCommand(Command.DVDFabPlayer_DVD_FULLSCREEN);
                         break;
-                    case PlayerAction.KEYDOWN_I:
+                    case PlayerAction.Stream_Audio_Next:
                         SendCommand(Command.DVDFabPlayer_DISABLE_SUBTITLES);
                         break;
-                    case PlayerAction.KEYDOWN_U:
-                        SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
-                        break;
-                    case PlayerAction.KEYDOWN_E:
-                        SendCommand(Command.DVDFabPlayer_DISABLE_SUBTITLES);
-                        break;
-                    case PlayerAction.KEYDOWN_D:
-                        SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
-                        break;
-                    case PlayerAction.KEYDOWN_L:
+                    case PlayerAction.Stream_Subpic_Next:
                         SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
                         break;
                     case PlayerAction.KEYDOWN_V:
@@ -192,7 +180,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
                 // Quit stops playback but is handed back as unhandled so the front end also acts
                 // on it.
-                if (actionReqMsg.Action == PlayerAction.MENUANDQUIT)
+                if (actionReqMsg.Action == PlayerAction.Transport_Stop)
                 {
                     actionReqMsg.Handled = false;
                 }

@@ -111,13 +111,13 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     case PlayerAction.Transport_FastForward:
                         SendCommand(Command.Position_JumpForward_Small);    
                         break;
-                    case PlayerAction.CUTHOLE_RWD:
+                    case PlayerAction.SeekBackward:
                         SendCommand(Command.Position_JumpBackward_Medium);     
                         break;
-                    case PlayerAction.CUTHOLE_FWD:
+                    case PlayerAction.SeekForward:
                         SendCommand(Command.Position_JumpForward_Medium);      
                         break;
-                    case PlayerAction.KEYDOWN_K:
+                    case PlayerAction.Transport_Play:
                         // Sends play/pause and then play, so the player ends up playing whatever
                         // state it was in.
                         if (this.ShouldWeSend(actionReqMsg))
@@ -126,16 +126,16 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                             SendCommand(Command.Transport_Play);
                         }
                         break;
-                    case PlayerAction.KEYDOWN_P:
+                    case PlayerAction.Transport_Pause:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Pause);
                         break;
-                    case PlayerAction.MENUANDQUIT:
+                    case PlayerAction.Transport_Stop:
                         SendQuit();
                         break;
-                    case PlayerAction.KEYDOWN_N:
+                    case PlayerAction.Transport_Next:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Chapter_Next);
                         break;
-                    case PlayerAction.KEYDOWN_B:
+                    case PlayerAction.Transport_Prev:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Chapter_Previous);
                         break;
                     case PlayerAction.KEYDOWN_F:
@@ -144,24 +144,15 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     case PlayerAction.KEYDOWN_R:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Rate_Increase);
                         break;
-                    case PlayerAction.KEYDOWN_I:
+                    case PlayerAction.Stream_Audio_Next:
                         SendCommand(Command.Audio_Next);                    
                         break;
-                    case PlayerAction.KEYDOWN_U:
+                    case PlayerAction.Stream_Subpic_Next:
                         SendCommand(Command.Subtitle_Next);                    
-                        break;
-                    case PlayerAction.KEYDOWN_E:
-                        SendCommand(Command.Audio_Next);                    
-                        break;
-                    case PlayerAction.KEYDOWN_D:
-                        SendCommand(Command.Subtitle_Next);
-                        break;
-                    case PlayerAction.KEYDOWN_L:
-                        SendCommand(Command.Position_JumpForward_Small);
                         break;
                     // NumPad0 opens the player's go-to command. Keys 1 to 9 jump to 10 % to 90 %
                     // of the file, and other keys do nothing.
-                    case PlayerAction.KEYDOWN_NUMPAD: //VK_NUMPAD0..9
+                    case PlayerAction.KeyPress: //VK_NUMPAD0..9
                         switch (actionReqMsg.Key)
                         {
                             case Key.NumPad0:
@@ -201,7 +192,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         SendCommand(Command.Zoom_NextARPreset);
                         break;
 
-                    case PlayerAction.MOUSELEFT:
+                    case PlayerAction.Menu:
                         break;
 
                     default:
@@ -210,7 +201,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
                 // Quit is handed back unhandled, so the front end also processes it after the
                 // player is told to quit.
-                if (actionReqMsg.Action == PlayerAction.MENUANDQUIT)
+                if (actionReqMsg.Action == PlayerAction.Transport_Stop)
                 {
                     actionReqMsg.Handled = false;
                 }

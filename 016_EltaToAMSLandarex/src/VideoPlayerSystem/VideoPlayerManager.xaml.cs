@@ -904,7 +904,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
             // If the wrapper did not handle a close, dispose it when it is disposable and hide the
             // curtain image.
-            if (actionReqMsg.Action == PlayerAction.Pw_Close || actionReqMsg.Action == PlayerAction.Pw_CloseWhileMenu)
+            if (actionReqMsg.Action == PlayerAction.Transport_Stop)
             {
                 lock (_wrapperLocker)
                 {

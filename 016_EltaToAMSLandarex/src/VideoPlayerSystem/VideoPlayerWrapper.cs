@@ -406,8 +406,8 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
             if (msg == null)
                 return;
 
-            // Only TOUCH_DOWN carries the key in lParam; every other action sends zero there.
-            if (msg.Action == AMS.Landarex.Control.PlayerAction.TOUCH_DOWN)
+            // Only KeyPress carries the key in lParam; every other action sends zero there.
+            if (msg.Action == AMS.Landarex.Control.PlayerAction.KeyPress)
             {
                 WindowMessageTool.PostMessage(ViaWindowsMessages.VideoEngineHandle, ViaWindowsMessages.AVERequestID, new IntPtr((int)msg.Action), new IntPtr((int)msg.Key));
             }

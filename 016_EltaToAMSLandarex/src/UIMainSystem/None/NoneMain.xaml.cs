@@ -41,28 +41,17 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.None
             if (actionReqMsg.Action == PlayerAction.Noop)
                 return;
 
-            // STOP_POPUP is rewritten to NOW_MENU, and both return before Handled is set, so the
-            // menu request stays unhandled.
+            // Menu is rewritten to Mode_Setup, and both return before Handled is set, so the
+            // setup request stays unhandled and the main manager opens Setup.
             if (actionReqMsg.Direction == PlayerActionDirection.Down)
             {
-                if (actionReqMsg.Action == PlayerAction.PLAYIOW_RUN_STOP_POPUP) actionReqMsg.ChangeAction(PlayerAction.PLAYIOW_RUN_NOW_MENU);
-                if (actionReqMsg.Action == PlayerAction.PLAYIOW_RUN_NOW_MENU) return;
+                if (actionReqMsg.Action == PlayerAction.Menu) actionReqMsg.ChangeAction(PlayerAction.Mode_Setup);
+                if (actionReqMsg.Action == PlayerAction.Mode_Setup) return;
             }
 
             // Every other non-NONE message is consumed here, including ones with no matching case.
             actionReqMsg.Handled = true;
 
-            if (actionReqMsg.Direction == PlayerActionDirection.Down)
-            {
-                switch (actionReqMsg.Action)
-                {
-                    case PlayerAction.MAIN_APPLICATION_OPEN_HELP:
-                        // Open help is handed back as unhandled so it can still be processed
-                        // elsewhere.
-                        actionReqMsg.Handled = false;
-                        break;
-                }
-            }
         }
     
         /// <summary>

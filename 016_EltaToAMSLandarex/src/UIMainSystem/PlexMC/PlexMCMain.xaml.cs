@@ -180,7 +180,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
                         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////////
                         /// PLAY (All)
                         /// 
-                        case PlayerAction.PLAYIOW_RUN_STOP_RESUME:
+                        case PlayerAction.Enter:
                             // Select and the four arrows are dropped when they come from the
                             // keyboard, yet the message is still consumed.
                             if (actionReqMsg.Source != PlayerActionSource.Keyboard)
@@ -190,22 +190,22 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
                         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////////
                         /// Navigation (DVD, BD)
                         /// 
-                        case PlayerAction.PLAYIOW_RUN_STOP_MENU:
+                        case PlayerAction.Cancel:
                             PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_Back);
                             break;
-                        case PlayerAction.PLAYIOW_RUN_MENU_NAV_UP:
+                        case PlayerAction.Cursor_Scroll_Up:
                             if (actionReqMsg.Source != PlayerActionSource.Keyboard)
                                 PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveUp);
                             break;
-                        case PlayerAction.PLAYIOW_RUN_MENU_NAV_DOWN:
+                        case PlayerAction.Cursor_Scroll_Down:
                             if (actionReqMsg.Source != PlayerActionSource.Keyboard)
                                 PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveDown);
                             break;
-                        case PlayerAction.PLAYIOW_RUN_MENU_NAV_LEFT:
+                        case PlayerAction.Cursor_Scroll_Left:
                             if (actionReqMsg.Source != PlayerActionSource.Keyboard)
                                 PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveLeft);
                             break;
-                        case PlayerAction.PLAYIOW_RUN_MENU_NAV_RIGHT:
+                        case PlayerAction.Cursor_Scroll_Right:
                             if (actionReqMsg.Source != PlayerActionSource.Keyboard)
                                 PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_MoveRight);
                             break;
@@ -213,7 +213,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
                         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////////
                         /// DVD Angle (DVD, BD)
                         /// 
-                        case PlayerAction.PLAYIOW_RUN_ANGLE_NEXT:
+                        case PlayerAction.Cursor_Home:
                             // Remote keys are reused by position, not meaning: angle next and
                             // previous send Home and SwitchUser.
                             PlexMCDevice.GetInstance().SendAction(PlexAction.Home);
@@ -238,10 +238,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
                         ///////////////////////////////////////////////////////////////////////////////////////////////////////////////////
                         /// TrueRest (DVD)
                         /// 
-                        case PlayerAction.PLAYIOW_TRUEREST_ON_OFF:
+                        case PlayerAction.Detail_Show:
                             PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_ToggleOSD);
                             break;
-                        case PlayerAction.PLAYIOW_TRUEREST_SAVE_NOW:
+                        case PlayerAction.Menu:
                             PlexMCDevice.GetInstance().SendAction(PlexAction.Navigation_ContextMenu);
                             break;
 

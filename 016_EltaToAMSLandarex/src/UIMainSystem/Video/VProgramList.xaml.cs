@@ -401,10 +401,9 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // SELECT
+                    // Select opens the action dialog for the current item. An empty list marks
+                    // the action handled without opening anything.
                     case PlayerAction.Enter:
-                    // Select and the contextual menu both open the action dialog for the current
-                    // item. An empty list marks the action handled without opening anything.
-                    case PlayerAction.Menu:
                         {
                             VProgram item = Core.VProgramList.SelectedItem;
                             if (item != null) Core.DialogManager.Open_Video_Action(item);
@@ -414,7 +413,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // CLEAR
-                    case PlayerAction.VFILTER_CLEAR:
+                    case PlayerAction.Cancel:
                         {
                             // Clear is marked handled only when a filter was active, so with no
                             // filter the key stays available to other handlers.
@@ -428,7 +427,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // FILTER
-                    case PlayerAction.PLAY_VIDEO_FILTER:
+                    case PlayerAction.Menu:
                         {
                             actionReqMsg.Handled = true;
                             Core.DialogManager.Open_MainMenu("Filter by keywords...", "", "");
@@ -436,7 +435,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // FILTER REPLACE
-                    case PlayerAction.PLAY_VIDEO_FILTER_REPLACE:
+                    case PlayerAction.Filter_Show:
                         {
                             string[] terms = Items.FilterSearchTerms;
 
@@ -475,7 +474,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                         break;
 
                     // NUMERIC
-                    case PlayerAction.NAVIGATE_LIST_RELATIVE_ROW_NUMERIC:
+                    case PlayerAction.KeyPress:
                         {
                             // A digit jumps to that tenth of the list. Key 5 with 40 items selects
                             // index 20, key 0 selects the first item, and key 9 selects index 36.
@@ -514,7 +513,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                                         if (Core.VProgramList.SelectByGuid(g))
                                         {
                                             // perform action on it
-                                            Core.PerformAction(new ActionRequestMessage(PlayerAction.Menu, actionReqMsg.Source));
+                                            Core.PerformAction(new ActionRequestMessage(PlayerAction.Enter, actionReqMsg.Source));
                                         }
                                     }
                                     break;

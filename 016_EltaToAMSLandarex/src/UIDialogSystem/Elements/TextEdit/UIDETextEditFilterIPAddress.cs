@@ -47,9 +47,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextEdit
 
             switch (actionReqMsg.Action)
             {
-                // Only the dot action is filtered; every other action leaves the text and the
-                // Handled flag untouched.
-                case PlayerAction.DotListAdd:
+                // Only Right, which adds the dot, is filtered; every other action leaves the text
+                // and the Handled flag untouched.
+                case PlayerAction.Cursor_Scroll_Right:
                     newText = currentText + ".";
                     if (IPAddressTool.CouldBecomeValid(newText))
                     {
