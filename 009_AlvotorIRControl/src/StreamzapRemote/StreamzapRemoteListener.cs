@@ -22,7 +22,7 @@ namespace Alvotor.IRControl.StreamzapRemote
 		private static StreamzapRemoteListener _listener;
 		private static readonly object _locker = new object();
 
-		private HwndSource _hwndsource;
+		private IntPtr _windowHandle = IntPtr.Zero;
 
 		public event StreamzapButtonPressDelegate OnStreamzapButtonPress;
 
@@ -49,12 +49,13 @@ namespace Alvotor.IRControl.StreamzapRemote
 			if (window == null)
 				throw new ArgumentNullException("window");
 
-			if (_hwndsource == null)
+			if (_windowHandle == IntPtr.Zero)
 			{
-				_hwndsource = PresentationSource.FromVisual(window) as HwndSource;
-				_hwndsource.AddHook(WndProc);
+				HwndSource source = PresentationSource.FromVisual(window) as HwndSource;
+				source.AddHook(WndProc);
+				_windowHandle = source.Handle;
 			}
-			RawInput.Register(_hwndsource.Handle, RawInput.RIDEV_PAGEONLY | RawInput.RIDEV_INPUTSINK, STREAMZAP_USAGE_PAGE, 0);
+			RawInput.Register(_windowHandle, RawInput.RIDEV_PAGEONLY | RawInput.RIDEV_INPUTSINK, STREAMZAP_USAGE_PAGE, 0);
 		}
 
 		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
