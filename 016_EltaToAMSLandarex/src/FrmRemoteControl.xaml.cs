@@ -251,7 +251,7 @@ namespace EltaTo.AMS.Landarex
 
             switch (e.Key)
             {
-                // Home and End have no matching button, so ActionSelect and ShowOnScreenDisplay
+                // Home and End have no matching button, so the Enter and Detail_Show they send
                 // can only be reached from the keyboard here.
                 case Key.Home:
                     actionRequestMessage = new ActionRequestMessage(PlayerAction.Enter, PlayerActionSource.UserInterface);

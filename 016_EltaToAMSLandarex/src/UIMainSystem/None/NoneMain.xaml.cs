@@ -49,9 +49,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.None
                 if (actionReqMsg.Action == PlayerAction.Mode_Setup) return;
             }
 
-            // Every other non-NONE message is consumed here, including ones with no matching case.
+            // Every other non-NONE message is consumed here.
             actionReqMsg.Handled = true;
-
         }
     
         /// <summary>
