@@ -251,7 +251,7 @@ namespace EltaTo.AMS.Landarex
 
             switch (e.Key)
             {
-                // Home and End have no matching button, so ActionSelect and ShowOnScreenDisplay
+                // Home and End have no matching button, so the Enter and Detail_Show they send
                 // can only be reached from the keyboard here.
                 case Key.Home:
                     actionRequestMessage = new ActionRequestMessage(PlayerAction.Enter, PlayerActionSource.UserInterface);
@@ -260,7 +260,7 @@ namespace EltaTo.AMS.Landarex
                     break;
 
                 case Key.End:
-                    actionRequestMessage = new ActionRequestMessage(PlayerAction.ShowOnScreenDisplay, PlayerActionSource.UserInterface);
+                    actionRequestMessage = new ActionRequestMessage(PlayerAction.Detail_Show, PlayerActionSource.UserInterface);
 
                     PlayerCore.GetInstance().PerformAction(actionRequestMessage);
                     break;
