@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
-using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video;
 using EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs;
 using EltaTo.Media.Video;
 using LandarexDialogManager = EltaTo.AMS.Landarex.UIDialogSystem.UIDialogManager;
@@ -49,7 +48,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem
         public IUIDialog Open_Bookmarks(VProgram vprogram)
         {
             if (vprogram == null) return null;
-            return Show(new UIDVResume(_dialogs, vprogram.Guid));
+            return _dialogs.Open_Video_Resume(vprogram.Guid);
         }
 
         public IUIDialog Open_SelectChapter(int current, int count)

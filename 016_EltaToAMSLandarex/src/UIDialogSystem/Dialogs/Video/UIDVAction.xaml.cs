@@ -125,7 +125,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
             ConfigureFocus(_btnBookmarks, "Resume from where one of the players left it...");
             _btnBookmarks.OnClick += delegate()
             {
-                IUIDialog d = Manager.Open_Bookmarks(vprogram);
+                IUIDialog d = Manager.Open_Video_Resume(vprogram.Guid);
 
                 if (d == null) { return; }
 
