@@ -89,7 +89,8 @@ namespace Alvotor.AppCtrl.MediaPlayerClassic.Tests
             }
 
             var closed = new ManualResetEvent(false);
-            using (var control = new MPCControl(MPCVersion.BE64, new FileInfo(movie), 0))
+            // The initial play command comes after the test, so that it cannot undo the pause.
+            using (var control = new MPCControl(MPCVersion.BE64, new FileInfo(movie), 60))
             {
                 control.OnClosed += (sender, ex) => closed.Set();
                 Assert.True(control.Running);
