@@ -131,19 +131,21 @@ namespace EltaTo.AMS.ClientTools.Tests
         }
 
         [Fact]
-        public void EditAgent_StampsLastPlayedOn()
+        public void EditAgent_StampsLastPlayedOnAndSavesTheZoom()
         {
             var done = new ManualResetEvent(false);
             Exception error = null;
             var agent = new EditVideoAgent<VProgram>(_server);
             agent.OnComplete += (sender, cancelled, ex) => { error = ex; done.Set(); };
             DateTime stamp = new DateTime(2020, 1, 2, 3, 4, 5);
-            agent.StartEdit(new List<Guid> { MediaServerFixture.Program }, setBORS: stamp);
+            agent.StartEdit(new List<Guid> { MediaServerFixture.Program }, stamp, ZoomMode.Zoom);
             Assert.True(done.WaitOne(20000));
             Assert.Null(error);
 
             var browse = new MgrVBrowseContractClient(AMSServerAddress.Binding(), _server.SvcEP_VBrowse());
-            Assert.Equal(stamp, browse.GetVProgram(MediaServerFixture.Program).LastPlayedOn);
+            VProgram edited = browse.GetVProgram(MediaServerFixture.Program);
+            Assert.Equal(stamp, edited.LastPlayedOn);
+            Assert.Equal(ZoomMode.Zoom, edited.ZoomMode);
             browse.Close();
         }
 

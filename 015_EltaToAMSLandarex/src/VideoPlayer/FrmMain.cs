@@ -17,6 +17,8 @@ using EltaTo.AMS.Landarex.UIDialogSystem.Dialogs;
 using EltaTo.AMS.Landarex.VideoPlayer.UIDetail;
 using EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem;
 using EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs;
+using EltaTo.Media.Generic;
+using EltaTo.Media.Video;
 using EltaTo.Media.Video.Bookmarks;
 using BDPlayList = Alvotor.Bluray.Elements.BDPlayList;
 using PlayerCore = EltaTo.AMS.Landarex.Core.PlayerCore;
@@ -337,7 +339,10 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                         resume = false;
                         break;
                     case UIDVPause.Action.ZoomSave:
-                        Log("Zoom " + _engine.Stretch + " of program " + chosen.CurrentProgramGuid + " is not saved: no store for it", LogLevel.Warning);
+                        // The program's zoom is kept by the media server (VProgram.ZoomMode).
+                        if (_landarexCore.ServerAddress != null && chosen.CurrentProgramGuid != Guid.Empty)
+                            _landarexCore.GetAgent_EditVideo<VProgram>().StartEdit(new List<Guid> { chosen.CurrentProgramGuid }, null,
+                                _engine.Stretch == StretchMode.Fill ? ZoomMode.Stretch : _engine.Stretch == StretchMode.UniformToFill ? ZoomMode.Zoom : ZoomMode.BestFit);
                         resume = false;
                         break;
                 }

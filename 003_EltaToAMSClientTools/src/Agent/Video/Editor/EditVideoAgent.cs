@@ -26,14 +26,15 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Editor
         }
 
         /// <summary>
-        /// Edits programs; setBORS (the "last played on" stamp) is the value changed here.
+        /// Edits programs; setBORS (the "last played on" stamp) and zoomMode are the values changed
+        /// here, null leaves a value as it is.
         /// </summary>
-        public void StartEdit(List<Guid> guids, DateTime? setBORS = null)
+        public void StartEdit(List<Guid> guids, DateTime? setBORS = null, ZoomMode? zoomMode = null)
         {
             if (typeof(T) != typeof(VProgram)) throw new NotSupportedException(typeof(T).Name);
             Run(client => client.EditVPrograms(guids, null, null, null, null, null, null, null, null, null,
                                                null, null, null, null, null, null, null, null, null,
-                                               null, setBORS, null, null, null, null, null, null, null, null,
+                                               null, setBORS, null, null, null, null, null, null, zoomMode, null,
                                                null, null, null, null, null));
         }
 
