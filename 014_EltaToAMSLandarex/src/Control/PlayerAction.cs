@@ -42,8 +42,6 @@ namespace EltaTo.AMS.Landarex.Control
     {
         Noop = 0,
         KeyPress = 1,
-        // Bound to the digit buttons; kept apart from Noop (Nothing) on purpose.
-        Ignore = 2,
 
         Window_Fullscreen = 10,
         Window_Windowed = 11,

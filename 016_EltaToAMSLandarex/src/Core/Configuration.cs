@@ -1737,19 +1737,19 @@ namespace EltaTo.AMS.Landarex.Core
             _actionMap_MCERemote.Add(MCERemoteButtons.Back, PlayerAction.Cancel);
             _actionMap_MCERemote.Add(MCERemoteButtons.Menu, PlayerAction.Cancel);
             _actionMap_MCERemote.Add(MCERemoteButtons.Help, PlayerAction.Menu);
-            // The digit buttons are bound to Ignore, while Clear, Asterix and Del are bound to
-            // Nothing. The two actions are kept apart on purpose, so a digit should not be
-            // switched to Nothing without checking how PlayerAction handles each one.
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_0, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_1, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_2, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_3, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_4, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_5, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_6, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_7, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_8, PlayerAction.Ignore);
-            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_9, PlayerAction.Ignore);
+            // The digit buttons are bound to KeyPress (sent with their digit key), while Clear,
+            // Asterix and Del are bound to Nothing. The two actions are kept apart on purpose, so a
+            // digit should not be switched to Nothing without checking how PlayerAction handles each one.
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_0, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_1, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_2, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_3, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_4, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_5, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_6, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_7, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_8, PlayerAction.KeyPress);
+            _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_9, PlayerAction.KeyPress);
             _actionMap_MCERemote.Add(MCERemoteButtons.Clear, PlayerAction.Noop);
             _actionMap_MCERemote.Add(MCERemoteButtons.KeyPad_Star, PlayerAction.Noop);
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Next, PlayerAction.SeekForward);
@@ -1812,18 +1812,18 @@ namespace EltaTo.AMS.Landarex.Core
             _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Exit, PlayerAction.Cancel);
             _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Menu, PlayerAction.Menu);
 
-            // The digit buttons are bound to Ignore, which matches the digit buttons on the MCE
+            // The digit buttons are bound to KeyPress, which matches the digit buttons on the MCE
             // map.
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_0, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_1, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_2, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_3, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_4, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_5, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_6, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_7, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_8, PlayerAction.Ignore);
-            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_9, PlayerAction.Ignore);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_0, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_1, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_2, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_3, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_4, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_5, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_6, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_7, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_8, PlayerAction.KeyPress);
+            _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.KeyPad_9, PlayerAction.KeyPress);
 
 
             _actionMap_StreamzapRemote.Add(StreamzapRemoteButtons.Macro_Red, PlayerAction.Window_FullscreenWindowedToggle);
