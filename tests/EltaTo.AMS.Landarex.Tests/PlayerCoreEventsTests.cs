@@ -68,8 +68,8 @@ namespace EltaTo.AMS.Landarex.Tests
         [Fact]
         public void ServerLibraryEvents_AskForAListRefresh()
         {
-            List<string> heard = Send(2, SNEBSURI.PLAYER_MODE_CHANGED, SNEBSURI.VIDEO_PROGRAM_ADDED, SNEBSURI.CATEGORY_REMOVED);
-            Assert.Equal(new[] { "library", "library" }, heard);
+            List<string> heard = Send(3, SNEBSURI.PLAYER_MODE_CHANGED, SNEBSURI.VIDEO_PROGRAM_ADDED, SNEBSURI.CATEGORY_REMOVED, SNEBSURI.STORAGE_LOCATION_REMOVED);
+            Assert.Equal(new[] { "library", "library", "library" }, heard);
         }
 
         [Fact]

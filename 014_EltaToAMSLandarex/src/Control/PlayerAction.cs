@@ -124,9 +124,6 @@ namespace EltaTo.AMS.Landarex.Control
         Optical_Disc_Import = 440,
         Opt_Attach = 441,
 
-        KEYDOWN_F = 503,
-        KEYDOWN_R = 509,
-        KEYDOWN_V = 511,
         USER_DATA = 526,
         USER_SETTING_AND_VALUE_0 = 527,
         USER_SETTING_AND_VALUE_1 = 528,
@@ -135,7 +132,6 @@ namespace EltaTo.AMS.Landarex.Control
 
         PLAYIOW_CAMERA_VIEW_NEXT = 600,
         PLAYIOW_CAMERA_VIEW_PREVIOUS = 601,
-        PLAYIOW_RUN_ANGLE_PREVIOUS = 603,
         PLAYIOW_RUN_RIGHTVIEW_ON_OFF = 609,
     }
 

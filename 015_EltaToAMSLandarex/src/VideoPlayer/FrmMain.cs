@@ -120,7 +120,13 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         {
             if (m.Msg == (int)ViaWindowsMessages.AVERequestID)
             {
-                if (m.WParam != IntPtr.Zero) PerformAction(new ActionRequestMessage(PlayerActionHelper.Parse(m.WParam.ToInt32()), PlayerActionSource.UserInterface));
+                if (m.WParam != IntPtr.Zero)
+                {
+                    // KeyPress carries its key in lParam.
+                    var msg = new ActionRequestMessage(PlayerActionHelper.Parse(m.WParam.ToInt32()), PlayerActionSource.UserInterface);
+                    if (msg.Action == PlayerAction.KeyPress) msg.Key = (System.Windows.Input.Key)m.LParam.ToInt32();
+                    PerformAction(msg);
+                }
                 else Command(ViaWindowsMessages.CommandHelper.Parse(m.LParam));
                 return;
             }
@@ -214,6 +220,10 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         private void Open(FileInfo file)
         {
             _engine.Source = file;
+            // The zoom saved for the program (Save Zoom in the pause menu).
+            VProgram program = _start.VMediumEnvelope != null && _start.VMediumEnvelope.Programs != null ? _start.VMediumEnvelope.FindProgram(_start.ProgramGuid) : null;
+            if (program != null)
+                _engine.Stretch = program.ZoomMode == ZoomMode.Stretch ? StretchMode.Fill : program.ZoomMode == ZoomMode.Zoom ? StretchMode.UniformToFill : StretchMode.Uniform;
             if (_start.StartBookmark != null)
                 Seek(_start.StartBookmark.Title, _start.StartBookmark.Position, _start.StartBookmark.Audio, _start.StartBookmark.Subpic);
             _engine.TransportState = TransportState.Playing;
@@ -277,6 +287,51 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                     break;
                 case PlayerAction.Detail_Show:
                     ShowDetail(!_hostTop.Visible);
+                    break;
+                // Disc menus, streams, skips, volume and the digit jumps as the popup menu does them.
+                case PlayerAction.Cursor_Scroll_Up:
+                    _engine.CursorMove(CursorAction.Up);
+                    break;
+                case PlayerAction.Cursor_Scroll_Down:
+                    _engine.CursorMove(CursorAction.Down);
+                    break;
+                case PlayerAction.Cursor_Scroll_Left:
+                    _engine.CursorMove(CursorAction.Left);
+                    break;
+                case PlayerAction.Cursor_Scroll_Right:
+                    _engine.CursorMove(CursorAction.Right);
+                    break;
+                case PlayerAction.Enter:
+                    _engine.CursorMove(CursorAction.Select);
+                    break;
+                case PlayerAction.Menu:
+                    _engine.Menu(MenuAction.TopMenu);
+                    break;
+                case PlayerAction.Stream_Audio_Next:
+                    _engine.AudioNext();
+                    break;
+                case PlayerAction.Stream_Subpic_Next:
+                    _engine.SubpicNext();
+                    break;
+                case PlayerAction.Stream_Subpic_ToggleOnOff:
+                    _engine.SubpicVisible = !_engine.SubpicVisible;
+                    break;
+                case PlayerAction.SeekForward:
+                    _engine.PositionAsTimeSpan = _engine.PositionAsTimeSpan.Add(TimeSpan.FromMinutes(1));
+                    break;
+                case PlayerAction.SeekBackward:
+                    _engine.PositionAsTimeSpan = _engine.PositionAsTimeSpan.Subtract(TimeSpan.FromSeconds(30));
+                    break;
+                case PlayerAction.VolumeUp:
+                    _engine.Volume += 0.05;
+                    break;
+                case PlayerAction.VolumeDown:
+                    _engine.Volume -= 0.05;
+                    break;
+                case PlayerAction.KeyPress:
+                    // A digit jumps to that tenth of the media.
+                    if (actionReqMsg.Key >= System.Windows.Input.Key.D0 && actionReqMsg.Key <= System.Windows.Input.Key.D9)
+                        _engine.Position = (long)(_engine.Duration * ((actionReqMsg.Key - System.Windows.Input.Key.D0) / 10.0));
                     break;
             }
             RefreshDetail();

@@ -1756,6 +1756,7 @@ namespace EltaTo.AMS.Landarex.Core
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Previous, PlayerAction.SeekBackward);
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Stop, PlayerAction.Transport_Stop);
             _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Pause, PlayerAction.Transport_Pause);
+            _actionMap_MCERemote.Add(MCERemoteButtons.Transport_Play, PlayerAction.Transport_Play);
             _actionMap_MCERemote.Add(MCERemoteButtons.AdvCallerId, PlayerAction.Window_FullscreenWindowedToggle);
             _actionMap_MCERemote.Add(MCERemoteButtons.AdvMedia, PlayerAction.Power_Off);
             _actionMap_MCERemote.Add(MCERemoteButtons.AdvRecorded, PlayerAction.Detail_Show);

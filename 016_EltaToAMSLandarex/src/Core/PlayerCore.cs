@@ -700,12 +700,26 @@ namespace EltaTo.AMS.Landarex.Core
         #region Actions
 
         /// <summary>
-        /// Every action counts as activity for the screen saver (a running one only closes). Then
-        /// the playing video gets it, else the top dialog, else the main screen.
+        /// Power and audio act at once. Every other action counts as activity for the screen saver (a
+        /// running one only closes). Then the playing video gets it, else the top dialog, else the
+        /// main screen.
         /// </summary>
         public void PerformAction(ActionRequestMessage actionReqMsg)
         {
             if (actionReqMsg == null) return;
+
+            // Power and audio act on the machine whatever has the user's attention, also while
+            // the screen saver runs.
+            if (actionReqMsg.IsValid() &&
+                (actionReqMsg.Action == PlayerAction.Power_Off || actionReqMsg.Action == PlayerAction.Power_Restart ||
+                actionReqMsg.Action == PlayerAction.Reconfigure_Audio))
+            {
+                actionReqMsg.Handled = true;
+                if (actionReqMsg.Direction != PlayerActionDirection.Down) return;
+                if (actionReqMsg.Action == PlayerAction.Reconfigure_Audio) ReconfigureAudio(actionReqMsg.Data as string);
+                else Power(actionReqMsg.Action);
+                return;
+            }
 
             if (ScreenSaver != null)
             {
@@ -715,17 +729,6 @@ namespace EltaTo.AMS.Landarex.Core
             }
 
             if (!actionReqMsg.IsValid()) return;
-
-            // Power and audio act on the machine whatever has the user's attention.
-            if (actionReqMsg.Action == PlayerAction.Power_Off || actionReqMsg.Action == PlayerAction.Power_Restart ||
-                actionReqMsg.Action == PlayerAction.Reconfigure_Audio)
-            {
-                actionReqMsg.Handled = true;
-                if (actionReqMsg.Direction != PlayerActionDirection.Down) return;
-                if (actionReqMsg.Action == PlayerAction.Reconfigure_Audio) ReconfigureAudio(actionReqMsg.Data as string);
-                else Power(actionReqMsg.Action);
-                return;
-            }
 
             if (VideoPlayer != null && VideoPlayer.Visibility == System.Windows.Visibility.Visible)
             {

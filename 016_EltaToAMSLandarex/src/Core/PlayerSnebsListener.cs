@@ -39,7 +39,7 @@ namespace EltaTo.AMS.Landarex.Core
             else if (uri.Equals(SNEBSURI.LICENSEAGENT_LICENSE_AVAILABLE, StringComparison.OrdinalIgnoreCase) ||
                      uri.Equals(SNEBSURI.LICENSEAGENT_LICENSE_UPDATED, StringComparison.OrdinalIgnoreCase))
                 Raise(OnLicenseChanged);
-            else if (uri.StartsWith("/video/", StringComparison.OrdinalIgnoreCase) || uri.StartsWith("/category/", StringComparison.OrdinalIgnoreCase) ||
+            else if (uri.Equals(SNEBSURI.STORAGE_LOCATION_REMOVED, StringComparison.OrdinalIgnoreCase) || uri.StartsWith("/video/", StringComparison.OrdinalIgnoreCase) || uri.StartsWith("/category/", StringComparison.OrdinalIgnoreCase) ||
                      uri.StartsWith("/genre/", StringComparison.OrdinalIgnoreCase) || uri.StartsWith("/participant/", StringComparison.OrdinalIgnoreCase))
                 Raise(OnLibraryChanged);
         }

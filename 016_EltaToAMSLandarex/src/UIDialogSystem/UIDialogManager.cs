@@ -29,7 +29,6 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem
     /// The dialog stack on the main window's dialog layer. Each Open_* creates its dialog, shows it
     /// on top of the layer and hands it back, so the caller can attach Helper.OnClosed for the result.
     /// Actions go to the top dialog only; a dialog leaves the layer when its helper reports it closed.
-    /// An Open_* whose dialog class exists nowhere returns null, as its callers allow.
     /// </summary>
     public partial class UIDialogManager : IActionPerformer
     {

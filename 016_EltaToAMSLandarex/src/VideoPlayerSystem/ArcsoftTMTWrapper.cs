@@ -90,11 +90,11 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         // Stop is sent as Quit; see the Handled reset below.
                         SendQuit();  // if Arcsoft is ignoring Stop, we send Quit instead
                         break;
-                    case PlayerAction.Transport_Next:
+                    case PlayerAction.SeekForward:
                         if (ShouldWeSend(actionReqMsg))
                             SendCommand(Command.Forward, 0);
                         break;
-                    case PlayerAction.Transport_Prev:
+                    case PlayerAction.SeekBackward:
                         if (ShouldWeSend(actionReqMsg))
                             SendCommand(Command.Backward, 0);
                         break;

@@ -158,20 +158,17 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     case PlayerAction.Transport_Prev:
                         SendCommand(Command.DVDFabPlayer_DVD_PREV);
                         break;
-                    case PlayerAction.KEYDOWN_F:
-                        SendCommand(Command.DVDFabPlayer_DVD_EXITFULLSCREEN);
-                        break;
-                    case PlayerAction.KEYDOWN_R:
-                        SendCommand(Command.DVDFabPlayer_DVD_FULLSCREEN);
-                        break;
                     case PlayerAction.Stream_Audio_Next:
                         SendCommand(Command.DVDFabPlayer_DISABLE_SUBTITLES);
                         break;
                     case PlayerAction.Stream_Subpic_Next:
                         SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
                         break;
-                    case PlayerAction.KEYDOWN_V:
-                        SendCommand(Command.DVDFabPlayer_TV);
+                    // The F, R and V keys: leave and enter full screen, and the TV output.
+                    case PlayerAction.KeyPress:
+                        if (actionReqMsg.Key == System.Windows.Input.Key.F) SendCommand(Command.DVDFabPlayer_DVD_EXITFULLSCREEN);
+                        else if (actionReqMsg.Key == System.Windows.Input.Key.R) SendCommand(Command.DVDFabPlayer_DVD_FULLSCREEN);
+                        else if (actionReqMsg.Key == System.Windows.Input.Key.V) SendCommand(Command.DVDFabPlayer_TV);
                         break;
 
                     default:

@@ -138,58 +138,68 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     case PlayerAction.Transport_Prev:
                         if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Chapter_Previous);
                         break;
-                    case PlayerAction.KEYDOWN_F:
-                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Rate_Decrease);
-                        break;
-                    case PlayerAction.KEYDOWN_R:
-                        if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Rate_Increase);
-                        break;
                     case PlayerAction.Stream_Audio_Next:
                         SendCommand(Command.Audio_Next);                    
                         break;
                     case PlayerAction.Stream_Subpic_Next:
                         SendCommand(Command.Subtitle_Next);                    
                         break;
-                    // NumPad0 opens the player's go-to command. Keys 1 to 9 jump to 10 % to 90 %
-                    // of the file, and other keys do nothing.
+                    // NumPad0 (or the digit 0 of the keyboard and remotes) opens the player's go-to
+                    // command. Keys 1 to 9 jump to 10 % to 90 % of the file; F and R slow down and
+                    // speed up, V takes the next aspect-ratio preset; other keys do nothing.
                     case PlayerAction.KeyPress: //VK_NUMPAD0..9
                         switch (actionReqMsg.Key)
                         {
+                            case Key.F:
+                                if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Rate_Decrease);
+                                break;
+                            case Key.R:
+                                if (this.ShouldWeSend(actionReqMsg)) SendCommand(Command.Transport_Rate_Increase);
+                                break;
+                            case Key.V:
+                                SendCommand(Command.Zoom_NextARPreset);
+                                break;
                             case Key.NumPad0:
+                            case Key.D0:
 								SendCommand(Command.OpenDialog_GotoPosition);
                             	break;
 							case Key.NumPad1:
+							case Key.D1:
 								GotoPosition("10%");
                             	break;
 							case Key.NumPad2:
+							case Key.D2:
 								GotoPosition("20%");
 								break;
 							case Key.NumPad3:
+							case Key.D3:
 								GotoPosition("30%");
 								break;
 							case Key.NumPad4:
+							case Key.D4:
 								GotoPosition("40%");
 								break;
 							case Key.NumPad5:
+							case Key.D5:
 								GotoPosition("50%");
 								break;
 							case Key.NumPad6:
+							case Key.D6:
 								GotoPosition("60%");
 								break;
 							case Key.NumPad7:
+							case Key.D7:
 								GotoPosition("70%");
 								break;
 							case Key.NumPad8:
+							case Key.D8:
 								GotoPosition("80%");
 								break;
 							case Key.NumPad9:
+							case Key.D9:
 								GotoPosition("90%");
 								break;
                         }                    
-                        break;
-
-                    case PlayerAction.KEYDOWN_V:
-                        SendCommand(Command.Zoom_NextARPreset);
                         break;
 
                     case PlayerAction.Menu:

@@ -215,10 +215,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.PlexMC
                         /// 
                         case PlayerAction.Cursor_Home:
                             // Remote keys are reused by position, not meaning: angle next and
-                            // previous send Home and SwitchUser.
+                            // previous (Home and End) send Home and SwitchUser.
                             PlexMCDevice.GetInstance().SendAction(PlexAction.Home);
                             break;
-                        case PlayerAction.PLAYIOW_RUN_ANGLE_PREVIOUS:
+                        case PlayerAction.Cursor_End:
                             PlexMCDevice.GetInstance().SendAction(PlexAction.SwitchUser);
                             break;
                         /// DVD Camera
