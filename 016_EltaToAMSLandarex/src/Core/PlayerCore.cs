@@ -725,7 +725,8 @@ namespace EltaTo.AMS.Landarex.Core
             {
                 bool wasRunning = ScreenSaver.Running;
                 ScreenSaver.PerformAction(actionReqMsg);
-                if (wasRunning) { actionReqMsg.Handled = true; return; }
+                // An inserted disc is still offered once the screen saver has closed.
+                if (wasRunning && actionReqMsg.Action != PlayerAction.Disc_Show_Automatic) { actionReqMsg.Handled = true; return; }
             }
 
             if (!actionReqMsg.IsValid()) return;

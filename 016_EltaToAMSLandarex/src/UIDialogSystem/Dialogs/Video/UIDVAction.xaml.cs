@@ -138,7 +138,10 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
                     VBookmarkResume chosen = data as VBookmarkResume;
                     if (!success || chosen == null || !chosen.IsValid()) { return; }
 
-                    Manager.Core.VideoPlayer.Open(StartParameters.FromBookmark(swSerialNo, vprogram.Guid, chosen));
+                    // A resume point of a kind FromBookmark does not place (a Blu-ray playlist)
+                    // plays from where the player left it, as Resume does.
+                    Manager.Core.VideoPlayer.Open(StartParameters.FromBookmark(swSerialNo, vprogram.Guid, chosen) ??
+                                                  new StartParameters(swSerialNo, vprogram.Guid, null, false));
                     this.Helper.Close(true, null);
                 };
             };
