@@ -78,7 +78,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 				_defaultTimer.Interval = Manager.Core.Config.DiscDefaultTimeout;
 				_defaultTimer.Tick += (sender, e) =>
 				{
-					if (actionReqMsg.Direction == PlayerActionDirection.Down) _defaultTimer.Stop();
+					_defaultTimer.Stop();
 					if (defaultAction == DiscAction.Play)
 					{
 						Play(index);
@@ -117,7 +117,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
 		public void PerformAction(ActionRequestMessage actionReqMsg)
 		{
 			// Once the user acts, the default action no longer runs by itself.
-			_defaultTimer.Stop();
+			if (actionReqMsg.Direction == PlayerActionDirection.Down) _defaultTimer.Stop();
 			UIDialog.PerformAction(this.Helper, this.FocusMgr, actionReqMsg);
 
 			UIDialog.ConsumeAction(actionReqMsg);
