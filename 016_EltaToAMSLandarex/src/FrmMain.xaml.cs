@@ -131,8 +131,8 @@ namespace EltaTo.AMS.Landarex
         }
 
         /// <summary>
-        /// Null messages and the Null action are dropped. Fullscreen actions are handled here and
-        /// never reach the core; Ctrl+Q requests exit with code 98 but is still passed on.
+        /// Null messages and the Null action are dropped. Fullscreen and show-desktop actions are
+        /// handled here and never reach the core; Ctrl+Q requests exit with code 98 but is still passed on.
         /// </summary>
         public void PerformAction(ActionRequestMessage actionReqMsg)
         {
@@ -157,6 +157,10 @@ namespace EltaTo.AMS.Landarex
                     case PlayerAction.Window_FullscreenWindowedToggle:
                         actionReqMsg.Handled = true;
                         _fullscreenTool.Fullscreen = !_fullscreenTool.Fullscreen;
+                        break;
+                    case PlayerAction.ShowDesktop:
+                        actionReqMsg.Handled = true;
+                        WindowState = WindowState.Minimized;
                         break;
                     case PlayerAction.KeyPress:
                         if (actionReqMsg.Key == System.Windows.Input.Key.Q && actionReqMsg.IsKeyCtrlDown)

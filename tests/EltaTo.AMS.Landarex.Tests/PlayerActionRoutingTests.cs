@@ -10,7 +10,7 @@ using Xunit;
 namespace EltaTo.AMS.Landarex.Tests
 {
     /// <summary>
-    /// The actions Configuration's default maps bind (Pause key, MCE Skip, Streamzap Next and Stop;
+    /// The actions Configuration's default maps bind (Pause key, MCE Skip, Streamzap Next and Stop, the I key;
     /// Configuration itself holds WPF types and does not load under Mono) reach the MPC player (its
     /// stand-in from stubs/MPC) through MediaPlayerClassicWrapper, as VideoPlayerManager hands them on.
     /// </summary>
@@ -64,6 +64,8 @@ namespace EltaTo.AMS.Landarex.Tests
                 player.PerformAction(new ActionRequestMessage(PlayerAction.Transport_Pause, PlayerActionSource.Keyboard));
                 player.PerformAction(new ActionRequestMessage(PlayerAction.SeekForward, PlayerActionSource.MCERemote));
                 player.PerformAction(new ActionRequestMessage(PlayerAction.Transport_Next, PlayerActionSource.StreamzapRemote));
+                // The I key reaches the wrapper as KeyPress and switches the audio stream.
+                player.PerformAction(new ActionRequestMessage(System.Windows.Input.Key.I, false, PlayerActionSource.Keyboard));
 
                 // Stop quits the player and is handed back, so VideoPlayerManager closes the wrapper.
                 var stop = new ActionRequestMessage(PlayerAction.Transport_Stop, PlayerActionSource.StreamzapRemote);
@@ -74,6 +76,7 @@ namespace EltaTo.AMS.Landarex.Tests
             Assert.Contains("wm_command=888", log);   // pause
             Assert.Contains("wm_command=902", log);   // jump forward (medium)
             Assert.Contains("wm_command=922", log);   // next chapter
+            Assert.Contains("wm_command=952", log);   // next audio stream
             Assert.Contains("wm_command=816", log);   // exit
         }
 

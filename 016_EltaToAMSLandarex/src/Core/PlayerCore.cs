@@ -491,8 +491,10 @@ namespace EltaTo.AMS.Landarex.Core
         {
             ShowLoadingNotice(VSeriesList, "VSeries");
             ShowLoadingNotice(VMediumList, "VMedium");
-            VSeriesList.FilterAudienceRating = Config.ParentalRating;
-            VProgramList.FilterAudienceRating = Config.ParentalRating;
+            // A lifted restriction stays lifted until it is reinstated or runs out.
+            AudienceRating rating = IsParentalRestrictionLifted() ? default(AudienceRating) : Config.ParentalRating;
+            VSeriesList.FilterAudienceRating = rating;
+            VProgramList.FilterAudienceRating = rating;
             VMediumList.Refresh();
 
             ThreadPool.QueueUserWorkItem(state =>
@@ -501,9 +503,9 @@ namespace EltaTo.AMS.Landarex.Core
                 {
                     MgrVBrowseContractClient client = NewBrowseClient();
                     int total;
-                    List<string> categories = client.ListVCategories(0, int.MaxValue, out total, null, Config.ParentalRating, true, true);
-                    List<string> genres = client.ListVGenres(0, int.MaxValue, out total, null, Config.ParentalRating, true, true);
-                    List<string> participants = client.ListVParticipants(0, int.MaxValue, out total, null, ParticipantKind.Any, Config.ParentalRating, true, true);
+                    List<string> categories = client.ListVCategories(0, int.MaxValue, out total, null, rating, true, true);
+                    List<string> genres = client.ListVGenres(0, int.MaxValue, out total, null, rating, true, true);
+                    List<string> participants = client.ListVParticipants(0, int.MaxValue, out total, null, ParticipantKind.Any, rating, true, true);
                     client.Close();
                     RunOnDispatcher(() =>
                     {

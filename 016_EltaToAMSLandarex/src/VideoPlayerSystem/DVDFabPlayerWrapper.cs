@@ -164,11 +164,13 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     case PlayerAction.Stream_Subpic_Next:
                         SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
                         break;
-                    // The F, R and V keys: leave and enter full screen, and the TV output.
+                    // The F, R and V keys: leave and enter full screen, and the TV output; I and U as the Stream_* cases.
                     case PlayerAction.KeyPress:
                         if (actionReqMsg.Key == System.Windows.Input.Key.F) SendCommand(Command.DVDFabPlayer_DVD_EXITFULLSCREEN);
                         else if (actionReqMsg.Key == System.Windows.Input.Key.R) SendCommand(Command.DVDFabPlayer_DVD_FULLSCREEN);
                         else if (actionReqMsg.Key == System.Windows.Input.Key.V) SendCommand(Command.DVDFabPlayer_TV);
+                        else if (actionReqMsg.Key == System.Windows.Input.Key.I) SendCommand(Command.DVDFabPlayer_DISABLE_SUBTITLES);
+                        else if (actionReqMsg.Key == System.Windows.Input.Key.U) SendCommand(Command.DVDFabPlayer_ENABLE_SUBTITLES);
                         break;
 
                     default:

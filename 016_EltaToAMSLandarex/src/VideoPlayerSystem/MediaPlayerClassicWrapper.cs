@@ -146,7 +146,8 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         break;
                     // NumPad0 (or the digit 0 of the keyboard and remotes) opens the player's go-to
                     // command. Keys 1 to 9 jump to 10 % to 90 % of the file; F and R slow down and
-                    // speed up, V takes the next aspect-ratio preset; other keys do nothing.
+                    // speed up, V takes the next aspect-ratio preset, I and U the next audio and subtitle stream;
+                    // other keys do nothing.
                     case PlayerAction.KeyPress: //VK_NUMPAD0..9
                         switch (actionReqMsg.Key)
                         {
@@ -158,6 +159,12 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                                 break;
                             case Key.V:
                                 SendCommand(Command.Zoom_NextARPreset);
+                                break;
+                            case Key.I:
+                                SendCommand(Command.Audio_Next);
+                                break;
+                            case Key.U:
+                                SendCommand(Command.Subtitle_Next);
                                 break;
                             case Key.NumPad0:
                             case Key.D0:
