@@ -94,6 +94,13 @@ namespace EltaTo.AMS.Landarex
             {
                 Alvotor.Win32.Mouse.MousePositionTool.SetPosition(0, 0);
             }
+
+            // The on-screen remote, owned by this window so that it stays in front of it and
+            // closes with it.
+            if (App.CmdLineArgs.ContainsKey("REMOTECONTROL"))
+            {
+                new FrmRemoteControl { Owner = this, Left = Left + ActualWidth, Top = Top }.Show();
+            }
         }
 
         private void Window_SourceInitialized(object sender, EventArgs e)

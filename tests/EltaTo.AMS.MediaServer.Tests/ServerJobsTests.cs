@@ -291,5 +291,24 @@ namespace EltaTo.AMS.MediaServer.Tests
             ServerFixture.Get(c4 + "ClearMediaOnController/41" + at);
             ServerFixture.WaitFor(() => F.Controller.Library(41).Count == 0);
         }
+
+        [Fact]
+        public void Control4_SddpSearchFromThisMachine_IsAnsweredWithTheServersAnnouncement()
+        {
+            IPAddress own = Alvotor.Sockets.NicTool.GetAllUnicastIPAddressesIPv4(true, true, true)[0];
+            using (UdpClient client = new UdpClient(new IPEndPoint(own, 0)))
+            {
+                client.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, own.GetAddressBytes());
+                client.Client.ReceiveTimeout = 10000;
+                byte[] search = Encoding.ASCII.GetBytes("SEARCH * SDDP/1.0\r\nFrom: \"" + client.Client.LocalEndPoint + "\"\r\nTran: 7\r\n");
+                client.Send(search, search.Length, new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1902));
+                IPEndPoint from = null;
+                string reply = Encoding.ASCII.GetString(client.Receive(ref from));
+                Assert.StartsWith("SDDP/1.0 200 OK", reply);
+                Assert.Contains("Tran: 7", reply);
+                Assert.Contains("Type: \"SolsaTra:AMS\"", reply);
+                Assert.Contains("Config-URL: \"http://" + own + ":5151\"", reply);
+            }
+        }
     }
 }

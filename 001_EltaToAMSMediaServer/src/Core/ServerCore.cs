@@ -60,6 +60,8 @@ namespace EltaTo.AMS.MediaServer.Core
         private PlayerStatusManager _playerStatusMgr = new PlayerStatusManager();
 
         private C4System _c4System = new C4System();
+        // Announces this server to Control4 controllers (SDDP) while the HTTP server runs.
+        private C4SDDP _c4Sddp = C4SDDP.NewEpic();
 
         private Configuration _config = new Configuration();
 
@@ -96,6 +98,10 @@ namespace EltaTo.AMS.MediaServer.Core
             _httpServer.ReuseAddress = true;
 
             _c4System.OnArtRequired += new C4System.ArtRequiredDelegate(_c4System_OnArtRequired);
+            _c4Sddp.OnLog += (message, level) =>
+            {
+                if (level >= C4System.LogFilter) Logger.GetInstance().Log(new LogMessage(new LogMessageSource("AMS/Akemi", "Control4"), message, level));
+            };
         }
 
         #endregion
@@ -756,6 +762,7 @@ namespace EltaTo.AMS.MediaServer.Core
             HttpServer.Port = Config.HttpPort;
 
             HttpServer.Listen();
+            _c4Sddp.Start();
 
             SnebsClient.SwSerialNo = License.SwSerialNo;
             SnebsClient.HwSerialNo = License.HwSerialNo;
@@ -846,6 +853,7 @@ namespace EltaTo.AMS.MediaServer.Core
             }
 
             HttpServer.Stop();
+            _c4Sddp.Stop();
 
             //stop the landarex status manager
             PlayerStatusMgr.Stop();
