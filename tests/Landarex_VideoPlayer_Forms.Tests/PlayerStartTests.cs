@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
 using EltaTo.AMS.ClientTools;
 using EltaTo.AMS.Landarex.Control;
 using EltaTo.AMS.Landarex.VideoPlayer;
@@ -37,6 +38,28 @@ namespace Landarex_VideoPlayer_Forms.Tests
             {
                 folder.Delete(true);
             }
+        }
+
+        /// <summary>
+        /// Start handshake by the clipboard: the text VideoPlayerWrapper puts there (what
+        /// StartParameters.Write gave, read back through a StreamReader) is what the player plays.
+        /// </summary>
+        [Fact]
+        public void StartEngineFromClipboard_ReadsTheTextTheWrapperPutThere()
+        {
+            var start = new StartParameters { File = new FileInfo(Path.Combine(Path.GetTempPath(), "movie.mkv")), SwSerialNo = "SW-1" };
+            using (var stream = new MemoryStream())
+            {
+                var reader = new StreamReader(stream);
+                start.Write(stream);
+                stream.Position = 0;
+                Clipboard.SetText(reader.ReadToEnd(), TextDataFormat.UnicodeText);
+            }
+
+            StartParameters read = Program.ReadStartParameters(ViaWindowsMessages.Command.StartEngineFromClipboard, null);
+
+            Assert.Equal(start.File.FullName, read.File.FullName);
+            Assert.Equal("SW-1", read.SwSerialNo);
         }
 
         [Fact]

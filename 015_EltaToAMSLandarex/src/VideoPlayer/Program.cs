@@ -50,7 +50,8 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             switch (command)
             {
                 case ViaWindowsMessages.Command.StartEngineFromClipboard:
-                    using (var stream = new MemoryStream(Encoding.Unicode.GetBytes(Clipboard.GetText(TextDataFormat.UnicodeText))))
+                    // The text is what StartParameters.Write gave, read back as UTF-8 by the wrapper.
+                    using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(Clipboard.GetText(TextDataFormat.UnicodeText))))
                         return StartParameters.Read(stream);
                 case ViaWindowsMessages.Command.StartEngineFromFile:
                     FileInfo file = new FileInfo(Path.Combine(userSpecificDataLocation.FullName, STARTUP_FILE_NAME));
