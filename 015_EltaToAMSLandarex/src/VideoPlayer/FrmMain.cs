@@ -48,6 +48,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         private readonly DirectoryInfo _userSpecificDataLocation = DataLocations.UserSpecific(DataLocations.LANDAREX);
         private readonly PlayerCore _landarexCore;
         private readonly UIDialogManager _dialogManager;
+        private readonly string _swSerialNo;
         private StartParameters _start = new StartParameters();
         private List<FileInfo> _playlists = new List<FileInfo>();
         private bool _playing;
@@ -57,11 +58,12 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             Text = "Video Player (Forms)";
             BackColor = Color.Black;
             if (switches.ContainsKey("FULLSCREEN")) SetFullscreen(true);
+            switches.TryGetValue("SWSERIALNO", out _swSerialNo);
             // The overscan inset Landarex passes keeps the picture inside the visible screen area.
             Padding = new Padding(Inset(switches, "LEFT"), Inset(switches, "TOP"), Inset(switches, "RIGHT"), Inset(switches, "BOTTOM"));
 
-            // Landarex's core, without layers: the bookmark dialog asks it for the media server and
-            // the cover art comes from its caches.
+            // Landarex's core, without layers: it names the media server for the edit agent and the
+            // cover art comes from its caches.
             _landarexCore = PlayerCore.GetInstance(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory),
                                                    DataLocations.Common(DataLocations.LANDAREX), _userSpecificDataLocation);
             _dialogManager = new UIDialogManager(this, _landarexCore, _dialogLayer);
@@ -226,6 +228,9 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                 _engine.Stretch = program.ZoomMode == ZoomMode.Stretch ? StretchMode.Fill : program.ZoomMode == ZoomMode.Zoom ? StretchMode.UniformToFill : StretchMode.Uniform;
             if (_start.StartBookmark != null)
                 Seek(_start.StartBookmark.Title, _start.StartBookmark.Position, _start.StartBookmark.Audio, _start.StartBookmark.Subpic);
+            else if (!_start.TryToPlayMovie && IsServerProgram)
+                // Resume: from where this player left the medium.
+                PlayerBookmarks.FindResumePoint(_start, SwSerialNo, point => BeginInvoke(new Action(() => Seek(point.Title, point.Position, point.Audio, point.Subpic))));
             _engine.TransportState = TransportState.Playing;
             _playing = true;
             _clock.Start();
@@ -241,11 +246,35 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             if (subpic > 0) _engine.Subpic = subpic;
         }
 
+        /// <summary>
+        /// A server program keeps its resume point before Landarex hears of the end (and closes
+        /// the player).
+        /// </summary>
         private void Complete()
         {
+            if (_playing && IsServerProgram)
+                PlayerBookmarks.KeepResumePoint(_start, SwSerialNo, _landarexCore.SnebsClient.NiceName, _engine, (sender, bookmarks, cancelled, error) =>
+                {
+                    if (error != null) Log("Resume point not kept: " + error.Message, LogLevel.Warning);
+                    BeginInvoke(new Action(() => Respond(ViaWindowsMessages.Command.PlaybackCompleted)));
+                });
+            else
+                Respond(ViaWindowsMessages.Command.PlaybackCompleted);
             _playing = false;
             _engine.TransportState = TransportState.Stopped;
-            Respond(ViaWindowsMessages.Command.PlaybackCompleted);
+        }
+
+        private bool IsServerProgram
+        {
+            get { return _start.ServerAddress != null && _start.VMediumEnvelope != null && _start.VMediumEnvelope.Medium != null; }
+        }
+
+        /// <summary>
+        /// The /SwSerialNo switch, else the start parameters' serial number.
+        /// </summary>
+        private string SwSerialNo
+        {
+            get { return String.IsNullOrWhiteSpace(_swSerialNo) ? _start.SwSerialNo : _swSerialNo; }
         }
 
         /// <summary>
@@ -405,6 +434,17 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             }
             UpdateDialogLayer();
             RefreshDetail();
+        }
+
+        /// <summary>
+        /// A create row of the bookmark dialog, at the engine's current point.
+        /// </summary>
+        public void CreateBookmark(VProgram program, VBookmark row, string description)
+        {
+            PlayerBookmarks.Create(_start.ServerAddress, program, row, PlayerBookmarks.At(_engine), description, (sender, cancelled, error) =>
+            {
+                if (error != null) Log("Bookmarks not saved: " + error.Message, LogLevel.Warning);
+            });
         }
 
         /// <summary>

@@ -7,8 +7,8 @@ using EltaTo.Media.Video.Bookmarks;
 namespace EltaTo.AMS.ClientTools.Agent.MiscData
 {
     /// <summary>
-    /// Fetches the resume bookmarks that players left on a medium, from the media server's data
-    /// endpoint, in the background.
+    /// Fetches, saves and removes the resume bookmarks that players left on a medium, on the media
+    /// server's data endpoint, in the background.
     /// </summary>
     public class PlayerVBookmarkResumeAgent
     {
@@ -26,6 +26,25 @@ namespace EltaTo.AMS.ClientTools.Agent.MiscData
 
         public void FetchList(Guid mediumGuid)
         {
+            Run(client => client.Player_VBookmarkResume_List(mediumGuid));
+        }
+
+        /// <summary>
+        /// Saves a player's resume point of a medium (the server keeps one per medium and player);
+        /// OnComplete lists the saved point.
+        /// </summary>
+        public void Save(VBookmarkResume bookmark)
+        {
+            Run(client => { client.Player_VBookmarkResume_Save(bookmark); return new List<VBookmarkResume> { bookmark }; });
+        }
+
+        public void Remove(string playerSwSerialNo, Guid mediumGuid)
+        {
+            Run(client => { client.Player_VBookmarkResume_Remove(playerSwSerialNo, mediumGuid); return null; });
+        }
+
+        private void Run(Func<MiscDataContractClient, List<VBookmarkResume>> work)
+        {
             ThreadPool.QueueUserWorkItem(state =>
             {
                 List<VBookmarkResume> bookmarks = null;
@@ -33,7 +52,7 @@ namespace EltaTo.AMS.ClientTools.Agent.MiscData
                 MiscDataContractClient client = new MiscDataContractClient(AMSServerAddress.Binding(), _serverAddress.SvcEP_MiscData());
                 try
                 {
-                    bookmarks = client.Player_VBookmarkResume_List(mediumGuid);
+                    bookmarks = work(client);
                     client.Close();
                 }
                 catch (Exception ex)

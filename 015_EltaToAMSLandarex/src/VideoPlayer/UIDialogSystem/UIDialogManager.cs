@@ -13,8 +13,8 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem
 {
     /// <summary>
     /// The player program's dialogs: the Open_* that the pause dialogs call. The stack on the dialog
-    /// layer is Landarex's own (with Landarex's core behind it, which the bookmark dialog UIDVResume
-    /// asks for the media server), so showing, layout and action routing work as in Landarex.
+    /// layer is Landarex's own (with Landarex's core behind it), so showing, layout and action
+    /// routing work as in Landarex.
     /// </summary>
     public class UIDialogManager : IActionPerformer
     {
@@ -48,7 +48,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem
         public IUIDialog Open_Bookmarks(VProgram vprogram)
         {
             if (vprogram == null) return null;
-            return _dialogs.Open_Video_Resume(vprogram.Guid);
+            return Show(new UIDVPauseBookmarks(this, vprogram));
         }
 
         public IUIDialog Open_SelectChapter(int current, int count)

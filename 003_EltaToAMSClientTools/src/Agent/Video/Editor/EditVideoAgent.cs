@@ -4,6 +4,7 @@ using System.Threading;
 using EltaTo.AMS.ClientTools.AkemiServerMgmtSvc;
 using EltaTo.Media.Generic;
 using EltaTo.Media.Video;
+using EltaTo.Media.Video.Bookmarks;
 
 namespace EltaTo.AMS.ClientTools.Agent.Video.Editor
 {
@@ -26,16 +27,16 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Editor
         }
 
         /// <summary>
-        /// Edits programs; setBORS (the "last played on" stamp) and zoomMode are the values changed
-        /// here, null leaves a value as it is.
+        /// Edits programs; setBORS (the "last played on" stamp), zoomMode and bookmarks (the start
+        /// bookmark and the list) are the values changed here, null leaves a value as it is.
         /// </summary>
-        public void StartEdit(List<Guid> guids, DateTime? setBORS = null, ZoomMode? zoomMode = null)
+        public void StartEdit(List<Guid> guids, DateTime? setBORS = null, ZoomMode? zoomMode = null, VBookmarkSet bookmarks = null)
         {
             if (typeof(T) != typeof(VProgram)) throw new NotSupportedException(typeof(T).Name);
             Run(client => client.EditVPrograms(guids, null, null, null, null, null, null, null, null, null,
                                                null, null, null, null, null, null, null, null, null,
                                                null, setBORS, null, null, null, null, null, null, zoomMode, null,
-                                               null, null, null, null, null));
+                                               bookmarks, null, null, null, null));
         }
 
         public void StartDelete(Guid guid)
