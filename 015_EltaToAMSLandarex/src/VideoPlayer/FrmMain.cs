@@ -4,11 +4,15 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Media.Imaging;
 using Alvotor.Logging;
 using Alvotor.VideoEngine.Component.Forms;
+using Alvotor.VideoEngine.Component.Forms.Dialogs;
+using Alvotor.VideoEngine.Engine.Bookmarking;
 using Alvotor.VideoEngine.Engine.Support;
 using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 using Alvotor.Win32.WindowMessages;
@@ -92,6 +96,15 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             _popupMenu.OnSetFullscreen += (sender, fullscreen) => SetFullscreen(fullscreen);
             _popupMenu.OnIsDetailVisible += (object sender, out bool isVisible) => { isVisible = _hostTop.Visible; };
             _popupMenu.OnSetDetailVisible += (sender, visible) => ShowDetail(visible);
+            _popupMenu.OnBookmarkAction += (sender, apply, file) => BookmarkAction(apply, file);
+            _popupMenu.OnPosInputRequired += (object sender, TimeSpan value, TimeSpan max, out TimeSpan? newValue) =>
+            {
+                newValue = Ask("Position", TimeSpan.Zero, value, max, TimeSpan.TryParse);
+            };
+            _popupMenu.OnIntInputRequired += (object sender, InputMode mode, int min, int value, int max, out int? newValue) =>
+            {
+                newValue = Ask(mode.ToString(), min, value, max, int.TryParse);
+            };
 
             // Once a second: playback that has stopped (by the popup menu, or at the end of the
             // media) is completed, and the detail panels follow the engine.
@@ -467,6 +480,77 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         private void UpdateDialogLayer()
         {
             _hostDialog.Visible = _dialogManager.IsDialogOpen;
+        }
+
+        #endregion
+
+        #region Popup menu
+
+        /// <summary>
+        /// The popup menu's bookmark: the engine's current point as the start parameters' Bookmark,
+        /// saved to or applied from a file the user picks, or the clipboard.
+        /// </summary>
+        private void BookmarkAction(bool apply, bool file)
+        {
+            var serializer = new DataContractSerializer(typeof(Bookmark));
+            try
+            {
+                if (apply)
+                {
+                    Bookmark bookmark;
+                    if (file)
+                        using (var dialog = new OpenFileDialog { Filter = BOOKMARK_FILES })
+                        {
+                            if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                            using (Stream stream = dialog.OpenFile()) bookmark = (Bookmark)serializer.ReadObject(stream);
+                        }
+                    else
+                        using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(Clipboard.GetText())))
+                            bookmark = (Bookmark)serializer.ReadObject(stream);
+                    Seek(bookmark.Title, bookmark.Position, bookmark.Audio, bookmark.Subpic);
+                    return;
+                }
+                using (var stream = new MemoryStream())
+                {
+                    serializer.WriteObject(stream, new Bookmark(_engine.Title, _engine.Position, _engine.Audio, _engine.Subpic));
+                    if (!file)
+                    {
+                        Clipboard.SetText(Encoding.UTF8.GetString(stream.ToArray()));
+                        return;
+                    }
+                    using (var dialog = new SaveFileDialog { Filter = BOOKMARK_FILES })
+                        if (dialog.ShowDialog(this) == DialogResult.OK) File.WriteAllBytes(dialog.FileName, stream.ToArray());
+                }
+            }
+            catch (Exception ex)
+            {
+                Log("Bookmark not " + (apply ? "applied: " : "saved: ") + ex.Message, LogLevel.Warning);
+            }
+        }
+
+        private const string BOOKMARK_FILES = "Bookmarks (*.xml)|*.xml|All files (*.*)|*.*";
+
+        private delegate bool TryParse<T>(string text, out T value);
+
+        /// <summary>
+        /// The popup menu's Set... input: the current value to edit; null unless OK gives a value
+        /// within min and max.
+        /// </summary>
+        private T? Ask<T>(string name, T min, T value, T max, TryParse<T> parse) where T : struct, IComparable<T>
+        {
+            using (var form = new Form { Text = name, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false,
+                                         StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(260, 90) })
+            {
+                var text = new TextBox { Text = value.ToString(), Location = new Point(10, 30), Width = 240 };
+                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(94, 60) };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(175, 60) };
+                form.Controls.AddRange(new System.Windows.Forms.Control[] { new Label { Text = name + " (" + min + " to " + max + "):", Location = new Point(10, 10), AutoSize = true }, text, ok, cancel });
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+                T result;
+                if (form.ShowDialog(this) == DialogResult.OK && parse(text.Text, out result) && result.CompareTo(min) >= 0 && result.CompareTo(max) <= 0) return result;
+                return null;
+            }
         }
 
         #endregion
