@@ -370,6 +370,10 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                 case PlayerAction.VolumeDown:
                     _engine.Volume -= 0.05;
                     break;
+                case PlayerAction.MuteOn:
+                    // The remotes' mute buttons toggle.
+                    _engine.Mute = !_engine.Mute;
+                    break;
                 case PlayerAction.KeyPress:
                     // A digit jumps to that tenth of the media.
                     if (actionReqMsg.Key >= System.Windows.Input.Key.D0 && actionReqMsg.Key <= System.Windows.Input.Key.D9)
