@@ -57,7 +57,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             var agent = new PlayerVBookmarkResumeAgent(start.ServerAddress);
             agent.OnComplete += (sender, bookmarks, cancelled, error) =>
             {
-                VBookmarkResume own = bookmarks.Find(b => String.Equals(b.PlayerSwSerialNo, swSerialNo.Trim(), StringComparison.OrdinalIgnoreCase));
+                VBookmarkResume own = bookmarks.Find(b => String.Equals(b.PlayerSwSerialNo, (swSerialNo ?? "").Trim(), StringComparison.OrdinalIgnoreCase));
                 StartParameters resume = own == null ? null : StartParameters.FromBookmark(swSerialNo, start.ProgramGuid, own);
                 if (resume != null && resume.StartBookmark != null) found(resume.StartBookmark);
             };
