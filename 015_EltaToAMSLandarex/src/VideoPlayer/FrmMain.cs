@@ -4,11 +4,15 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Text;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Media.Imaging;
 using Alvotor.Logging;
 using Alvotor.VideoEngine.Component.Forms;
+using Alvotor.VideoEngine.Component.Forms.Dialogs;
+using Alvotor.VideoEngine.Engine.Bookmarking;
 using Alvotor.VideoEngine.Engine.Support;
 using Alvotor.VideoEngine.Engine.Support.MediaAttributes;
 using Alvotor.Win32.WindowMessages;
@@ -48,6 +52,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         private readonly DirectoryInfo _userSpecificDataLocation = DataLocations.UserSpecific(DataLocations.LANDAREX);
         private readonly PlayerCore _landarexCore;
         private readonly UIDialogManager _dialogManager;
+        private readonly string _swSerialNo;
         private StartParameters _start = new StartParameters();
         private List<FileInfo> _playlists = new List<FileInfo>();
         private bool _playing;
@@ -57,11 +62,12 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             Text = "Video Player (Forms)";
             BackColor = Color.Black;
             if (switches.ContainsKey("FULLSCREEN")) SetFullscreen(true);
+            switches.TryGetValue("SWSERIALNO", out _swSerialNo);
             // The overscan inset Landarex passes keeps the picture inside the visible screen area.
             Padding = new Padding(Inset(switches, "LEFT"), Inset(switches, "TOP"), Inset(switches, "RIGHT"), Inset(switches, "BOTTOM"));
 
-            // Landarex's core, without layers: the bookmark dialog asks it for the media server and
-            // the cover art comes from its caches.
+            // Landarex's core, without layers: it names the media server for the edit agent and the
+            // cover art comes from its caches.
             _landarexCore = PlayerCore.GetInstance(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory),
                                                    DataLocations.Common(DataLocations.LANDAREX), _userSpecificDataLocation);
             _dialogManager = new UIDialogManager(this, _landarexCore, _dialogLayer);
@@ -90,6 +96,15 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             _popupMenu.OnSetFullscreen += (sender, fullscreen) => SetFullscreen(fullscreen);
             _popupMenu.OnIsDetailVisible += (object sender, out bool isVisible) => { isVisible = _hostTop.Visible; };
             _popupMenu.OnSetDetailVisible += (sender, visible) => ShowDetail(visible);
+            _popupMenu.OnBookmarkAction += (sender, apply, file) => BookmarkAction(apply, file);
+            _popupMenu.OnPosInputRequired += (object sender, TimeSpan value, TimeSpan max, out TimeSpan? newValue) =>
+            {
+                newValue = Ask("Position", TimeSpan.Zero, value, max, TimeSpan.TryParse);
+            };
+            _popupMenu.OnIntInputRequired += (object sender, InputMode mode, int min, int value, int max, out int? newValue) =>
+            {
+                newValue = Ask(mode.ToString(), min, value, max, int.TryParse);
+            };
 
             // Once a second: playback that has stopped (by the popup menu, or at the end of the
             // media) is completed, and the detail panels follow the engine.
@@ -226,6 +241,9 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                 _engine.Stretch = program.ZoomMode == ZoomMode.Stretch ? StretchMode.Fill : program.ZoomMode == ZoomMode.Zoom ? StretchMode.UniformToFill : StretchMode.Uniform;
             if (_start.StartBookmark != null)
                 Seek(_start.StartBookmark.Title, _start.StartBookmark.Position, _start.StartBookmark.Audio, _start.StartBookmark.Subpic);
+            else if (!_start.TryToPlayMovie && IsServerProgram)
+                // Resume: from where this player left the medium.
+                PlayerBookmarks.FindResumePoint(_start, SwSerialNo, point => BeginInvoke(new Action(() => Seek(point.Title, point.Position, point.Audio, point.Subpic))));
             _engine.TransportState = TransportState.Playing;
             _playing = true;
             _clock.Start();
@@ -241,11 +259,35 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
             if (subpic > 0) _engine.Subpic = subpic;
         }
 
+        /// <summary>
+        /// A server program keeps its resume point before Landarex hears of the end (and closes
+        /// the player).
+        /// </summary>
         private void Complete()
         {
+            if (_playing && IsServerProgram)
+                PlayerBookmarks.KeepResumePoint(_start, SwSerialNo, _landarexCore.SnebsClient.NiceName, _engine, (sender, bookmarks, cancelled, error) =>
+                {
+                    if (error != null) Log("Resume point not kept: " + error.Message, LogLevel.Warning);
+                    BeginInvoke(new Action(() => Respond(ViaWindowsMessages.Command.PlaybackCompleted)));
+                });
+            else
+                Respond(ViaWindowsMessages.Command.PlaybackCompleted);
             _playing = false;
             _engine.TransportState = TransportState.Stopped;
-            Respond(ViaWindowsMessages.Command.PlaybackCompleted);
+        }
+
+        private bool IsServerProgram
+        {
+            get { return _start.ServerAddress != null && _start.VMediumEnvelope != null && _start.VMediumEnvelope.Medium != null; }
+        }
+
+        /// <summary>
+        /// The /SwSerialNo switch, else the start parameters' serial number.
+        /// </summary>
+        private string SwSerialNo
+        {
+            get { return String.IsNullOrWhiteSpace(_swSerialNo) ? _start.SwSerialNo : _swSerialNo; }
         }
 
         /// <summary>
@@ -328,6 +370,10 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                 case PlayerAction.VolumeDown:
                     _engine.Volume -= 0.05;
                     break;
+                case PlayerAction.MuteOn:
+                    // The remotes' mute buttons toggle.
+                    _engine.Mute = !_engine.Mute;
+                    break;
                 case PlayerAction.KeyPress:
                     // A digit jumps to that tenth of the media.
                     if (actionReqMsg.Key >= System.Windows.Input.Key.D0 && actionReqMsg.Key <= System.Windows.Input.Key.D9)
@@ -408,6 +454,17 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         }
 
         /// <summary>
+        /// A create row of the bookmark dialog, at the engine's current point.
+        /// </summary>
+        public void CreateBookmark(VProgram program, VBookmark row, string description)
+        {
+            PlayerBookmarks.Create(_start.ServerAddress, program, row, PlayerBookmarks.At(_engine), description, (sender, cancelled, error) =>
+            {
+                if (error != null) Log("Bookmarks not saved: " + error.Message, LogLevel.Warning);
+            });
+        }
+
+        /// <summary>
         /// Shown by the pause menu; from the start parameters.
         /// </summary>
         public bool ShowFullReleaseDate
@@ -427,6 +484,77 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
         private void UpdateDialogLayer()
         {
             _hostDialog.Visible = _dialogManager.IsDialogOpen;
+        }
+
+        #endregion
+
+        #region Popup menu
+
+        /// <summary>
+        /// The popup menu's bookmark: the engine's current point as the start parameters' Bookmark,
+        /// saved to or applied from a file the user picks, or the clipboard.
+        /// </summary>
+        private void BookmarkAction(bool apply, bool file)
+        {
+            var serializer = new DataContractSerializer(typeof(Bookmark));
+            try
+            {
+                if (apply)
+                {
+                    Bookmark bookmark;
+                    if (file)
+                        using (var dialog = new OpenFileDialog { Filter = BOOKMARK_FILES })
+                        {
+                            if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                            using (Stream stream = dialog.OpenFile()) bookmark = (Bookmark)serializer.ReadObject(stream);
+                        }
+                    else
+                        using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(Clipboard.GetText())))
+                            bookmark = (Bookmark)serializer.ReadObject(stream);
+                    Seek(bookmark.Title, bookmark.Position, bookmark.Audio, bookmark.Subpic);
+                    return;
+                }
+                using (var stream = new MemoryStream())
+                {
+                    serializer.WriteObject(stream, new Bookmark(_engine.Title, _engine.Position, _engine.Audio, _engine.Subpic));
+                    if (!file)
+                    {
+                        Clipboard.SetText(Encoding.UTF8.GetString(stream.ToArray()));
+                        return;
+                    }
+                    using (var dialog = new SaveFileDialog { Filter = BOOKMARK_FILES })
+                        if (dialog.ShowDialog(this) == DialogResult.OK) File.WriteAllBytes(dialog.FileName, stream.ToArray());
+                }
+            }
+            catch (Exception ex)
+            {
+                Log("Bookmark not " + (apply ? "applied: " : "saved: ") + ex.Message, LogLevel.Warning);
+            }
+        }
+
+        private const string BOOKMARK_FILES = "Bookmarks (*.xml)|*.xml|All files (*.*)|*.*";
+
+        private delegate bool TryParse<T>(string text, out T value);
+
+        /// <summary>
+        /// The popup menu's Set... input: the current value to edit; null unless OK gives a value
+        /// within min and max.
+        /// </summary>
+        private T? Ask<T>(string name, T min, T value, T max, TryParse<T> parse) where T : struct, IComparable<T>
+        {
+            using (var form = new Form { Text = name, FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false,
+                                         StartPosition = FormStartPosition.CenterParent, ClientSize = new Size(260, 90) })
+            {
+                var text = new TextBox { Text = value.ToString(), Location = new Point(10, 30), Width = 240 };
+                var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(94, 60) };
+                var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Location = new Point(175, 60) };
+                form.Controls.AddRange(new System.Windows.Forms.Control[] { new Label { Text = name + " (" + min + " to " + max + "):", Location = new Point(10, 10), AutoSize = true }, text, ok, cancel });
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+                T result;
+                if (form.ShowDialog(this) == DialogResult.OK && parse(text.Text, out result) && result.CompareTo(min) >= 0 && result.CompareTo(max) <= 0) return result;
+                return null;
+            }
         }
 
         #endregion
