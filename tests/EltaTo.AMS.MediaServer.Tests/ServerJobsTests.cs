@@ -246,7 +246,9 @@ namespace EltaTo.AMS.MediaServer.Tests
         [Fact]
         public void Expiration_MonitorRemovesExpiredPrograms()
         {
-            Assert.NotNull(F.Core.VDatabase.GetProgram(ServerFixture.OldProgram));
+            // From 02:00 to 04:00 (its default window) the database's own monitor may have removed it already.
+            if (DateTime.Now.Hour < 2 || DateTime.Now.Hour >= 4)
+                Assert.NotNull(F.Core.VDatabase.GetProgram(ServerFixture.OldProgram));
             using (VExpirationMonitor monitor = new VExpirationMonitor(F.Core.VDatabase))
             {
                 monitor.DelayInSeconds = 0;
