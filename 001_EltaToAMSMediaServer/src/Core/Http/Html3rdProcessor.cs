@@ -31,7 +31,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             if (uri.Equals(BASEPATH + "/about", StringComparison.OrdinalIgnoreCase))
             {
                 sb.Append(PageMenu(HttpPageIdentifier.About));
-                sb.Append(Page_DirectX());
+                sb.Append(Page_Home());
 
             }
             else if (uri.Equals(BASEPATH + "/directx", StringComparison.OrdinalIgnoreCase))
