@@ -449,6 +449,11 @@ namespace EltaTo.AMS.MediaServer.Core.Http
         #endregion
         #region Page_SNEBS()
 
+        private static string HtmlText(object value)
+        {
+            return value == null ? "" : System.Net.WebUtility.HtmlEncode(value.ToString());
+        }
+
         public static string Page_SNEBS(SNEBSClient snebsClient)
         {
             StringBuilder        sb = new StringBuilder();
@@ -500,13 +505,13 @@ namespace EltaTo.AMS.MediaServer.Core.Http
                     foreach (SNEBSPeer p in peers)
                     {
                         sb.Append("<tr>");
-                        sb.Append("<td>" + p.HwSerialNo + "</td>");
-                        sb.Append("<td>" + p.SwSerialNo + "</td>");
-                        sb.Append("<td>" + p.IPAddress + "</td>");
-                        sb.Append("<td>" + p.SvcClass + "</td>");
-                        sb.Append("<td>" + p.SvcID + "</td>");
+                        sb.Append("<td>" + HtmlText(p.HwSerialNo) + "</td>");
+                        sb.Append("<td>" + HtmlText(p.SwSerialNo) + "</td>");
+                        sb.Append("<td>" + HtmlText(p.IPAddress) + "</td>");
+                        sb.Append("<td>" + HtmlText(p.SvcClass) + "</td>");
+                        sb.Append("<td>" + HtmlText(p.SvcID) + "</td>");
                         sb.Append("<td>" + p.SvcPort.ToString() + "</td>");
-                        sb.Append("<td>" + p.NiceName + "</td>");
+                        sb.Append("<td>" + HtmlText(p.NiceName) + "</td>");
                         if (string.IsNullOrEmpty(p.AboutPath))
                         {
                             sb.Append("<td>&nbsp;</td>");
@@ -515,7 +520,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
                         {
                             string      url = "http://" + p.IPAddress + p.AboutPath;
 
-                            sb.Append("<td><A Href=\"" + url + "\" target=\"_blank\">" + url + "</A></td>");
+                            sb.Append("<td><A Href=\"" + HtmlText(url) + "\" target=\"_blank\">" + HtmlText(url) + "</A></td>");
                         }
                         sb.Append("<td>" + p.Distance.ToString() + "</td>");
                         sb.Append("<td>" + p.LastActivity.ToString("yyyy/MM/dd HH:mm:ss") + "</td>");
@@ -1162,7 +1167,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             sb.Append("  </select>");
             sb.Append("  <td><font size=\"-2\">" + storageLocation.ReadMedia_CommaSepList() + "</font></td>");
             sb.Append("  <td><input name=\"txtUserName\" size=\"4\" maxlength=\"50\" type=\"text\" value=\"" + storageLocation.Username + "\">");
-            sb.Append("  <td><input name=\"txtUserPass\" size=\"4\" maxlength=\"50\" type=\"password\" value=\"" + storageLocation.Password + "\">");
+            sb.Append("  <td><input name=\"txtUserPass\" size=\"4\" maxlength=\"50\" type=\"password\" value=\"\">");
             sb.Append("</tr>");
 
             sb.Append("<tr><td colspan=\"10\">&nbsp;</td></tr>");
@@ -1262,7 +1267,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
                 if (request.Arguments.ContainsKey("txtUserName"))
                 {
                     storageLocation.Username             = request.Arguments["txtUserName"];
-                    if (request.Arguments.ContainsKey("txtUserPass"))
+                    if (request.Arguments.ContainsKey("txtUserPass") && !string.IsNullOrEmpty(request.Arguments["txtUserPass"]))
                         storageLocation.Password         = request.Arguments["txtUserPass"];
                 }
                 else
@@ -1313,7 +1318,7 @@ namespace EltaTo.AMS.MediaServer.Core.Http
             sb.Append("</tr>");
             sb.Append("<tr>");
             sb.Append("  <th>Password</th>");
-            sb.Append("  <td><input name=\"txtPasswd\" size=\"10\" maxlength=\"5\" type=\"text\" value=\"\"><br>");
+            sb.Append("  <td><input name=\"txtPasswd\" size=\"10\" type=\"password\" value=\"\"><br>");
             sb.Append("  <font color=\"#555555\">This is password to use for the account.</font><br></td>");
             sb.Append("</tr>");
 
