@@ -47,6 +47,22 @@ namespace EltaTo.AMS.MediaServer.Tests
             F.Core.Stop();
             ServerFixture.WaitFor(() => !Accepts(ServerFixture.HttpPort) && !Accepts(ServerFixture.TcpPort) && !Accepts(ServerFixture.WcfPort));
 
+            // With the WCF port taken the service host does not open, and the server stays up.
+            TcpListener taken = new TcpListener(IPAddress.Loopback, ServerFixture.WcfPort);
+            taken.Start();
+            try
+            {
+                F.Core.Start();
+                F.WaitUntilServing();
+                System.Threading.Thread.Sleep(3000);
+                Assert.False(F.Core.IsRunning());
+            }
+            finally
+            {
+                taken.Stop();
+                F.Core.Stop();
+            }
+
             F.Core.Start();
             F.WaitUntilServing();
             ServerFixture.WaitFor(() => Wcf.Client<IManagementClient>("management").GetCapabilities() != null);

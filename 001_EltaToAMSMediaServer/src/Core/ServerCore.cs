@@ -812,7 +812,16 @@ namespace EltaTo.AMS.MediaServer.Core
             _host.AddServiceEndpoint(typeof(IMgrStorageContract), binding(), "storage");
             _host.AddServiceEndpoint(typeof(IIdentifyContract), binding(), "identify");
 
-            _host.Open();
+            try
+            {
+                _host.Open();
+            }
+            catch (Exception ex)
+            {
+                Log("Unable to open Service Host (" + ex.Message + ")", LogLevel.ERROR);
+                _host.Abort();
+                _host = null;
+            }
         }
 
         public bool IsRunning()
