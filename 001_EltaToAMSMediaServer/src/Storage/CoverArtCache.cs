@@ -202,8 +202,11 @@ namespace EltaTo.AMS.MediaServer.Storage
                 // method returns null.
                 if (original.Exists)
                 {
-                    var image = ImageTool.Resize(System.Drawing.Image.FromFile(original.FullName), height, width);
-                    ImageTool.SaveJpeg(cover.FullName, image, 100);
+                    using (var originalImage = System.Drawing.Image.FromFile(original.FullName))
+                    using (var image = ImageTool.Resize(originalImage, height, width))
+                    {
+                        ImageTool.SaveJpeg(cover.FullName, image, 100);
+                    }
                 }
             }
 
@@ -303,6 +306,7 @@ namespace EltaTo.AMS.MediaServer.Storage
             {
                 MemoryStream ms = new MemoryStream();
                 artStream.CopyTo(ms);
+                ms.Position = 0;
                 artStream = ms;
             }
 
@@ -366,6 +370,7 @@ namespace EltaTo.AMS.MediaServer.Storage
                 if (cacheFile.Exists) { cacheFile.Delete(); }
                 artImage.Save(cacheFile.FullName, myImageCodecInfo, myEncoderParameters);
             }
+            artImage.Dispose();
 
 
             return md5sum;
