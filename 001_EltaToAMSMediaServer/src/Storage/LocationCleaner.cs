@@ -161,6 +161,10 @@ namespace EltaTo.AMS.MediaServer.Storage
 	            }
 
             }
+            catch (Exception ex)
+            {
+                Log("Cleaning failed: " + ex.Message, LogLevel.Warning);
+            }
             finally
             {
                 Log("Storage location cleaning stopped.");
