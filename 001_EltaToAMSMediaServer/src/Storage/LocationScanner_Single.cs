@@ -428,6 +428,8 @@ namespace EltaTo.AMS.MediaServer.Storage
             // Each file type in the list starts its own enumeration, so a file that matches two
             // patterns is reported twice.
             if (_cancelled) return;
+            try
+            {
             foreach (var filespec in sl.GetReadMedia())
             {
                 foreach (var file in folder.EnumerateFiles("*." + filespec))
@@ -508,6 +510,15 @@ namespace EltaTo.AMS.MediaServer.Storage
             }
 
             #endregion
+            }
+            catch (IOException ex)
+            {
+                Log("Could not scan folder " + folder.FullName + ": " + ex.Message, LogLevel.Caution);
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                Log("Could not scan folder " + folder.FullName + ": " + ex.Message, LogLevel.Caution);
+            }
         }
 
 
