@@ -507,11 +507,12 @@ namespace EltaTo.AMS.MediaServer.Video.Database
 
 				case "TITLESORT":
 				default:
-					// This branch pages and returns at once, without going through the copying
+					// This branch sorts on the title sort key and then goes through the copying
 					// loop at the end of the method.
-					return (sortAscending)
-						? query.OrderBy(a => a.TitleSort, StringComparer.CurrentCulture).Skip(start).Take(count).ToList()
-						: query.OrderByDescending(a => a.TitleSort, StringComparer.CurrentCulture).Skip(start).Take(count).ToList();
+					query = (sortAscending)
+						? query.OrderBy(a => a.TitleSort, StringComparer.CurrentCulture)
+						: query.OrderByDescending(a => a.TitleSort, StringComparer.CurrentCulture);
+					break;
 			}
 
 			// Extract cloned results from query.
@@ -716,11 +717,12 @@ namespace EltaTo.AMS.MediaServer.Video.Database
 
 				case "TITLESORT":
 				default:
-					// This branch pages and returns at once, without going through the copying
+					// This branch sorts on the title sort key and then goes through the copying
 					// loop below.
-					return (sortAscending)
-						? query.OrderBy(a => a.TitleSort, StringComparer.CurrentCulture).Skip(start).Take(count).ToList()
-						: query.OrderByDescending(a => a.TitleSort, StringComparer.CurrentCulture).Skip(start).Take(count).ToList();
+					query = (sortAscending)
+						? query.OrderBy(a => a.TitleSort, StringComparer.CurrentCulture)
+						: query.OrderByDescending(a => a.TitleSort, StringComparer.CurrentCulture);
+					break;
 			}
 
 			// Extract cloned results from query.
@@ -982,11 +984,12 @@ namespace EltaTo.AMS.MediaServer.Video.Database
 
 				case "TITLESORT":
 				default:
-					// This branch orders on Title even though it is named TITLESORT. It returns
-					// without the copying loop below.
-					return (sortAscending)
-						? query.OrderBy(a => a.Title, StringComparer.CurrentCulture).Skip(start).Take(count).ToList()
-						: query.OrderByDescending(a => a.Title, StringComparer.CurrentCulture).Skip(start).Take(count).ToList();
+					// This branch orders on Title even though it is named TITLESORT, then goes
+					// through the copying loop below.
+					query = (sortAscending)
+						? query.OrderBy(a => a.Title, StringComparer.CurrentCulture)
+						: query.OrderByDescending(a => a.Title, StringComparer.CurrentCulture);
+					break;
 			}
 
 			// Extract cloned results from query.
@@ -1220,12 +1223,12 @@ namespace EltaTo.AMS.MediaServer.Video.Database
 
 				case "TITLESORT":
 				default:
-					// This branch pages and returns without the copying loop below. Ties on title
-					// are ordered by disc number and then side, in the same direction as the
-					// title.
-					return (sortAscending)
-						? query.OrderBy(a => a.Title, StringComparer.CurrentCulture).ThenBy(a => a.DiscNumber).ThenBy(a => a.DiscSide).Skip(start).Take(count).ToList()
-						: query.OrderByDescending(a => a.Title, StringComparer.CurrentCulture).ThenByDescending(a => a.DiscNumber).ThenByDescending(a => a.DiscSide).Skip(start).Take(count).ToList();
+					// This branch goes through the copying loop below. Ties on title are ordered
+					// by disc number and then side, in the same direction as the title.
+					query = (sortAscending)
+						? query.OrderBy(a => a.Title, StringComparer.CurrentCulture).ThenBy(a => a.DiscNumber).ThenBy(a => a.DiscSide)
+						: query.OrderByDescending(a => a.Title, StringComparer.CurrentCulture).ThenByDescending(a => a.DiscNumber).ThenByDescending(a => a.DiscSide);
+					break;
 			}
 
 			// Extract cloned results from query.
