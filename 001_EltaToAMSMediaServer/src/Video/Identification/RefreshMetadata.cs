@@ -327,9 +327,9 @@ namespace EltaTo.AMS.MediaServer.Video.Identification
                     _parameters.ServerAddress.UserName, authToken, authHash))
                 {
                     List<BaseIDRecord> ids = new List<BaseIDRecord>();
-                    // With a positive VDBID, Ids can still be null and pass the check above, and
-                    // then this loop throws. That exception lands in the general catch.
-                    foreach (DiscIdentifier identifier in _parameters.Ids)
+                    // With a positive VDBID, Ids can still be null and pass the check above, so
+                    // a null list is treated as empty here.
+                    foreach (DiscIdentifier identifier in _parameters.Ids ?? Enumerable.Empty<DiscIdentifier>())
                     {
                         ids.Add(new BaseIDRecord() { Identifier = identifier.Identifier, Kind = identifier.Kind });
                     }
