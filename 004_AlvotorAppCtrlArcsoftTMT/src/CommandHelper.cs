@@ -59,7 +59,7 @@ namespace Alvotor.AppCtrl.ArcsoftTMT
 						int index = 1;
 						if (parameter is int && ((int)parameter) > 0)
 							index = (int)parameter;
-						return "-sbutitle " + index.ToString();
+						return "-subtitle " + index.ToString();
 					}
 				// Title emits the same "-chapter" switch as Chapter.
 				case Command.Title:
