@@ -89,8 +89,10 @@ namespace Alvotor.Forms
 
 		public void Dispose()
 		{
-			// Only the clock is released; handlers added with AddControl stay attached until
-			// RemoveControl.
+			// The clock is released and a hidden pointer is shown again; handlers added with
+			// AddControl stay attached until RemoveControl.
+			MouseHidden = false;
+
 			if (_clock != null)
 			{
 				_clock.Stop();

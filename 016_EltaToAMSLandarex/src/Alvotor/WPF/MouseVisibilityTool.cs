@@ -83,6 +83,7 @@ namespace Alvotor.WPF
 
 		public void Dispose()
 		{
+			MouseHidden = false;
 			if (_clock != null)
 			{
 				_clock.Stop();
