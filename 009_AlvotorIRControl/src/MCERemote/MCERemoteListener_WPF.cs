@@ -31,13 +31,14 @@ namespace Alvotor.IRControl.MCERemote
 				throw new System.ArgumentNullException("window");
 			}
 				
-			_listener = new MCERemoteListener_WPF(new WindowInteropHelper(window).Handle);
+			IntPtr handle = new WindowInteropHelper(window).EnsureHandle();
+			_listener = new MCERemoteListener_WPF(handle);
 			
 			// Setup message handling
 			_hook = new HwndSourceHook(_listener.WndProc);
-			// PresentationSource.FromVisual returns null until the window has been shown, and in
-			// that case AddHook throws a NullReferenceException.
-			_hwndsource = PresentationSource.FromVisual(window) as HwndSource;
+			// The window handle is created above if the window has not been shown yet, so the
+			// source for that handle is available here.
+			_hwndsource = HwndSource.FromHwnd(handle);
 			_hwndsource.AddHook(_hook);
 			
 			return _listener;
