@@ -264,9 +264,9 @@ namespace Alvotor.AppCtrl.MediaPlayerClassic {
 				if (value > 10f) { value = 10f; }
 				if (Version == MPCVersion.BE64) {
 					// Written as text with a fixed four-decimal format, so 2.5 is stored as
-					// "2.5000". The format follows the current culture, so a comma may be used as
-					// separator.
-					Ini.WriteString("Settings", "AudioGain", value.ToString("0.0000"));  // Keep 4 digits.
+					// "2.5000". The format uses the invariant culture, so the separator is always a
+					// dot.
+					Ini.WriteString("Settings", "AudioGain", value.ToString("0.0000", System.Globalization.CultureInfo.InvariantCulture));  // Keep 4 digits.
 				}
 			}
 		}
