@@ -424,10 +424,10 @@ namespace Alvotor.Sockets.TCP.HTTP
       {
         if (Headers.ContainsKey("Content-Length"))
         {
-          int i;
-          // Parsed as int, so a stored length above int.MaxValue (about 2 GB) reads back as 0, the
+          long i;
+          // Parsed as long, so an unparsable value reads back as 0, the
           // same as a missing header.
-          if (int.TryParse(Headers["Content-Length"], out i))
+          if (long.TryParse(Headers["Content-Length"], out i))
             return i;
           return 0;
         }
@@ -648,9 +648,8 @@ namespace Alvotor.Sockets.TCP.HTTP
       set
       {
         // Converted to UTC before formatting because the pattern hard-codes the literal "GMT". The
-        // current culture's day and month names are used, so a non-English culture would write
-        // names that the parser here may not read back.
-        Headers["Date"] = value.ToUniversalTime().ToString(DATETIMESTAMP);
+        // invariant culture's day and month names are used, matching the parser here.
+        Headers["Date"] = value.ToUniversalTime().ToString(DATETIMESTAMP, CultureInfo.InvariantCulture);
       }
     }
 
@@ -708,7 +707,7 @@ namespace Alvotor.Sockets.TCP.HTTP
       }
       set
       {
-        Headers["Expires"] = value.ToUniversalTime().ToString(DATETIMESTAMP);
+        Headers["Expires"] = value.ToUniversalTime().ToString(DATETIMESTAMP, CultureInfo.InvariantCulture);
       }
     }
 
@@ -784,7 +783,7 @@ namespace Alvotor.Sockets.TCP.HTTP
       }
       set
       {
-        Headers["If-Modified-Since"] = value.ToUniversalTime().ToString(DATETIMESTAMP);
+        Headers["If-Modified-Since"] = value.ToUniversalTime().ToString(DATETIMESTAMP, CultureInfo.InvariantCulture);
       }
     }
 
@@ -845,7 +844,7 @@ namespace Alvotor.Sockets.TCP.HTTP
       }
       set
       {
-        Headers["If-Unmodified-Since"] = value.ToUniversalTime().ToString(DATETIMESTAMP);
+        Headers["If-Unmodified-Since"] = value.ToUniversalTime().ToString(DATETIMESTAMP, CultureInfo.InvariantCulture);
       }
     }
 
@@ -867,7 +866,7 @@ namespace Alvotor.Sockets.TCP.HTTP
       }
       set
       {
-        Headers["Last-Modified"] = value.ToUniversalTime().ToString(DATETIMESTAMP);
+        Headers["Last-Modified"] = value.ToUniversalTime().ToString(DATETIMESTAMP, CultureInfo.InvariantCulture);
       }
     }
 
