@@ -87,6 +87,28 @@ namespace Alvotor.Sockets.Tests
         }
 
         [Fact]
+        public void HttpServer_IdleConnectionIsClosedWithoutAnswer()
+        {
+            var server = new HttpServer();
+            server.LocalEP = new IPEndPoint(IPAddress.Loopback, FreePort());
+            server.ReadTimeout = 200;
+            server.Listen();
+            try
+            {
+                using (var client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, server.Port);
+                    client.ReceiveTimeout = 10000;
+                    Assert.Equal("", new StreamReader(client.GetStream()).ReadToEnd());
+                }
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void HttpServer_RangeRequestGetsItsPart()
         {
             string response = Exchange("GET /digits HTTP/1.1\r\nRange: bytes=2-5\r\n\r\n");

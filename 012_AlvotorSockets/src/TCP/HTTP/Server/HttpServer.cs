@@ -198,7 +198,7 @@ namespace Alvotor.Sockets.TCP.HTTP.Server
           catch (Exception ex)
           {
             // While still connected the error can be answered with a bad request response of our own
-            if (tcpClient.Connected)
+            if (tcpClient.Connected && !string.IsNullOrEmpty(request.MethodExtension))
             {
               // A bad request is still passed to the handlers, together with a 400 response at the
               // server's own version, and then sent back. The client is not disconnected.
@@ -207,7 +207,7 @@ namespace Alvotor.Sockets.TCP.HTTP.Server
             }
             else
             {
-              // Connection closed before receiving the request
+              // Connection closed, or left idle, before receiving the request
               if (string.IsNullOrEmpty(request.MethodExtension))
                 throw new IOException("Connection closed waiting for request.");
               // Throwing ends the keep-alive loop. An IOException, thrown when no method had been
