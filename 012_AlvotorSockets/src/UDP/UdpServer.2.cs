@@ -240,12 +240,24 @@ namespace Alvotor.Sockets.UDP
                     // Blocking call to receive messages
                     IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, 0);
                     byte[] buffer = new byte[2048];
-                    buffer = udpClient.Receive(ref endpoint);
+                    try
+                    {
+                        buffer = udpClient.Receive(ref endpoint);
+                    }
+                    catch (SocketException socketEx)
+                    {
+                        if (socketEx.SocketErrorCode == SocketError.ConnectionReset) { continue; }
+                        throw;
+                    }
                     UdpMessage udpMessage = new UdpMessage(endpoint, buffer);
                     ProcessMessage(udpMessage);
                 }
             }
             catch (SocketException)
+            {
+                Log("Stopped listening on " + LocalEP.ToString());
+            }
+            catch (ObjectDisposedException)
             {
                 Log("Stopped listening on " + LocalEP.ToString());
             }
