@@ -342,7 +342,7 @@ namespace Alvotor.Sockets.Utilities
 			while (stream.Position < stream.Length)
 			{
 				// MultiPart header.
-				var headers = new Dictionary<string, string>();
+				var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 				// Headers end at the first empty line; lines without a colon are ignored and a
 				// repeated header name makes Add throw.
 				do
@@ -562,11 +562,12 @@ namespace Alvotor.Sockets.Utilities
 			if (bodyStrings.Count <= 0)
 				return null;
 
-			// Lines are joined with no separator, so line breaks in a field value are lost; no
+			// Lines are joined with CRLF, so line breaks in a field value are kept; no
 			// lines gives null.
 			var sb = new StringBuilder();
 			foreach (var s in bodyStrings)
-				sb.Append(s);
+				sb.Append(s).Append("\r\n");
+			sb.Length -= 2;
 			return sb.ToString();
 		}
 
