@@ -167,7 +167,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList
 
 		public Rect CellInset
 		{
-			get { return new Rect(_cellInsetLeft, _cellInsetTop, _cellInsetRight - _cellInsetLeft, _cellInsetBottom - _cellInsetTop); }
+			get { return new Rect(_cellInsetLeft, _cellInsetTop, Math.Max(0, _cellInsetRight - _cellInsetLeft), Math.Max(0, _cellInsetBottom - _cellInsetTop)); }
 			set
 			{
 				bool reLayout = false;
@@ -277,7 +277,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Elements.TextList
 			{
 				// Every row starts RowCount cells above the top, so with RowCount 15 and a cell
 				// height of 20, row 0 sits at -300 and row 15 is the first visible row.
-				_grid[row] = new Cell(new Rect(cellY + _childWindowLayoutInsetTop, -(cellHeight * _rowCount) + row * cellHeight + _childWindowLayoutInsetLeft, cellWidth - _childWindowLayoutInsetLeft - _childWindowLayoutInsetRight, cellHeight - _childWindowLayoutInsetTop - _childWindowLayoutInsetBottom), "Cell (" + row.ToString() + ")");
+				_grid[row] = new Cell(new Rect(cellY + _childWindowLayoutInsetLeft, -(cellHeight * _rowCount) + row * cellHeight + _childWindowLayoutInsetTop, cellWidth - _childWindowLayoutInsetLeft - _childWindowLayoutInsetRight, cellHeight - _childWindowLayoutInsetTop - _childWindowLayoutInsetBottom), "Cell (" + row.ToString() + ")");
 				_visualChildren.Add(_grid[row]);
 			}
 			_focusedCell = _grid[_focusedCellRow];
