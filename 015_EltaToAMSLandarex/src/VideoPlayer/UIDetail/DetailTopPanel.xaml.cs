@@ -227,8 +227,6 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDetail
                         {
                         }
 
-                        imgTransport.Source = null;
-
                         break;
                     }
 
