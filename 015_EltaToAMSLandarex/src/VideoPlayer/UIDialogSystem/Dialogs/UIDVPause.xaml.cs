@@ -690,6 +690,12 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
 
         txtbSeason.Text = program.Season.ToString();
 
+        lblSeason.Visibility = Visibility.Visible;
+        txtbSeason.Visibility = Visibility.Visible;
+        lblSeasonEpisodeDivider.Visibility = Visibility.Visible;
+        lblEpisode.Visibility = Visibility.Visible;
+        txtbEpisode.Visibility = Visibility.Visible;
+
         // Season 0 or less hides the season label, value and the divider; episode 0 or less also
         // hides the divider, so a lone season or episode shows without a dangling " / ".
         if (program.Season <= 0)
