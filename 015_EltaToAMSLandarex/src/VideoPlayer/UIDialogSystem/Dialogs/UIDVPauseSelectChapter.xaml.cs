@@ -266,7 +266,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
             this.FocusMgr.Add(_list);
             // The preselection is applied only when current passes this range test. Otherwise the
             // list keeps its own default selection.
-            if( ( current > -1 ) && ( current < _items.Count-1 ) )
+            if( ( current > 0 ) && ( current <= _items.Count ) )
             {
                 _list.SelectedIndex = current-1;
             }
