@@ -66,9 +66,9 @@ namespace EltaTo.AMS.Landarex
                         value = arg.SafeSubstring(pos + 1, "");
                     }
 
-                    // Add throws ArgumentException when a key repeats. Since keys are upper-cased,
+                    // A repeated key keeps its last value. Since keys are upper-cased,
                     // "/x" and "-X" count as the same switch.
-                    App.CmdLineArgs.Add(cmd, value);
+                    App.CmdLineArgs[cmd] = value;
                 }
             }
         }
