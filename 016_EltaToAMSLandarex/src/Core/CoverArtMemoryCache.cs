@@ -111,7 +111,7 @@ namespace EltaTo.AMS.Landarex.Core
 		#region Public
 		public void Clear()
 		{
-			_cache.Clear();
+			lock (_cache) { _cache.Clear(); }
 		}
 		#endregion Public
 
@@ -129,7 +129,7 @@ namespace EltaTo.AMS.Landarex.Core
 			if (key == null) { return; }
 
 			// Sizes already in memory are not loaded again.
-			if (_cache.ContainsKey(key)) { return; }
+			lock (_cache) { if (_cache.ContainsKey(key)) { return; } }
 
 			// Loading is done on the UI dispatcher. Without a dispatcher nothing is loaded and no
 			// notification is raised.
@@ -146,7 +146,7 @@ namespace EltaTo.AMS.Landarex.Core
 					img.EndInit();
 					// If the key was added after the check above, Add throws. The catch swallows
 					// it, and no notification is raised.
-					_cache.Add(key, img);
+					lock (_cache) { _cache.Add(key, img); }
 
 					NotifyOnCoverArtAvailable(md5, kind, height, width, img);
 				}
@@ -188,9 +188,12 @@ namespace EltaTo.AMS.Landarex.Core
 
 			if (stockKey == null) { return null; }
 
-			if (_cache.ContainsKey(stockKey))
+			lock (_cache)
 			{
-				return _cache[stockKey];
+				if (_cache.ContainsKey(stockKey))
+				{
+					return _cache[stockKey];
+				}
 			}
 
 			BitmapImage stockImg = null;
@@ -224,7 +227,8 @@ namespace EltaTo.AMS.Landarex.Core
 
 			try
 			{
-				_cache.Add(stockKey, stockImg);
+				stockImg.Freeze();
+				lock (_cache) { _cache.Add(stockKey, stockImg); }
 				return stockImg;
 			}
 			catch { }
@@ -246,9 +250,12 @@ namespace EltaTo.AMS.Landarex.Core
 				return GetStockImage(mediaKind, height, width);
 			}
 
-			if (_cache.ContainsKey(key))
+			lock (_cache)
 			{
-				return _cache[key];
+				if (_cache.ContainsKey(key))
+				{
+					return _cache[key];
+				}
 			}
 
 			FileInfo location = null;
@@ -283,14 +290,18 @@ namespace EltaTo.AMS.Landarex.Core
 							img.CacheOption = BitmapCacheOption.OnLoad;
 							img.StreamSource = ms;
 							img.EndInit();
+							img.Freeze();
 						}
 					}
 
 					if (img == null) { return null; }
 
-					if (!_cache.ContainsKey(key))
+					lock (_cache)
 					{
-						_cache.Add(key, img);
+						if (!_cache.ContainsKey(key))
+						{
+							_cache.Add(key, img);
+						}
 					}
 
 					return img;
