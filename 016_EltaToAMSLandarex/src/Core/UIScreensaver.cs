@@ -297,8 +297,10 @@ namespace EltaTo.AMS.Landarex.Core
             Random rnd = new Random();
             // The range is reduced by the image size so the whole image stays inside the canvas.
             // The larger of the set size and the rendered size is used.
-            int x = rnd.Next((int)(this._canvas.ActualWidth - Math.Max(this._imageA.Width, this._imageA.ActualWidth)));
-            int y = rnd.Next((int)(this._canvas.ActualHeight - Math.Max(this._imageA.Height, this._imageA.ActualHeight)));
+            double rangeX = this._canvas.ActualWidth - Math.Max(this._imageA.Width, this._imageA.ActualWidth);
+            double rangeY = this._canvas.ActualHeight - Math.Max(this._imageA.Height, this._imageA.ActualHeight);
+            int x = rnd.Next(rangeX > 0 ? (int)rangeX : 0);
+            int y = rnd.Next(rangeY > 0 ? (int)rangeY : 0);
             return new Point(x, y);
         }
 
