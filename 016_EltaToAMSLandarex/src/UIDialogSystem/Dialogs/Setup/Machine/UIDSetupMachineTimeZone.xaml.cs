@@ -113,8 +113,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                     TimeZoneInformation tzi;
                     tzi = new TimeZoneInformation();
                     // The bias is in whole minutes. For example, a base offset of +05:30 gives
-                    // 330.
-                    tzi.bias = (int)timeZoneInfo.BaseUtcOffset.TotalMinutes;
+                    // -330.
+                    tzi.bias = -(int)timeZoneInfo.BaseUtcOffset.TotalMinutes;
                     tzi.standardName = timeZoneInfo.StandardName;
 
                     TimeZoneInfo.AdjustmentRule[] adjustmentRules = timeZoneInfo.GetAdjustmentRules();
@@ -133,12 +133,12 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                     // are filled. The zone is then applied without daylight-saving dates.
                     if ((currentRule != null) && (_cbxAdjust.Checked))
                     { 
-                        tzi.standardBias        = (int)timeZoneInfo.BaseUtcOffset.TotalMinutes;
+                        tzi.standardBias        = 0;
                         // A year of 0 marks a date that recurs every year rather than a one-time
                         // date.
                         tzi.standardDate.year   = 0;
                         tzi.standardDate.month  = (Int16)currentRule.DaylightTransitionEnd.Month;
-                        tzi.standardDate.day    = (Int16)currentRule.DaylightTransitionEnd.Day;
+                        tzi.standardDate.day    = (Int16)currentRule.DaylightTransitionEnd.Week;
                         // DayOfWeek counts Sunday as 0, the same numbering the SYSTEMTIME
                         // day-of-week field uses.
                         tzi.standardDate.dayOfWeek  = (Int16)((int)currentRule.DaylightTransitionEnd.DayOfWeek);
@@ -147,11 +147,11 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                         tzi.standardDate.second = (Int16)currentRule.DaylightTransitionEnd.TimeOfDay.Second;
 
                         // DaylightDelta is the shift applied during daylight time. For example,
-                        // one hour gives 60.
-                        tzi.daylightBias        = (int)currentRule.DaylightDelta.TotalMinutes;
+                        // one hour gives -60.
+                        tzi.daylightBias        = -(int)currentRule.DaylightDelta.TotalMinutes;
                         tzi.daylightDate.year   = 0;
                         tzi.daylightDate.month  = (Int16)currentRule.DaylightTransitionStart.Month;
-                        tzi.daylightDate.day    = (Int16)currentRule.DaylightTransitionStart.Day;
+                        tzi.daylightDate.day    = (Int16)currentRule.DaylightTransitionStart.Week;
                         tzi.daylightDate.dayOfWeek = (Int16)((int)currentRule.DaylightTransitionStart.DayOfWeek);
                         tzi.daylightDate.hour   = (Int16)currentRule.DaylightTransitionStart.TimeOfDay.Hour;
                         tzi.daylightDate.minute = (Int16)currentRule.DaylightTransitionStart.TimeOfDay.Minute;
