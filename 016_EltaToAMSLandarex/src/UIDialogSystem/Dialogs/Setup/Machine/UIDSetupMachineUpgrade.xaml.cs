@@ -440,6 +440,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             worker.DoWork += delegate(object sender, DoWorkEventArgs e)
                              {
                                  bool working = true;
+                                 Exception downloadError = null;
 
                                  WebClient wc = new WebClient();
                                  wc.DownloadProgressChanged += (sender2, e2) =>
@@ -452,6 +453,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 
                                  wc.DownloadFileCompleted += (sender2, e2) =>
                                  {
+                                     downloadError = e2.Error;
                                      working = false;
                                  };
 
@@ -460,13 +462,21 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                                  {
                                      Thread.Sleep(100);
                                  }
+                                 if (downloadError != null)
+                                 {
+                                     throw downloadError;
+                                 }
                              };
 
             worker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
                                          {
                                              Busy = false;
                                              _btnDownload.Label = "Download";
-                                             _btnPerform.FocusHelper.Enabled = Script.ReallyExists();
+                                             if (e.Error != null)
+                                             {
+                                                 Manager.Core.OverlayManager.Show_Warning("Upgrade Problem", e.Error.Message);
+                                             }
+                                             _btnPerform.FocusHelper.Enabled = e.Error == null && Script.ReallyExists();
                                              _btnDownload.FocusHelper.Enabled = _btnPerform.FocusHelper.Enabled == false;
                                              _cbxClean.FocusHelper.Enabled = _btnPerform.FocusHelper.Enabled;
 
