@@ -381,7 +381,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
                     _mask = uai.IPv4Mask;
 
                     GatewayIPAddressInformation gai = properties.GatewayAddresses.Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork && a.Address.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault();
-                    _gateway = gai.Address;
+                    _gateway = gai?.Address;
 
                     // The first two IPv4 DNS servers fill DNS1 and DNS2 and any further ones are
                     // ignored. With exactly one, DNS2 stays null and its box starts empty.
