@@ -310,7 +310,8 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Network
             name = adapter.Name;
 
             IPInterfaceProperties ip = adapter.GetIPProperties();
-            dhcpEnabled = ip.GetIPv4Properties().IsDhcpEnabled;
+            IPv4InterfaceProperties ipv4Props = ip.GetIPv4Properties();
+            dhcpEnabled = ipv4Props != null && ipv4Props.IsDhcpEnabled;
 
             UnicastIPAddressInformation ipv4Addr
                 = ip.UnicastAddresses
