@@ -166,9 +166,9 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 				}
 				_lastPercent = 0;
 
-				// When a stage has a repeat count, reaching its last period moves to the next
+				// When a stage has a repeat count, completing its last period moves to the next
 				// stage and restarts timing; passing the last stage stops the run.
-				if (_stages[_stage].Frames > 0 && periodRollover >= _stages[_stage].Frames - 1) {
+				if (_stages[_stage].Frames > 0 && periodRollover >= _stages[_stage].Frames) {
 					_stage++;
 					_stopwatch.Restart();
 					_frameCountStage = 0;
@@ -179,7 +179,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 
 				// After the offset from Faster has been used through one wrap, timing restarts
 				// clean for the new stage.
-				if (_elapsedTimeOffset > 0) {
+				if (_elapsedTimeOffset != 0) {
 					_elapsedTimeOffset = 0; _stopwatch.Restart(); _frameCountStage = 1;
 				}
 
