@@ -185,6 +185,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 
 			_focusArtXform.CenterX = _focusedCell.Bounds.Left + (_focusedCell.Bounds.Right - _focusedCell.Bounds.Left) / 2.0;
 			_focusArtXform.CenterY = _focusedCell.Bounds.Top + (_focusedCell.Bounds.Bottom - _focusedCell.Bounds.Top) / 2.0;
+			_focusArtXform.ScaleX = _focusArtScaleX;
+			_focusArtXform.ScaleY = _focusArtScaleY;
+			_focusFrameXform.ScaleX = _focusFrameScaleX;
+			_focusFrameXform.ScaleY = _focusFrameScaleY;
 			_focusedCell.Transform = _focusArtXform;
 
 			_focusFrameShadow.ShadowDepth = FocusFrameShadowDepth;
@@ -381,7 +385,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 		}
 		public Rect CellInset {
 			get {
-				return new Rect(this._cellInsetLeft, this._cellInsetTop, this._cellInsetRight - this._cellInsetLeft, this._cellInsetBottom - this._cellInsetTop);
+				return new Rect(this._cellInsetLeft, this._cellInsetTop, Math.Max(0, this._cellInsetRight - this._cellInsetLeft), Math.Max(0, this._cellInsetBottom - this._cellInsetTop));
 			}
 			set {
 				bool needsReDraw = false;
@@ -1001,7 +1005,9 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 			if (!CanNavigateAnimated(0 - _columnCount)) {
 				// When the animated move is refused, up and left jump to the last item, and down
 				// and right jump to the first item. Page moves do nothing in that case.
-				this.SelectedIndex = Items.Count - 1;
+				if (Items != null) {
+					this.SelectedIndex = Items.Count - 1;
+				}
 				return;
 			}
 			this.NavigateAnimated(NavAction.Up);
@@ -1015,7 +1021,9 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 		}
 		public void ScrollLeft() {
 			if (!CanNavigateAnimated(-1)) {
-				this.SelectedIndex = Items.Count - 1;
+				if (Items != null) {
+					this.SelectedIndex = Items.Count - 1;
+				}
 				return;
 			}
 			this.NavigateAnimated(NavAction.Left);
