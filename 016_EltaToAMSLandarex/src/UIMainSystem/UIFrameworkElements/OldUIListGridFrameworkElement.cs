@@ -184,8 +184,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements {
                 return new Rect (
                     _cellInsetLeft,
                     _cellInsetTop,
-                    _cellInsetRight - _cellInsetLeft,
-                    _cellInsetBottom - _cellInsetTop);
+                    Math.Max (0.0, _cellInsetRight - _cellInsetLeft),
+                    Math.Max (0.0, _cellInsetBottom - _cellInsetTop));
             }
             set {
                 var relayout = false;
@@ -264,6 +264,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements {
                     _focusArtScaleX = 0.1;
                 if ( _focusArtScaleX > 10 )
                     _focusArtScaleX = 10;
+                _focusArtXform.ScaleX = _focusArtScaleX;
 
                 PerformLayout ();
             }
@@ -281,6 +282,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements {
                     _focusArtScaleY = 0.1;
                 if ( _focusArtScaleY > 10 )
                     _focusArtScaleY = 10;
+                _focusArtXform.ScaleY = _focusArtScaleY;
 
                 PerformLayout ();
             }
@@ -346,9 +348,9 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements {
                 // The first cell starts one full screen above the top edge (-cellHeight *
                 // RowCount), so rows scrolled in by an Up or PageUp already hold content. With a
                 // height of 700 and 7 rows, cell 0 starts at y = -700 and cell 7 at y = 0. The X
-                // position uses the top inset and the Y position adds the left inset.
+                // position adds the left inset and the Y position the top inset.
                 _grid[ i ] = new Cell (
-                    new Rect (rowOffset + cellYInset, -cellHeight * _rowCount + ( i * cellHeight ) + cellLInset, cellWidth - cellLInset - cellRInset, cellHeight - cellYInset - cellBotomInset), "Cell (" + i.ToString () + ")");
+                    new Rect (rowOffset + cellLInset, -cellHeight * _rowCount + ( i * cellHeight ) + cellYInset, cellWidth - cellLInset - cellRInset, cellHeight - cellYInset - cellBotomInset), "Cell (" + i.ToString () + ")");
                 _visualChildren.Add (_grid[ i ]);
             }
 
