@@ -284,7 +284,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
         {
             get
             {
-                return new Rect(_cellInsetLeft, _cellInsetTop, _cellInsetRight - _cellInsetLeft, _cellInsetBottom - _cellInsetTop);
+                return new Rect(_cellInsetLeft, _cellInsetTop, Math.Max(0.0, _cellInsetRight - _cellInsetLeft), Math.Max(0.0, _cellInsetBottom - _cellInsetTop));
             }
             set
             {
@@ -727,6 +727,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
 
             _focusArtXform.CenterX = (_focusedCell.Bounds.Left + ((_focusedCell.Bounds.Right - _focusedCell.Bounds.Left) / 2.0));
             _focusArtXform.CenterY = (_focusedCell.Bounds.Top + ((_focusedCell.Bounds.Bottom - _focusedCell.Bounds.Top) / 2.0));
+            _focusArtXform.ScaleX = _focusArtScaleX;
+            _focusArtXform.ScaleY = _focusArtScaleY;
 
             _focusedCell.Transform = _focusArtXform;
 
@@ -736,6 +738,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
             _focusFrame.Width = _focusedCell.Bounds.Right - _focusedCell.Bounds.Left;
             _focusFrameXform.CenterX = _focusFrame.Width / 2.0;
             _focusFrameXform.CenterY = _focusFrame.Height / 2.0;
+            _focusFrameXform.ScaleX = _focusFrameScaleX;
+            _focusFrameXform.ScaleY = _focusFrameScaleY;
             _visualChildren.Add(_focusFrame);
             // The frame image is arranged into a box three cells wide and tall, centred on the
             // focused cell. Its scale transform is centred on its Width/Height so it grows around
