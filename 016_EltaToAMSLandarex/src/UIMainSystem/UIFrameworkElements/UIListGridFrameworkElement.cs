@@ -381,7 +381,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
             get
             {
                 return new Rect(_cellInsetLeft, _cellInsetTop,
-                    _cellInsetRight - _cellInsetLeft, _cellInsetBottom - _cellInsetTop);
+                    Math.Max(0.0, _cellInsetRight - _cellInsetLeft), Math.Max(0.0, _cellInsetBottom - _cellInsetTop));
             }
             set
             {
@@ -484,6 +484,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
                 {
                     _focusArtScaleX = 10;
                 }
+                _focusArtXform.ScaleX = _focusArtScaleX;
                 PerformLayout();
             }
         }
@@ -505,6 +506,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
                 {
                     _focusArtScaleY = 10;
                 }
+                _focusArtXform.ScaleY = _focusArtScaleY;
                 PerformLayout();
             }
         }
@@ -597,8 +599,8 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements
                 // zero. Cell i == RowCount therefore lands at the top of the visible area, and the
                 // bands above and below stay off-screen for scrolling.
                 _grid[i] = new Cell(new Rect(
-                    buffer + top,
-                    -(slotHeight * _rowCount) + i * slotHeight + left,
+                    buffer + left,
+                    -(slotHeight * _rowCount) + i * slotHeight + top,
                     slotWidth - left - right,
                     slotHeight - top - bottom),
                     "Cell (" + i + ")");
