@@ -206,6 +206,11 @@ namespace EltaTo.AMS.Landarex.UIMainSystem
                     _slideSB.Completed   -= _slideHandler;
                     _slideSB.Stop();
 
+                    if (_previousMain != null && _previousMain != _currentMain) {
+                        _previousMain.Visibility      = Visibility.Hidden;
+                        _previousMain.RenderTransform = null;
+                    }
+
                     _slideSB    = null;
                     _slideHandler = null;
                 }
