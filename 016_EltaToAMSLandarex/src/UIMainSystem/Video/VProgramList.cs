@@ -113,7 +113,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
             if (obj != null && obj is VProgramList && args.NewValue is string)
             {
                 VProgramList _obj = obj as VProgramList;
-                _obj.DisplayStatus_FilterValue((string)args.NewValue);
+                _obj.DisplayStatus_FilterKind((string)args.NewValue);
             }
         }
         public static readonly DependencyProperty FilterValueDescriptionProperty = DependencyProperty.Register("FilterValueDescription", typeof(string), typeof(VProgramList),
