@@ -676,10 +676,16 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     // Set BORS
                     {
                         // Stamps BORS with the current time once a wrapper exists. A failure here
-                        // is still reported as a load error.
-                        EditVideoAgent<VProgram> vp_a = Core.GetAgent_EditVideo<VProgram>();
-                        vp_a.StartEdit(new List<Guid>() { startParameters.ProgramGuid },
-                                       setBORS: DateTime.Now);
+                        // is ignored, because playback has already started.
+                        try
+                        {
+                            EditVideoAgent<VProgram> vp_a = Core.GetAgent_EditVideo<VProgram>();
+                            vp_a.StartEdit(new List<Guid>() { startParameters.ProgramGuid },
+                                           setBORS: DateTime.Now);
+                        }
+                        catch
+                        {
+                        }
                     }
                 }
                 catch (Exception ex)
