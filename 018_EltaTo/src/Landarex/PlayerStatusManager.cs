@@ -157,6 +157,8 @@ namespace EltaTo.Landarex
         public void Start(int port, string address = "0.0.0.0")
         {
             Stop();
+            if (_thread != null) _thread.Join();
+            _terminated = false;
 
             _tcpServer.Address = address;
             _tcpServer.Port = port;
@@ -186,9 +188,8 @@ namespace EltaTo.Landarex
         /// </summary>
         public void Execute()
         {
-            // Set here rather than in Start, so a Stop that runs before this thread starts is
-            // undone.
-            _terminated = false;
+            // Cleared in Start before this thread starts, so a Stop that runs before this thread
+            // starts is kept.
             while (!_terminated)
             {
                 try
@@ -211,11 +212,11 @@ namespace EltaTo.Landarex
                 {
                     if (!_terminated)
                     {
-                        // Count is checked again under the lock, so a pulse sent after the dequeue
-                        // above is not missed.
+                        // Count and _terminated are checked again under the lock, so a pulse sent after
+                        // the dequeue above or by Stop is not missed.
                         lock (_lockerEventQueue)       //Sleep until next notification, or signal from above
                         {
-                            if (_eventQueue.Count <= 0)
+                            if (_eventQueue.Count <= 0 && !_terminated)
                             {
                                 Monitor.Wait(_lockerEventQueue, 1 * 60 * 1000);
                             }
@@ -249,6 +250,7 @@ namespace EltaTo.Landarex
                     {
                         byte[] buffer = new byte[10240];
                         int available = tcpClient.Client.Receive(buffer);
+                        if (available == 0) break;
 
                         NetworkStream ns = tcpClient.GetStream();
                         if (ns == null)
