@@ -237,16 +237,17 @@ namespace EltaTo.Media.Generic
 
 
         /// <summary>
-        /// Substring checks, so any word containing "iv", "sr" and so on, such as "Oliver", counts
-        /// as a suffix.
+        /// Whole-word checks, ignoring a trailing period or comma, so only a word such as "Jr.",
+        /// "Sr", "II", "III" or "IV" counts as a suffix.
         /// </summary>
         private bool IsSuffix(string value)
         {
-            return ((value.Contains("jr", StringComparison.OrdinalIgnoreCase)) ||
-                    (value.Contains("sr", StringComparison.OrdinalIgnoreCase)) ||
-                    (value.Contains("ii", StringComparison.OrdinalIgnoreCase)) ||
-                    (value.Contains("iii", StringComparison.OrdinalIgnoreCase)) ||
-                    (value.Contains("iv", StringComparison.OrdinalIgnoreCase)));                    
+            string word = value.TrimEnd('.', ',');
+            return ((string.Equals(word, "jr", StringComparison.OrdinalIgnoreCase)) ||
+                    (string.Equals(word, "sr", StringComparison.OrdinalIgnoreCase)) ||
+                    (string.Equals(word, "ii", StringComparison.OrdinalIgnoreCase)) ||
+                    (string.Equals(word, "iii", StringComparison.OrdinalIgnoreCase)) ||
+                    (string.Equals(word, "iv", StringComparison.OrdinalIgnoreCase)));                    
         }
 
         /// <summary>
