@@ -213,8 +213,11 @@ namespace EltaTo.Media.Video
             EpisodeCount = 0;
             ProgramCount = 0;
 
-            // StarRatingPeak, LastPlayedOn and Any3D are not reset here, so they keep their
-            // earlier values and can only rise or switch on across repeated calls.
+            // StarRatingPeak, LastPlayedOn and Any3D are reset here too, so each call recomputes
+            // them from the given programs alone.
+            StarRatingPeak = 0;
+            LastPlayedOn = DateTime.MinValue;
+            Any3D = false;
             StarRatingAverage = 0;
             StarRatingCount = 0;
 
