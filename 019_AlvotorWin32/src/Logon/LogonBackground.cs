@@ -102,7 +102,7 @@ namespace Alvotor.Win32.Logon
         public static void Disable()
         {
             // Writes through the redirector with WOW64_64Key so that a 32-bit process reaches the
-            // native 64-bit key. The key is created Volatile.
+            // native 64-bit key. The key is created NonVolatile.
             var sa = new RegistryRedirector.SECURITY_ATTRIBUTES();
             UIntPtr hKey;
             RegistryRedirector.RegResult dwResult;
@@ -110,7 +110,7 @@ namespace Alvotor.Win32.Logon
                                                   KEY_A,
                                                   0,
                                                   String.Empty,
-                                                  RegistryRedirector.RegOption.Volatile,
+                                                  RegistryRedirector.RegOption.NonVolatile,
                                                   RegistryRedirector.RegSAM.WOW64_64Key | RegistryRedirector.RegSAM.Write,
                                                   sa,
                                                   out hKey,
@@ -151,7 +151,7 @@ namespace Alvotor.Win32.Logon
                                                   KEY_A,
                                                   0,
                                                   String.Empty,
-                                                  RegistryRedirector.RegOption.Volatile,
+                                                  RegistryRedirector.RegOption.NonVolatile,
                                                   RegistryRedirector.RegSAM.WOW64_64Key | RegistryRedirector.RegSAM.Write,
                                                   sa,
                                                   out hKey,
@@ -204,7 +204,8 @@ namespace Alvotor.Win32.Logon
                 Image _image = null;
                 using (var fileStream = new FileStream(imageFile.FullName, FileMode.Open, FileAccess.Read))
                 {
-                    _image = Image.FromStream(fileStream);
+                    using (var _loaded = Image.FromStream(fileStream))
+                        _image = new Bitmap(_loaded);
                 }
 
                 // Resize image to desired target size
