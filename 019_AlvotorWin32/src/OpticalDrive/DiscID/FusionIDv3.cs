@@ -93,10 +93,13 @@ namespace Alvotor.Win32.OpticalDrive.DiscID
             }
             catch (Exception _ex)
             {
-                // Errors are swallowed, so an unreadable drive still returns a hash, the MD5 of an
+                // An unreadable drive or folder yields no ID rather than the MD5 of an
                 // empty or partial listing.
                 Console.WriteLine("FusionIDv3 DVD Error: " + _ex.Message);
+                return null;
             }
+            if (dirInfoDetails.Length == 0)
+                return null;
             return GetMD5Sum(dirInfoDetails.ToString()).ToUpper();
         }
 
