@@ -484,12 +484,12 @@ namespace Alvotor.Win32.OpticalDrive
         }
 
         /// <summary>
-        /// An access value of 0 gives a handle with neither read nor write rights. Share None asks
+        /// Requests both read and write rights. Share None asks
         /// for exclusive use of the device. Failure throws as in OpenRO.
         /// </summary>
         private static SafeOpticalDriveHandle OpenRW(string devicePath)
         {
-            SafeOpticalDriveHandle handle = CreateFile(devicePath, default(EFileAccess), EFileShare.None, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.None, IntPtr.Zero);
+            SafeOpticalDriveHandle handle = CreateFile(devicePath, EFileAccess.GenericRead | EFileAccess.GenericWrite, EFileShare.None, IntPtr.Zero, ECreationDisposition.OpenExisting, EFileAttributes.None, IntPtr.Zero);
             if (handle.IsInvalid)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
