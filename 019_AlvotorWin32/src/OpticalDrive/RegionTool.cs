@@ -54,13 +54,13 @@ namespace Alvotor.Win32.OpticalDrive
 
 
         /// <summary>
-        /// Returns -1 for a null or missing file instead of throwing, so a missing IFO is not
-        /// caught by the caller's fallback to the backup file.
+        /// Throws for a null or missing file, so a missing IFO is caught by the caller's
+        /// fallback to the backup file.
         /// </summary>
         private static int DVD_ProhibitedRegionMask(FileInfo videoTsIfo)
         {
-            if (videoTsIfo == null) return -1;
-            if (videoTsIfo.Exists == false) return -1;
+            if (videoTsIfo == null) throw new ArgumentNullException("videoTsIfo");
+            if (videoTsIfo.Exists == false) throw new FileNotFoundException("File not found", videoTsIfo.FullName);
 
             using (var fileStream = new FileStream(videoTsIfo.FullName, FileMode.Open, FileAccess.Read))
             {
@@ -105,13 +105,13 @@ namespace Alvotor.Win32.OpticalDrive
 
 
         /// <summary>
-        /// Returns -1 for a null or missing file. For the string overload that means -1 rather than
-        /// a permitted mask, and -1 describes as all eight regions.
+        /// Throws for a null or missing file, so the string overload falls back to the backup
+        /// file, and a second failure propagates to its caller.
         /// </summary>
         private static int DVD_PermittedRegionMask(FileInfo videoTsIfo)
         {
-            if (videoTsIfo == null) return -1;
-            if (videoTsIfo.Exists == false) return -1;
+            if (videoTsIfo == null) throw new ArgumentNullException("videoTsIfo");
+            if (videoTsIfo.Exists == false) throw new FileNotFoundException("File not found", videoTsIfo.FullName);
 
             using (var fileStream = new FileStream(videoTsIfo.FullName, FileMode.Open, FileAccess.Read))
             {
