@@ -336,7 +336,7 @@ namespace Alvotor.Win32.Sound.Management
                 // NativeWindowHandle is 0 for elements that have no native window or that have
                 // gone away. Requiring it to be greater than zero keeps the later SendMessage
                 // calls pointed at real windows.
-                if (DialogElement.Current.NativeWindowHandle > 0) {
+                if (GetNativeHandle(DialogElement) > 0) {
                     if (ListBoxElement != null) {
                         if (ListBoxElement.Current.NativeWindowHandle > 0) {
                             if (OKButtonElement != null) {
@@ -366,7 +366,10 @@ namespace Alvotor.Win32.Sound.Management
             // exist when the elements are reset just below.
             if (DialogElement != null) {
                 // Close the dialog using a polite request
-                WindowMessageTool.PostMessage((IntPtr)DialogElement.Current.NativeWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                try {
+                    WindowMessageTool.PostMessage((IntPtr)DialogElement.Current.NativeWindowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                }
+                catch (ElementNotAvailableException) { } // window already gone
             }
             
             // Forgets all the elements so that IsOpen returns false and the next Open launches and
@@ -762,6 +765,12 @@ namespace Alvotor.Win32.Sound.Management
             // keeping them in order.
             WindowMessageTool.SendMessage(buttonHandle, WM_LBUTTONDOWN, IntPtr.Zero, IntPtr.Zero);
             WindowMessageTool.SendMessage(buttonHandle, WM_LBUTTONUP, IntPtr.Zero, IntPtr.Zero);
+        }
+
+        private static Int32 GetNativeHandle(AutomationElement element)
+        {
+            try { return element.Current.NativeWindowHandle; }
+            catch (ElementNotAvailableException) { return 0; }
         }
 
         private static void InvokeElement(AutomationElement element)
