@@ -192,13 +192,13 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
                                 fwpmFilter.numFilterConditions = (UInt32)conditions.Count();
                             }
 
-                            IntPtr filterId = IntPtr.Zero;
+                            UInt64 filterId = 0;
                             error = (WFPNative.FWP_E)WFPNative.FwpmFilterAdd0(Handle, ref fwpmFilter, IntPtr.Zero, ref filterId);
                             if (error == WFPNative.FWP_E.Success)
                             {
                                 // Stored so Disengage can delete the filter with
                                 // FwpmFilterDeleteById0.
-                                fwpmFilter.filterId = (UInt64)filterId.ToInt64();
+                                fwpmFilter.filterId = filterId;
                                 _internalFilters.Add(fwpmFilter);
                             }
                             else

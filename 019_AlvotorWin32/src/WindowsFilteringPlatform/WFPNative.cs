@@ -73,7 +73,7 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
     /// until this call returns.
     /// </summary>
     [DllImport("FWPUClnt.dll", SetLastError = true)]
-    public static extern UInt32 FwpmFilterAdd0(IntPtr engineHandle, ref FWPM_FILTER0 filter, IntPtr sd, ref IntPtr id);
+    public static extern UInt32 FwpmFilterAdd0(IntPtr engineHandle, ref FWPM_FILTER0 filter, IntPtr sd, ref UInt64 id);
 
     /// <summary>
     /// Deletes a filter by the GUID placed in FWPM_FILTER0.filterKey when it was added. An unknown
@@ -1005,8 +1005,8 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
       /// <summary>
       /// Array of 16 bytes (Octet).
       /// </summary>
-      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
-      public string byteArray16;
+      [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+      public byte[] byteArray16;
     }
 
     /// <summary>
@@ -1018,8 +1018,8 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
       /// <summary>
       /// Array of 6 octets.
       /// </summary>
-      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 6)]
-      public string byteArray6;
+      [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6)]
+      public byte[] byteArray6;
     }
 
     /// <summary>
@@ -1409,8 +1409,8 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
       /// Sixteen bytes of IPv6 address are marshalled inline, followed by the prefix length (0 to
       /// 128).
       /// </summary>
-      [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
-      public string addr;
+      [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)]
+      public byte[] addr;
       /// <summary>
       /// The prefix length counts leading bits. For example, 64 matches a standard /64 subnet.
       /// </summary>
