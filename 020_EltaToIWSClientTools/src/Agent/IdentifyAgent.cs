@@ -417,8 +417,8 @@ namespace EltaTo.IWS.ClientTools.Agent
 
             ServerAddress = serverAddress;
             MovieGetsItsOwnSeries = movieGetsItsOwnSeries;
-            // The proxy is created once here and is closed or aborted at the end of each request
-            // in DoWork.
+            // The proxy is created here, is closed or aborted at the end of each request in
+            // DoWork, and is created again there when the next request starts.
             _proxy = new IdentifyContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_VideoMetadata_Identify());
 
             _worker.DoWork += new DoWorkEventHandler(_worker_DoWork);
@@ -539,6 +539,9 @@ namespace EltaTo.IWS.ClientTools.Agent
             // download, finishes before completion is reported.
             RequestParameters rp = e.Argument as RequestParameters;
             if (rp == null) return;
+
+            if (_proxy.State != CommunicationState.Created)
+                _proxy = new IdentifyContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_VideoMetadata_Identify());
 
             // Result stays null unless the server returns a reply. A null reply therefore
             // completes with null lists, no error and no cancellation, rather than failing.
