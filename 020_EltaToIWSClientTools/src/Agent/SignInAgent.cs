@@ -87,6 +87,7 @@ namespace EltaTo.IWS.ClientTools.Agent {
 
 
       private IWSServerAddress _serverAddress;
+      private AgentTarget _target;
       protected SignInContractClient _proxy;
       protected BackgroundWorker _worker = new BackgroundWorker();
       protected CompleteDelegate _onComplete;
@@ -124,16 +125,19 @@ namespace EltaTo.IWS.ClientTools.Agent {
          if (serverAddress == null) throw new ArgumentNullException("serverAddress");
 
          ServerAddress = serverAddress;
-
-         if (target == AgentTarget.VideoMetadata) {
-            _proxy = new SignInContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_VideoMetadata_SignIn());
-         } else {
-            _proxy = new SignInContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_SignIn());
-         }
+         _target = target;
+         CreateProxy();
 
          _worker.DoWork += _worker_DoWork;
          _worker.RunWorkerCompleted += _worker_RunWorkerCompleted;
          _worker.WorkerSupportsCancellation = true;
+      }
+      private void CreateProxy() {
+         if (_target == AgentTarget.VideoMetadata) {
+            _proxy = new SignInContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_VideoMetadata_SignIn());
+         } else {
+            _proxy = new SignInContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_SignIn());
+         }
       }
       protected virtual void NotifyOnComplete(UserRecord user, string token, bool cancelled, Exception error) {
          CompleteDelegate handler;
@@ -161,6 +165,7 @@ namespace EltaTo.IWS.ClientTools.Agent {
          // Only one request may run at a time; a second call while busy throws instead of queuing.
          if (_worker.IsBusy) throw new Exception("Already working!");
 
+         CreateProxy();
          _worker.RunWorkerAsync(new RequestParameters(Operation.SignIn, userId, password, null));
       }
       /// <summary>
@@ -173,12 +178,14 @@ namespace EltaTo.IWS.ClientTools.Agent {
          if (_worker.IsBusy) throw new Exception("Already working!");
 
          // The change is made for the stored user name and authorised with the stored token.
+         CreateProxy();
          _worker.RunWorkerAsync(new RequestParameters(Operation.ChangePassword, ServerAddress.UserName, newPassword, ServerAddress.AuthenticationToken));
       }
       public void SignOut() {
          if (_worker.IsBusy) throw new Exception("Already working!");
 
          // Sign-out needs only the token, so user name and password are left null.
+         CreateProxy();
          _worker.RunWorkerAsync(new RequestParameters(Operation.SignOut, null, null, ServerAddress.AuthenticationToken));
       }
 
