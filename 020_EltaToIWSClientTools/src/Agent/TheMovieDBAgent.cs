@@ -135,19 +135,14 @@ namespace EltaTo.IWS.ClientTools.Agent {
          var mediums = new List<VMediumBundle>();
          var coverArts = new Dictionary<string, Stream>();
 
-         // Any failure in the search or detail reading is swallowed, so handlers get whatever
-         // bundles were collected and a null error.
-         try {
-
-            if (p.Operation == Operation.Search) {
-               var api = new TmdbAPI(TmdbConnection);
-               var movies = api.Search(p.Title);
-               // A true return sets e.Cancel, which makes e.Result unreadable on completion, so
-               // bundles gathered before the cancel are not delivered.
-               e.Cancel = ReadMovieDetails(api, worker, movies, mediums, coverArts);
-            }
-
-         } catch {
+         // Any failure in the search or detail reading is passed on, so handlers get null
+         // results and the error.
+         if (p.Operation == Operation.Search) {
+            var api = new TmdbAPI(TmdbConnection);
+            var movies = api.Search(p.Title);
+            // A true return sets e.Cancel, which makes e.Result unreadable on completion, so
+            // bundles gathered before the cancel are not delivered.
+            e.Cancel = ReadMovieDetails(api, worker, movies, mediums, coverArts);
          }
          e.Result = new Result(mediums, coverArts);
       }
@@ -184,7 +179,7 @@ namespace EltaTo.IWS.ClientTools.Agent {
       private void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
 
          Result result = null;
-         // e.Result throws when the work was cancelled; the catch leaves result null.
+         // e.Result throws when the work was cancelled or failed; the catch leaves result null.
          try { result = (Result)e.Result; } catch { };
 
          if (result == null) {
