@@ -168,12 +168,14 @@ namespace EltaTo.IWS.ClientTools.Agent {
       public void CheckAlreadyRequested(string token, MediumKind kind, List<BaseIDRecord> ids) {
          if (_worker.IsBusy) throw new Exception("Already working!");
 
+         if (_proxy.State != CommunicationState.Created) _proxy = new ToImportContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_VideoMetadata_ToImport());
          _worker.RunWorkerAsync(new RequestParameters(token, kind, ids));
       }
 
       public void MakeRequest(string token, ToImportRecord toImport) {
          if (_worker.IsBusy) throw new Exception("Already working!");
 
+         if (_proxy.State != CommunicationState.Created) _proxy = new ToImportContractClient(IWSServerAddress.Binding(), ServerAddress.SvcEP_VideoMetadata_ToImport());
          _worker.RunWorkerAsync(new RequestParameters(token, toImport));
       }
 
