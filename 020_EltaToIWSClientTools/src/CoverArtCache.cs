@@ -161,6 +161,7 @@ namespace EltaTo.IWS.ClientTools
             }
 
             this.Folder.Delete(true);
+            this.Folder.Create();
         }
 
         private Thread _thread;
