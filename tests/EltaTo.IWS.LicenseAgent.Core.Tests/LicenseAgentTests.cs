@@ -83,6 +83,7 @@ namespace EltaTo.IWS.LicenseAgent.Core.Tests
             Assert.Contains(AgentFixture.HW_SERIAL, _agent.Get("/config/serial"));
             Assert.Equal(AgentFixture.HW_SERIAL, _agent.Get("/api/serial"));
             Assert.Contains("Error", _agent.Get("/api/datetime?format=%"));
+            Assert.Contains("<option value=\"" + DateTime.Now.Year + "\" selected=\"selected\">", _agent.Get("/config/datetime"));
 
             var form = new NameValueCollection();
             form["txtNiceName"] = "Living room";

@@ -583,9 +583,9 @@ namespace EltaTo.IWS.LicenseAgent.Core.Http
 
             html.Append("Current Date<br />");
             html.Append("<select name=\"lstYear\" id=\"lstYear\">");
-            // The year list is fixed from 2011 to 2020; outside that range no year is preselected
-            // and the browser falls back to the first option.
-            for (int i = 2011; i < 2021; i++)
+            // The year list runs from 2011 to 2020 or to the current year, whichever is later, so
+            // the current year is always offered and preselected.
+            for (int i = 2011; i <= Math.Max(2020, DateTime.Now.Year); i++)
             {
                 html.Append("<option value=\"");
                 html.Append(i);
