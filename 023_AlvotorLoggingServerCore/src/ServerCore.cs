@@ -473,7 +473,7 @@ namespace Alvotor.Logging.Server.Core
         DirectoryInfo logFolder = this.Config.LogFolder;
 
         // Delete?
-        if ((request.Method == Alvotor.Sockets.TCP.HTTP.HttpMethod.POST) &&
+        if ((logFolder != null) && (request.Method == Alvotor.Sockets.TCP.HTTP.HttpMethod.POST) &&
             (request.Arguments.ContainsKey("btnDeleteAll")))
         {
           // Remove from the list all registered logs
