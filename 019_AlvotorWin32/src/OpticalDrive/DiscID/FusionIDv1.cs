@@ -121,7 +121,7 @@ namespace Alvotor.Win32.OpticalDrive.DiscID
             if (videoTsIfo == null)
                 return "";
             if (videoTsIfo.Exists == false)
-                return "";
+                throw new FileNotFoundException("File not found", videoTsIfo.FullName);
             // Opening can throw if the file vanishes or the disc is unreadable, which triggers the
             // caller's fallback to the backup file.
             using (var fileStream = new FileStream(videoTsIfo.FullName, FileMode.Open, FileAccess.Read))
@@ -136,8 +136,8 @@ namespace Alvotor.Win32.OpticalDrive.DiscID
             if (String.IsNullOrEmpty(driveLetter))
                 throw new ArgumentNullException("driveLetter");
 
-            // A missing IFO does not throw but returns "", and so does not fall back to the BUP
-            // file; only read exceptions do.
+            // A missing or unreadable IFO throws, so the BUP file is tried; a second failure
+            // propagates to the caller.
             try
             {
                 // Check "IFO" file first
