@@ -557,29 +557,29 @@ namespace EltaTo.IWS.ClientTools.Agent
                         // IDs must not be null. ToArray on a null list throws
                         // NullReferenceException, which reaches the listener as the completion
                         // Error.
-                        VMediumBundle[] bungles = _proxy.Identify_L2_Disc(rp.Token, rp.Limit, rp.IDs.ToArray(), rp.MovieGetsItsOwnSeries);
-                        if (bungles != null)
+                        VMediumBundle[] bundles = _proxy.Identify_L2_Disc(rp.Token, rp.Limit, rp.IDs.ToArray(), rp.MovieGetsItsOwnSeries);
+                        if (bundles != null)
                         {
                             // Each bundle is aggregated before it is stored or its art collected,
                             // so listeners always receive aggregated bundles.
-                            foreach (var v in bungles) v.GenerateAggregate();
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            foreach (var v in bundles) v.GenerateAggregate();
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
 
                 case Operation.Identify_L1_Disc:
                     {
-                        VMediumBundle[] bungles = _proxy.Identify_L1_Disc(rp.Token, rp.Limit, rp.IDs.ToArray(), rp.MovieGetsItsOwnSeries);
-                        if (bungles != null)
+                        VMediumBundle[] bundles = _proxy.Identify_L1_Disc(rp.Token, rp.Limit, rp.IDs.ToArray(), rp.MovieGetsItsOwnSeries);
+                        if (bundles != null)
                         {
-                            foreach (var v in bungles) v.GenerateAggregate();
+                            foreach (var v in bundles) v.GenerateAggregate();
 
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
@@ -591,12 +591,12 @@ namespace EltaTo.IWS.ClientTools.Agent
                                                                                 rp.IDs.ToArray(), rp.MovieGetsItsOwnSeries);
                         if (bundle != null)
                         {
-                            VMediumBundle[] bungles = new VMediumBundle[] { bundle };
-                            foreach (var v in bungles) v.GenerateAggregate();
+                            VMediumBundle[] bundles = new VMediumBundle[] { bundle };
+                            foreach (var v in bundles) v.GenerateAggregate();
 
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
@@ -605,17 +605,17 @@ namespace EltaTo.IWS.ClientTools.Agent
                     {
                         // Passes a fixed 10 instead of rp.Limit. The two agree because no public
                         // starter passes a limit.
-                        VMediumBundle[] bungles = _proxy.Fabricate_L1_Disc_Advanced(rp.Token, 10, 
+                        VMediumBundle[] bundles = _proxy.Fabricate_L1_Disc_Advanced(rp.Token, 10, 
                                                     rp.VolumeLabel, rp.Kind, 
                                                     rp.RegionIds, rp.SuggestedTitle, rp.AmazonDataSource, rp.MSDisc,
                                                     rp.IDs.ToArray(), rp.MovieGetsItsOwnSeries);
-                        if (bungles != null)
+                        if (bundles != null)
                         {
-                            foreach (var v in bungles) v.GenerateAggregate();
+                            foreach (var v in bundles) v.GenerateAggregate();
 
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
@@ -625,12 +625,12 @@ namespace EltaTo.IWS.ClientTools.Agent
                         VMediumBundle bundle = _proxy.Fabricate_Disc_Accepted(rp.Token, rp.AcceptedBundle, rp.MovieGetsItsOwnSeries);
                         if (bundle != null)
                         {
-                            VMediumBundle[] bungles = new VMediumBundle[] { bundle };
-                            foreach (var v in bungles) v.GenerateAggregate();
+                            VMediumBundle[] bundles = new VMediumBundle[] { bundle };
+                            foreach (var v in bundles) v.GenerateAggregate();
 
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
@@ -638,42 +638,42 @@ namespace EltaTo.IWS.ClientTools.Agent
                 //---
                 case Operation.Identify_L2_ISO:
                     {
-                        VMediumBundle[] bungles = _proxy.Identify_L2_ISO(rp.Token, rp.Limit, rp.MatchEveryTitle.ToArray(), rp.Kind, rp.MovieGetsItsOwnSeries);
-                        if (bungles != null)
+                        VMediumBundle[] bundles = _proxy.Identify_L2_ISO(rp.Token, rp.Limit, rp.MatchEveryTitle.ToArray(), rp.Kind, rp.MovieGetsItsOwnSeries);
+                        if (bundles != null)
                         {
-                            foreach (var v in bungles) v.GenerateAggregate();
+                            foreach (var v in bundles) v.GenerateAggregate();
 
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
 
                 case Operation.Identify_L2_File:
                     {
-                        VMediumBundle[] bungles = _proxy.Identify_L2_File(rp.Token, rp.Limit, rp.MatchEveryTitle.ToArray(), rp.MovieGetsItsOwnSeries);
-                        if (bungles != null)
+                        VMediumBundle[] bundles = _proxy.Identify_L2_File(rp.Token, rp.Limit, rp.MatchEveryTitle.ToArray(), rp.MovieGetsItsOwnSeries);
+                        if (bundles != null)
                         {
-                            foreach (var v in bungles) v.GenerateAggregate();
+                            foreach (var v in bundles) v.GenerateAggregate();
 
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
 
                 case Operation.Identify_L1_ISOFile:
                     {
-                        VMediumBundle[] bungles = _proxy.Identify_L1_ISOFile(rp.Token, rp.Limit, rp.MatchEveryTitle.ToArray(), rp.Kind, rp.MovieGetsItsOwnSeries);
-                        if (bungles != null)
+                        VMediumBundle[] bundles = _proxy.Identify_L1_ISOFile(rp.Token, rp.Limit, rp.MatchEveryTitle.ToArray(), rp.Kind, rp.MovieGetsItsOwnSeries);
+                        if (bundles != null)
                         {
-                            foreach (var v in bungles) v.GenerateAggregate();
+                            foreach (var v in bundles) v.GenerateAggregate();
 
-                            e.Result = new Result(ServerAddress, bungles.ToList());
+                            e.Result = new Result(ServerAddress, bundles.ToList());
 
-                            RetrieveArt(bungles, e.Result as Result);
+                            RetrieveArt(bundles, e.Result as Result);
                         }
                     }
                     break;
@@ -692,12 +692,12 @@ namespace EltaTo.IWS.ClientTools.Agent
                         {
                             bundle.GenerateAggregate();
 
-                            List<VMediumBundle> bungles = new List<VMediumBundle>();
-                            bungles.Add(bundle);
+                            List<VMediumBundle> bundles = new List<VMediumBundle>();
+                            bundles.Add(bundle);
 
-                            e.Result = new Result(ServerAddress, bungles);
+                            e.Result = new Result(ServerAddress, bundles);
 
-                            RetrieveArt(bungles.ToArray(), e.Result as Result);
+                            RetrieveArt(bundles.ToArray(), e.Result as Result);
                         }
                     }
                     break;
