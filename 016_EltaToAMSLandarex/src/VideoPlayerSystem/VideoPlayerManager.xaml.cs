@@ -111,14 +111,14 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                         // One-shot timer: it stops itself on the first tick, so Maximize runs
                         // once, about 3 s after assignment. System.Timers raises Elapsed on a
                         // thread-pool thread, not the UI thread.
-                        System.Timers.Timer ruRoh = new System.Timers.Timer();
-                        ruRoh.Interval = TimeSpan.FromSeconds(3).TotalMilliseconds;
-                        ruRoh.Elapsed += (sender, e) =>
+                        System.Timers.Timer maximizeTimer = new System.Timers.Timer();
+                        maximizeTimer.Interval = TimeSpan.FromSeconds(3).TotalMilliseconds;
+                        maximizeTimer.Elapsed += (sender, e) =>
                         {
-                            ruRoh.Stop();
+                            maximizeTimer.Stop();
                             awrap.Maximize();
                         };
-                        ruRoh.Start();
+                        maximizeTimer.Start();
                     }
                 }
             }
