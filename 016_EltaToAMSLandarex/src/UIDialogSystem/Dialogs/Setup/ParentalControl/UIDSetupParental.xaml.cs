@@ -69,9 +69,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.ParentalControl
             {
                 // The chooser may fail to open. In that case the click does nothing and the rating
                 // stays as it was.
-                IUIDialog crawler = Manager.Open_Setup_Parental_Level();
-                if (crawler == null) return;
-                crawler.Helper.OnClosed += delegate(IUIDialog sender, bool success, object data)
+                IUIDialog dialog = Manager.Open_Setup_Parental_Level();
+                if (dialog == null) return;
+                dialog.Helper.OnClosed += delegate(IUIDialog sender, bool success, object data)
                 {
                     // Close notifications from any other dialog type are ignored.
                     if (!(sender is UIDSetupParentalLevel)) return;
