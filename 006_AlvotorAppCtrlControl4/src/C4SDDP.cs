@@ -22,10 +22,9 @@ namespace Alvotor.AppCtrl.Control4
         private UdpServerMulticast _server = new UdpServerMulticast();
         private IPAddress _ipAddress;
         /// <summary>
-        /// Despite the name, this holds the interface found for _ipAddress, and the MAC is read
-        /// from it on each use.
+        /// The interface found for _ipAddress; the MAC is read from it on each use.
         /// </summary>
-        private NetworkInterface _macAddress;
+        private NetworkInterface _networkInterface;
 
         private String _c4_Type = "";
         private String _c4_Manufacturer = "";
@@ -59,9 +58,9 @@ namespace Alvotor.AppCtrl.Control4
         {
             get
             {
-                if (_macAddress == null) return "";
+                if (_networkInterface == null) return "";
                 // Formats the MAC as colon-separated upper-case hex pairs, e.g. 00:1A:2B:3C:4D:5E.
-                return String.Join(":", _macAddress.GetPhysicalAddress().GetAddressBytes().Select(z => z.ToString("X2")).ToArray<String>());
+                return String.Join(":", _networkInterface.GetPhysicalAddress().GetAddressBytes().Select(z => z.ToString("X2")).ToArray<String>());
             }
         }
         
@@ -242,7 +241,7 @@ namespace Alvotor.AppCtrl.Control4
             if (ipAddresses.Count() > 0)
             {
                 _ipAddress = ipAddresses[0];
-                _macAddress = NicTool.FindNetworkInterface(_ipAddress);
+                _networkInterface = NicTool.FindNetworkInterface(_ipAddress);
             }
 
             Log("Starting...");
