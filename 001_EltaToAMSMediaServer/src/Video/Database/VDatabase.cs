@@ -3072,10 +3072,10 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             {
                 throw new System.ArgumentNullException("medium");
             }
-            XmlDocument documentElement = new XmlDocument();
-            documentElement.PreserveWhitespace = true;
-            XmlElement xmlElement = documentElement.CreateElement("medium");
-            documentElement.AppendChild(xmlElement);
+            XmlDocument xmlDocument = new XmlDocument();
+            xmlDocument.PreserveWhitespace = true;
+            XmlElement xmlElement = xmlDocument.CreateElement("medium");
+            xmlDocument.AppendChild(xmlElement);
             xmlElement.SetAttribute_AsGuid("guid", medium.Guid);
             xmlElement.SetAttribute_AsDTS("edited", medium.Edited);
             xmlElement.SetAttribute("artmd5", medium.ArtMD5);
@@ -3091,7 +3091,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             xmlElement.SetAttribute_AsInt("disccount", medium.DiscCount);
             if (medium.DiscIDs != null && medium.DiscIDs.Count > 0)
             {
-                XmlElement xmlElement2 = documentElement.CreateElement("discids");
+                XmlElement xmlElement2 = xmlDocument.CreateElement("discids");
                 xmlElement.AppendChild(xmlElement2);
                 foreach (DiscIdentifier current in medium.DiscIDs)
                 {
@@ -3104,7 +3104,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                 VSeries series = (program != null) ? this.GetSeries(program.Series) : null;
                 if (program != null && series != null)
                 {
-                    XmlElement xmlElement3 = documentElement.CreateElement("program");
+                    XmlElement xmlElement3 = xmlDocument.CreateElement("program");
                     xmlElement.AppendChild(xmlElement3);
                     xmlElement3.SetAttribute_AsGuid("guid", program.Guid);
                     xmlElement3.SetAttribute_AsDTS("created", program.Created);
@@ -3142,19 +3142,19 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     xmlElement3.SetAttribute_AsBool("bonus", program.Bonus);
                     xmlElement3.SetAttribute_AsZoomMode("zoommode", program.ZoomMode);
                     xmlElement3.SetAttribute_AsInt("zoomlevel", program.ZoomLevel);
-                    XmlElement xmlElement4 = documentElement.CreateElement("plot");
+                    XmlElement xmlElement4 = xmlDocument.CreateElement("plot");
                     xmlElement3.AppendChild(xmlElement4);
                     xmlElement4.SetText(program.Plot);
-                    xmlElement4 = documentElement.CreateElement("summary");
+                    xmlElement4 = xmlDocument.CreateElement("summary");
                     xmlElement3.AppendChild(xmlElement4);
                     xmlElement4.SetAttribute("source", program.PlotSummarySource);
                     xmlElement4.SetText(program.PlotSummary);
-                    xmlElement4 = documentElement.CreateElement("review");
+                    xmlElement4 = xmlDocument.CreateElement("review");
                     xmlElement3.AppendChild(xmlElement4);
                     xmlElement4.SetText(program.Review);
                     if (program.Bookmarks != null)
                     {
-                        XmlElement xmlElement5 = documentElement.CreateElement("bookmarks");
+                        XmlElement xmlElement5 = xmlDocument.CreateElement("bookmarks");
                         xmlElement3.AppendChild(xmlElement5);
                         if (program.Bookmarks.Start != null)
                         {
@@ -3167,7 +3167,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     }
                     if (program.Categories != null && program.Categories.Count > 0)
                     {
-                        XmlElement xmlElement6 = documentElement.CreateElement("categories");
+                        XmlElement xmlElement6 = xmlDocument.CreateElement("categories");
                         xmlElement3.AppendChild(xmlElement6);
                         foreach (CategoryInSomething current4 in program.Categories)
                         {
@@ -3176,7 +3176,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     }
                     if (program.Genres != null && program.Genres.Count > 0)
                     {
-                        XmlElement xmlElement7 = documentElement.CreateElement("genres");
+                        XmlElement xmlElement7 = xmlDocument.CreateElement("genres");
                         xmlElement3.AppendChild(xmlElement7);
                         foreach (GenreInSomething current5 in program.Genres)
                         {
@@ -3185,14 +3185,14 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     }
                     if (program.Participants != null && program.Participants.Count > 0)
                     {
-                        XmlElement xmlElement8 = documentElement.CreateElement("participants");
+                        XmlElement xmlElement8 = xmlDocument.CreateElement("participants");
                         xmlElement3.AppendChild(xmlElement8);
                         foreach (ParticipantInSomething current6 in program.Participants)
                         {
                             xmlElement8.SetElement_AsParticipantInSomething(current6, "participant");
                         }
                     }
-                    XmlElement xmlElement9 = documentElement.CreateElement("series");
+                    XmlElement xmlElement9 = xmlDocument.CreateElement("series");
                     xmlElement3.AppendChild(xmlElement9);
                     xmlElement9.SetAttribute_AsDTS("edited", series.Edited);
                     xmlElement9.SetAttribute("artmd5", series.ArtMD5);
@@ -3201,14 +3201,14 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     xmlElement9.SetAttribute_AsLong("vdbid", series.VDBID);
                     xmlElement9.SetAttribute("title", series.Title);
                     xmlElement9.SetAttribute("display", series.TitleDisplay);
-                    XmlElement xmlElement10 = documentElement.CreateElement("description");
+                    XmlElement xmlElement10 = xmlDocument.CreateElement("description");
                     xmlElement9.AppendChild(xmlElement10);
                     xmlElement10.SetAttribute("source", series.DescriptionSource);
                     xmlElement10.SetText(series.Description);
                 }
             }
             // Save overwrites any existing file at the path.
-            documentElement.Save(file.FullName);
+            xmlDocument.Save(file.FullName);
         }
 
 
