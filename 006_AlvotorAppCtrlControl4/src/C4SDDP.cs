@@ -539,8 +539,7 @@ namespace Alvotor.AppCtrl.Control4
             List<String> proxies = new List<string>();
             proxies.Add("media_player");
 
-            C4SDDP c4Sddp = new C4SDDP("SolsaTra:AMS", "PririTia", "Epic (AMS)", proxies, "priritia_epic.c4i", "http://<ipaddress>:5151");
-            return c4Sddp;
+            return new C4SDDP("SolsaTra:AMS", "PririTia", "Epic (AMS)", proxies, "priritia_epic.c4i", "http://<ipaddress>:5151");
         }
 
         /// <summary>
@@ -551,8 +550,7 @@ namespace Alvotor.AppCtrl.Control4
             List<String> proxies = new List<string>();
             proxies.Add("media_service");
 
-            C4SDDP c4Sddp = new C4SDDP("SolsaTra:OMS", "PririTia", "Ovation (OMS)", proxies, "priritia_ovation.c4i", "http://<ipaddress>:4742");
-            return c4Sddp;
+            return new C4SDDP("SolsaTra:OMS", "PririTia", "Ovation (OMS)", proxies, "priritia_ovation.c4i", "http://<ipaddress>:4742");
         }
         #endregion
     }

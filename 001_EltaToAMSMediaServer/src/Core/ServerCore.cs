@@ -826,9 +826,7 @@ namespace EltaTo.AMS.MediaServer.Core
 
         public bool IsRunning()
         {
-            bool isRunning = _host != null;
-
-            return isRunning;
+            return _host != null;
         }
 
         public void Stop()

@@ -14,8 +14,7 @@ namespace EltaTo.AMS.Landarex.Control
             {
                 if (name.Equals(playerAction, StringComparison.OrdinalIgnoreCase))
                 {
-                    PlayerAction action = (PlayerAction)Enum.Parse(typeof(PlayerAction), name);
-                    return action;
+                    return (PlayerAction)Enum.Parse(typeof(PlayerAction), name);
                 }
             }
 

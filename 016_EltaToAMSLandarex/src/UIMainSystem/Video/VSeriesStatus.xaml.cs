@@ -431,8 +431,7 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video {
         private void txtbTitle_SizeChanged(object sender, SizeChangedEventArgs e) {
             if (e.HeightChanged) {
                 // The title's font size follows its own height whenever that height changes.
-                Double dblSize = UITools.CalculateFontSize(e.NewSize.Height, 1);
-                txtbTitle.FontSize = dblSize;
+                txtbTitle.FontSize = UITools.CalculateFontSize(e.NewSize.Height, 1);
             }
         }
 

@@ -186,8 +186,7 @@ namespace EltaTo.Media.Generic
         /// </summary>
         public MediaItem DeepClone()
         {
-            MediaItem clone = (MediaItem)MemberwiseClone();
-            return clone;
+            return (MediaItem)MemberwiseClone();
         }
 
         #endregion
