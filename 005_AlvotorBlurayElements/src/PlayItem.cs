@@ -391,7 +391,7 @@ namespace Alvotor.Bluray.Elements
             // bits). The first byte is reserved.
             byte flags = reader.ReadByte();
             ret.IsMultiAngle = ((flags & 0x10) == 0x10);
-            ret.ConnectionCondition = (int)(flags & 0x0f);
+            ret.ConnectionCondition = flags & 0x0f;
             // The whole byte is stored, so any set reserved bits end up in RefToSTCID as well.
             ret.RefToSTCID = reader.ReadByte();
 

@@ -612,7 +612,7 @@ namespace EltaTo.AMS.MediaServer.Core
                     }
                 }
 
-                if (localInterfaces.Contains(((SNEBS.DNS.SNEBSPeerCore)message.From).IPAddress))
+                if (localInterfaces.Contains(message.From.IPAddress))
                 {
                     LicenseRetriever.Fetch();
                 }

@@ -244,7 +244,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                 // break, the last match wins.
                 foreach (VProgram program in mediumBundle.Programs)
                 {
-                    if (((MediaItem)program).Guid.Equals(mediumBundle.Medium.Programs[0]))
+                    if (program.Guid.Equals(mediumBundle.Medium.Programs[0]))
                         vprogram = program;
                 }
                 // No match: fall back to the first program in the bundle and rewrite the medium's
@@ -252,9 +252,9 @@ namespace EltaTo.AMS.Landarex.VideoPlayer
                 if (vprogram == null)
                 {
                     vprogram = mediumBundle.Programs[0];
-                    mediumBundle.Medium.Programs[0] = ((MediaItem)vprogram).Guid;
+                    mediumBundle.Medium.Programs[0] = vprogram.Guid;
                 }
-                this.VMediumEnvelope = new VMediumEnvelope(((MediaItem)vprogram).Guid, mediumBundle.Medium);
+                this.VMediumEnvelope = new VMediumEnvelope(vprogram.Guid, mediumBundle.Medium);
             }
             this.TryToPlayMovie = tryToPlayMovie;
         }

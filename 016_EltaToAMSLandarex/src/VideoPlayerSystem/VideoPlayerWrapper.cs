@@ -382,7 +382,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
                     // parameters.
                     this.Core.SnebsClient.SendEventMsg(SNEBSURI.PLAYER_ENGINE_PROGRAM_CHANGED, start.VMediumEnvelope.PrimaryVProgramGuid.ToString(), "");
                     if (start.VMediumEnvelope.Medium != null)
-                        this.Core.SnebsClient.SendEventMsg(SNEBSURI.PLAYER_ENGINE_MEDIUM_CHANGED, ((MediaItem)start.VMediumEnvelope.Medium).Guid.ToString() + "|" + start.VMediumEnvelope.Medium.TitleDisplay, "");
+                        this.Core.SnebsClient.SendEventMsg(SNEBSURI.PLAYER_ENGINE_MEDIUM_CHANGED, start.VMediumEnvelope.Medium.Guid.ToString() + "|" + start.VMediumEnvelope.Medium.TitleDisplay, "");
                 }
             }
         }

@@ -172,7 +172,7 @@ namespace EltaTo.IWS.ClientTools.Agent
                 private set { _limit = value; }
             }
 
-            long _vdbID = (long)(0);
+            long _vdbID = 0;
             public long VDBID
             {
                 get { return _vdbID; }

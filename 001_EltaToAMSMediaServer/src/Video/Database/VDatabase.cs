@@ -3270,7 +3270,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             {
                 foreach (object current in ((XmlElement)elementsByTagName[0]).GetElementsByTagName("discid"))
                 {
-                    XmlElement xmlElement = (XmlElement)((XmlNode)current);
+                    XmlElement xmlElement = (XmlElement)current;
                     DiscIdentifier element_AsDiscIdentifier = xmlElement.GetElement_AsDiscIdentifier("discid");
                     // Identifiers whose kind could not be parsed are dropped, not stored as
                     // Unknown.
@@ -3284,7 +3284,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             // under the root at any depth.
             foreach (object obj in documentElement.GetElementsByTagName("program"))
             {
-                XmlElement xmlElement2 = (XmlElement)((XmlNode)obj);
+                XmlElement xmlElement2 = (XmlElement)obj;
                 VProgram vprogram = new VProgram();
                 vprogram.Guid = xmlElement2.GetAttribute_AsGuid("guid");
                 vprogram.Created = xmlElement2.GetAttribute_AsDTS("created", DateTime.MinValue);

@@ -434,22 +434,22 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements {
                 var i1 = ( int )_grid[ 0 ].Bounds.Height;
                 var i2 = ( int )_grid[ 0 ].Bounds.Width;
 
-                var art = _items[ ( int )( offset % _items.Count ) ].ArtMD5;
+                var art = _items[ offset % _items.Count ].ArtMD5;
                 BitmapImage img = null;
                 if ( !string.IsNullOrEmpty (art) ) {
                     // The focused cell asks for art at double the size, since it may be shown
                     // enlarged. NoteVisibleArt records the size asked for, so later cache
                     // deliveries can fill in the cell.
                     if ( _focusedCellRow == i ) {
-                        img = Core.GetVideoCoverArt_FromMemory (_items[ ( int )( offset % _items.Count ) ].ArtMD5, i1 * 2, i2 * 2);
+                        img = Core.GetVideoCoverArt_FromMemory (_items[ offset % _items.Count ].ArtMD5, i1 * 2, i2 * 2);
                         NoteVisibleArt (art, _grid[ i ], i1 * 2, i2 * 2);
                     } else {
-                        img = Core.GetVideoCoverArt_FromMemory (_items[ ( int )( offset % _items.Count ) ].ArtMD5, i1, i2);
+                        img = Core.GetVideoCoverArt_FromMemory (_items[ offset % _items.Count ].ArtMD5, i1, i2);
                         NoteVisibleArt (art, _grid[ i ], i1, i2);
                     }
                 }
 
-                _grid[ i ].SetItem (_items[ ( int )( offset % _items.Count ) ], img);
+                _grid[ i ].SetItem (_items[ offset % _items.Count ], img);
             }
         }
 
@@ -791,12 +791,12 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.UIFrameworkElements {
         void onComplete_NavAniSB_Step2_Scrolling__IncSelectedIndex (int value) {
             var index = SelectedIndex + value;
             while ( index < 0 )
-                index = Items.Count + ( int )index;
+                index = Items.Count + index;
 
             if ( index >= Items.Count )
                 index = index % Items.Count;
 
-            SelectedIndex = (( int )index);
+            SelectedIndex = index;
         }
 
         void onComplete_NavAniSB_Step3_Growing (object sender,

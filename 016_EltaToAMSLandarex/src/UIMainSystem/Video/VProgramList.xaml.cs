@@ -283,13 +283,13 @@ namespace EltaTo.AMS.Landarex.UIMainSystem.Video
                 int rowCount = _list.RowCount;
                 double rowHeight = newHeight / rowCount;
 
-                _rectHighlight.SetValue(Canvas.TopProperty, (double)((rowCount / 2) * rowHeight));
+                _rectHighlight.SetValue(Canvas.TopProperty, (rowCount / 2) * rowHeight);
                 _rectHighlight.Height = rowHeight;
                 _rectHighlight.Width = newWidth;
 
                 _rectShadeTop.Height = ((rowCount - 1) / 2) * rowHeight;
                 _rectShadeTop.Width = newWidth;
-                _rectShadeBot.SetValue(Canvas.TopProperty, (double)(((rowCount + 1) / 2) * rowHeight));
+                _rectShadeBot.SetValue(Canvas.TopProperty, ((rowCount + 1) / 2) * rowHeight);
                 _rectShadeBot.Height = ((rowCount - 1) / 2) * rowHeight;
                 _rectShadeBot.Width = newWidth;
 

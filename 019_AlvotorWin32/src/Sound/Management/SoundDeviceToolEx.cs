@@ -556,8 +556,8 @@ namespace Alvotor.Win32.Sound.Management
                     }
 
                     lvi.mask      = 0x001; // LVIF_TEXT - set so we can retrieve a valid 'pszText' string Value
-                    lvi.iItem     = (Int32)index;
-                    lvi.iSubItem  = (Int32)subItemID;
+                    lvi.iItem     = index;
+                    lvi.iSubItem  = subItemID;
 
                     // Hack - special handling required for Windows 7
                     if (Environment.OSVersion.Version.Major == 6 && Environment.OSVersion.Version.Minor == 1) {
@@ -641,8 +641,8 @@ namespace Alvotor.Win32.Sound.Management
                     }
 
                     lvi.mask      = 0x001; // LVIF_TEXT - set so we can retrieve a valid 'pszText' string value
-                    lvi.iItem     = (Int32)index;
-                    lvi.iSubItem  = (Int32)subItemID;
+                    lvi.iItem     = index;
+                    lvi.iSubItem  = subItemID;
                     // 60 + 1024 bytes were allocated, so on 32-bit the text begins at offset 60 in
                     // both the remote block and the local copy.
                     lvi.pszText = new IntPtr(remoteProcessMemoryPointer.ToInt32() + Marshal.SizeOf(lvi));

@@ -162,7 +162,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			// Initialize
 			
 			this._helper =
-				new UIDialogHelper((IUIDialog)this);
+				new UIDialogHelper(this);
 			
 			// The helper is already built when this throws for a null manager.
 			if (manager == null)
