@@ -14,7 +14,7 @@ namespace Alvotor.Logging.Server.Core
         #region "Fields"
 
         private string _udpAddress = "0.0.0.0";
-        private int _udpPort = 5910;
+        private int _udpPort = Logger.DEFAULT_SERVER_PORT;
         private string _tcpAddress = "0.0.0.0";
         private int _tcpPort = 5910;
         private string _httpAddress = "0.0.0.0";

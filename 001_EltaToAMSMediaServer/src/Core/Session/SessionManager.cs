@@ -32,7 +32,7 @@ namespace EltaTo.AMS.MediaServer.Core.Session
 			if (level < _logFilter)
 				return;
 
-			Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+			Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
 		}
 
 		public CommunicationSession Find(SessionID clientId, bool allowCreate = true)

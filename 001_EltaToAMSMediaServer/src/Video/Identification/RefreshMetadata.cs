@@ -272,7 +272,7 @@ namespace EltaTo.AMS.MediaServer.Video.Identification
 
         public void Test()
         {
-            IWSServerAddress iwsServerAddress = new IWSServerAddress("127.0.0.1", 5530, "demo-user", "PASSWORD_PLACEHOLDER");
+            IWSServerAddress iwsServerAddress = new IWSServerAddress("127.0.0.1", NetworkConstants.NETPORT_IWS_VIDEOMETADATA_SERVER_WCF, "demo-user", "PASSWORD_PLACEHOLDER");
             List<DiscIdentifier> ids = new List<DiscIdentifier>();
         }
 

@@ -165,7 +165,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Stock {
 			// Messages below the filter level are dropped, so the default INFO filter skips
 			// anything lower.
 			if(level < _logFilter) return;
-			Logger loggerInstance = Logger.GetInstance(-1);
+			Logger loggerInstance = Logger.GetInstance(Logger.INSTANCE_DEFAULT);
 			loggerInstance.Log(new LogMessage(_logSource, message, level));
 		}
 	}

@@ -116,7 +116,7 @@ namespace EltaTo.AMS.Landarex.VideoPlayer.UIDialogSystem.Dialogs
                 return;
             }
 
-            Alvotor.Logging.Logger.GetInstance(-1).Log(new Alvotor.Logging.LogMessage(_logSource, message, level, -1));
+            Alvotor.Logging.Logger.GetInstance(Alvotor.Logging.Logger.INSTANCE_DEFAULT).Log(new Alvotor.Logging.LogMessage(_logSource, message, level, -1));
         }
 
         #endregion

@@ -176,7 +176,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup
 			if (level < this._logFilter) { return; }
 			// The Logger is called from the background worker thread as well as any calling
 			// thread.
-			Logger.GetInstance(-1).Log(new LogMessage(this._logSource, message, level));
+			Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(this._logSource, message, level));
 		}
 
 		#endregion

@@ -183,7 +183,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Disc
 		{
 			// Messages below _logFilter are dropped. The filter can be changed through LogFilter.
 			if (level < _logFilter) { return; }
-			Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+			Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
 		}
 		#endregion Protected
 

@@ -365,7 +365,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
 			// Messages ranked below the filter are dropped. The default filter is WARNING, so
 			// calls made with the default UNKNOWN level are kept only if the filter is lowered.
 			if(level < _logFilter) { return; }
-			Alvotor.Logging.Logger.GetInstance(-1).Log(new Alvotor.Logging.LogMessage(_logSource, message, level, -1));
+			Alvotor.Logging.Logger.GetInstance(Alvotor.Logging.Logger.INSTANCE_DEFAULT).Log(new Alvotor.Logging.LogMessage(_logSource, message, level, -1));
 		}
 		private Alvotor.Logging.LogMessageSource _logSource = new Alvotor.Logging.LogMessageSource("AMS/Landarex", "Setup/Machine");
 		public Alvotor.Logging.LogLevel _logFilter = Alvotor.Logging.LogLevel.WARNING;

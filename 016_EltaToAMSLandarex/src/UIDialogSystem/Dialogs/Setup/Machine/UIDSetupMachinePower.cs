@@ -431,7 +431,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
             if ((int)level < (int)_logFilter) { return; }
 
             // Log
-            Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+            Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
         }
 
         /// <summary>

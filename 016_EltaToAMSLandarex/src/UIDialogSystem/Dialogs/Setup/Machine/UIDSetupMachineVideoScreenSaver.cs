@@ -471,7 +471,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
         {
             if (level < _logFilter) return;
             
-            Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level));
+            Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level));
         }
     }
 }

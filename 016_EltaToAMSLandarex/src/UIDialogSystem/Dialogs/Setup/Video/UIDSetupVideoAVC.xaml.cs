@@ -114,7 +114,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 			{
 				return;
 			}
-			Logger.GetInstance(-1).Log(
+			Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(
 				new LogMessage(_logSource, message, level, -1));
 		}
 

@@ -315,7 +315,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 				return;
 			}
 
-			Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+			Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
 		}
 
 		/// <summary>

@@ -526,7 +526,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
             if (level < _logFilter)
                 return;
 
-            Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+            Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
         }
 
         private void ConfigureButton(UIDEOptionButton button, int column, int row, String label)

@@ -165,7 +165,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
       // Messages below the filter level are dropped; the default level is Debug, so with the Info
       // filter plain Log calls are not written.
       if(level < _logFilter) { return; }
-      Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+      Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
     }
 
     /// <summary> 

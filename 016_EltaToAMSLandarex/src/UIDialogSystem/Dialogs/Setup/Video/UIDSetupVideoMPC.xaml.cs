@@ -91,7 +91,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
 	    // Messages below the filter are dropped. With the defaults (Debug calls against an Info
 	    // filter), Log(message) with no level writes nothing.
 	    if(level < _logFilter) return;
-	    Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+	    Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
 	}
 
 	public UIDSetupVideoMPC(UIDialogManager manager)

@@ -144,7 +144,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Video
         {
             // Messages whose level ranks below the filter are dropped; the default filter is Info.
             if ((int)level < (int)_logFilter) return;
-            Logger.GetInstance(-1).Log(new LogMessage(_logSource, message, level, -1));
+            Logger.GetInstance(Logger.INSTANCE_DEFAULT).Log(new LogMessage(_logSource, message, level, -1));
         }
         #endregion
 
