@@ -204,8 +204,8 @@ namespace Alvotor.Win32.Logon
                 Image _image = null;
                 using (var fileStream = new FileStream(imageFile.FullName, FileMode.Open, FileAccess.Read))
                 {
-                    using (var _loaded = Image.FromStream(fileStream))
-                        _image = new Bitmap(_loaded);
+                    using (var loaded = Image.FromStream(fileStream))
+                        _image = new Bitmap(loaded);
                 }
 
                 // Resize image to desired target size
