@@ -511,11 +511,7 @@ namespace EltaTo.AMS.MediaServer.Storage
 
             #endregion
             }
-            catch (IOException ex)
-            {
-                Log("Could not scan folder " + folder.FullName + ": " + ex.Message, LogLevel.Caution);
-            }
-            catch (UnauthorizedAccessException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 Log("Could not scan folder " + folder.FullName + ": " + ex.Message, LogLevel.Caution);
             }
