@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Alvotor.AppCtrl.Control4.Tools;
@@ -188,22 +189,25 @@ namespace Alvotor.AppCtrl.Control4
         /// doNOTInterrupt is true and a refresh is already running, the call is ignored. Otherwise
         /// the running refresh is cancelled and joined before the new one starts.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Refresh(List<C4Video> videos, Boolean includeArt, Int32 artHeight, Int32 artWidth, Boolean clearFirst, Boolean doNOTInterrupt)
         {
+            Thread running;
             lock (_videoLocker)
             {
-                // _threadRefresh is only reset to null when a refresh completes. After a failed or
-                // cancelled run it stays set, so a later call with doNOTInterrupt is skipped.
+                // _threadRefresh is reset to null when a refresh ends, however it ends.
                 if (_threadRefresh != null && doNOTInterrupt) return;
-                if (_threadRefresh != null) 
-                {
-                    _threadRefreshCancelled = true;
-                    // Interrupt wakes the thread if it is blocked in a wait or sleep. The flag
-                    // stops it at the next title boundary. Join then waits for it to exit,
-                    // including any clean-up clear it sends.
-                    _threadRefresh.Interrupt();
-                    _threadRefresh.Join();
-                }
+                running = _threadRefresh;
+            }
+            // Joined outside the lock, which the refresh thread takes before it exits.
+            if (running != null) 
+            {
+                _threadRefreshCancelled = true;
+                // Interrupt wakes the thread if it is blocked in a wait or sleep. The flag
+                // stops it at the next title boundary. Join then waits for it to exit,
+                // including any clean-up clear it sends.
+                running.Interrupt();
+                running.Join();
             }
             // Reset only after the old thread has exited, so it cannot miss its own cancellation.
             _threadRefreshCancelled = false;
@@ -419,12 +423,20 @@ namespace Alvotor.AppCtrl.Control4
                         IOTool.V170_ClearAllVideos(parms.DeviceID, parms.IPAddress.ToString(), parms.TCPPort, parms.ConnectTimeout, parms.ReadTimeout);
                     }
                     catch {}
+                    lock (_videoLocker)
+                    {
+                        _videos.Clear();
+                    }
                 }
 
                 return;
             }
             finally
             {
+                lock (_videoLocker)
+                {
+                    if (_threadRefresh == Thread.CurrentThread) _threadRefresh = null;
+                }
                 StringBuilder stats = new StringBuilder();
                 stats.Append("Added: " + addedCount.ToString());
                 stats.Append(" Updated: " + updatedCount.ToString());

@@ -308,6 +308,15 @@ namespace EltaTo.AMS.MediaServer.Tests
 
             ServerFixture.Get(c4 + "ClearMediaOnController/41" + at);
             ServerFixture.WaitFor(() => F.Controller.Library(41).Count == 0);
+
+            // A refresh with no titles ends its run, so a later refresh that must not interrupt still runs.
+            Alvotor.AppCtrl.Control4.C4Controller controller = new Alvotor.AppCtrl.Control4.C4Controller(42, IPAddress.Loopback, ServerFixture.Control4Port);
+            controller.Refresh(new List<Alvotor.AppCtrl.Control4.C4Video>(), false, 0, 0, false, false);
+            ServerFixture.WaitFor(() =>
+            {
+                controller.Refresh(new List<Alvotor.AppCtrl.Control4.C4Video> { new Alvotor.AppCtrl.Control4.C4Video { SystemGuid = "M-42", Title = "Late" } }, false, 0, 0, false, true);
+                return F.Controller.Library(42).Count == 1;
+            });
         }
 
         [Fact]
