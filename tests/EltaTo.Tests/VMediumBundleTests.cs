@@ -17,7 +17,7 @@ namespace EltaTo.Tests
         private static VMediumBundle Bundle(string title, params DiscIdentifier[] ids)
         {
             VSeries series = new VSeries("Heat", "Heat (1995)") { Guid = Guid.NewGuid(), Description = "Crime" };
-            VProgram program = new VProgram { Guid = Guid.NewGuid(), TitleSort = title, Series = series.Guid, Plot = "A heist.", AudienceRating = AudienceRating.R };
+            VProgram program = new VProgram { Guid = Guid.NewGuid(), TitleSort = title, Series = series.Guid, Plot = "A heist.", Review = "Taut.", AudienceRating = AudienceRating.R };
             program.ParticipantAdd("Pacino;;Al;", ParticipantKind.Actor);
             VMedium medium = new VMedium(title, title + " Disc") { Guid = Guid.NewGuid(), Kind = MediumKind.BD, DiscNumber = 1 };
             medium.DiscIDs.AddRange(ids);
@@ -46,6 +46,7 @@ namespace EltaTo.Tests
             Assert.Equal(bundle.Medium.Programs, read.Medium.Programs);
             Assert.Equal(2, read.Medium.MatchScore(new List<DiscIdentifier> { upc, asin }));
             Assert.Equal("A heist.", read.FindProgramByGuid(bundle.Programs[0].Guid).Plot);
+            Assert.Equal("Taut.", read.FindProgramByGuid(bundle.Programs[0].Guid).Review);
             Assert.Equal("Heat (1995)", read.FindSeriesByGuid(bundle.Series[0].Guid).TitleDisplay);
 
             // As the medium's metadata file (read back by the media server's VDatabase.ReadMedium,
@@ -66,9 +67,15 @@ namespace EltaTo.Tests
                 Assert.Equal(bundle.Programs[0].Guid, xprogram.GetAttribute_AsGuid("guid"));
                 Assert.Equal(AudienceRating.R, xprogram.GetAttribute_AsAudienceRating("rating"));
                 Assert.Equal("A heist.", xprogram.GetChildElement("plot").GetText());
+                Assert.Equal("Taut.", xprogram.GetChildElement("review").GetText());
                 Assert.Equal(ParticipantKind.Actor, xprogram.GetChildElement("participants").GetChildElement("participant").GetAttribute_AsParticipantKind("kind"));
                 Assert.Equal("Heat (1995)", xprogram.GetChildElement("series").GetAttribute("display"));
             }
+
+            // A deep copy's bookmarks are its own.
+            VProgram copy = bundle.Programs[0].DeepClone();
+            copy.Bookmarks.Start = new Media.Video.Bookmarks.VBookmark();
+            Assert.Null(bundle.Programs[0].Bookmarks.Start);
 
             // Best disc-ID match first.
             VMediumBundle none = Bundle("Ronin");

@@ -348,7 +348,7 @@ namespace EltaTo.Media.Video
 		public string Review
 		{
 			get { return _review; }
-			set { this._review = ""; }
+			set { this._review = value == null ? "" : value.Trim(); }
 		} private string _review = "";
 
 		[DataMember]
@@ -750,8 +750,8 @@ namespace EltaTo.Media.Video
 
 		/// <summary>
 		/// MemberwiseClone copies field references, so the three ranked lists are rebuilt with new
-		/// item objects. Editing them on the copy does not affect this instance. A null list
-		/// becomes an empty one on the copy.
+		/// item objects, and the bookmark set with a new list. Editing them on the copy does not
+		/// affect this instance. A null list becomes an empty one on the copy.
 		/// </summary>
 		public VProgram DeepClone()
 		{
@@ -783,6 +783,12 @@ namespace EltaTo.Media.Video
 					v._participants.Add(new ParticipantInSomething(pis.Rank, pis.Kind, pis.Part.Name));
 				}
 				v.ParticipantsRectify();
+			}
+			v._bookmarks = new VBookmarkSet();
+			if (_bookmarks != null)
+			{
+				v._bookmarks.Start = _bookmarks.Start;
+				v._bookmarks.List.AddRange(_bookmarks.List);
 			}
 			return v;
 		}
