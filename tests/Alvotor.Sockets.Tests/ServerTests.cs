@@ -115,6 +115,10 @@ namespace Alvotor.Sockets.Tests
             Assert.StartsWith("HTTP/1.1 206 ", response);
             Assert.Contains("Content-Range: bytes 2-5/10\r\n", response);
             Assert.EndsWith("\r\n\r\n2345", response);
+
+            response = Exchange("GET /digits HTTP/1.1\r\nRange: bytes=-3\r\n\r\n");
+            Assert.Contains("Content-Range: bytes 7-9/10\r\n", response);
+            Assert.EndsWith("\r\n\r\n789", response);
         }
 
         [Fact]

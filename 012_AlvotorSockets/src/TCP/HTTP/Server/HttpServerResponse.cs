@@ -116,6 +116,12 @@ namespace Alvotor.Sockets.TCP.HTTP.Server
       if (start < 0 || Code != 200 || _body == null || !_body.CanSeek)
         return;
       long total = _body.Length;
+      // A suffix range ("bytes=-N") asks for the last N bytes.
+      if (request.Headers["Range"].Replace(" ", "").Contains("=-"))
+      {
+        start = Math.Max(0, total - stop);
+        stop = total - 1;
+      }
       if (!request.Headers["Range"].TrimEnd().EndsWith("-") && stop >= start)
         stop = Math.Min(stop, total - 1);
       else
