@@ -713,16 +713,25 @@ namespace Alvotor.Win32.OpticalDrive
         /// <returns><code>true</code> if successful, <code>false</code> otherwise.</returns>
         public static bool Lock(string driveLetter)
         {
-            // Uses the same per-call handle as Load(string).
-            using (SafeOpticalDriveHandle handle = OpenRO(DeviceUtilities.PrepareDevicePath(driveLetter)))
+            // The lock lasts while its handle is open, so the handle is kept until Unlock(string).
+            SafeOpticalDriveHandle handle = OpenRO(DeviceUtilities.PrepareDevicePath(driveLetter));
+            if (IsOpen(handle) && Lock(handle))
             {
-                if (IsOpen(handle))
+                lock (_lockHandles)
                 {
-                    return Lock(handle);
+                    SafeOpticalDriveHandle previous;
+                    if (_lockHandles.TryGetValue(driveLetter, out previous))
+                    {
+                        previous.Dispose();
+                    }
+                    _lockHandles[driveLetter] = handle;
                 }
+                return true;
             }
+            handle.Dispose();
             return false;
         }
+        private static readonly Dictionary<string, SafeOpticalDriveHandle> _lockHandles = new Dictionary<string, SafeOpticalDriveHandle>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Locks the drive in case of eject request, the drive will refuse to eject and leave a device busy error message corresponding to busy device. Requires the device handle returned by <see cref="Open"/> using either <code>string</code> or <code>DriveInfo</code>.
@@ -771,6 +780,18 @@ namespace Alvotor.Win32.OpticalDrive
         /// <returns><code>true</code> if successful, <code>false</code> otherwise.</returns>
         public static bool Unlock(string driveLetter)
         {
+            lock (_lockHandles)
+            {
+                SafeOpticalDriveHandle held;
+                if (_lockHandles.TryGetValue(driveLetter, out held))
+                {
+                    _lockHandles.Remove(driveLetter);
+                    using (held)
+                    {
+                        return Unlock(held);
+                    }
+                }
+            }
             using (SafeOpticalDriveHandle handle = OpenRO(DeviceUtilities.PrepareDevicePath(driveLetter)))
             {
                 if (IsOpen(handle))

@@ -1933,10 +1933,9 @@ namespace Alvotor.Win32.WindowsFilteringPlatform
         public Guid subLayerKey;
         public FWPM_DISPLAY_DATA0 displayData;
         /// <summary>
-        /// A 16-bit flags field that matches the native layout. Widening it would shift providerKey
-        /// and everything after it.
+        /// A 32-bit flags field, as in the native layout.
         /// </summary>
-        public UInt16 flags;
+        public UInt32 flags;
         /// <summary>
         /// A pointer to a provider GUID, or IntPtr.Zero when the sublayer has no provider.
         /// </summary>
