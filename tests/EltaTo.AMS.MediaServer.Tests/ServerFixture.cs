@@ -52,7 +52,7 @@ namespace EltaTo.AMS.MediaServer.Tests
             Medium(LocationA, "OldNews", new Guid("33333333-0000-0000-0000-000000000001"), 0, "",
                 Program(OldProgram, "Old News", "G", "2000-01-01T00:00:00", "News", "Ann Chor", "Old News"));
             Medium(LocationA, "Classic", ClassicMedium, 600, "",
-                Program(new Guid("44444444-0000-0000-0000-000000000002"), "Classic", "G", "never", "Western", "Old Star", "Classic"));
+                "<discids><discid kind=\"UPC\" id=\"0123456789012\"/></discids>" + Program(new Guid("44444444-0000-0000-0000-000000000002"), "Classic", "G", "never", "Western", "Old Star", "Classic"));
             Medium(LocationB, "Extra", ExtraMedium, 0, "",
                 Program(new Guid("22222222-0000-0000-0000-000000000002"), "Extra Feature", "G", "never", "Comedy", "Joe Bloggs", "Extras"));
 

@@ -231,16 +231,27 @@ namespace EltaTo.AMS.MediaServer.Tests
             VMediumBundle bundle = new VMediumBundle { Medium = medium };
             bundle.Programs.Add(program);
             bundle.Series.Add(series);
+            // The same disc under another VDBID, found by its disc ID.
+            VMedium cut = new VMedium("Classic", "Classic") { Guid = Guid.NewGuid(), VDBID = 610, Kind = MediumKind.File };
+            cut.DiscIDs.Add(new DiscIdentifier("0123456789012", DiscIDKind.UPC));
+            VProgram cutProgram = new VProgram { Guid = Guid.NewGuid(), VDBID = 611, TitleSort = "Classic Cut", TitleDisplay = "Classic (Director's Cut)", Series = series.Guid };
+            cut.Programs.Add(cutProgram.Guid);
+            VMediumBundle cutBundle = new VMediumBundle { Medium = cut };
+            cutBundle.Programs.Add(cutProgram);
+            cutBundle.Series.Add(series);
             using (FileStream fs = File.Create(Path.Combine(catalogue.FullName, "catalogue.xml")))
-                new DataContractSerializer(typeof(List<VMediumBundle>)).WriteObject(fs, new List<VMediumBundle> { bundle });
+                new DataContractSerializer(typeof(List<VMediumBundle>)).WriteObject(fs, new List<VMediumBundle> { bundle, cutBundle });
             Stubs.IWSVideoMetadataServer.Program iws = Stubs.IWSVideoMetadataServer.Program.Start(ServerFixture.IwsPort, catalogue);
             try
             {
                 IIdentifyClient identify = Wcf.Client<IIdentifyClient>("identify");
                 Assert.Equal(ServerFixture.IwsPort, identify.GetVideoIdentificationCredentials().Port);
-                identify.UpdateVideoMetadata_OfMedium(ServerFixture.ClassicMedium, true);
+                identify.UpdateVideoMetadata_OfMedium(ServerFixture.ClassicMedium, false);
                 ServerFixture.WaitFor(() => F.Core.VDatabase.GetMedium(ServerFixture.ClassicMedium).Programs.Any(g => F.Core.VDatabase.GetProgram(g).TitleDisplay == "Classic (Remastered)"));
                 Assert.Equal(F.ArtMD5, F.Core.VDatabase.GetMedium(ServerFixture.ClassicMedium).ArtMD5);
+
+                identify.UpdateVideoMetadata_OfMedium(ServerFixture.ClassicMedium, true);
+                ServerFixture.WaitFor(() => F.Core.VDatabase.GetMedium(ServerFixture.ClassicMedium).Programs.Any(g => F.Core.VDatabase.GetProgram(g).TitleDisplay == "Classic (Director's Cut)"));
             }
             finally
             {

@@ -59,7 +59,8 @@ namespace EltaTo.AMS.MediaServer.Core.WCF
 			refresher.StartMedium(
 				  iwsServerAddress
 				, mediumGuid
-				, vmedium.VDBID
+				// A forced re-identification looks the disc up by its IDs, not by the known VDBID.
+				, forceReidentification && vmedium.DiscIDs.Count > 0 ? 0 : vmedium.VDBID
 				, vmedium.DiscIDs
 				, vmedium.Title
 				, vmedium.Kind
