@@ -149,14 +149,14 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
             bool cancelled,
             Exception error)
         {
-            // On cancel, error, or an empty result the placeholder row stays in place, and
-            // clicking it returns that placeholder bookmark.
+            // The placeholder row goes first, so on cancel, error, or an empty result the list is
+            // empty and a click closes the dialog without success, as after a failed agent call.
+            _options.Clear();
+
             if (cancelled == true) { return; }
             if (error != null) { return; }
             if (bookmarks == null) { return; }
             if (bookmarks.Count <= 0) { return; }
-
-            _options.Clear();
 
             foreach (VBookmarkResume b in bookmarks)
             {
