@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
+using EltaTo.AMS.Landarex.Core;
 using EltaTo.Media.Generic;
 
 namespace EltaTo.AMS.Landarex.UIMainSystem {
@@ -242,6 +243,10 @@ namespace EltaTo.AMS.Landarex.UIMainSystem {
 					}
 					if (offsetValue >= _items.Count) {
 						offsetValue = Convert.ToInt32(0);
+					}
+					if (_grid != null) {
+						_grid[cellX, cellY].Image = PlayerCore.GetInstance().GetVideoCoverArt_FromMemory(_items[offsetValue].ArtMD5,
+							(int)_grid[cellX, cellY].Bounds.Height, (int)_grid[cellX, cellY].Bounds.Width);
 					}
 				}
 			}
