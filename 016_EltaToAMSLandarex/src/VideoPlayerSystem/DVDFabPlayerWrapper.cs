@@ -48,10 +48,6 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
             if (this.StartParameters != null) startBookmark = this.StartParameters.StartBookmark;
 
-            // This overwrites whatever bookmark came from the start parameters, so the saved
-            // bookmark is never used below this line.
-            startBookmark = new Bookmark(7, 0, 0);
-
             // startParameters is dereferenced here without a null check, although the line above
             // allows it to be null.
             if (!startParameters.TryToPlayMovie)
