@@ -48,9 +48,8 @@ namespace EltaTo.AMS.Landarex.VideoPlayerSystem
 
             if (this.StartParameters != null) startBookmark = this.StartParameters.StartBookmark;
 
-            // startParameters is dereferenced here without a null check, although the line above
-            // allows it to be null.
-            if (!startParameters.TryToPlayMovie)
+            // Without start parameters play is sent as with TryToPlayMovie false, its default.
+            if (startParameters == null || !startParameters.TryToPlayMovie)
             {
                 long delay = initialPlayCommandDelay;
 
