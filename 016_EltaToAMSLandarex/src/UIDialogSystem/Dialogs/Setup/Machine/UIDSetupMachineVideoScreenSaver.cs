@@ -81,7 +81,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 _btnScreenSaverDelay_Decrease.OnClick += () =>
                 {
                     // If there was a change, realize it now.
-                    Manager.Core.Config.ScreenSaverDelay = TimeSpan.FromMinutes(Manager.Core.Config.ScreenSaverDelay.Minutes - 1);
+                    Manager.Core.Config.ScreenSaverDelay = Manager.Core.Config.ScreenSaverDelay.Subtract(TimeSpan.FromMinutes(1));
                 };
 
                 // - Increase Increase
@@ -101,7 +101,7 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 _btnScreenSaverDelay_Increase.OnClick += () =>
                 {
                     // If there was a change, realize it now.
-                    Manager.Core.Config.ScreenSaverDelay = TimeSpan.FromMinutes(Manager.Core.Config.ScreenSaverDelay.Minutes + 1);
+                    Manager.Core.Config.ScreenSaverDelay = Manager.Core.Config.ScreenSaverDelay.Add(TimeSpan.FromMinutes(1));
                 };
 
                 //  - Left Decrease
@@ -312,14 +312,14 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
         //
         private void DisplayScreenSaver(TimeSpan delay)
         {
-            if (delay.Minutes <= 0)
+            if (delay.TotalMinutes <= 0)
             {
                 _txtbScreenSaverDelay.Text       = "Off";
                 _txtbScreenSaverDelay.Foreground = new SolidColorBrush(Colors.Red);
             }
             else
             {
-                _txtbScreenSaverDelay.Text       = delay.Minutes.ToString();
+                _txtbScreenSaverDelay.Text       = delay.TotalMinutes.ToString();
                 _txtbScreenSaverDelay.Foreground = new SolidColorBrush(Colors.White);
             }
         }
@@ -372,14 +372,14 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Setup.Machine
                 if (FocusMgr.Focused == _btnScreenSaverDelay_Decrease && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Left)
                 {
                     // If there was a change, realize it now.
-                    Manager.Core.Config.ScreenSaverDelay = TimeSpan.FromMinutes(Manager.Core.Config.ScreenSaverDelay.Minutes - 1);
+                    Manager.Core.Config.ScreenSaverDelay = Manager.Core.Config.ScreenSaverDelay.Subtract(TimeSpan.FromMinutes(1));
                     actionReqMsg.Handled = true;
                 }
                 // - UIDFocusManager
                 if (FocusMgr.Focused == _btnScreenSaverDelay_Increase && actionReqMsg.Action == PlayerAction.Cursor_Scroll_Right)
                 {
                     // If there was a change, realize it now.
-                    Manager.Core.Config.ScreenSaverDelay = TimeSpan.FromMinutes(Manager.Core.Config.ScreenSaverDelay.Minutes + 1);
+                    Manager.Core.Config.ScreenSaverDelay = Manager.Core.Config.ScreenSaverDelay.Add(TimeSpan.FromMinutes(1));
                     actionReqMsg.Handled = true;
                 }
                 // - Components of this UI Dialog
