@@ -45,6 +45,17 @@ namespace EltaTo.AMS.ClientTools.Tests
             agent.Start(MediaServerFixture.Program, true);
             Assert.Null(error);
             Assert.Equal("Movie", fetched.TitleDisplay);
+
+            // Started in the background from a thread with a context (a window's), the reply comes
+            // through that context.
+            var context = new PostCounter();
+            var done = new ManualResetEvent(false);
+            agent.OnComplete += (sender, item, cancelled, ex) => done.Set();
+            SynchronizationContext.SetSynchronizationContext(context);
+            try { agent.Start(MediaServerFixture.Program, false); }
+            finally { SynchronizationContext.SetSynchronizationContext(null); }
+            Assert.True(done.WaitOne(20000));
+            Assert.Equal(1, context.Posts);
         }
 
         [Fact]
@@ -80,6 +91,17 @@ namespace EltaTo.AMS.ClientTools.Tests
             agent.FetchList(MediaServerFixture.Medium);
             Assert.True(done.WaitOne(20000));
             Assert.Equal("PLAYER-1", Assert.Single(list).PlayerSwSerialNo);
+        }
+
+        private class PostCounter : SynchronizationContext
+        {
+            public int Posts;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Interlocked.Increment(ref Posts);
+                base.Post(d, state);
+            }
         }
 
         [Fact]

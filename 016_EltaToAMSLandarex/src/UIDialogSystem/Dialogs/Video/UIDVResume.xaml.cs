@@ -96,7 +96,9 @@ namespace EltaTo.AMS.Landarex.UIDialogSystem.Dialogs.Video
             try
             {
                 var agent = this.Manager.Core.GetAgent_PlayerVBookmarkResume();
-                agent.OnComplete += new PlayerVBookmarkResumeAgent.CompleteDelegate(agent_OnComplete);
+                // The agent reports on a pool thread; the list and its text change on the dialog's.
+                agent.OnComplete += (sender, bookmarks, cancelled, error) =>
+                    Dispatcher.BeginInvoke(new Action(() => agent_OnComplete(sender, bookmarks, cancelled, error)));
                 agent.FetchList(this.Manager.Core.FindMediumGuidFromProgramGuid(programGuid));
             }
             catch

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Threading;
 using EltaTo.AMS.ClientTools.AkemiServerMgmtSvc;
 using EltaTo.Media.Generic;
@@ -29,11 +30,17 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
         /// </summary>
         public void Start(Guid guid, bool synchronous)
         {
-            if (synchronous) Fetch(guid);
-            else ThreadPool.QueueUserWorkItem(state => Fetch(guid));
+            if (synchronous) Fetch(guid, null);
+            else
+            {
+                // OnComplete is raised on the caller's thread where it has a context (a window's),
+                // as a BackgroundWorker's completion is.
+                AsyncOperation operation = AsyncOperationManager.CreateOperation(null);
+                ThreadPool.QueueUserWorkItem(state => Fetch(guid, operation));
+            }
         }
 
-        private void Fetch(Guid guid)
+        private void Fetch(Guid guid, AsyncOperation operation)
         {
             T item = null;
             Exception error = null;
@@ -50,8 +57,13 @@ namespace EltaTo.AMS.ClientTools.Agent.Video.Browser.Fetch
                 client.Abort();
             }
 
-            CompleteDelegate handler = OnComplete;
-            if (handler != null) handler(this, item, false, error);
+            SendOrPostCallback complete = completed =>
+            {
+                CompleteDelegate handler = OnComplete;
+                if (handler != null) handler(this, item, false, error);
+            };
+            if (operation == null) complete(null);
+            else operation.PostOperationCompleted(complete, null);
         }
     }
 }
