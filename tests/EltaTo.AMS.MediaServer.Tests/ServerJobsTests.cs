@@ -206,6 +206,42 @@ namespace EltaTo.AMS.MediaServer.Tests
             Assert.Equal("NewOne", browse.GetVMedium(imported).Title);
         }
 
+        /// <summary>
+        /// A disc with art in its own folder of the first location, imported through the editor.
+        /// </summary>
+        private void Disc(string name, Guid medium, string programs)
+        {
+            DirectoryInfo folder = F.LocationA.CreateSubdirectory(name);
+            ServerFixture.Medium(folder, name, medium, 0, "", programs);
+            File.Copy(Path.Combine(F.LocationA.FullName, "Movies", "MovieOne.amsart"), Path.Combine(folder.FullName, name + ".amsart"));
+            Wcf.Client<IMgrVEditContract>("veditor").ImportVMedium(F.Core.Config.StorageLocations[0].Guid, name + "/" + name + ".mkv");
+        }
+
+        [Fact]
+        public void Wcf_Editor_SeriesTitleLookupFollowsRenameAndRemoval()
+        {
+            IMgrVEditContract edit = Wcf.Client<IMgrVEditContract>("veditor");
+            IMgrVBrowseContract browse = Wcf.Client<IMgrVBrowseContract>("vbrowser");
+            VSeries renamed = edit.AddVSeries("", true, true, 0, "Was Named", "Was Named", "", "test");
+            edit.EditVSeries(new List<Guid> { renamed.Guid }, null, null, null, null, "Now Named", null, null, null);
+            Assert.NotEqual(renamed.Guid, edit.AddVSeries("", true, true, 0, "Was Named", "Was Named", "", "test").Guid);
+            Assert.Equal(renamed.Guid, edit.AddVSeries("", true, true, 0, "Now Named", "Now Named", "", "test").Guid);
+
+            // The series is deleted, leaves with its last program, then with its disc; the same title comes back.
+            edit.DeleteVSeries(renamed.Guid);
+            Assert.NotNull(browse.GetVSeries(edit.AddVSeries("", true, true, 0, "Now Named", "Now Named", "", "test").Guid));
+            Guid program = Guid.NewGuid();
+            Disc("Gone", Guid.NewGuid(), ServerFixture.Program(program, "Gone", "G", "never", "Drama", "Jane Doe", "Gone Series"));
+            edit.DeleteVProgram(program);
+            Assert.NotNull(browse.GetVSeries(edit.AddVSeries("", true, true, 0, "Gone Series", "Gone Series", "", "test").Guid));
+            Guid medium = Guid.NewGuid();
+            program = Guid.NewGuid();
+            Disc("Back", medium, ServerFixture.Program(program, "Back", "G", "never", "Drama", "Jane Doe", "Back Series"));
+            edit.DeleteVMedium(medium);
+            Disc("Back", medium, ServerFixture.Program(program, "Back", "G", "never", "Drama", "Jane Doe", "Back Series"));
+            Assert.NotNull(browse.GetVSeries(browse.GetVProgram(program).Series));
+        }
+
         [Fact]
         public void Wcf_Data_ResumeBookmarksSaveListRemove_AndEnvelope()
         {

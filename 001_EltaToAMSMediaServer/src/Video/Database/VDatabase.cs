@@ -573,7 +573,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     return existingSeries;
                 }
                 // Both maps are filled together so that _seriesByTitle and _series describe the
-                // same set. Paths that remove from _series alone leave the title entry in place.
+                // same set. Paths that remove a series or change its title update both as well.
                 _seriesByTitle.Add(title, series);
                 _series.Add(series.Guid, series);
                 return series;
@@ -1358,10 +1358,11 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     }
                     if (!string.IsNullOrWhiteSpace(title))
                     {
-                        // The title key in _seriesByTitle is not updated here, so title lookups
-                        // keep finding the series under its old key, and the new title is found
-                        // only through the linear scan in FindSeriesByTitle.
+                        // The series is moved to its new title key. A key already held by
+                        // another series stays with that series.
+                        _seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
                         vseries.Title = title;
+                        if (!_seriesByTitle.ContainsKey(title.Trim().ToUpper())) _seriesByTitle.Add(title.Trim().ToUpper(), vseries);
                         unused = true;
                     }
                     if (!string.IsNullOrWhiteSpace(titleDisplay))
@@ -1456,7 +1457,11 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                         this.DeleteProgram(current.Guid, notify);
                     }
                     // A series without programs is not removed by DeleteProgram.
-                    if (!_programs.Values.Any(a => a.Series.Equals(guid))) _series.Remove(guid);
+                    if (!_programs.Values.Any(a => a.Series.Equals(guid)))
+                    {
+                        _series.Remove(guid);
+                        _seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
+                    }
                     if (notify)
                     {
                         notifyGuid = vseries.Guid;
@@ -2079,6 +2084,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                             {
                                 // No Programs left for this Series, remove it.
                                 this._series.Remove(seriesGuid);
+                                this._seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
                                 if (notify)
                                 {
                                     notifySeriesDeleteGuids.Add(vseries.Guid);
@@ -2687,6 +2693,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                         if (this._series.TryGetValue(current2, out vseries))
                         {
                             this._series.Remove(current2);
+                            this._seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
                             if (notify)
                             {
                                 notifySeriesGuids.Add(current2);
