@@ -501,9 +501,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             {
                 throw new System.ArgumentException("Medium must have at least one Program.");
             }
-            // Locks the dictionary object itself, not _locker. Callers reaching this through
-            // ReadMedium hold _locker as well.
-            lock (_mediums)
+            lock (_locker)
             {
                 VMedium existingMedium;
                 if (_mediums.TryGetValue(medium.Guid, out existingMedium))
@@ -536,7 +534,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             {
                 program.Guid = Guid.NewGuid();
             }
-            lock (_programs)
+            lock (_locker)
             {
                 VProgram existingProgram;
                 if (_programs.TryGetValue(program.Guid, out existingProgram))
