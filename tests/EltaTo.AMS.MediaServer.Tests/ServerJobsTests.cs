@@ -243,6 +243,18 @@ namespace EltaTo.AMS.MediaServer.Tests
         }
 
         [Fact]
+        public void Wcf_Editor_DeletingTheLastProgramOfAProtectedDiscKeepsItsFiles()
+        {
+            IMgrVEditContract edit = Wcf.Client<IMgrVEditContract>("veditor");
+            Guid medium = Guid.NewGuid(), program = Guid.NewGuid();
+            Disc("Kept", medium, ServerFixture.Program(program, "Kept", "G", "never", "Drama", "Jane Doe", "Kept"));
+            edit.EditVMediums(new List<Guid> { medium }, null, false, null, null, null, null, null, null, null, null, null);
+            edit.DeleteVProgram(program);
+            Assert.True(File.Exists(Path.Combine(F.LocationA.FullName, "Kept", "Kept.mkv")));
+            Assert.NotNull(F.Core.VDatabase.GetProgram(program));
+        }
+
+        [Fact]
         public void Wcf_Data_ResumeBookmarksSaveListRemove_AndEnvelope()
         {
             IMiscDataContract data = Wcf.Client<IMiscDataContract>("data");

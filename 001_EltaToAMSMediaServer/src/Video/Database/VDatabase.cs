@@ -2041,8 +2041,9 @@ namespace EltaTo.AMS.MediaServer.Video.Database
         /// <summary>
         /// Removes one program. A series left with no programs is removed too. A disc left with no
         /// programs has its media deleted from storage and is removed. Other discs are reaggregated
-        /// and their metadata rewritten. Programs with AllowDelete false are only logged. Events
-        /// fire after the lock is released, in the order program, series, then disc.
+        /// and their metadata rewritten. Programs with AllowDelete false, and the last program of a
+        /// disc with AllowDelete false, are only logged. Events fire after the lock is released, in
+        /// the order program, series, then disc.
         /// </summary>
         public void DeleteProgram(Guid guid, bool notify)
         {
@@ -2059,6 +2060,14 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     if (!vprogram.AllowDelete)
                     {
                         this.Log("Deletion of Program (" + vprogram.Guid.ToString() + ") is disallowed.", LogLevel.Warning);
+                        return;
+                    }
+                    // The last program of a disc with AllowDelete false stays, so the disc keeps
+                    // its files, as in DeleteMedium.
+                    VMedium protectedMedium = _mediums.Values.FirstOrDefault(a => !a.AllowDelete && a.Programs.Count == 1 && a.Programs.Contains(guid));
+                    if (protectedMedium != null)
+                    {
+                        this.Log("Deletion of Medium (" + protectedMedium.Guid.ToString() + ") is disallowed.", LogLevel.Warning);
                         return;
                     }
                     this._programs.Remove(guid);
