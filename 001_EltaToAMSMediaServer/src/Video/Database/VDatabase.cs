@@ -2904,7 +2904,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             List<Guid> originalProgramGuids = new List<Guid>(originalMedium.Programs);
             List<Guid> obsoleteProgramGuids = new List<Guid>();
             // Walks backwards so RemoveAt does not skip entries. GUIDs whose program no longer
-            // exists stay in the list.
+            // exists are dropped from the list, as there is nothing to refresh or delete.
             for (int i = originalProgramGuids.Count - 1; i >= 0; i--)
             {
                 VProgram originalProgram = this.GetProgram(originalProgramGuids[i]);
@@ -2917,6 +2917,10 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                         originalProgramGuids.RemoveAt(i);
                     }
                 }
+                else
+                {
+                    originalProgramGuids.RemoveAt(i);
+                }
             }
             foreach (Guid current in originalProgramGuids)
             {
@@ -2925,12 +2929,12 @@ namespace EltaTo.AMS.MediaServer.Video.Database
             foreach (VProgram current2 in mediumBundle.Programs)
             {
                 bool found = false;
-                // GetProgram can return null for a GUID kept above, and reading VDBID on it would
-                // then throw.
+                // GetProgram returns null for a program deleted since the list was made, which is
+                // skipped as in the loop above.
                 for (int j = 0; j < originalProgramGuids.Count && !found; j++)
                 {
                     VProgram originalProgram2 = this.GetProgram(originalProgramGuids[j]);
-                    if (current2.VDBID == originalProgram2.VDBID && originalProgram2.VDBID > 0)
+                    if (originalProgram2 != null && current2.VDBID == originalProgram2.VDBID && originalProgram2.VDBID > 0)
                     {
                         found = true;
                     }
