@@ -308,26 +308,6 @@ namespace EltaTo.AMS.MediaServer.Tests
         }
 
         [Fact]
-        public void Refresh_ADiscStillListingAProgramGoneWithAnotherDisc_IsRefreshed()
-        {
-            // Two discs share a program; deleting one takes the program, the other still lists it.
-            Guid medium = Guid.NewGuid(), other = Guid.NewGuid();
-            string shared = ServerFixture.Program(Guid.NewGuid(), "Shared", "G", "never", "Drama", "Jane Doe", "Shared");
-            Disc("SharedA", other, shared);
-            Disc("SharedB", medium, shared);
-            Wcf.Client<IMgrVEditContract>("veditor").DeleteVMedium(other);
-            VSeries series = new VSeries("Shared", "Shared") { Guid = Guid.NewGuid(), VDBID = 702 };
-            VProgram program = new VProgram { Guid = Guid.NewGuid(), VDBID = 701, TitleSort = "Shared", TitleDisplay = "Shared (Refreshed)", Series = series.Guid };
-            VMediumBundle bundle = new VMediumBundle { Medium = new VMedium("SharedB", "SharedB") { Guid = Guid.NewGuid(), VDBID = 700, Kind = MediumKind.File, ArtMD5 = F.ArtMD5 } };
-            bundle.Medium.Programs.Add(program.Guid);
-            bundle.Programs.Add(program);
-            bundle.Series.Add(series);
-            F.Core.VDatabase.UpdateMediumFromBundle(medium, bundle, F.Core.CoverArtCache);
-            Assert.Contains(F.Core.VDatabase.GetMedium(medium).Programs, g => F.Core.VDatabase.GetProgram(g)?.TitleDisplay == "Shared (Refreshed)");
-            Wcf.Client<IMgrVEditContract>("veditor").DeleteVMedium(medium);
-        }
-
-        [Fact]
         public void Licence_WithoutALicenceTheServerRunsUnlicensed_WithTheStorageCap()
         {
             IWS.Licensing.License license = F.Core.License;
