@@ -15,6 +15,11 @@ namespace Alvotor.Win32.OpticalDrive
     public static class OpticalDriveTool
     {
         /// <summary>
+        /// The handles that hold drive locks made by Lock(string), by drive letter.
+        /// </summary>
+        private static readonly Dictionary<string, SafeOpticalDriveHandle> _lockHandles = new Dictionary<string, SafeOpticalDriveHandle>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
         /// Access rights for CreateFile. Only GenericRead is used here; a value of 0 requests
         /// neither read nor write rights.
         /// </summary>
@@ -731,7 +736,6 @@ namespace Alvotor.Win32.OpticalDrive
             handle.Dispose();
             return false;
         }
-        private static readonly Dictionary<string, SafeOpticalDriveHandle> _lockHandles = new Dictionary<string, SafeOpticalDriveHandle>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Locks the drive in case of eject request, the drive will refuse to eject and leave a device busy error message corresponding to busy device. Requires the device handle returned by <see cref="Open"/> using either <code>string</code> or <code>DriveInfo</code>.
