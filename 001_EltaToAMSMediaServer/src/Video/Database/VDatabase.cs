@@ -548,6 +548,14 @@ namespace EltaTo.AMS.MediaServer.Video.Database
 
 
         /// <summary>
+        /// Drops the series' title key while it still points at this series. Callers hold _locker.
+        /// </summary>
+        private void RemoveSeriesTitle(VSeries series)
+        {
+            _seriesByTitle.Remove(new KeyValuePair<string, VSeries>(series.Title.Trim().ToUpper(), series));
+        }
+
+        /// <summary>
         /// Series are unique by title, compared after trimming and upper-casing. For example, "
         /// Alien " and "ALIEN" are the same series. The second one is discarded, and the existing
         /// series is returned with its own GUID.
@@ -1358,7 +1366,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     {
                         // The series is moved to its new title key. A key already held by
                         // another series stays with that series.
-                        _seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
+                        RemoveSeriesTitle(vseries);
                         vseries.Title = title;
                         if (!_seriesByTitle.ContainsKey(title.Trim().ToUpper())) _seriesByTitle.Add(title.Trim().ToUpper(), vseries);
                         unused = true;
@@ -1458,7 +1466,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                     if (!_programs.Values.Any(a => a.Series.Equals(guid)))
                     {
                         _series.Remove(guid);
-                        _seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
+                        RemoveSeriesTitle(vseries);
                     }
                     if (notify)
                     {
@@ -2091,7 +2099,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                             {
                                 // No Programs left for this Series, remove it.
                                 this._series.Remove(seriesGuid);
-                                this._seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
+                                this.RemoveSeriesTitle(vseries);
                                 if (notify)
                                 {
                                     notifySeriesDeleteGuids.Add(vseries.Guid);
@@ -2700,7 +2708,7 @@ namespace EltaTo.AMS.MediaServer.Video.Database
                         if (this._series.TryGetValue(current2, out vseries))
                         {
                             this._series.Remove(current2);
-                            this._seriesByTitle.Remove(new KeyValuePair<string, VSeries>(vseries.Title.Trim().ToUpper(), vseries));
+                            this.RemoveSeriesTitle(vseries);
                             if (notify)
                             {
                                 notifySeriesGuids.Add(current2);
