@@ -405,10 +405,8 @@ namespace Alvotor.AppCtrl.Control4
 
                 lock (_videoLocker)
                 {
-                    // The working dictionary becomes the cache. _threadRefresh is cleared under
-                    // the same lock that Refresh checks.
+                    // The working dictionary becomes the cache.
                     _videos = parms.VideosOnController;
-                    _threadRefresh = null;
                 }
             }
             catch (Exception ex)
@@ -433,6 +431,7 @@ namespace Alvotor.AppCtrl.Control4
             }
             finally
             {
+                // _threadRefresh is cleared under the same lock that Refresh checks.
                 lock (_videoLocker)
                 {
                     if (_threadRefresh == Thread.CurrentThread) _threadRefresh = null;
